@@ -1,0 +1,124 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using AndroidX.Core.App;
+using System;
+using System.Text;
+using SQLite;
+using FW_Android.Klasy.Baza;
+using static System.Decimal;
+using Android.Locations;
+using FW_Android.Klasy.GPS;
+using TaskStackBuilder = AndroidX.Core.App.TaskStackBuilder;
+
+namespace FW_Android.Activities.Services
+{
+    /// <summary>
+    /// Shows a running "working time" notification for one job, refreshed by a timer roughly every
+    /// 0.9 s while the service lives.
+    /// </summary>
+    [Service]
+    class JobNotifyService : Service
+    {
+        public int id_zlecenia;
+        public int statusID;
+        private NotificationCompat.Builder builder;
+        private NotificationManager notificationManager;
+        PendingIntent resultPendingIntent;
+        TaskStackBuilder stackBuilder;
+
+
+
+        DateTime czasStart;
+        Context kontekst;
+        public override IBinder OnBind(Intent intent)
+        {
+            return null;
+        }
+
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            // A missing extra yields 0, which means no job: no timer or notification is set up.
+            id_zlecenia = intent.GetIntExtra("id_zlecenia", 0);
+            // Elapsed time is measured from each start command, so restarting the service resets
+            // the counter to zero.
+            czasStart = DateTime.Now;
+            kontekst = this;
+
+
+            if (id_zlecenia != 0)
+            {
+                Intent resultIntent = new Intent(this, typeof(Zlecenie));
+                resultIntent.PutExtra("ZlecenieID", id_zlecenia);
+
+                stackBuilder = TaskStackBuilder.Create(this);
+                stackBuilder.AddParentStack(Java.Lang.Class.FromType(typeof(Zlecenie)));
+                stackBuilder.AddNextIntent(resultIntent);
+                // UpdateCurrent replaces the extras of an existing pending intent with request
+                // code 0, so tapping opens the most recently started job.
+                resultPendingIntent = stackBuilder.GetPendingIntent(0, (int)PendingIntentFlags.UpdateCurrent);
+                notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
+
+                    // The timer is held only by a local and is never stopped here; each start
+                    // command with a job adds another timer.
+                    System.Timers.Timer t = new System.Timers.Timer();
+                    t.Interval = (900);
+                    t.Elapsed += t_Elapsed;
+                    t.Start();
+     
+            }
+
+
+
+            // NotSticky: if the process is killed the service is not recreated, so the
+            // notification is not rebuilt either.
+            return StartCommandResult.NotSticky;
+        }
+        protected void t_Elapsed(object sender,System.Timers.ElapsedEventArgs e)
+        {
+
+            // Hours is the hours component only, so after 24 h it wraps to 0 (25 h shows as "1h").
+            string ass = (DateTime.Now - czasStart).Hours.ToString();
+
+
+            string sss = (DateTime.Now - czasStart).Minutes.ToString();
+            // Pads to two digits, e.g. 7 minutes becomes "07".
+            if (sss.Length == 1)
+            {
+                sss = "0" + sss;
+            }
+
+
+            string dd = (DateTime.Now - czasStart).Seconds.ToString();
+            if ( dd.Length == 1)
+            {
+                 dd = "0" + dd;
+            }
+
+
+
+            builder = new NotificationCompat.Builder(kontekst)
+            .SetAutoCancel(false)
+            .SetContentIntent(resultPendingIntent)                   
+            .SetContentTitle("Fieldworker")
+            .SetOngoing(true)
+            .SetSmallIcon(Constans.favIco)
+            .SetContentText(kontekst.Resources.GetString(Resource.String.workingTime) + ass + "h : " 
+            + sss + "min : " + dd + "s");
+            // The job id doubles as the notification id, so each refresh replaces the same
+            // notification instead of stacking.
+            notificationManager.Notify(id_zlecenia, builder.Build());
+
+        }
+
+        public override void OnDestroy()
+        {
+            // Runs only if OnStartCommand set up the manager for a nonzero job; with id 0 the
+            // manager is still null here.
+            notificationManager.Cancel(id_zlecenia);
+            notificationManager.Dispose();
+            base.OnDestroy();
+        }
+
+    }
+}

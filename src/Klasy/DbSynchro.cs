@@ -1,0 +1,438 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using Android.Content;
+using ConnTest;
+using FW_Android.Klasy.Baza;
+using Java.Lang;
+using Newtonsoft.Json;
+using SQLite;
+
+namespace FW_Android.Klasy
+{
+    static partial class DbSynchro
+    {
+
+        /// <summary>
+        /// Downloads jobs for the current serwisantID and merges them into the local database. Only
+        /// items with wyslijRaport true are processed. An item whose zlecenieID is already stored
+        /// is overwritten only when the server copy is newer; any other item is inserted as a new
+        /// job unless its status is 99. Nothing is thrown to the caller, because every exception,
+        /// including a network failure or a bad response, is swallowed by the outer catch.
+        /// </summary>
+        public static async Task PobierzZleceniaAsync(Context kontekst)
+        {
+            try
+            {
+                Console.WriteLine("Pobierz zlecenie " + DateTime.Now.ToString());
+                // With no connection the method only logs its start and end lines and returns.
+                if (Connectivity.IsConnected(kontekst))
+                {
+                    // createDB runs before any table is read, so the db and SyncObject used below
+                    // are set up first.
+                    createDB(kontekst);
+
+                    using (var client = new HttpClient())
+                    {
+                        client.BaseAddress = new Uri(Constans.APIAddress);
+                        client.DefaultRequestHeaders.Accept.Clear();
+                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        HttpResponseMessage response = null;
+                        // serwisantID is added to the query string as it stands, with no encoding.
+                        response = await client.GetAsync("api/mobileapi/getnewjobs3?serwisantid=" + serwisantID);
+
+
+                        // Only a 200 reply is parsed; any other status, including another 2xx
+                        // code, leaves the database unchanged.
+                        if ((int)response.StatusCode == 200)
+                        {
+                            string responseBody = await response.Content.ReadAsStringAsync();
+                            // If the body is the JSON literal null, this returns null and the
+                            // Count check below throws into the outer catch, so nothing is
+                            // written.
+                            List<ZleceniaOdbierz> zleceniaOdbierz = JsonConvert.DeserializeObject<List<ZleceniaOdbierz>>(responseBody);
+
+                            if (zleceniaOdbierz.Count > 0)
+                            {
+                                // The whole merge runs under this one lock, so the nested locks on
+                                // SyncObject below re-enter the monitor already held by this
+                                // thread and add no extra exclusion.
+                                lock (SyncObject)
+                                {
+                                    // Jobs with wyslijRaport false are skipped entirely, whether
+                                    // or not they exist locally.
+                                    foreach (var item in zleceniaOdbierz.Where(w => w.wyslijRaport == true))
+                                    {
+                                        List<Zlecenia> zlecenia = new List<Zlecenia>();
+                                        lock (SyncObject)
+                                        {
+                                            zlecenia = db.Table<Zlecenia>().Where(z => z.zlecenieID == item.zlecenieID).ToList();
+                                        }
+                                        // If several rows share the zlecenieID, only the first one
+                                        // is compared and updated.
+                                        if (zlecenia.Count > 0)
+                                        {
+                                            Zlecenia zlecenia1 = zlecenia.First();
+                                            // Both modified strings are parsed with DateTime.Parse
+                                            // under the device culture; a value that will not
+                                            // parse throws and ends the whole sync through the
+                                            // outer catch. An equal or older server timestamp
+                                            // leaves the local job and all its child rows
+                                            // untouched.
+                                            if (DateTime.Parse(item.modified) > DateTime.Parse(zlecenia1.modified))
+                                            {
+                                                zlecenia1.kod = item.kod;
+                                                zlecenia1.miasto = item.miasto;
+                                                zlecenia1.modified = item.modified;
+                                                zlecenia1.nazwaFirmy = item.nazwaFirmy;
+                                                zlecenia1.opis = item.opis;
+                                                zlecenia1.osoba = item.osoba;
+                                                // The collected amount is reset to "0" on every
+                                                // refresh rather than copied from the server, unlike
+                                                // the insert path, which takes item.pobranaKwota.
+                                                // FirmaID, uwagiSerwisanta and uwagkiKlienta are
+                                                // also not copied here, so the stored values stay.
+                                                zlecenia1.pobranaKwota = "0";
+                                                zlecenia1.przelew = item.przelew;
+                                                zlecenia1.serwisantID = item.serwisantID;
+                                                zlecenia1.status = item.status;
+                                                zlecenia1.telefon = item.telefon;
+                                                zlecenia1.ulica = item.ulica;
+                                                zlecenia1.wyslijRaport = item.wyslijRaport;
+                                                zlecenia1.wystawFV = item.wystawFV;
+                                                zlecenia1.guid = item.guid;
+                                                zlecenia1.sumaKontrolna = item.sumaKontrolna;
+                                                zlecenia1.numerZlecenia = item.numerZlecenia;
+                                                zlecenia1.lokalizacjaID = item.lokalizacjaID;
+                                                zlecenia1.data = item.data;
+                                                zlecenia1.rodzaj = item.rodzaj;
+                                                zlecenia1.dataDo = item.dataDo;
+                                                zlecenia1.lat = item.lat;
+                                                zlecenia1.lng = item.lng;
+                                                zlecenia1.tasksOpened = item.tasksOpened;
+                                                zlecenia1.locationDescryption = item.locationDescryption;
+                                                zlecenia1.paymentMethodID = item.paymentMethodID;
+
+                                                lock (SyncObject)
+                                                {
+                                                    // SQLite-net's Update matches the row by its primary
+                                                    // key, so zlecenia1 must be the row read above and
+                                                    // not a new object.
+                                                    db.Update(zlecenia1);
+                                                }
+
+                                                // For status 50 the existing devices and their extra
+                                                // fields are kept, yet the server's devices below
+                                                // are still inserted. A status 50 refresh can
+                                                // therefore leave duplicate device rows.
+                                                if (item.status != 50)
+                                                {
+                                                    lock (SyncObject)
+                                                    {
+                                                        // Rows are deleted while the table query is being
+                                                        // enumerated; both run on the same connection inside
+                                                        // the held lock.
+                                                        foreach (var urz in db.Table<UrzadzenieZlecenie>().Where(u => u.zlecenieID == item.zlecenieID))
+                                                        {
+                                                            db.Delete(urz);
+                                                        }
+                                                    }
+                                                    lock (SyncObject)
+                                                    {
+                                                        foreach (var ud in db.Table<urzadzeniePolaDodatkowe>().Where(ud => ud.zlecenieID == item.zlecenieID))
+                                                        {
+                                                            db.Delete(ud);
+                                                        }
+                                                    }
+                                                }
+
+
+                                                // Devices are stored with the job's zlecenieID and
+                                                // guid, not the values on the server device record.
+                                                if (item.urzadzenieZlecenie != null && item.urzadzenieZlecenie.Count > 0)
+                                                {
+                                                    foreach (var serervurz in item.urzadzenieZlecenie)
+                                                    {
+
+                                                        var urzadzenie = new UrzadzenieZlecenie
+                                                        {
+                                                            nazwa = serervurz.nazwa,
+                                                            opis = serervurz.opis,
+                                                            zlecenieID = item.zlecenieID,
+                                                            urzadzeniaKlienciID = serervurz.urzadzeniaKlienciID,
+                                                            guid = item.guid
+                                                        };
+
+                                                        lock (SyncObject)
+                                                        {
+                                                            // After Insert, SQLite-net writes the generated key
+                                                            // back into urzadzenie when the key is
+                                                            // auto-increment, so the fields inserted next can
+                                                            // point to this device through urzadzenieZlecenieID.
+                                                            db.Insert(urzadzenie);
+                                                        }
+
+                                                        // urzadzeniePolaDodatkowe is not null-checked; a
+                                                        // null list throws here and ends the whole sync.
+                                                        // Fields are matched to a device only by
+                                                        // urzadzeniaKlienciID, so two devices with the same
+                                                        // customer-device ID both receive the same fields.
+                                                        if (item.urzadzeniePolaDodatkowe.Where(w => w.urzadzeniaKlienciID == serervurz.urzadzeniaKlienciID).ToList().Count > 0)
+                                                        {
+                                                            foreach (var serverPole in item.urzadzeniePolaDodatkowe.Where(w => w.urzadzeniaKlienciID == serervurz.urzadzeniaKlienciID).ToList())
+                                                            {
+                                                                var pdod = new urzadzeniePolaDodatkowe
+                                                                {
+                                                                    edytowalne = serverPole.edytowalne,
+                                                                    zlecenieID = serverPole.zlecenieID,
+                                                                    modified = serverPole.modified,
+                                                                    nazwa = serverPole.nazwa,
+                                                                    opis = serverPole.opis,
+                                                                    poleId = serverPole.poleId,
+                                                                    urzadzeniaKlienciID = serverPole.urzadzeniaKlienciID,
+                                                                    urzadzenieZlecenieID = urzadzenie.urzadzenieZlecenieID,
+                                                                    wartosc = serverPole.wartosc,
+                                                                    rodzaj = serverPole.rodzaj,
+                                                                    groupName = serverPole.groupName
+                                                                };
+
+                                                                lock (SyncObject)
+                                                                {
+                                                                    db.Insert(pdod);
+                                                                }
+                                                            }
+                                                        }
+                                                    }
+
+                                                }
+
+                                                // Checklists are always cleared for a refreshed job,
+                                                // even for status 50, which discards the
+                                                // technician's local progress (wykonane,
+                                                // opisSerwisanta).
+                                                lock (SyncObject)
+                                                {
+                                                    foreach (var chegClist in db.Table<CheckList>().Where(c => c.zlecenieID == item.zlecenieID))
+                                                    {
+                                                        db.Delete(chegClist);
+                                                    }
+                                                }
+
+
+
+                                                // A null checkList throws here, after the job row
+                                                // has already been updated.
+                                                if (item.checkList.Count > 0)
+                                                {
+                                                    foreach (var chklst in item.checkList)
+                                                    {
+                                                        int c = 0;
+                                                        lock (SyncObject)
+                                                        {
+                                                            // The duplicate check looks at checkListID across
+                                                            // all jobs, not only this one, so an ID still stored
+                                                            // under another job is never inserted here.
+                                                            c = db.Table<CheckList>().Where(ch => ch.checkListID == chklst.checkListID).Count();
+                                                        }
+
+                                                        if (c == 0)
+                                                        {
+                                                            // A refreshed checklist always starts undone with an
+                                                            // empty technician note.
+                                                            CheckList chk = new CheckList
+                                                            {
+                                                                checkListID = chklst.checkListID,
+                                                                guid = chklst.guid,
+                                                                modified = chklst.modified,
+                                                                nazwa = chklst.nazwa,
+                                                                opis = chklst.opis,
+                                                                opisSerwisanta = "",
+                                                                wykonane = false,
+                                                                zlecenieID = item.zlecenieID,
+                                                                urzadzenieID = chklst.urzadzenieID,
+                                                                required = chklst.required,
+                                                                picture = chklst.picture
+                                                            };
+                                                            lock (SyncObject)
+                                                            {
+                                                                db.Insert(chk);
+                                                            }
+                                                        }
+                                                    }
+                                                }
+
+
+
+                                            }
+
+                                        }
+                                        else
+                                        {
+                                            // An unknown job with status 99 is never inserted.
+                                            if (item.status != 99)
+                                            {
+                                                // Any failure while inserting a new job is swallowed
+                                                // and the loop moves on to the next item. Rows
+                                                // inserted before the failure stay, because there is
+                                                // no transaction, so a job can be stored without
+                                                // some of its devices or checklists.
+                                                try
+                                                {
+                                                    var noweZlecenie = new Zlecenia
+                                                    {
+                                                        data = item.data,
+                                                        FirmaID = item.FirmaID,
+                                                        guid = item.guid,
+                                                        kod = item.kod,
+                                                        miasto = item.miasto,
+                                                        modified = item.modified,
+                                                        nazwaFirmy = item.nazwaFirmy,
+                                                        numerZlecenia = item.numerZlecenia,
+                                                        opis = item.opis,
+                                                        osoba = item.osoba,
+                                                        pobranaKwota = item.pobranaKwota,
+                                                        przelew = item.przelew,
+                                                        serwisantID = item.serwisantID,
+                                                        status = item.status,
+                                                        sumaKontrolna = item.sumaKontrolna,
+                                                        telefon = item.telefon,
+                                                        ulica = item.ulica,
+                                                        uwagiSerwisanta = item.uwagiSerwisanta,
+                                                        uwagkiKlienta = item.uwagkiKlienta,
+                                                        wyslijRaport = item.wyslijRaport,
+                                                        wystawFV = item.wystawFV,
+                                                        zlecenieID = item.zlecenieID,
+                                                        lokalizacjaID = item.lokalizacjaID,
+                                                        rodzaj = item.rodzaj,
+                                                        dataDo = item.dataDo,
+                                                        lat = item.lat,
+                                                        lng = item.lng,
+                                                        tasksOpened = item.tasksOpened,
+                                                        locationDescryption = item.locationDescryption
+                                                    };
+                                                    lock (SyncObject)
+                                                    {
+                                                        // The job keeps the server's zlecenieID, which later
+                                                        // syncs use to find it.
+                                                        db.Insert(noweZlecenie);
+                                                    }
+                                                    // Alerts are inserted without taking the lock; the
+                                                    // outer lock already held covers them. A null
+                                                    // jobAlerts list throws into the per-item catch
+                                                    // after the job row is already stored.
+                                                    foreach (var jobMobileAlerts in item.jobAlerts)
+                                                    {
+                                                        db.Insert(new jobsMobileAlerts
+                                                        {
+                                                            message = jobMobileAlerts.message,
+                                                            jobID = jobMobileAlerts.jobID,
+                                                        });
+                                                    }
+                                                    if (item.urzadzenieZlecenie != null && item.urzadzenieZlecenie.Count > 0)
+                                                    {
+                                                        foreach (var serervurz in item.urzadzenieZlecenie)
+                                                        {
+                                                            // Unlike the update path, a new device takes
+                                                            // zlecenieID and guid from the server device record.
+                                                            var urzadzenie = new UrzadzenieZlecenie
+                                                            {
+                                                                nazwa = serervurz.nazwa,
+                                                                opis = serervurz.opis,
+                                                                zlecenieID = serervurz.zlecenieID,
+                                                                urzadzeniaKlienciID = serervurz.urzadzeniaKlienciID,
+                                                                guid = serervurz.guid
+                                                            };
+                                                            lock (SyncObject)
+                                                            {
+                                                                db.Insert(urzadzenie);
+                                                            }
+                                                            // Field lookup is the same as on the update path,
+                                                            // but without the Count guard. A null
+                                                            // urzadzeniePolaDodatkowe throws into the per-item
+                                                            // catch.
+                                                            foreach (var itemPole in item.urzadzeniePolaDodatkowe.Where(w => w.urzadzeniaKlienciID == serervurz.urzadzeniaKlienciID).ToList())
+                                                            {
+                                                                var Uzadzeniepole = new urzadzeniePolaDodatkowe
+                                                                {
+                                                                    edytowalne = itemPole.edytowalne,
+                                                                    zlecenieID = itemPole.zlecenieID,
+                                                                    modified = itemPole.modified,
+                                                                    nazwa = itemPole.nazwa,
+                                                                    opis = itemPole.opis,
+                                                                    poleId = itemPole.poleId,
+                                                                    urzadzeniaKlienciID = itemPole.urzadzeniaKlienciID,
+                                                                    urzadzenieZlecenieID = urzadzenie.urzadzenieZlecenieID,
+                                                                    wartosc = itemPole.wartosc,
+                                                                    rodzaj = itemPole.rodzaj,
+                                                                    groupName = itemPole.groupName
+                                                                };
+                                                                lock (SyncObject)
+                                                                {
+                                                                    db.Insert(Uzadzeniepole);
+                                                                }
+
+                                                            }
+                                                        }
+
+                                                    }
+
+                                                    // New checklists are not checked for duplicate
+                                                    // checkListID, and they keep the server's
+                                                    // opisSerwisanta while wykonane is forced to false.
+                                                    foreach (var itemCheckList in item.checkList)
+                                                    {
+                                                        CheckList chk = new CheckList
+                                                        {
+                                                            guid = itemCheckList.guid,
+                                                            checkListID = itemCheckList.checkListID,
+                                                            modified = itemCheckList.modified,
+                                                            nazwa = itemCheckList.nazwa,
+                                                            opis = itemCheckList.opis,
+                                                            opisSerwisanta = itemCheckList.opisSerwisanta,
+                                                            wykonane = false,
+                                                            zlecenieID = itemCheckList.zlecenieID,
+                                                            urzadzenieID = itemCheckList.urzadzenieID,
+                                                            required = itemCheckList.required,
+                                                            picture = itemCheckList.picture
+                                                        };
+                                                        lock (SyncObject)
+                                                        {
+                                                            db.Insert(chk);
+                                                        }
+                                                    }
+                                                }
+                                                catch (System.Exception)
+                                                {
+
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+
+
+
+
+                            }
+
+                        }
+
+
+                    }
+                }
+                // Reached only when nothing threw, including the offline case.
+                Console.WriteLine("Pobierz zlecenie koniec" + DateTime.Now.ToString());
+            }
+            catch (System.Exception)
+            {
+
+
+            }
+
+
+        }
+    }
+}
