@@ -1,0 +1,80 @@
+// Stand-in for the Java runtime types that Xamarin.Android binds (Java.Lang, Android.Runtime).
+using System;
+
+namespace Java.Lang
+{
+    public interface IJavaObject : IDisposable { IntPtr Handle { get; } }
+
+    public class Object : IJavaObject
+    {
+        public IntPtr Handle => IntPtr.Zero;
+        public virtual void Dispose() { }
+        /// <summary>Wraps a .NET value the way Xamarin hands one to Java.</summary>
+        public static implicit operator Object(string s) => new JavaValue<string>(s);
+        public static implicit operator Object(int s) => new JavaValue<int>(s);
+        public static implicit operator Object(bool s) => new JavaValue<bool>(s);
+        public static implicit operator Object(double s) => new JavaValue<double>(s);
+        public static implicit operator Object(long s) => new JavaValue<long>(s);
+        public static implicit operator Object(float s) => new JavaValue<float>(s);
+        public static implicit operator Object(Java.Lang.Object[] s) => new JavaValue<Java.Lang.Object[]>(s);
+        public static explicit operator string(Object o) => o?.ToString();
+        public static explicit operator int(Object o) => ((JavaValue<int>)o).Value;
+    }
+
+    /// <summary>A .NET value held in a Java object (what JavaObjectExtensions wraps).</summary>
+    public class JavaValue<T> : Object
+    {
+        public T Value { get; }
+        public JavaValue(T value) { Value = value; }
+        public override string ToString() => Value?.ToString();
+        public override bool Equals(object obj) => obj is JavaValue<T> o && Equals(o.Value, Value);
+        public override int GetHashCode() => Value?.GetHashCode() ?? 0;
+    }
+
+    public interface IRunnable : IJavaObject { void Run(); }
+
+    public class Runnable : Object, IRunnable
+    {
+        readonly Action action;
+        public Runnable(Action action) { this.action = action; }
+        public void Run() => action();
+    }
+
+    public class Exception : System.Exception
+    {
+        public Exception() { }
+        public Exception(string message) : base(message) { }
+    }
+
+    public class InterruptedException : Exception { }
+    public class IllegalStateException : Exception { public IllegalStateException(string m) : base(m) { } }
+
+    public class JavaSystem
+    {
+        public static long CurrentTimeMillis() => DateTimeOffset.Now.ToUnixTimeMilliseconds();
+    }
+
+    public class Thread
+    {
+        public static void Sleep(long ms) => System.Threading.Thread.Sleep((int)ms);
+    }
+
+    public class Integer : Object
+    {
+        public static int ParseInt(string s) => int.Parse(s);
+    }
+}
+
+namespace Android.Runtime
+{
+    public sealed class RegisterAttribute : Attribute { public RegisterAttribute(string name) { } public RegisterAttribute(string name, string sig, string conn) { } }
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class GeneratedEnumAttribute : Attribute { }
+    public sealed class PreserveAttribute : Attribute { public bool AllMembers { get; set; } }
+    public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef }
+
+    public static class Extensions
+    {
+        public static T JavaCast<T>(this Java.Lang.IJavaObject instance) where T : class => instance as T ?? throw new InvalidCastException(instance?.GetType() + " is not " + typeof(T));
+    }
+}
