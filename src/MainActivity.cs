@@ -17,7 +17,6 @@ using FW_Android.Klasy;
 using Android.Util;
 using System.Net;
 using Android.Graphics;
-using FW_Android.Klasy.DbModel;
 using FW_Android.Klasy.API;
 using Android.Graphics.Drawables;
 using Android.Telephony;

@@ -19,7 +19,7 @@ using Firebase;
 namespace FW_Android
 {
     [Activity(MainLauncher = true, Theme = "@android:style/Theme.Black.NoTitleBar.Fullscreen", NoHistory = true)]
-    public class Splash : Activity
+    public class Splash : Android.App.Activity
     {
         Context kontekst;
         protected override void OnCreate(Bundle bundle)

@@ -247,28 +247,26 @@ namespace FW_Android.Klasy
                 List<FW_Android.Klasy.Baza.Uwagi> dane=new List<FW_Android.Klasy.Baza.Uwagi>();
                 lock (SyncObject)
                 {
-                    // Notes are matched by uwagaid, and only the first local match is used.
-                    dane = db.Table<FW_Android.Klasy.Baza.Uwagi>().Where(z => z.uwagaid == item.uwagaid).ToList();
+                    // Notes are matched by uwagiGuid, and only the first local match is used.
+                    dane = db.Table<FW_Android.Klasy.Baza.Uwagi>().Where(z => z.uwagiGuid == item.uwagiGuid).ToList();
                 }
                 if (dane.Count > 0)
                 {
                     bool exists = false;
                        
-                    // A local note with no modified value always counts as changed. DateTime.Parse
-                    // is called only when a value is present, so it never sees null or an empty
-                    // string.
-                    if(dane.First().modified!=null && dane.First().modified!="")
-                        if (DateTime.Parse(dane.First().modified) == DateTime.Parse(item.modified))
+                    // A local note whose modified stamp differs from the server copy counts as changed.
+                    if (dane.First().modified == item.modified)
                         {
                             exists = true;
                         }
                     if (exists == false)
                     {
-                        System.Console.WriteLine("ZLECENIEDATE" + item.uwagaid);
+                        System.Console.WriteLine("ZLECENIEDATE" + item.uwagiGuid);
                         if (!item.deleted)
                         {
                             lock (SyncObject) {
-                                db.Update(dane.First());
+                                item.uwagiID = dane.First().uwagiID;
+                                db.Update(item);
                             }
                         }
                         else

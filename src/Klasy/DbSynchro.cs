@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Android.Content;
-using ConnTest;
+using FW_Android.Klasy.ConnTest;
 using FW_Android.Klasy.Baza;
 using Java.Lang;
 using Newtonsoft.Json;
@@ -23,7 +23,7 @@ namespace FW_Android.Klasy
         /// job unless its status is 99. Nothing is thrown to the caller, because every exception,
         /// including a network failure or a bad response, is swallowed by the outer catch.
         /// </summary>
-        public static async Task PobierzZleceniaAsync(Context kontekst)
+        public static async Task PobierzZlecenia(Context kontekst)
         {
             try
             {
@@ -433,6 +433,58 @@ namespace FW_Android.Klasy
             }
 
 
+        }
+
+        /// <summary>
+        /// True while a job synchronization runs, so that only one runs at a time.
+        /// </summary>
+        public static bool idzieSynchro;
+
+        /// <summary>
+        /// Asks the server for the current version of the app; the answer is the JSON string of
+        /// the version number.
+        /// </summary>
+        public static async Task<string> VersionCheck(Context kontekst)
+        {
+            using (var client = new HttpClient())
+            {
+                client.BaseAddress = new Uri(Constans.APIAddress);
+                client.DefaultRequestHeaders.Accept.Clear();
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                HttpResponseMessage response = await client.GetAsync("api/mobileapi/versioncheck");
+                response.EnsureSuccessStatusCode();
+                return await response.Content.ReadAsStringAsync();
+            }
+        }
+
+        /// <summary>
+        /// Fetches the logged-in technician's data, sets serwisantID and firmaid for the sync calls
+        /// and keeps the technician's name in the "daneSerwisanta" preference.
+        /// </summary>
+        public static async Task PobierzDaneSerwisanta(Context kontekst, int serwisantid)
+        {
+            var prefs = Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
+            serwisantID = serwisantid;
+            firmaid = prefs.GetInt("firmaid", firmaid);
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    HttpResponseMessage response = await client.GetAsync("api/mobileapi/pobierzdaneserwisanta?serwisantid=" + serwisantid);
+                    if ((int)response.StatusCode == 200)
+                    {
+                        var dane = JsonConvert.DeserializeObject<Dictionary<string, object>>(await response.Content.ReadAsStringAsync());
+                        firmaid = Convert.ToInt32(dane["firmaid"]);
+                        prefs.Edit().PutString("daneSerwisanta", dane["ImieNazwisko"].ToString()).Commit();
+                    }
+                }
+            }
+            catch (System.Exception)
+            {
+            }
         }
     }
 }

@@ -1,6 +1,6 @@
 using Android.Content;
 using Android.Widget;
-using ConnTest;
+using FW_Android.Klasy.ConnTest;
 using FW_Android.Klasy.Baza;
 using Newtonsoft.Json;
 using System;

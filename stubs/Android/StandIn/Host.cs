@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -32,7 +33,6 @@ namespace StandIn
         public static double? Latitude, Longitude;
         public static bool GpsOn = true;
         public static string PushToken = "device-token-1";
-        public static readonly List<Action<Android.Locations.Location>> LocationListeners = new List<Action<Android.Locations.Location>>();
         public static Activity Top { get { lock (Stack) return Stack.Count > 0 ? Stack[Stack.Count - 1] : null; } }
 
         static BlockingCollection<Action> queue;
@@ -47,7 +47,9 @@ namespace StandIn
         public static void Start(Assembly app, string dataDir)
         {
             AppAssembly = app;
+            if (ui != null) Invoke(Reset);
             DataDir = Path.GetFullPath(dataDir);
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = Phone;
             Directory.CreateDirectory(DataDir);
             var manifest = System.Xml.Linq.XDocument.Load(Path.Combine(AppDir, "Properties", "AndroidManifest.xml")).Root;
             PackageName = (string)manifest.Attribute("package");
@@ -62,8 +64,28 @@ namespace StandIn
             Invoke(() => { Application.Context = new Application(); });
         }
 
+        /// <summary>The phone's language and number format.</summary>
+        public static readonly CultureInfo Phone = new CultureInfo("pl-PL");
+
+        /// <summary>A new phone: nothing open, nothing shown, nothing waiting.</summary>
+        static void Reset()
+        {
+            lock (Stack) Stack.Clear();
+            lock (Services) Services.Clear();
+            lock (Dialogs) Dialogs.Clear();
+            lock (Toasts) Toasts.Clear();
+            lock (Notifications) Notifications.Clear();
+            lock (OutsideIntents) OutsideIntents.Clear();
+            lock (Answers) Answers.Clear();
+            lock (Errors) Errors.Clear();
+            lock (Android.App.Outside.Pending) Android.App.Outside.Pending.Clear();
+            Connected = GpsOn = true;
+            Latitude = Longitude = null;
+        }
+
         static void Loop()
         {
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = Phone;
             SynchronizationContext.SetSynchronizationContext(new UiContext());
             foreach (var a in queue.GetConsumingEnumerable())
             {

@@ -1,0 +1,297 @@
+// Stand-in for the phone: runs the device's commands against the host stand-in and prints what
+// the screen shows (activity, views by id, list rows, dialogs, toasts, notifications, intents).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+
+namespace StandIn.Device
+{
+    public class Phone
+    {
+        int toastsSeen, notificationsSeen, intentsSeen, errorsSeen;
+        public Assembly App { get; }
+
+        public Phone(string dataDir)
+        {
+            App = Assembly.Load("FW_Android");
+            Host.Start(App, dataDir);
+        }
+
+        public string Boot()
+        {
+            Host.Boot();
+            return Screen();
+        }
+
+        /// <summary>Runs one command line and answers with the screen.</summary>
+        public string Run(string line)
+        {
+            var parts = Split(line);
+            if (parts.Count == 0) return Screen();
+            string cmd = parts[0], a1 = parts.Count > 1 ? parts[1] : null, a2 = parts.Count > 2 ? parts[2] : null;
+            try
+            {
+                switch (cmd)
+                {
+                    case "screen": break;
+                    case "tap": Ui(() => Tap(a1, a2, false)); break;
+                    case "longtap": Ui(() => Tap(a1, a2, true)); break;
+                    case "type": Ui(() => ((TextView)Find(a1, null)).Type(string.Join(" ", parts.Skip(2)))); break;
+                    case "item": Ui(() => Item(a1, int.Parse(a2))); break;
+                    case "menu": Ui(() => Menu(a1)); break;
+                    case "back": Ui(Back); break;
+                    case "dialog": Ui(() => DialogAnswer(a1)); break;
+                    case "date": Ui(() => TopDialog<DatePickerDialog>().SetDate(DateTime.ParseExact(a1, "yyyy-MM-dd", CultureInfo.InvariantCulture))); break;
+                    case "time": Ui(() => { var t = TimeSpan.ParseExact(a1, "hh\\:mm", CultureInfo.InvariantCulture); TopDialog<TimePickerDialog>().SetTime(t.Hours, t.Minutes); }); break;
+                    case "camera": case "gallery": case "file": Outside.Give(cmd, System.IO.Path.GetFullPath(a1)); break;
+                    case "offline": Host.Connected = false; break;
+                    case "online": Host.Connected = true; break;
+                    case "notification": Ui(() => Notification(int.Parse(a1))); break;
+                    case "wait": System.Threading.Thread.Sleep(int.Parse(a1)); break;
+                    case "boot": Ui(() => BroadcastReceiver.Deliver(Android.App.Application.Context, new Intent(Intent.ActionBootCompleted))); break;
+                    default: return "unknown command: " + cmd + "\n" + Screen();
+                }
+            }
+            catch (Exception e)
+            {
+                Host.Settle();
+                return "error: " + (e is TargetInvocationException t && t.InnerException != null ? t.InnerException.Message : e.Message) + "\n" + Screen();
+            }
+            Host.Settle();
+            return Screen();
+        }
+
+        static void Ui(Action a) => Host.Invoke(a);
+
+        static List<string> Split(string line)
+        {
+            var r = new List<string>();
+            var sb = new StringBuilder();
+            bool quoted = false;
+            foreach (var c in line.Trim())
+            {
+                if (c == '"') { quoted = !quoted; continue; }
+                if (c == ' ' && !quoted) { if (sb.Length > 0) { r.Add(sb.ToString()); sb.Clear(); } continue; }
+                sb.Append(c);
+            }
+            if (sb.Length > 0) r.Add(sb.ToString());
+            return r;
+        }
+
+        static T TopDialog<T>() where T : Dialog
+        {
+            lock (Host.Dialogs) return Host.Dialogs.OfType<T>().LastOrDefault() ?? throw new InvalidOperationException("no " + typeof(T).Name + " open");
+        }
+
+        static Dialog OpenDialog { get { lock (Host.Dialogs) return Host.Dialogs.LastOrDefault(); } }
+
+        /// <summary>The roots the device looks in: the open dialog's view, then the screen.</summary>
+        static IEnumerable<View> Roots()
+        {
+            var d = OpenDialog;
+            if (d?.View != null) yield return d.View;
+            var top = Host.Top;
+            if (top?.ContentView != null) yield return top.ContentView;
+            foreach (var extra in ExtraRoots(top)) yield return extra;
+        }
+
+        /// <summary>Views the screen shows outside its content (the action bar's custom view).</summary>
+        static IEnumerable<View> ExtraRoots(Activity top)
+        {
+            if (top?.ActionBar?.CustomView != null) yield return top.ActionBar.CustomView;
+        }
+
+        static int IdOf(string name)
+        {
+            int id = AppResources.Id("Id", name);
+            if (id == 0) throw new InvalidOperationException("no id " + name);
+            return id;
+        }
+
+        /// <summary>A view by id name, in row `row` of a list when a row is given.</summary>
+        static View Find(string name, string row)
+        {
+            int id = IdOf(name);
+            foreach (var root in Roots())
+            {
+                if (row == null)
+                {
+                    var v = Walk(root).FirstOrDefault(x => x.Id == id && x.IsShownOnScreen());
+                    if (v != null) return v;
+                }
+                else
+                {
+                    foreach (var list in Walk(root).OfType<AdapterView>())
+                    {
+                        int r = int.Parse(row);
+                        if (r < list.Rows.Count && list.Rows[r] != null)
+                        {
+                            var v = Walk(list.Rows[r]).FirstOrDefault(x => x.Id == id);
+                            if (v != null) return v;
+                        }
+                    }
+                }
+            }
+            throw new InvalidOperationException("no view " + name + (row != null ? " in row " + row : "") + " on the screen");
+        }
+
+        /// <summary>The view and what it holds: children, and the rows of lists.</summary>
+        static IEnumerable<View> Walk(View v)
+        {
+            if (v == null) yield break;
+            yield return v;
+            if (v is ViewGroup g)
+                foreach (var c in g.Children.ToList())
+                    foreach (var x in Walk(c)) yield return x;
+            if (v is AdapterView list)
+                foreach (var r in list.Rows)
+                    foreach (var x in Walk(r)) yield return x;
+        }
+
+        static void Tap(string name, string row, bool longTap)
+        {
+            int id = IdOf(name);
+            var list = Roots().SelectMany(Walk).FirstOrDefault(x => x.Id == id && x is AdapterView) as AdapterView;
+            if (list != null && row != null)
+            {
+                int r = int.Parse(row);
+                if (longTap) list.PerformItemLongClick(r); else list.PerformItemClick(null, r, list.GetItemIdAtPosition(r));
+                return;
+            }
+            var v = Find(name, row);
+            if (!v.IsShownOnScreen()) throw new InvalidOperationException(name + " is not shown");
+            if (longTap) v.PerformLongClick();
+            else if (!v.PerformClick())
+            {
+                v.DispatchTouch(MotionEvent.Obtain(MotionEventActions.Down, 0, 0));
+                v.DispatchTouch(MotionEvent.Obtain(MotionEventActions.Up, 0, 0));
+            }
+        }
+
+        static void Item(string name, int n)
+        {
+            var v = Find(name, null);
+            if (v is AdapterView a) a.PerformItemClick(null, n, a.GetItemIdAtPosition(n));
+            else throw new InvalidOperationException(name + " is not a list");
+        }
+
+        static void Menu(string name)
+        {
+            var top = Host.Top;
+            int id = IdOf(name);
+            var item = (top.OptionsMenu as Android.Views.Menu)?.All.FirstOrDefault(i => i.ItemId == id) ?? throw new InvalidOperationException("no menu item " + name);
+            top.SelectMenuItem(item);
+        }
+
+        static void Back()
+        {
+            var d = OpenDialog;
+            if (d != null) { if (d.Cancelable) d.Cancel(); return; }
+            Host.Top?.PressBack();
+        }
+
+        static void DialogAnswer(string which)
+        {
+            var d = OpenDialog ?? throw new InvalidOperationException("no dialog open");
+            switch (which)
+            {
+                case "positive": d.Press(-1); break;
+                case "negative": d.Press(-2); break;
+                case "neutral": d.Press(-3); break;
+                default: d.PickItem(int.Parse(which)); break;
+            }
+        }
+
+        static void Notification(int n)
+        {
+            Android.App.Notification note;
+            lock (Host.Notifications) note = Host.Notifications.ElementAtOrDefault(n) ?? throw new InvalidOperationException("no notification " + n);
+            note.ContentIntent?.Send();
+            if (note.AutoCancel) lock (Host.Notifications) Host.Notifications.Remove(note);
+        }
+
+        /// <summary>What the screen shows now.</summary>
+        public string Screen()
+        {
+            return Host.Invoke(() =>
+            {
+                var sb = new StringBuilder();
+                var top = Host.Top;
+                sb.AppendLine("== " + (top == null ? "(no activity)" : top.GetType().Name));
+                if (top?.ContentView != null) Print(sb, top.ContentView, 1);
+                foreach (var extra in ExtraRoots(top)) Print(sb, extra, 1);
+                if (top?.OptionsMenu is Android.Views.Menu m && m.All.Any(i => i.IsVisible))
+                    sb.AppendLine("  menu: " + string.Join(", ", m.All.Where(i => i.IsVisible).Select(i => (AppResources.Name(i.ItemId) ?? "?") + " \"" + i.TitleFormatted + "\"")));
+                List<Dialog> dialogs;
+                lock (Host.Dialogs) dialogs = Host.Dialogs.ToList();
+                foreach (var d in dialogs)
+                {
+                    sb.AppendLine("-- dialog " + d.GetType().Name + (d.TitleText != null ? " \"" + d.TitleText + "\"" : "") + (d.MessageText != null ? ": " + d.MessageText : ""));
+                    foreach (var b in d.ButtonList.OrderByDescending(x => x.Key))
+                        sb.AppendLine("   button " + (b.Key == -1 ? "positive" : b.Key == -2 ? "negative" : "neutral") + " \"" + b.Value.text + "\"");
+                    if (d.Items != null)
+                        for (int i = 0; i < d.Items.Count; i++)
+                            sb.AppendLine("   item " + i + " \"" + d.Items[i] + "\"" + ((d as AlertDialog)?.CheckedItem == i || (d as AlertDialog)?.CheckedItems?[i] == true ? " (checked)" : ""));
+                    if (d.View != null) Print(sb, d.View, 2);
+                }
+                lock (Host.Toasts) { foreach (var t in Host.Toasts.Skip(toastsSeen)) sb.AppendLine("toast: " + t); toastsSeen = Host.Toasts.Count; }
+                lock (Host.Notifications) { for (int i = 0; i < Host.Notifications.Count; i++) sb.AppendLine((i >= notificationsSeen ? "new " : "") + "notification " + i + ": " + Host.Notifications[i]); notificationsSeen = Host.Notifications.Count; }
+                lock (Host.OutsideIntents) { foreach (var t in Host.OutsideIntents.Skip(intentsSeen)) sb.AppendLine("intent: " + t); intentsSeen = Host.OutsideIntents.Count; }
+                lock (Host.Errors) { foreach (var t in Host.Errors.Skip(errorsSeen)) sb.AppendLine("app error: " + t.Split('\n')[0]); errorsSeen = Host.Errors.Count; }
+                return sb.ToString().TrimEnd();
+            });
+        }
+
+        static void Print(StringBuilder sb, View v, int depth)
+        {
+            if (v == null) return;
+            var name = v.Id != 0 ? AppResources.Name(v.Id) ?? v.Id.ToString() : null;
+            if (v.Visibility != ViewStates.Visible)
+            {
+                if (name != null) sb.AppendLine(new string(' ', depth * 2) + name + " " + v.GetType().Name + " (" + v.Visibility.ToString().ToLowerInvariant() + ")");
+                return;
+            }
+            var line = Describe(v);
+            if (name != null || line.Length > 0)
+                sb.AppendLine(new string(' ', depth * 2) + (name ?? "-") + " " + v.GetType().Name + line);
+            if (v is ViewGroup g) foreach (var c in g.Children.ToList()) Print(sb, c, name != null || line.Length > 0 ? depth + 1 : depth);
+            if (v is AdapterView list)
+            {
+                var rows = list.Rows;
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    sb.AppendLine(new string(' ', depth * 2 + 2) + "row " + i + ":");
+                    Print(sb, rows[i], depth + 2);
+                }
+            }
+        }
+
+        static string Describe(View v)
+        {
+            var sb = new StringBuilder();
+            if (v is TextView t)
+            {
+                if (t.Text != "") sb.Append(" \"" + t.Text.Replace("\n", "\\n") + "\"");
+                else if (t.Hint != null && v is EditText) sb.Append(" hint \"" + t.Hint + "\"");
+                if (t.Error != null) sb.Append(" error \"" + t.Error + "\"");
+            }
+            if (v is CompoundButton c) sb.Append(c.Checked ? " [x]" : " [ ]");
+            if (v is AbsSpinner s && s.SelectedItem != null) sb.Append(" selected \"" + s.SelectedItem + "\"");
+            if (v is ProgressBar p && !p.Indeterminate) sb.Append(" " + p.Progress + "/" + p.Max);
+            if (!v.Enabled) sb.Append(" (disabled)");
+            return sb.ToString();
+        }
+    }
+
+    static class ViewExtensions
+    {
+        public static bool IsShownOnScreen(this View v) => v.IsShown;
+    }
+}
