@@ -51,6 +51,10 @@ namespace StandIn.Device
                     case "date": Ui(() => TopDialog<DatePickerDialog>().SetDate(DateTime.ParseExact(a1, "yyyy-MM-dd", CultureInfo.InvariantCulture))); break;
                     case "time": Ui(() => { var t = TimeSpan.ParseExact(a1, "hh\\:mm", CultureInfo.InvariantCulture); TopDialog<TimePickerDialog>().SetTime(t.Hours, t.Minutes); }); break;
                     case "camera": case "gallery": case "file": Outside.Give(cmd, System.IO.Path.GetFullPath(a1)); break;
+                    case "gps":
+                        if (a1 == "off" || a1 == "on") Android.Locations.LocationManager.SetGps(a1 == "on");
+                        else Android.Locations.LocationManager.MoveTo(double.Parse(a1, CultureInfo.InvariantCulture), double.Parse(a2, CultureInfo.InvariantCulture));
+                        break;
                     case "offline": Host.Connected = false; break;
                     case "online": Host.Connected = true; break;
                     case "notification": Ui(() => Notification(int.Parse(a1))); break;

@@ -57,17 +57,13 @@ namespace Android.Locations
         public void RemoveUpdates(ILocationListener listener) { lock (requests) requests.Remove(listener); }
 
         /// <summary>Device hook (`gps LAT LNG`): the phone is now here. Every listener on an enabled
-        /// provider that has moved at least its minDistance since its last fix gets OnLocationChanged,
-        /// and so does every StandIn.Host.LocationListeners entry (other stand-ins' location clients).</summary>
+        /// provider that has moved at least its minDistance since its last fix gets OnLocationChanged.</summary>
         public static void MoveTo(double lat, double lng)
         {
             Host.Latitude = lat;
             Host.Longitude = lng;
             if (!Host.GpsOn) return;
             foreach (var kv in Snapshot()) Deliver(kv.Key, kv.Value, Fix());
-            List<Action<Location>> others;
-            lock (Host.LocationListeners) others = Host.LocationListeners.ToList();
-            foreach (var a in others) { var fix = Fix(); Host.Post(() => a(fix)); }
         }
 
         /// <summary>Device hook: location switched off (listeners get OnProviderDisabled) or on
