@@ -43,7 +43,7 @@ namespace StandIn.Device
                     case "screen": break;
                     case "tap": Ui(() => Tap(a1, a2, false)); break;
                     case "longtap": Ui(() => Tap(a1, a2, true)); break;
-                    case "type": Ui(() => ((TextView)Find(a1, null)).Type(string.Join(" ", parts.Skip(2)))); break;
+                    case "type": Ui(() => Type(a1, string.Join(" ", parts.Skip(2)))); break;
                     case "item": Ui(() => Item(a1, int.Parse(a2))); break;
                     case "menu": Ui(() => Menu(a1)); break;
                     case "back": Ui(Back); break;
@@ -132,12 +132,12 @@ namespace StandIn.Device
                 }
                 else
                 {
-                    foreach (var list in Walk(root).OfType<AdapterView>())
+                    foreach (var rows in Walk(root).Select(RowsOf).Where(x => x != null))
                     {
                         int r = int.Parse(row);
-                        if (r < list.Rows.Count && list.Rows[r] != null)
+                        if (r < rows.Count && rows[r] != null)
                         {
-                            var v = Walk(list.Rows[r]).FirstOrDefault(x => x.Id == id);
+                            var v = Walk(rows[r]).FirstOrDefault(x => x.Id == id);
                             if (v != null) return v;
                         }
                     }
@@ -145,6 +145,9 @@ namespace StandIn.Device
             }
             throw new InvalidOperationException("no view " + name + (row != null ? " in row " + row : "") + " on the screen");
         }
+
+        /// <summary>The rows a list shows (an adapter view's or a recycler view's), or null.</summary>
+        static IReadOnlyList<View> RowsOf(View v) => v is AdapterView a ? a.Rows : v is AndroidX.RecyclerView.Widget.RecyclerView r ? r.Rows : null;
 
         /// <summary>The view and what it holds: children, and the rows of lists.</summary>
         static IEnumerable<View> Walk(View v)
@@ -154,9 +157,8 @@ namespace StandIn.Device
             if (v is ViewGroup g)
                 foreach (var c in g.Children.ToList())
                     foreach (var x in Walk(c)) yield return x;
-            if (v is AdapterView list)
-                foreach (var r in list.Rows)
-                    foreach (var x in Walk(r)) yield return x;
+            foreach (var r in RowsOf(v) ?? new View[0])
+                foreach (var x in Walk(r)) yield return x;
         }
 
         static void Tap(string name, string row, bool longTap)
@@ -169,6 +171,12 @@ namespace StandIn.Device
                 if (longTap) list.PerformItemLongClick(r); else list.PerformItemClick(null, r, list.GetItemIdAtPosition(r));
                 return;
             }
+            if (row != null && Roots().SelectMany(Walk).FirstOrDefault(x => x.Id == id && x is AndroidX.RecyclerView.Widget.RecyclerView) is AndroidX.RecyclerView.Widget.RecyclerView rv)
+            {
+                var r = rv.Rows[int.Parse(row)];
+                if (longTap) r.PerformLongClick(); else r.PerformClick();
+                return;
+            }
             var v = Find(name, row);
             if (!v.IsShownOnScreen()) throw new InvalidOperationException(name + " is not shown");
             if (longTap) v.PerformLongClick();
@@ -177,6 +185,17 @@ namespace StandIn.Device
                 v.DispatchTouch(MotionEvent.Obtain(MotionEventActions.Down, 0, 0));
                 v.DispatchTouch(MotionEvent.Obtain(MotionEventActions.Up, 0, 0));
             }
+        }
+
+        /// <summary>Types into a text field, or into the search box of the options menu (submitted).</summary>
+        static void Type(string name, string text)
+        {
+            var top = Host.Top;
+            var search = (top?.OptionsMenu as Android.Views.Menu)?.All.FirstOrDefault(i => i.ItemId == IdOf(name))?.ActionView as AndroidX.AppCompat.Widget.SearchView;
+            if (search != null) { search.SetQuery(text, true); return; }
+            var v = Find(name, null);
+            if (v is AndroidX.AppCompat.Widget.SearchView sv) sv.SetQuery(text, true);
+            else ((TextView)v).Type(text);
         }
 
         static void Item(string name, int n)
@@ -266,9 +285,9 @@ namespace StandIn.Device
             if (name != null || line.Length > 0)
                 sb.AppendLine(new string(' ', depth * 2) + (name ?? "-") + " " + v.GetType().Name + line);
             if (v is ViewGroup g) foreach (var c in g.Children.ToList()) Print(sb, c, name != null || line.Length > 0 ? depth + 1 : depth);
-            if (v is AdapterView list)
+            var rows = RowsOf(v);
+            if (rows != null)
             {
-                var rows = list.Rows;
                 for (int i = 0; i < rows.Count; i++)
                 {
                     sb.AppendLine(new string(' ', depth * 2 + 2) + "row " + i + ":");

@@ -386,6 +386,8 @@ namespace Android.Views
             {
                 var i = (MenuItem)menu.Add(0, AppResources.IdOf((string)item.Attribute(AppResources.A + "id")), 0, AppResources.Text((string)item.Attribute(AppResources.A + "title")));
                 if ((string)item.Attribute(AppResources.A + "visible") == "false") i.SetVisible(false);
+                var cls = (string)item.Attribute(XNamespace.Get("http://schemas.android.com/apk/res-auto") + "actionViewClass") ?? (string)item.Attribute(AppResources.A + "actionViewClass");
+                if (cls != null) i.SetActionView((View)Activator.CreateInstance(LayoutInflater.ViewType(cls), context));
             }
         }
     }

@@ -77,25 +77,8 @@ namespace AndroidX.Core.View
 {
     public class MenuItemCompat : Java.Lang.Object
     {
-        static readonly XNamespace App = "http://schemas.android.com/apk/res-auto";
-
-        /// <summary>The item's action view: the one set on it, or the one its menu file names with
-        /// app:actionViewClass (made on first use and kept on the item).</summary>
-        public static global::Android.Views.View GetActionView(IMenuItem item)
-        {
-            if (item == null) return null;
-            if (item.ActionView != null) return item.ActionView;
-            var dir = Path.Combine(AppResources.Dir, "menu");
-            if (item.ItemId == 0 || !Directory.Exists(dir)) return null;
-            var cls = Directory.GetFiles(dir, "*.xml").SelectMany(f => XDocument.Load(f).Descendants("item"))
-                .Where(e => AppResources.IdOf((string)e.Attribute(AppResources.A + "id")) == item.ItemId)
-                .Select(e => (string)e.Attribute(App + "actionViewClass") ?? (string)e.Attribute(AppResources.A + "actionViewClass"))
-                .FirstOrDefault(c => c != null);
-            if (cls == null) return null;
-            var view = (global::Android.Views.View)Activator.CreateInstance(LayoutInflater.ViewType(cls), Host.Top ?? Application.Context);
-            item.SetActionView(view);
-            return view;
-        }
+        /// <summary>The item's action view (the menu inflater makes it from app:actionViewClass).</summary>
+        public static global::Android.Views.View GetActionView(IMenuItem item) => item?.ActionView;
     }
 }
 

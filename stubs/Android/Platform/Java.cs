@@ -11,3 +11,6 @@ namespace Java.Math { internal static class NamespaceMarker { } }
 namespace Java.Util.Logging { internal static class NamespaceMarker { } }
 namespace Java.Interop { internal static class NamespaceMarker { } }
 namespace Javax.Net.Ssl { internal static class NamespaceMarker { } }
+
+// Xamarin.Android.Net (AndroidClientHandler) is imported by the app and none of its types are used.
+namespace Xamarin.Android.Net { internal static class NamespaceMarker { } }
