@@ -48,7 +48,13 @@ namespace StandIn.Device
                     case "menu": Ui(() => Menu(a1)); break;
                     case "back": Ui(Back); break;
                     case "dialog": Ui(() => DialogAnswer(a1)); break;
-                    case "date": Ui(() => TopDialog<DatePickerDialog>().SetDate(DateTime.ParseExact(a1, "yyyy-MM-dd", CultureInfo.InvariantCulture))); break;
+                    case "date": Ui(() => Date(DateTime.ParseExact(a1, "yyyy-MM-dd", CultureInfo.InvariantCulture))); break;
+                    case "scan": ZXing.Mobile.MobileBarcodeScanner.Give(string.Join(" ", parts.Skip(1))); break;
+                    case "sign": Ui(() => Roots().SelectMany(Walk).OfType<SignaturePad.SignaturePadView>().First().DrawStroke()); break;
+                    case "push":
+                        var data = parts.Skip(1).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
+                        if (!Firebase.Messaging.FirebaseMessagingService.Deliver(data)) throw new InvalidOperationException("the app has no messaging service");
+                        break;
                     case "time": Ui(() => { var t = TimeSpan.ParseExact(a1, "hh\\:mm", CultureInfo.InvariantCulture); TopDialog<TimePickerDialog>().SetTime(t.Hours, t.Minutes); }); break;
                     case "camera": case "gallery": case "file": Outside.Give(cmd, System.IO.Path.GetFullPath(a1)); break;
                     case "gps":
@@ -92,6 +98,17 @@ namespace StandIn.Device
         static T TopDialog<T>() where T : Dialog
         {
             lock (Host.Dialogs) return Host.Dialogs.OfType<T>().LastOrDefault() ?? throw new InvalidOperationException("no " + typeof(T).Name + " open");
+        }
+
+        /// <summary>A date picker's answer, or a day tapped on the calendar of the screen.</summary>
+        static void Date(DateTime date)
+        {
+            DatePickerDialog picker;
+            lock (Host.Dialogs) picker = Host.Dialogs.OfType<DatePickerDialog>().LastOrDefault();
+            if (picker != null) { picker.SetDate(date); return; }
+            var calendar = Roots().SelectMany(Walk).OfType<Com.Telerik.Widget.Calendar.RadCalendarView>().FirstOrDefault()
+                ?? throw new InvalidOperationException("no date picker or calendar on the screen");
+            calendar.SelectDate(date);
         }
 
         static Dialog OpenDialog { get { lock (Host.Dialogs) return Host.Dialogs.LastOrDefault(); } }

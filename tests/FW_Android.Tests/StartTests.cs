@@ -47,7 +47,7 @@ namespace FW_Android.Tests
                 Assert.Equal((string)app.Technician("jan")["guid"], p.GetString("techGuid", null));
                 Assert.True(p.GetBoolean("ZapamietajMnie", false));
                 Assert.True(DateTime.Now - DateTime.Parse(p.GetString("ostatnieLogowanie", "")) < TimeSpan.FromMinutes(1));
-                app.WaitUntil(() => p.GetString("daneSerwisanta", null) == (string)app.Technician("jan")["ImieNazwisko"], "technician's name");
+                app.WaitUntil(() => p.GetString("daneSerwisanta", null) == "Jan Kowalski", "technician's name");
             }
         }
 

@@ -15,5 +15,6 @@ namespace FW_Android.Klasy.Baza
         public string name { get; set; }
         public DateTime modified { get; set; }
         public bool deleted { get; set; }
+        public bool sended { get; set; }
     }
 }

@@ -219,9 +219,18 @@ namespace Android.App
 
     public class FragmentManager : Java.Lang.Object
     {
-        public Fragment FindFragmentById(int id) => null;
+        readonly List<Fragment> fragments = new List<Fragment>();
+        /// <summary>The fragments of the activity's layout, for the device (a MapFragment's Map).</summary>
+        public IReadOnlyList<Fragment> Fragments => fragments;
+        public Fragment FindFragmentById(int id) => fragments.LastOrDefault(f => f.Id == id);
+        internal void Add(Fragment f) => fragments.Add(f);
     }
-    public class Fragment : Java.Lang.Object { }
+    public class Fragment : Java.Lang.Object
+    {
+        public int Id { get; internal set; }
+        /// <summary>The view that stands for the fragment in the layout.</summary>
+        public View View { get; internal set; }
+    }
 
     /// <summary>Started services; the device shows them and stops them.</summary>
     public abstract class Service : ContextWrapper

@@ -283,6 +283,16 @@ namespace Android.Views
                 if (id != 0) v.Id = id;
                 return v;
             }
+            if (e.Name.LocalName == "fragment")
+            {
+                var fragment = (Android.App.Fragment)Activator.CreateInstance(FragmentType((string)e.Attribute(AppResources.A + "name") ?? (string)e.Attribute("class")));
+                fragment.Id = AppResources.IdOf((string)e.Attribute(AppResources.A + "id"));
+                var holder = new Android.Widget.FrameLayout(context);
+                holder.Inflated(e);
+                fragment.View = holder;
+                (context as Android.App.Activity)?.FragmentManager.Add(fragment);
+                return holder;
+            }
             var type = ViewType(e.Name.LocalName == "view" ? (string)e.Attribute("class") : e.Name.LocalName);
             var view = (View)Activator.CreateInstance(type, context);
             view.Inflated(e);
@@ -290,6 +300,18 @@ namespace Android.Views
                 foreach (var child in e.Elements()) g.AddView(Build(child));
             return view;
         }
+
+        static Type FragmentType(string name)
+        {
+            var all = AllTypes().Where(x => typeof(Android.App.Fragment).IsAssignableFrom(x) && !x.IsAbstract).ToList();
+            return all.FirstOrDefault(x => Flat(x.FullName) == Flat(name))
+                ?? all.FirstOrDefault(x => x.Name == name.Substring(name.LastIndexOf('.') + 1))
+                ?? throw new InvalidOperationException("No fragment class for layout tag " + name);
+        }
+
+        static IEnumerable<Type> AllTypes() => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException x) { return x.Types.Where(y => y != null); } });
+        static string Flat(string s) => s.Replace(".", "").Replace("+", "").ToLowerInvariant();
 
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         static readonly string[] plainNamespaces = { "Android.Widget", "Android.Views", "Android.Webkit" };
@@ -300,9 +322,7 @@ namespace Android.Views
             lock (types)
             {
                 if (types.TryGetValue(tag, out var t)) return t;
-                var all = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException x) { return x.Types.Where(y => y != null); } })
-                    .Where(x => typeof(View).IsAssignableFrom(x) && !x.IsAbstract).ToList();
-                string Flat(string s) => s.Replace(".", "").Replace("+", "").ToLowerInvariant();
+                var all = AllTypes().Where(x => typeof(View).IsAssignableFrom(x) && !x.IsAbstract).ToList();
                 if (tag.Contains('.'))
                     t = all.FirstOrDefault(x => Flat(x.FullName) == Flat(tag))
                         ?? all.FirstOrDefault(x => x.Name == tag.Substring(tag.LastIndexOf('.') + 1));

@@ -59,6 +59,19 @@ namespace Java.Lang
         public static void Sleep(long ms) => System.Threading.Thread.Sleep((int)ms);
     }
 
+    /// <summary>java.lang.Long, as the Telerik binding hands dates (SelectedDates).</summary>
+    public sealed class Long : Object
+    {
+        readonly long value;
+        public Long(long value) { this.value = value; }
+        public long LongValue() => value;
+        public static explicit operator Long(long value) => new Long(value);
+        public static explicit operator long(Long value) => value.value;
+        public override bool Equals(object obj) => obj is Long o && o.value == value;
+        public override int GetHashCode() => value.GetHashCode();
+        public override string ToString() => value.ToString();
+    }
+
     public class Integer : Object
     {
         public static int ParseInt(string s) => int.Parse(s);

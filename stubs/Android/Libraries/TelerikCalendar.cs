@@ -254,22 +254,3 @@ namespace Telerik.XamarinForms.DataControls
     // src/ imports this namespace but calls nothing in it; a namespace needs a type to exist.
     internal static class NamespacePlaceholder { }
 }
-
-namespace Java.Lang
-{
-    /// <summary>
-    /// java.lang.Long, as the Telerik binding hands dates (SelectedDates). Not in the core Java
-    /// stand-in yet: move it to Java/Lang.cs when the core takes it.
-    /// </summary>
-    public sealed class Long : Object
-    {
-        readonly long value;
-        public Long(long value) { this.value = value; }
-        public long LongValue() => value;
-        public static explicit operator Long(long value) => new Long(value);
-        public static explicit operator long(Long value) => value.value;
-        public override bool Equals(object obj) => obj is Long o && o.value == value;
-        public override int GetHashCode() => value.GetHashCode();
-        public override string ToString() => value.ToString();
-    }
-}

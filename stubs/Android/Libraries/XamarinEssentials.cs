@@ -1,14 +1,14 @@
 // Stand-in for Xamarin.Essentials (its served net10 build only throws): the FilePicker. As on
 // Android, PickAsync opens Essentials' IntermediateActivity, which asks the system's document picker
 // (an outside OPEN_DOCUMENT intent, kind "file") for a file: the device's `file FILE`
-// (Android.App.Outside.Give("file", FILE), or an answer given before) picks it; an empty FILE or
-// Back cancels and PickAsync returns null. The result is a copy in the app's cache, as on Android.
+// (global::Android.App.Outside.Give("file", FILE), or an answer given before) picks it; an empty FILE or
+// Back cancels and PickAsync returns null. The result is a copy in the app's cache, as on global::Android.
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Android.App;
-using Android.Content;
-using Android.OS;
+using global::Android.App;
+using global::Android.Content;
+using global::Android.OS;
 using StandIn;
 
 namespace Xamarin.Essentials
@@ -89,7 +89,7 @@ namespace Xamarin.Essentials
         {
             base.OnActivityResult(requestCode, resultCode, data);
             if (requestCode != RequestCode) return;
-            var picked = resultCode == Result.Ok && data?.Data != null ? Android.Net.Uri.LocalPath(data.Data) : null;
+            var picked = resultCode == Result.Ok && data?.Data != null ? global::Android.Net.Uri.LocalPath(data.Data) : null;
             Finish();
             if (request != null) FilePicker.Finish(request, picked == null ? null : FileResult.CopyOf(picked));
         }
