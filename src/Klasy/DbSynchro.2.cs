@@ -336,6 +336,8 @@ namespace FW_Android.Klasy
                             if (zlec.Count > 0)
                             {
                                 zlec.First().data = item.data;
+                                lock (SyncObject)
+                                    db.Update(zlec.First());
                             }
                         }
                     }

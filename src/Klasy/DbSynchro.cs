@@ -486,5 +486,136 @@ namespace FW_Android.Klasy
             {
             }
         }
+        /// <summary>
+        /// The job part of the sync: new and changed jobs from the server, then the jobs the
+        /// office deleted.
+        /// </summary>
+        public static async Task synchronizujZlecenia(Context kontekst)
+        {
+            await PobierzZlecenia(kontekst);
+            updateZleceniaAsync(kontekst);
+            await SynchroDeleted(kontekst);
+            await UsunZlecenia(kontekst);
+        }
+
+        /// <summary>
+        /// Full sync: jobs, notes, products, the company's settings and the lookup tables the
+        /// screens read. With komunikat the end is told with a toast.
+        /// </summary>
+        public static async Task SynchronizacjaPelna(Context kontekst, bool komunikat)
+        {
+            await synchronizujZlecenia(kontekst);
+            SynchroUwag(kontekst);
+            await pobierzTowary(kontekst);
+            await PobierzUstawienia(kontekst);
+            await PobierzMagazynProducts(kontekst);
+            if (komunikat)
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Android.Widget.Toast.MakeText(kontekst, kontekst.Resources.GetString(Resource.String.synchronizacja_koniec), Android.Widget.ToastLength.Short).Show());
+        }
+
+        /// <summary>
+        /// The company's settings row and its payment methods, kinds of material release and
+        /// leave reasons. The local products watermark of the settings row is kept.
+        /// </summary>
+        public static async Task PobierzUstawienia(Context kontekst)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return;
+            createDB(kontekst);
+            ustawienia serwer = await PobierzZSerwera<ustawienia>("api/mobileapi/pobierzustawienia?firmaid=" + firmaid);
+            if (serwer != null)
+                lock (SyncObject)
+                {
+                    ustawienia lokalne = db.Table<ustawienia>().FirstOrDefault();
+                    if (lokalne != null)
+                    {
+                        serwer.id = lokalne.id;
+                        serwer.lastTowaryUpdate = lokalne.lastTowaryUpdate;
+                        serwer.prdouctAddLastSync = lokalne.prdouctAddLastSync;
+                        db.Update(serwer);
+                    }
+                    else
+                        db.Insert(serwer);
+                }
+            ZastapTabele(await PobierzZSerwera<List<PaymentMethods>>("api/mobileapi/pobierzpaymentmethods?firmaid=" + firmaid));
+            ZastapTabele(await PobierzZSerwera<List<TypeOfProRele>>("api/mobileapi/pobierztypeofprorele?firmaid=" + firmaid));
+            ZastapTabele(await PobierzZSerwera<List<LeaveOfAbsenceReasons>>("api/mobileapi/pobierzleaveofabsencereasons?firmaid=" + firmaid));
+        }
+
+        /// <summary>
+        /// The technician's storages and what they hold.
+        /// </summary>
+        public static async Task PobierzMagazynProducts(Context kontekst)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return;
+            createDB(kontekst);
+            var magazyny = await PobierzZSerwera<Dictionary<string, Newtonsoft.Json.Linq.JArray>>("api/mobileapi/pobierzmagazynproducts?serwisantid=" + serwisantID);
+            if (magazyny == null)
+                return;
+            ZastapTabele(magazyny["MobileStorage"].ToObject<List<MobileStorage>>());
+            ZastapTabele(magazyny["MobileStorageProducts"].ToObject<List<MobileStorageProducts>>());
+        }
+
+        /// <summary>
+        /// GET of a server call, read as T; the default of T when the server does not answer 200
+        /// or cannot be reached.
+        /// </summary>
+        static async Task<T> PobierzZSerwera<T>(string adres)
+        {
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    HttpResponseMessage response = await client.GetAsync(adres);
+                    if ((int)response.StatusCode != 200)
+                        return default(T);
+                    return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
+                }
+            }
+            catch (System.Exception)
+            {
+                return default(T);
+            }
+        }
+
+        /// <summary>
+        /// Replaces a lookup table with the server's rows; nothing changes when the server gave none.
+        /// </summary>
+        static void ZastapTabele<T>(List<T> wiersze)
+        {
+            if (wiersze == null)
+                return;
+            lock (SyncObject)
+            {
+                db.DeleteAll<T>();
+                db.InsertAll(wiersze);
+            }
+        }
+        /// <summary>
+        /// Sends a note of a job that was already sent; true when the server took it.
+        /// </summary>
+        public static async Task<bool> AddComment(Context kontekst, Uwagi uwaga)
+        {
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(uwaga), System.Text.Encoding.UTF8, "application/json");
+                    HttpResponseMessage response = await client.PostAsync("api/mobileapi/addcomment", content);
+                    return (int)response.StatusCode == 200;
+                }
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+        }
     }
 }

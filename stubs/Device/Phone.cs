@@ -136,9 +136,15 @@ namespace StandIn.Device
             return id;
         }
 
-        /// <summary>A view by id name, in row `row` of a list when a row is given.</summary>
+        /// <summary>Views without an id (made in code, as in many dialogs) are known as #N: their
+        /// place among the id-less views of the open dialog, else of the screen.</summary>
+        static List<View> Anonymous(View root) => Walk(root).Where(v => v.Id == 0).ToList();
+
+        /// <summary>A view by id name (or #N), in row `row` of a list when a row is given.</summary>
         static View Find(string name, string row)
         {
+            if (name.StartsWith("#"))
+                return Anonymous(Roots().First()).ElementAtOrDefault(int.Parse(name.Substring(1))) ?? throw new InvalidOperationException("no view " + name);
             int id = IdOf(name);
             foreach (var root in Roots())
             {
@@ -180,8 +186,10 @@ namespace StandIn.Device
 
         static void Tap(string name, string row, bool longTap)
         {
-            int id = IdOf(name);
-            var list = Roots().SelectMany(Walk).FirstOrDefault(x => x.Id == id && x is AdapterView) as AdapterView;
+            int id = name.StartsWith("#") ? -1 : IdOf(name);
+            var named = Roots().SelectMany(Walk).FirstOrDefault(x => x.Id == id);
+            // A view that holds one list (a calendar's events) passes a row tap to that list.
+            var list = named as AdapterView ?? (named is ViewGroup g && g.Children.OfType<AdapterView>().Count() == 1 ? g.Children.OfType<AdapterView>().Single() : null);
             if (list != null && row != null)
             {
                 int r = int.Parse(row);
@@ -289,28 +297,42 @@ namespace StandIn.Device
             });
         }
 
-        static void Print(StringBuilder sb, View v, int depth)
+        static void Print(StringBuilder sb, View root, int depth)
+        {
+            var anonymous = Anonymous(root).Select((v, i) => (v, i)).ToDictionary(x => x.v, x => x.i);
+            Print(sb, root, depth, anonymous);
+        }
+
+        static void Print(StringBuilder sb, View v, int depth, Dictionary<View, int> anonymous)
         {
             if (v == null) return;
             var name = v.Id != 0 ? AppResources.Name(v.Id) ?? v.Id.ToString() : null;
             if (v.Visibility != ViewStates.Visible)
             {
-                if (name != null) sb.AppendLine(new string(' ', depth * 2) + name + " " + v.GetType().Name + " (" + v.Visibility.ToString().ToLowerInvariant() + ")");
+                if (name != null && !InRow(v)) sb.AppendLine(new string(' ', depth * 2) + name + " " + v.GetType().Name + " (" + v.Visibility.ToString().ToLowerInvariant() + ")");
                 return;
             }
             var line = Describe(v);
-            if (name != null || line.Length > 0)
-                sb.AppendLine(new string(' ', depth * 2) + (name ?? "-") + " " + v.GetType().Name + line);
-            if (v is ViewGroup g) foreach (var c in g.Children.ToList()) Print(sb, c, name != null || line.Length > 0 ? depth + 1 : depth);
+            bool shown = name != null || line.Length > 0 || (v is TextView || v is ImageView) && (v.HasClickHandler || v is EditText);
+            if (shown)
+                sb.AppendLine(new string(' ', depth * 2) + (name ?? (anonymous.TryGetValue(v, out var k) ? "#" + k : "-")) + " " + v.GetType().Name + line);
+            if (v is ViewGroup g) foreach (var c in g.Children.ToList()) Print(sb, c, shown ? depth + 1 : depth, anonymous);
             var rows = RowsOf(v);
             if (rows != null)
             {
                 for (int i = 0; i < rows.Count; i++)
                 {
                     sb.AppendLine(new string(' ', depth * 2 + 2) + "row " + i + ":");
-                    Print(sb, rows[i], depth + 2);
+                    Print(sb, rows[i], depth + 2, anonymous);
                 }
             }
+        }
+
+        static bool InRow(View v)
+        {
+            for (var p = v.Parent as View; p != null; p = p.Parent as View)
+                if (RowsOf(p) != null) return true;
+            return false;
         }
 
         static string Describe(View v)

@@ -68,15 +68,7 @@ namespace OfficeStandIn
                 row["modified"] = p["modified"]?.DeepClone();
             }
 
-            var notes = d.Arr("uwagi");
-            foreach (var u in List(sync, "uwagi"))
-            {
-                var row = notes.OfType<JsonObject>().FirstOrDefault(n => (string)n["uwagiGuid"] == (string)u["uwagiGuid"]);
-                var copy = u.DeepClone().AsObject();
-                copy["zlecenieID"] = id;
-                if (row != null) { copy["uwagiID"] = row["uwagiID"]?.DeepClone(); notes[notes.IndexOf(row)] = copy; }
-                else { copy["uwagiID"] = notes.OfType<JsonObject>().Select(n => OfficeData.Int(n["uwagiID"])).DefaultIfEmpty(0).Max() + 1; notes.Add(copy); }
-            }
+            foreach (var u in List(sync, "uwagi")) StoreNote(d, id, u);
 
             // Storage quantities: give back what the job's previous MobileProductsJobs took, then take the new ones.
             Stock(d, d.Where("mobileProductsJobs", "zlecenieID", id), +1);
@@ -99,6 +91,17 @@ namespace OfficeStandIn
             var a = d.Arr(array);
             foreach (var old in d.Where(array, key, id)) a.Remove(old);
             foreach (var r in rows) { var c = r.DeepClone().AsObject(); c[key] = id; a.Add(c); }
+        }
+
+        /// <summary>A note of the job, added or replaced by its uwagiGuid; the server numbers new ones.</summary>
+        public static void StoreNote(OfficeData d, int id, JsonObject u)
+        {
+            var notes = d.Arr("uwagi");
+            var row = notes.OfType<JsonObject>().FirstOrDefault(n => (string)n["uwagiGuid"] == (string)u["uwagiGuid"]);
+            var copy = u.DeepClone().AsObject();
+            copy["zlecenieID"] = id;
+            if (row != null) { copy["uwagiID"] = row["uwagiID"]?.DeepClone(); notes[notes.IndexOf(row)] = copy; }
+            else { copy["uwagiID"] = notes.OfType<JsonObject>().Select(n => OfficeData.Int(n["uwagiID"])).DefaultIfEmpty(0).Max() + 1; notes.Add(copy); }
         }
 
         static void AddPhoto(OfficeData d, int id, JsonObject photo)

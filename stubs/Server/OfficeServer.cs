@@ -130,6 +130,15 @@ namespace OfficeStandIn
                 lock (d.Sync) return Json(Copy(d.Where("uwagi", "zlecenieID", zlecenieID)));
             });
 
+            // Uwagi: a note of a job that was already sent.
+            api.MapPost("addcomment", async (HttpRequest req) =>
+            {
+                var note = (await Body(req))?.AsObject();
+                if (note == null) return Results.BadRequest();
+                lock (d.Sync) JobSync.StoreNote(d, OfficeData.Int(note["zlecenieID"]), note);
+                return Results.Ok();
+            });
+
             // List<Towary> of the company changed after data ("yyyy-MM-dd HH:mm"; unreadable or missing = all).
             api.MapGet("pobierztowary2", (int firmaid, string data = null) =>
             {

@@ -566,9 +566,9 @@ namespace FW_Android.Activities.Adapter
 
     }
 
-    public partial class uwagiAdapter : BaseAdapter<Uwagi>, View.IOnClickListener
+    public partial class uwagiAdapter : BaseAdapter<Klasy.Baza.Uwagi>, View.IOnClickListener
     {
-        List<Uwagi> items;
+        List<Klasy.Baza.Uwagi> items;
         bool history;
         Activity context;
         int firmaid;
@@ -578,7 +578,7 @@ namespace FW_Android.Activities.Adapter
         /// The current company and technician ids come from shared preferences and default to 0
         /// when they are missing.
         /// </summary>
-        public uwagiAdapter(Activity context, List<Uwagi> items,bool history = false)
+        public uwagiAdapter(Activity context, List<Klasy.Baza.Uwagi> items,bool history = false)
         {
             this.context = context;
             this.items = items;
@@ -601,7 +601,7 @@ namespace FW_Android.Activities.Adapter
 
             try
             {
-                Uwagi item = items[position];
+                Klasy.Baza.Uwagi item = items[position];
                 View view = convertView;
 
                 Typeface tf = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "fonts/Roboto-Medium.ttf");
@@ -637,7 +637,7 @@ namespace FW_Android.Activities.Adapter
             }
         }
 
-        public override Uwagi this[int index]
+        public override Klasy.Baza.Uwagi this[int index]
         {
             get { return items[index]; }
         }
@@ -645,6 +645,28 @@ namespace FW_Android.Activities.Adapter
         public override int Count
         {
             get { return items.Count; }
+        }
+
+        /// <summary>
+        /// The row's delete button: the note is flagged deleted and stamped, so that it travels
+        /// with the job that way, and the notes screen reloads its list.
+        /// </summary>
+        public void OnClick(View v)
+        {
+            if (v.Id != Resource.Id.deleteUwaga)
+                return;
+            string guid = ((View)v.Parent).FindViewById<TextView>(Resource.Id.uwagaGuidTextView).Text;
+            lock (DbSynchro.SyncObject)
+            {
+                Klasy.Baza.Uwagi uwaga = DbSynchro.db.Table<Klasy.Baza.Uwagi>().Where(u => u.uwagiGuid == guid).FirstOrDefault();
+                if (uwaga != null)
+                {
+                    uwaga.deleted = true;
+                    uwaga.modified = DateTime.Now;
+                    DbSynchro.db.Update(uwaga);
+                }
+            }
+            ((Uwagi)context).ladujUwagi();
         }
     }
 

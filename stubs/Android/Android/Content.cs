@@ -47,6 +47,7 @@ namespace Android.Content
         public string GetString(int resId) => Resources.GetString(resId);
         public string GetString(int resId, params Java.Lang.Object[] args) => string.Format(Resources.GetString(resId), args.Cast<object>().ToArray());
         public string GetText(int resId) => Resources.GetString(resId);
+        public Android.Graphics.Drawables.Drawable GetDrawable(int resId) => Resources.GetDrawable(resId);
 
         public virtual void StartActivity(Intent intent) => Activity.Launch(intent, null, -1);
         public virtual void StartActivity(Type type) => StartActivity(new Intent(this, type));

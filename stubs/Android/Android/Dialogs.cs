@@ -87,7 +87,20 @@ namespace Android.App
         public void SetButton(int which, string text, EventHandler<DialogClickEventArgs> handler) => Buttons[which] = (text, handler);
         public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => Buttons[-1] = (text, handler);
         public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => Buttons[-2] = (text, handler);
-        public Button GetButton(int which) { var b = new Button(Context) { Text = Buttons.TryGetValue(which, out var x) ? x.text : "" }; b.Click += (s, e) => Press(which); return b; }
+        readonly Dictionary<int, Button> buttonViews = new Dictionary<int, Button>();
+        /// <summary>The button's view: a click handler the app attaches to it replaces the default
+        /// (answer and dismiss), as on Android.</summary>
+        public Button GetButton(int which)
+        {
+            if (!buttonViews.TryGetValue(which, out var b))
+                buttonViews[which] = b = new Button(Context) { Text = Buttons.TryGetValue(which, out var x) ? x.text : "" };
+            return b;
+        }
+        public override void Press(int which)
+        {
+            if (buttonViews.TryGetValue(which, out var b) && b.HasClickHandler) { b.PerformClick(); return; }
+            base.Press(which);
+        }
         public override void PickItem(int n)
         {
             if (items == null || n < 0 || n >= items.Count) return;
@@ -140,6 +153,7 @@ namespace Android.App
     public class ProgressDialog : AlertDialog
     {
         public ProgressDialog(Context context) : base(context) { }
+        public ProgressDialog(Context context, int theme) : base(context) { }
         public bool Indeterminate { get; set; }
         public int Progress { get; set; }
         public int Max { get; set; }
@@ -224,6 +238,7 @@ namespace Android.App
 
 namespace Android.Content
 {
+    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
     public interface IDialogInterfaceOnDismissListener : Java.Lang.IJavaObject { void OnDismiss(IDialogInterface dialog); }
     public interface IDialogInterfaceOnCancelListener : Java.Lang.IJavaObject { void OnCancel(IDialogInterface dialog); }
 }

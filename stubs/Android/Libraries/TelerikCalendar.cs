@@ -62,6 +62,15 @@ namespace Com.Telerik.Widget.Calendar
 
         public event EventHandler<SelectedDatesChangedEventArgs> SelectedDatesChanged;
 
+        public class InlineEventSelectedEventArgs : EventArgs
+        {
+            public InlineEventSelectedEventArgs(global::Com.Telerik.Widget.Calendar.EventsManager.EventInfo p0) { P0 = p0; }
+            public global::Com.Telerik.Widget.Calendar.EventsManager.EventInfo P0 { get; }
+        }
+        /// <summary>A tap on one of the open day's inline events.</summary>
+        public event EventHandler<InlineEventSelectedEventArgs> InlineEventSelected;
+        internal void OnInlineEvent(int position) => InlineEventSelected?.Invoke(this, new InlineEventSelectedEventArgs(EventsManager.EventInfos[position]));
+
         public EventAdapter EventAdapter
         {
             get => eventAdapter;
@@ -142,6 +151,7 @@ namespace Com.Telerik.Widget.Calendar
         {
             this.owner = owner;
             ListView = new ListView(owner.Context) { Visibility = ViewStates.Gone };
+            ListView.ItemClick += (s, e) => owner.OnInlineEvent(e.Position);
             adapter = new ArrayAdapter(owner.Context, Android.Resource.Layout.SimpleListItem1);
         }
 
