@@ -127,6 +127,12 @@ namespace FW_Android.Activities
 
             fabMenu = FindViewById<com.refractored.fab.FloatingActionButton>(Resource.Id.fabMenu);
             fabMenu.Click += FabMenu_Click;
+            fabStaty = FindViewById<com.refractored.fab.FloatingActionButton>(Resource.Id.fabStaty);
+            fabStaty.Click += FabStaty_Click;
+            fabTowar = FindViewById<com.refractored.fab.FloatingActionButton>(Resource.Id.fabTowar);
+            fabTowar.Click += FabTowar_Click;
+            // The mini buttons start hidden, so the menu starts closed.
+            isFabOpen = false;
             Klasy.Baza.ustawienia us;
             lock (Klasy.DbSynchro.SyncObject)
             {
@@ -504,7 +510,10 @@ namespace FW_Android.Activities
 
         private void FabMenu_Click(object sender, EventArgs e)
         {
-
+            if (isFabOpen)
+                CloseFabMenu();
+            else
+                ShowFabMenu();
         }
 
         private void CloseFabMenu()

@@ -1,3 +1,4 @@
+using System;
 using Android.App;
 using Android.Content;
 using Android.Widget;
@@ -7,7 +8,6 @@ using Android.Graphics;
 using FW_Android.Klasy;
 using FW_Android.Activities.Adapter;
 using Android.Views;
-using FW_Android.Fragmenty;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using Android.Text;
@@ -100,7 +100,7 @@ namespace FW_Android.Activities
             uwagi.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(false, true);
             // The quantity is shown with '.' as the separator because the DigitsKeyListener above
             // accepts only digits and '.'.
-            uwagi.Text = e.View.FindViewById<TextView>(Resource.Id.ilosc_dodanychTowarow).Text.Replace(',', '.');
+            uwagi.Text = e.View.FindViewById<TextView>(Resource.Id.productAmount).Text.Replace(',', '.');
 
             TextView labelSpinner = new TextView(kontekst);
             labelSpinner.Text = kontekst.Resources.GetString(Resource.String.edytuj_towar_spinner);
@@ -112,7 +112,7 @@ namespace FW_Android.Activities
 
             adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
 
-            int towarID = Int32.Parse(e.View.FindViewById<TextView>(Resource.Id.towarID).Text);
+            int towarID = Int32.Parse(e.View.FindViewById<TextView>(Resource.Id.productsID).Text);
             int spinnerSelection = 0;
 
             lock (DbSynchro.SyncObject)
@@ -149,7 +149,7 @@ namespace FW_Android.Activities
             {
                 // Reads the available stock from the row's text, turning '.' into ',' and dropping
                 // "/" so that decimal.Parse under the current culture can read it.
-                decimal ilosc = decimal.Parse(e.View.FindViewById<TextView>(Resource.Id.idostepnanasemaga).Text.Replace('.', ',').Replace("/", ""));
+                decimal ilosc = decimal.Parse(e.View.FindViewById<TextView>(Resource.Id.productAmountMax).Text.Replace('.', ',').Replace("/", ""));
 
                 var temp = ObjectTypeHelper.Cast<StorageProductsAdapter>(_listView.GetItemAtPosition(e.Position)) as StorageProductsAdapter;
                 // The old quantity is kept here because the stock adjustment below needs the
@@ -162,10 +162,10 @@ namespace FW_Android.Activities
                 // the parse of the stock text.
                 temp.ilosc = decimal.Parse(uwagi.Text.Replace('.', ','));
 
-                if (((ilosc > temp.ilosc) && temp.ilosc < 0) || tempIlo >= temp.ilosc)
+                if (((ilosc > temp.ilosc) && temp.ilosc > 0) || tempIlo >= temp.ilosc)
                 {
-                    e.View.FindViewById<TextView>(Resource.Id.ilosc_dodanychTowarow).Text = uwagi.Text;
-                    e.View.FindViewById<TextView>(Resource.Id.ilosc_dodanychTowarow).SetBackgroundColor(Color.LightGreen);
+                    e.View.FindViewById<TextView>(Resource.Id.productAmount).Text = uwagi.Text;
+                    e.View.FindViewById<TextView>(Resource.Id.productAmount).SetBackgroundColor(Color.LightGreen);
 
                     // A positive quantity updates the booking; zero or less deletes the line and
                     // returns its stock.
@@ -300,7 +300,7 @@ namespace FW_Android.Activities
                 }
                 else
                 {
-                    var intent = new Intent(this, typeof(StorageProductList));
+                    var intent = new Intent(this, typeof(StorageProductListActivity));
                     intent.PutExtra("zlecenieID", zlecenieid);
                     // First() throws when there is no active warehouse.
                     intent.PutExtra("storageID", mags.First().StorageID);

@@ -11,7 +11,6 @@ using FW_Android.AdapterTowary;
 using FW_Android.Klasy;
 using FW_Android.Klasy.Baza;
 using Java.Lang.Reflect;
-using FW_Android.Resources;
 using AndroidX.AppCompat.App;
 using Android.Views;
 using ZXing;
@@ -278,7 +277,7 @@ namespace FW_Android.Activities
             {
                 // Copies the quantity into the tapped row's view so the list shows it before
                 // saving; recycled rows may later show it elsewhere.
-                EditText uwagii = e.View.FindViewById<EditText>(Resource.Id.twilosc);
+                EditText uwagii = e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile);
                 uwagii.Text = uwagi.Text;
                 TowaryWidok item1 = ObjectTypeHelper.Cast<TowaryWidok>(_listView.GetItemAtPosition(e.Position));
                 // If the company has no categories the spinner position is -1 and this index

@@ -617,5 +617,29 @@ namespace FW_Android.Klasy
                 return false;
             }
         }
+
+        /// <summary>
+        /// The catalogue for a job: the company's products as TowaryWidok with the job's quantity
+        /// ("0" for those not on the job), those on the job first, then by name. A filter keeps the
+        /// products whose name, code or EAN contains it (any case). Never null.
+        /// </summary>
+        public static List<TowaryWidok> LadujTowary(Context kontekst, int zlecenieID, string filter)
+        {
+            int firma = kontekst.GetSharedPreferences("Fieldworker", FileCreationMode.Private).GetInt("firmaid", firmaid);
+            List<Towary> towary;
+            List<ZlecenieTowary> naZleceniu;
+            lock (SyncObject)
+            {
+                towary = db.Table<Towary>().Where(t => t.FirmaID == firma && !t.deleted).ToList();
+                naZleceniu = db.Table<ZlecenieTowary>().Where(z => z.ZlecenieId == zlecenieID).ToList();
+            }
+            if (!string.IsNullOrEmpty(filter))
+                towary = towary.Where(t => new[] { t.nazwa, t.kod, t.ean }.Any(p => p != null && p.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+            return towary.Select(t =>
+            {
+                ZlecenieTowary zt = naZleceniu.FirstOrDefault(z => z.TowarID == t.magazynID);
+                return new TowaryWidok { nazwa = t.nazwa, imgUrl = t.imgUrl, kod = t.kod, ean = t.ean, twoarID = t.magazynID, ile = zt != null ? zt.ile : "0", TypeOfProReleID = zt != null ? zt.TypeOfProReleID : 0 };
+            }).OrderBy(w => naZleceniu.Any(z => z.TowarID == w.twoarID) ? 0 : 1).ThenBy(w => w.nazwa).ToList();
+        }
     }
 }

@@ -216,7 +216,7 @@ namespace StandIn.Device
         static void Type(string name, string text)
         {
             var top = Host.Top;
-            var search = (top?.OptionsMenu as Android.Views.Menu)?.All.FirstOrDefault(i => i.ItemId == IdOf(name))?.ActionView as AndroidX.AppCompat.Widget.SearchView;
+            var search = name.StartsWith("#") ? null : (top?.OptionsMenu as Android.Views.Menu)?.All.FirstOrDefault(i => i.ItemId == IdOf(name))?.ActionView as AndroidX.AppCompat.Widget.SearchView;
             if (search != null) { search.SetQuery(text, true); return; }
             var v = Find(name, null);
             if (v is AndroidX.AppCompat.Widget.SearchView sv) sv.SetQuery(text, true);

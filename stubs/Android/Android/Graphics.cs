@@ -30,6 +30,7 @@ namespace Android.Graphics
         public static Color Blue => new Color(0, 0, 255);
         public static Color Gray => new Color(136, 136, 136);
         public static Color LightGray => new Color(204, 204, 204);
+        public static Color LightGreen => new Color(144, 238, 144);
         public static Color DarkGray => new Color(68, 68, 68);
         public static Color Orange => new Color(255, 165, 0);
         public static Color Yellow => new Color(255, 255, 0);

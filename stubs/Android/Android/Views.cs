@@ -192,9 +192,11 @@ namespace Android.Views
         public ViewPropertyAnimator SetDuration(long ms) => this;
         public ViewPropertyAnimator SetStartDelay(long ms) => this;
         public ViewPropertyAnimator SetInterpolator(Java.Lang.Object i) => this;
-        public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener l) { listener = l; return this; }
+        /// <summary>As on Android the animation also runs without Start: here once the current UI message ends.</summary>
+        public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener l) { listener = l; StandIn.Host.Post(Start); return this; }
         Android.Animation.Animator.IAnimatorListener listener;
-        public void Start() { var a = new Android.Animation.Animator(); listener?.OnAnimationStart(a); listener?.OnAnimationEnd(a); }
+        bool started;
+        public void Start() { if (started) return; started = true; var a = new Android.Animation.Animator(); listener?.OnAnimationStart(a); listener?.OnAnimationEnd(a); }
     }
 
     public class ViewGroup : View

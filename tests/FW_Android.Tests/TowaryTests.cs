@@ -1,0 +1,215 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Android.Content;
+using FW_Android.Activities;
+using FW_Android.Klasy;
+using FW_Android.Klasy.Baza;
+using OfficeStandIn;
+using StandIn;
+using Xunit;
+
+namespace FW_Android.Tests
+{
+    /// <summary>Products on a job: the catalogue (no storage) and booking from the technician's storages.</summary>
+    public class TowaryTests
+    {
+        const int Job = 1001;
+
+        /// <summary>Logs in as jan and runs the full sync (products, storages, kinds of release); storages
+        /// are changed first when asked (none: jan books from no storage; extra: a second one).</summary>
+        static AppSession Start(bool storage = true, bool secondStorage = false)
+        {
+            var app = new AppSession();
+            lock (app.Office.Sync)
+            {
+                if (!storage)
+                    foreach (var s in app.Office.Where("storages", "serwisantID", 1)) app.Office.Arr("storages").Remove(s);
+                if (secondStorage)
+                {
+                    app.Office.Arr("storages").Add(new JsonObject { ["StorageID"] = 13, ["modified"] = OfficeData.Now(), ["deleted"] = false, ["nazwa"] = "Magazyn Wola", ["serwisantID"] = 1 });
+                    app.Office.Arr("storageProducts").Add(new JsonObject { ["productID"] = 104, ["stroageID"] = 13, ["nazwa"] = "Uszczelka drzwi 60x180", ["cena"] = 65.0, ["modified"] = OfficeData.Now(), ["deleted"] = false, ["imageURL"] = "", ["ilosc"] = 6, ["ean"] = "5901234123488", ["kod"] = "USZ60" });
+                }
+            }
+            app.LogIn();
+            app.Run("tap menuButton", "tap sideMenu 0");
+            app.WaitUntil(() => Host.Toasts.Contains("Synchronizacja zakończona"), "the end of the sync");
+            return app;
+        }
+
+        /// <summary>Opens the job's products the way the summary's products button does.</summary>
+        static void OpenProducts(AppSession app)
+        {
+            bool storages;
+            lock (DbSynchro.SyncObject) storages = DbSynchro.db.Table<MobileStorage>().Any(m => !m.deleted);
+            var screen = storages ? typeof(TowaryDodaneStorage) : typeof(Towarydodane);
+            Host.Invoke(() => Host.Top.StartActivity(new Intent(Host.Top, screen).PutExtra("ZlecenieID", Job)));
+            app.WaitUntil(() => Host.Top?.GetType() == screen, screen.Name);
+        }
+
+        /// <summary>The texts a view shows in the rows of the screen.</summary>
+        static string[] Texts(string screen, string id) =>
+            screen.Split('\n').Where(l => l.TrimStart().StartsWith(id + " ")).Select(l => l.Contains('"') ? l.Split('"')[1].Replace("\\n", "\n") : "").ToArray();
+
+        static T[] Rows<T>(Func<T, bool> which) where T : new()
+        {
+            lock (DbSynchro.SyncObject) return DbSynchro.db.Table<T>().ToList().Where(which).ToArray();
+        }
+
+        static decimal Stock(int storage, int product) => Rows<MobileStorageProducts>(p => p.stroageID == storage && p.productID == product).Single().ilosc;
+
+        [Fact]
+        public void ProductsWithoutStorageArePickedFromTheCatalogue()
+        {
+            using (var app = Start(storage: false))
+            {
+                OpenProducts(app);
+                Assert.Empty(Texts(app.Run("screen"), "tv_zamownienie_nazwa"));
+                app.Run("tap fab");
+                app.WaitFor<TowaryLista>();
+                app.Run("menu action_scan");
+                app.WaitFor<ZXing.Mobile.ZxingActivity>();
+                app.Run("scan 5901234123471");
+                app.WaitUntil(() => Texts(app.Phone.Screen(), "tv_zamownienie_nazwa").Length == 1, "the scanned product alone");
+                app.Run("tap listView1 0", "type #2 2", "item #4 1", "dialog positive", "tap zapiszTowar");
+                app.WaitFor<Towarydodane>();
+                var screen = app.Run("screen");
+                Assert.Equal(new[] { "Termostat Danfoss 077B\n077B" }, Texts(screen, "tv_zamownienie_nazwa"));
+                Assert.Equal(new[] { "2" }, Texts(screen, "tv_Towr_ile"));
+                var row = Rows<ZlecenieTowary>(z => z.ZlecenieId == Job).Single();
+                Assert.Equal((103, "2", 1, 1, 1), (row.TowarID, row.ile, row.TypeOfProReleID, row.FirmaID, row.serwisantID));
+            }
+        }
+
+        [Theory]
+        [InlineData("uSZCZELKA", "Uszczelka drzwi 60x180\nUSZ60")]
+        [InlineData("dml", "Filtr odwadniacz DML 083\nDML083")]
+        [InlineData("123471", "Termostat Danfoss 077B\n077B")]
+        [InlineData("brak", null)]
+        public void TheCatalogueFindsByNameCodeOrEan(string query, string found)
+        {
+            using (var app = Start(storage: false))
+            {
+                OpenProducts(app);
+                app.Run("tap fab");
+                app.WaitFor<TowaryLista>();
+                var screen = app.Run("type action_search " + query);
+                Assert.Equal(found == null ? new string[0] : new[] { found }, Texts(screen, "tv_zamownienie_nazwa"));
+                Assert.Equal(found == null, screen.Contains("toast: Brak towarów"));
+                Assert.Equal(4, Texts(app.Run("type action_search \"\""), "tv_zamownienie_nazwa").Length);
+            }
+        }
+
+        [Theory]
+        [InlineData(0, "1.5", "1.5")]
+        [InlineData(0, "0", null)]
+        [InlineData(1, "0", "2")]
+        public void SavingTheCatalogueUpdatesDeletesOrSkipsTheJobsRows(int row, string quantity, string termostat)
+        {
+            using (var app = Start(storage: false))
+            {
+                lock (DbSynchro.SyncObject)
+                    DbSynchro.db.Insert(new ZlecenieTowary { ZlecenieId = Job, TowarID = 103, ile = "2", FirmaID = 1, serwisantID = 1, TypeOfProReleID = 1 });
+                OpenProducts(app);
+                app.Run("tap fab");
+                app.WaitFor<TowaryLista>();
+                var screen = app.Run("screen");
+                // The job's product comes first, with its quantity.
+                Assert.Equal("Termostat Danfoss 077B\n077B", Texts(screen, "tv_zamownienie_nazwa")[0]);
+                Assert.Equal(new[] { "2", "0", "0", "0" }, Texts(screen, "tv_Towr_ile"));
+                app.Run("tap listView1 " + row, "type #2 " + quantity, "dialog positive", "tap zapiszTowar");
+                app.WaitFor<Towarydodane>();
+                var rows = Rows<ZlecenieTowary>(z => z.ZlecenieId == Job);
+                Assert.Equal(termostat == null ? new string[0] : new[] { termostat }, rows.Select(z => z.ile).ToArray());
+                Assert.All(rows, z => Assert.Equal(103, z.TowarID));
+            }
+        }
+
+        [Fact]
+        public void GoodsAreBookedFromTheOnlyStorageAndEdited()
+        {
+            using (var app = Start())
+            {
+                OpenProducts(app);
+                app.Run("tap fab");
+                app.WaitFor<StorageProductListActivity>();
+                var screen = app.Run("tap listaProduktowMagazynu 1", "type #2 3", "dialog positive");
+                Assert.Equal(new[] { "0", "3", "0" }, Texts(screen, "productAmount"));
+                Assert.Equal(new[] { "/5", "/7", "/2" }, Texts(screen, "productAmountMax"));
+                var booked = Rows<MobileProductsJobs>(p => p.zlecenieID == Job).Single();
+                Assert.Equal((102, 3m, 11, 1, 1, 2, 45.5m), (booked.productID, booked.ilosc, booked.storageID, booked.serwisantID, booked.firmaID, booked.TypeOfProReleID, booked.cena));
+                Assert.Equal(7, Stock(11, 102));
+
+                app.Run("back");
+                app.WaitFor<TowaryDodaneStorage>();
+                Assert.Equal(new[] { "3" }, Texts(app.Run("screen"), "productAmount"));
+                screen = app.Run("tap produkty_dodane 0", "type #2 5", "dialog positive");
+                Assert.Equal(new[] { "5" }, Texts(screen, "productAmount"));
+                Assert.Equal(5, Rows<MobileProductsJobs>(p => p.zlecenieID == Job).Single().ilosc);
+                Assert.Equal(5, Stock(11, 102));
+            }
+        }
+
+        [Theory]
+        [InlineData("2.5", 2.5, 2.5)]
+        [InlineData("5", 2.0, 3.0)]
+        [InlineData("0", null, 5.0)]
+        public void EditingABookingChecksTheStockAndZeroDeletesIt(string quantity, double? booked, double stock)
+        {
+            using (var app = Start())
+            {
+                // 2 of the 5 thermostats of storage 11 are on the job; 3 are left.
+                lock (DbSynchro.SyncObject)
+                {
+                    DbSynchro.db.Insert(new MobileProductsJobs { zlecenieID = Job, productID = 103, ilosc = 2, storageID = 11, firmaID = 1, serwisantID = 1, TypeOfProReleID = 1 });
+                    var s = DbSynchro.db.Table<MobileStorageProducts>().Where(p => p.stroageID == 11 && p.productID == 103).First();
+                    s.ilosc = 3;
+                    DbSynchro.db.Update(s);
+                }
+                OpenProducts(app);
+                var screen = app.Run("tap produkty_dodane 0", "type #2 " + quantity, "dialog positive");
+                Assert.Equal(booked == 2, screen.Contains("toast: Za mały stan magazynowy!"));
+                Assert.Equal(booked == null ? new decimal[0] : new[] { (decimal)booked.Value }, Rows<MobileProductsJobs>(p => p.zlecenieID == Job).Select(p => p.ilosc).ToArray());
+                Assert.Equal((decimal)stock, Stock(11, 103));
+            }
+        }
+
+        [Theory]
+        [InlineData("2", "3", 5, 5)]
+        [InlineData("11", null, 0, 10)]
+        public void BookingAddsToTheJobsRowAndNeverMoreThanTheStock(string first, string second, int booked, int stock)
+        {
+            using (var app = Start())
+            {
+                OpenProducts(app);
+                app.Run("tap fab");
+                app.WaitFor<StorageProductListActivity>();
+                var screen = app.Run("tap listaProduktowMagazynu 1", "type #2 " + first, "dialog positive");
+                if (second != null) screen = app.Run("tap listaProduktowMagazynu 1", "type #2 " + second, "dialog positive");
+                Assert.Equal(second == null, screen.Contains("toast: Za mały stan magazynowy!"));
+                Assert.Equal(booked == 0 ? new decimal[0] : new decimal[] { booked }, Rows<MobileProductsJobs>(p => p.zlecenieID == Job).Select(p => p.ilosc).ToArray());
+                Assert.Equal(stock, Stock(11, 102));
+            }
+        }
+
+        [Fact]
+        public void WithSeveralStoragesTheTechnicianPicksOne()
+        {
+            using (var app = Start(secondStorage: true))
+            {
+                OpenProducts(app);
+                var screen = app.Run("tap fab");
+                app.WaitFor<StorageZlecenie>();
+                Assert.Equal(new[] { "Magazyn Wola", "Samochód WX 12345 (Jan)" }, Texts(screen, "step_title"));
+                app.Run("tap listaMagazynow 0");
+                app.WaitFor<StorageProductListActivity>();
+                screen = app.Run("tap listaProduktowMagazynu 0", "type #2 2", "dialog positive");
+                Assert.Equal(new[] { "Uszczelka drzwi 60x180\nCena: 65" }, Texts(screen, "productTxt"));
+                Assert.Equal(13, Rows<MobileProductsJobs>(p => p.zlecenieID == Job).Single().storageID);
+                Assert.Equal(4, Stock(13, 104));
+                app.Run("back");
+                app.WaitFor<TowaryDodaneStorage>();
+            }
+        }
+    }
+}
