@@ -617,5 +617,52 @@ namespace FW_Android.Klasy
                 return false;
             }
         }
+        /// <summary>
+        /// Sends one position of the technician at once; the office keeps it for the map.
+        /// </summary>
+        public static async Task WyslijPozycjeGPS(Context kontekst, FW_Android.Klasy.GPS.PozycjaGPS pozycja)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return;
+            using (var client = new HttpClient())
+            {
+                client.BaseAddress = new Uri(Constans.APIAddress);
+                HttpContent content = new StringContent(JsonConvert.SerializeObject(pozycja), System.Text.Encoding.UTF8, "application/json");
+                HttpResponseMessage response = await client.PostAsync("api/mobileapi/wyslijpozycjegps", content);
+                response.EnsureSuccessStatusCode();
+            }
+        }
+
+        /// <summary>
+        /// Reports an error of the phone to the office, with where it happened.
+        /// </summary>
+        public static async void LogowanieError(Context kontekst, System.Exception blad, string miejsce)
+        {
+            try
+            {
+                if (!Connectivity.IsConnected(kontekst))
+                    return;
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    var wpis = new { serwisantID = serwisantID, firmaID = firmaid, miejsce = miejsce, blad = blad.Message, data = DateTime.Now };
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(wpis), System.Text.Encoding.UTF8, "application/json");
+                    await client.PostAsync("api/mobileapi/logowanieerror", content);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Tells the office that the technician's GPS is off.
+        /// </summary>
+        public static void powiadomienieGPS(Context kontekst)
+        {
+            var prefs = Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
+            // Kind 1 of the office's notifications: the technician's location is switched off.
+            new Powiadomienia().Wyslij(prefs.GetInt("firmaid", 0), 1, prefs.GetInt("serwisantid", 0), kontekst);
+        }
     }
 }

@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 
 namespace OfficeStandIn
 {
-    public static class OfficeServer
+    public static partial class OfficeServer
     {
         /// <summary>The data of the server started last (each started server keeps its own).</summary>
         public static OfficeData Data { get; private set; }
@@ -51,6 +51,7 @@ namespace OfficeStandIn
         static void Map(WebApplication app, OfficeData d)
         {
             var api = app.MapGroup("api/mobileapi");
+            MapTracking(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
             api.MapPost("logowanie", async (HttpRequest req, string appName = null) =>
