@@ -293,6 +293,10 @@ namespace FW_Android.Activities
                     intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.NewDocument);
                     StartActivity(intent);
                 }
+                else
+                {
+                    progres.Dismiss();
+                }
 
             }
             catch (Exception exception)

@@ -23,8 +23,8 @@ namespace FW_Android.Activities
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
-            // Views are looked up before SetContentView and base.OnCreate, so the layout these ids
-            // come from must be set before they can resolve.
+            base.OnCreate(savedInstanceState);
+            SetContentView(Resource.Layout.UrzadzeniaPrzypisz);
             var toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
             SetSupportActionBar(toolbar);
             var logo = FindViewById<ImageView>(Resource.Id.imageView1);
@@ -32,17 +32,33 @@ namespace FW_Android.Activities
              ISharedPreferences prefInstall = global::Android.App.Application.Context.GetSharedPreferences("Fieldworker", Android.Content.FileCreationMode.Private);
             firmaid = (prefInstall.GetInt("firmaid", 0));
             serwisantID = (prefInstall.GetInt("serwisantid", 0));
+            kontrahentID = Intent.GetIntExtra("kontrahentID", 0);
             lista = FindViewById<ListView>(Resource.Id.listView1);
-            base.OnCreate(savedInstanceState);
+            lista.ItemClick += Lista_ItemClick;
+            ladujUrzadzenia();
         }
 
         /// <summary>
-        /// Fetches the customer's devices; kontrahentID is never assigned here, so it stays 0.
+        /// Fetches the customer's devices into the list.
         /// </summary>
         public async void ladujUrzadzenia()
         {
 
             List<Klasy.API.maszynyLista> oData = await DbSynchro.PobierzUrzadzenia(this, kontrahentID);
+            lista.Adapter = new AdapterMaszyny.AdapterMaszyny(this, oData ?? new List<Klasy.API.maszynyLista>());
+        }
+
+        /// <summary>
+        /// The chosen device goes back to the caller as "urzadzenieID" and "nazwa".
+        /// </summary>
+        void Lista_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
+        {
+            Klasy.API.maszynyLista urzadzenie = ((AdapterMaszyny.AdapterMaszyny)lista.Adapter)[e.Position];
+            Intent wynik = new Intent();
+            wynik.PutExtra("urzadzenieID", urzadzenie.urzadzenieID);
+            wynik.PutExtra("nazwa", urzadzenie.nazwa);
+            SetResult(Result.Ok, wynik);
+            Finish();
         }
     }
 }

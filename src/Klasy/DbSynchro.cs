@@ -617,5 +617,104 @@ namespace FW_Android.Klasy
                 return false;
             }
         }
+
+        /// <summary>
+        /// The jobs the office offers the technician to accept or refuse; null when offline or
+        /// when the server does not answer.
+        /// </summary>
+        public static async Task<List<API.JobsToAccept>> GetJobsToAccept(Context kontekst)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return null;
+            return await PobierzZSerwera<List<API.JobsToAccept>>("api/mobileapi/getjobstoaccept?serwisantid=" + serwisantID);
+        }
+
+        /// <summary>
+        /// The technician's answer to an offer; true when the server took it. An accepted job
+        /// comes down with the next job download.
+        /// </summary>
+        public static async Task<bool> AcceptJob(API.AcceptJobInfo odpowiedz)
+        {
+            return await WyslijDoSerwera("api/mobileapi/acceptjob", odpowiedz);
+        }
+
+        /// <summary>
+        /// The jobs waiting in the company's buffer; null when offline or when the server does not
+        /// answer.
+        /// </summary>
+        public static async Task<List<API.Buffor>> GetBuffor(Context kontekst)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return null;
+            return await PobierzZSerwera<List<API.Buffor>>("api/mobileapi/getbuffor?firmaid=" + firmaid);
+        }
+
+        /// <summary>
+        /// Takes a job from the buffer; false when the server did not give it (taken by someone
+        /// else, or not reached).
+        /// </summary>
+        public static async Task<bool> GrabBufforJob(API.GrabBufforJob zlecenie)
+        {
+            return await WyslijDoSerwera("api/mobileapi/grabbufforjob", zlecenie);
+        }
+
+        /// <summary>
+        /// Sends a job the technician made on the phone; true when the server took it.
+        /// </summary>
+        public static async Task<bool> AddNewJob(API.AddNewJob zlecenie)
+        {
+            return await WyslijDoSerwera("api/mobileapi/addnewjob", zlecenie);
+        }
+
+        /// <summary>
+        /// The devices of a customer; null when offline or when the server does not answer.
+        /// </summary>
+        public static async Task<List<API.maszynyLista>> PobierzUrzadzenia(Context kontekst, int kontrahentID)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return null;
+            return await PobierzZSerwera<List<API.maszynyLista>>("api/mobileapi/pobierzurzadzenia?kontrahentid=" + kontrahentID);
+        }
+
+        /// <summary>
+        /// The documents the office keeps for a job (by its guid); empty when there are none or the
+        /// server does not answer.
+        /// </summary>
+        public static async Task<List<API.DokumentyWidok>> GetDocs(string zlecenieGuid)
+        {
+            return await PobierzZSerwera<List<API.DokumentyWidok>>("api/mobileapi/getdocs?zlecenieGuid=" + zlecenieGuid) ?? new List<API.DokumentyWidok>();
+        }
+
+        /// <summary>
+        /// Registers a file the technician uploaded to the job's container; true when the server
+        /// took it.
+        /// </summary>
+        public static async Task<bool> AddFileToJob(API.AddJobFileAPI plik)
+        {
+            return await WyslijDoSerwera("api/mobileapi/addfiletojob", plik);
+        }
+
+        /// <summary>
+        /// POST of an object as JSON to a server call; true when the server answered 200.
+        /// </summary>
+        static async Task<bool> WyslijDoSerwera(string adres, object obiekt)
+        {
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(obiekt), System.Text.Encoding.UTF8, "application/json");
+                    HttpResponseMessage response = await client.PostAsync(adres, content);
+                    return (int)response.StatusCode == 200;
+                }
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+        }
     }
 }

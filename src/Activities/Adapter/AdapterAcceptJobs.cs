@@ -6,7 +6,6 @@ using Android.Webkit;
 using Android.Widget;
 using FW_Android.Klasy.API;
 using FW_Android.Klasy.Baza;
-using FW_Android.Klasy.Help;
 using System;
 using System.Collections.Generic;
 

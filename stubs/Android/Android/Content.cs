@@ -12,7 +12,7 @@ namespace Android.Content
 {
     public enum FileCreationMode { Private = 0, Append = 32768, WorldReadable = 1, WorldWriteable = 2 }
     [Flags]
-    public enum ActivityFlags { ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000, ClearTask = 0x8000, NoHistory = 0x40000000, GrantReadUriPermission = 1, GrantWriteUriPermission = 2, ReorderToFront = 0x20000 }
+    public enum ActivityFlags { ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000, ClearTask = 0x8000, NoHistory = 0x40000000, GrantReadUriPermission = 1, GrantWriteUriPermission = 2, ReorderToFront = 0x20000, NewDocument = 0x80000 }
 
     public abstract class Context : Java.Lang.Object
     {

@@ -154,6 +154,7 @@ namespace Android.App
     {
         public ProgressDialog(Context context) : base(context) { }
         public ProgressDialog(Context context, int theme) : base(context) { }
+        public ProgressDialog(Context context, ProgressDialogStyle style) : base(context) { }
         public bool Indeterminate { get; set; }
         public int Progress { get; set; }
         public int Max { get; set; }
