@@ -60,9 +60,9 @@ namespace FW_Android
 
             sideMenu = FindViewById<ListView>(Resource.Id.sideMenu);
             DodajDoMenu(Resource.String.menu_synchronizacja, Resource.Drawable.menu_synchro, Synchronizuj);
+            DodajDoMenu(Resource.String.menu_wyloguj, Resource.Drawable.menu_wyloguj, Wyloguj);
             DodajDoMenu(Resource.String.menu_oferty, Resource.Drawable.menu_oferty, () => StartActivity(new Intent(this, typeof(Activities.AcceptJobsView))));
             DodajDoMenu(Resource.String.menu_nowe_zlecenie, Resource.Drawable.menu_nowe_zlecenie, () => StartActivity(new Intent(this, typeof(Activities.NewJob))));
-            DodajDoMenu(Resource.String.menu_wyloguj, Resource.Drawable.menu_wyloguj, Wyloguj);
             sideMenu.Adapter = new SideMenuAdapter(this, menu);
             sideMenu.ItemClick += (s, e) =>
             {
