@@ -95,7 +95,8 @@ namespace FW_Android.Tests
                 app.Office.AppVersion = serverVersion;
                 app.Boot();
                 app.WaitFor<MainActivity>();
-                Host.Settle(300);
+                if (offered) app.WaitUntil(() => Host.Dialogs.Any(), "the version dialog");
+                else Host.Settle(500);
                 var screen = app.Run("screen");
                 Assert.Equal(offered, screen.Contains("button positive \"Download v1,1\""));
                 Assert.Contains("wersja TextView \"v1.0\"", screen);
