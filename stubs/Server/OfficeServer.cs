@@ -52,6 +52,7 @@ namespace OfficeStandIn
         {
             var api = app.MapGroup("api/mobileapi");
             MapTracking(api, d);
+            OffersEndpoints.MapOffers(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
             api.MapPost("logowanie", async (HttpRequest req, string appName = null) =>
