@@ -31,7 +31,6 @@ using Android.Content.Res;
 using Android.Preferences;
 using Telerik.XamarinForms.Input;
 using System.Runtime.CompilerServices;
-using FW_Android.Klasy.Models;
 using Refractored.FabControl;
 using Telerik.XamarinForms.DataControls;
 using SQLite;
@@ -39,8 +38,6 @@ using System.Net.Mime;
 
 namespace FW_Android.Activities
 {
-    [Activity(Label = "", Icon = "@drawable/logo_small", Theme = "@style/AppTheme",
-        ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public partial class Zlecenie : AppCompatActivity
     {
         /// <summary>
@@ -100,7 +97,7 @@ namespace FW_Android.Activities
                             synchro.zlecenie = this.GlowneZlecenie;
                             
 
-                            var zdjecia = new List<Zdjecia>();
+                            var zdjecia = new List<FW_Android.Klasy.Baza.Zdjecia>();
                             // Pending order items are sent before this order's rows are read. That
                             // way a failure in that step surfaces before anything of this order is
                             // sent.
@@ -115,13 +112,13 @@ namespace FW_Android.Activities
                                 // database access through the shared connection.
                                 synchro.zdarzenia = DbSynchro.db.Table<zdarzenie>().Where(z => z.ZlecenieID == this.id_zlecenia).ToList();
 
-                                synchro.uwagi = DbSynchro.db.Table<Uwagi>().Where(u => u.zlecenieID == this.id_zlecenia).ToList();
+                                synchro.uwagi = DbSynchro.db.Table<FW_Android.Klasy.Baza.Uwagi>().Where(u => u.zlecenieID == this.id_zlecenia).ToList();
 
                                 // Only photos that are not yet synchronized and have a path are
                                 // sent. These same rows are deleted after a successful upload, so
                                 // an order that fails to upload keeps its photos for the next
                                 // attempt.
-                                zdjecia = DbSynchro.db.Table<Zdjecia>().Where(z => z.zlecenieID == this.id_zlecenia && !z.synchronized && z.sciezka != null).ToList();
+                                zdjecia = DbSynchro.db.Table<FW_Android.Klasy.Baza.Zdjecia>().Where(z => z.zlecenieID == this.id_zlecenia && !z.synchronized && z.sciezka != null).ToList();
 
                                 synchro.ZlecenieTowary = DbSynchro.db.Table<FW_Android.Klasy.Baza.ZlecenieTowary>().Where(t => t.ZlecenieId == this.id_zlecenia).ToList();
 

@@ -21,6 +21,8 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
+using FW_Android.Activities.Adapter;
+using FW_Android.Activities.Services;
 using FW_Android.Klasy;
 using FW_Android.Klasy.Baza;
 using FW_Android.Klasy.ClassHelpers;
@@ -41,6 +43,569 @@ namespace FW_Android.Activities
     [Activity(Label = "", Icon = "@drawable/logo_small",Theme = "@style/AppTheme", ConfigurationChanges = global::Android.Content.PM.ConfigChanges.ScreenSize | global::Android.Content.PM.ConfigChanges.Orientation)]
     public partial class Zlecenie : AppCompatActivity
     {
+        Context kontekst;
+        /// <summary>The job's number on the server (Zlecenia.zlecenieID), which its rows carry.</summary>
+        int id_zlecenia;
+        Zlecenia GlowneZlecenie;
+        int firmaid;
+        int status;
+        ProgressDialog progressDialog;
+        string mainSyncLabel = "";
+        NotificationManager notificationManager;
+        Novi novi;
+
+        /// <summary>
+        /// What the PZ/WZ print of the job being closed reads (WydrukPrzyjeciaWydania).
+        /// </summary>
+        public static Zlecenia GlowneZlecenieLocal;
+        public static PrzyjecieWydanieZewnetrzny PrzyjecieWydanieZewnetrzny;
+        public static List<ZlecenieTowary> ListaPozycjiZlecenia = new List<ZlecenieTowary>();
+        public static decimal ZlecenieWagaPobrana;
+        public static Android.Net.Uri WagaObrazPobrany;
+        public static Android.Net.Uri SignatureWPobrany;
+        /// <summary>File name prefixes of the printed PZ and WZ pages.</summary>
+        string[] globalneNazwyPlikow = { "PZ_", "WZ_" };
+        FW_Android.Klasy.Baza.Zdjecia W_zlecenieIDName = new FW_Android.Klasy.Baza.Zdjecia();
+
+        /// <summary>The job's lines whose goods were taken.</summary>
+        List<ZlecenieTowary> PobranyTowar = new List<ZlecenieTowary>();
+        TypDokumentu W_typDokumentu;
+        bool NietypoweZwrotyIPrzekazania;
+        bool brakPobraniaPotwierdzony;
+        View fragmentParagon, fragmentKwota, W_skanQrCode;
+
+        TextView numerZlecenia, nazwaFirmy, adres, osoba, telefon, opis, alerty, pomocnicy, statusZlecenia;
+        Button dojazdButton, pracaButton, powrotButton, zakonczButton, przerwijButton, wyslijButton, dalejButton;
+        ListView listaZadan, listaUrzadzen, listaPol, listaPozycji, listView;
+        AdapterZadania adapterZadania;
+        ProgressBar procesBar;
+        List<FW_Android.Klasy.API.SelectList> statuses = new List<FW_Android.Klasy.API.SelectList>();
+
+        /// <summary>Choosing a service or product line: the headers and the products offered.</summary>
+        List<string> naglowekList = new List<string> { "Parametry" };
+        List<string> dostepneList = new List<string>();
+        List<FW_Android.Klasy.Baza.Towary> dostepneTowary;
+        bool parametrySchowane;
+        bool kategoria;
+        UslugaAdapter uslugaAdapter;
+
+        /// <summary>Who did the job: the last entry opens the list of helpers.</summary>
+        string[] typPomocniczyArray = { "Podwykonawca", "Firma zewnętrzna", "Pomocnik" };
+
+        AutoCompleteTextView NazwaWyszukiwaneju;
+        View MFABsystemname, MFABuzytkownik, inicjalizujNumerSeryjny;
+        NazwaWpisana WybranaNazwa;
+        Button uzytkownikButton;
+        int pChecked = -1;
+        bool acceptNext;
+        /// <summary>User ids of the parcel lockers and personal pick-up points.</summary>
+        List<int> PaczkomatyIodbioryOsobiste = new List<int>();
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            kontekst = this;
+            id_zlecenia = Intent.GetIntExtra("ZlecenieID", 0);
+            if (id_zlecenia == 0)
+            {
+                this.Finish();
+                return;
+            }
+            ISharedPreferences prefs = Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
+            firmaid = prefs.GetInt("firmaid", 0);
+            lock (DbSynchro.SyncObject)
+            {
+                GlowneZlecenie = DbSynchro.db.Table<Zlecenia>().Where(z => z.zlecenieID == id_zlecenia).FirstOrDefault();
+            }
+            K.o.zlecenie = GlowneZlecenie;
+            status = GlowneZlecenie.status;
+            W_typDokumentu = new TypDokumentu(GlowneZlecenie.typDokumentu);
+            notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
+            novi = new Novi(this);
+
+            SetContentView(Resource.Layout.zlecenie);
+            numerZlecenia = FindViewById<TextView>(Resource.Id.numerZlecenia);
+            nazwaFirmy = FindViewById<TextView>(Resource.Id.nazwaFirmy);
+            adres = FindViewById<TextView>(Resource.Id.adres);
+            osoba = FindViewById<TextView>(Resource.Id.osoba);
+            telefon = FindViewById<TextView>(Resource.Id.telefon);
+            opis = FindViewById<TextView>(Resource.Id.opis);
+            alerty = FindViewById<TextView>(Resource.Id.alerty);
+            pomocnicy = FindViewById<TextView>(Resource.Id.pomocnicy);
+            statusZlecenia = FindViewById<TextView>(Resource.Id.statusZlecenia);
+            procesBar = FindViewById<ProgressBar>(Resource.Id.procesBar);
+            progressDialog = new ProgressDialog(this);
+            progressDialog.SetMessage(GetString(Resource.String.poczekaj));
+
+            dojazdButton = FindViewById<Button>(Resource.Id.dojazdButton);
+            dojazdButton.Click += (s, e) => zmienStatus(status == 2 ? 3 : 2);
+            pracaButton = FindViewById<Button>(Resource.Id.pracaButton);
+            pracaButton.Click += (s, e) => zmienStatus(status == 4 ? 5 : 4);
+            powrotButton = FindViewById<Button>(Resource.Id.powrotButton);
+            powrotButton.Click += (s, e) => zmienStatus(status == 6 ? 7 : 6);
+            zakonczButton = FindViewById<Button>(Resource.Id.zakonczButton);
+            zakonczButton.Click += okKwota_click;
+            przerwijButton = FindViewById<Button>(Resource.Id.przerwijButton);
+            przerwijButton.Click += (s, e) => zmienStatus(49);
+            wyslijButton = FindViewById<Button>(Resource.Id.wyslijButton);
+            wyslijButton.Click += (s, e) => WyslijZmianyPrzezTask();
+            dalejButton = FindViewById<Button>(Resource.Id.dalejButton);
+            dalejButton.Click += (s, e) => dalejClick(s);
+
+            listaZadan = FindViewById<ListView>(Resource.Id.listaZadan);
+            // A tap on a task ticks it (or takes its photo), a long tap adds the technician's note.
+            listaZadan.ItemClick += (s, e) =>
+            {
+                Switch przelacznik = e.View.FindViewById<Switch>(Resource.Id.switchZadanie);
+                przelacznik.Checked = !przelacznik.Checked;
+                adapterZadania.OnClick(przelacznik);
+            };
+            listaZadan.ItemLongClick += (s, e) => adapterZadania.OnClick(e.View.FindViewById<TextView>(Resource.Id.txtZadanieOpis));
+
+            listaUrzadzen = FindViewById<ListView>(Resource.Id.listaUrzadzen);
+            listaUrzadzen.ItemClick += (s, e) => ladujPola(int.Parse(e.View.FindViewById<TextView>(Resource.Id.hiddenId).Text));
+            listaPol = FindViewById<ListView>(Resource.Id.listaPol);
+            listaPol.ItemClick += (s, e) => edytujPole(e.View);
+
+            listaPozycji = FindViewById<ListView>(Resource.Id.listaPozycji);
+            uslugaAdapter = new UslugaAdapter(this);
+            FindViewById<Button>(Resource.Id.dodajUslugeButton).Click += (s, e) => uslugaDialog((View)s);
+
+            listView = FindViewById<ListView>(Resource.Id.listaStatusow);
+            listView.ChoiceMode = ChoiceMode.Single;
+            FindViewById<Button>(Resource.Id.statusButton).Click += select_singe_choice;
+
+            FindViewById<Button>(Resource.Id.pomocnicyButton).Click += (s, e) => ZrobMoiPomocnicy((View)s);
+
+            NazwaWyszukiwaneju = FindViewById<AutoCompleteTextView>(Resource.Id.NazwaWyszukiwaneju);
+            NazwaWyszukiwaneju.EditorAction += (s, e) => dodajSystemNazwaFunction(e.Event);
+            MFABsystemname = FindViewById(Resource.Id.MFABsystemname);
+            MFABsystemname.Click += (s, e) => dodajSystemNazwaFunction(null);
+            inicjalizujNumerSeryjny = NazwaWyszukiwaneju;
+
+            uzytkownikButton = FindViewById<Button>(Resource.Id.uzytkownikButton);
+            uzytkownikButton.Click += (s, e) => uzytkownikOnClick((View)s);
+            MFABuzytkownik = FindViewById(Resource.Id.MFABuzytkownik);
+            MFABuzytkownik.Click += (s, e) => uzytkownikOnClick((View)s);
+
+            fragmentParagon = FindViewById(Resource.Id.fragmentParagon);
+            fragmentKwota = FindViewById(Resource.Id.fragmentKwota);
+            W_skanQrCode = FindViewById(Resource.Id.W_skanQrCode);
+
+            SzczegolyZlecenia(null);
+            UstawPrzyciski();
+            ladujZadania();
+            ladujUrzadzenia();
+            OdczytajUslugi();
+            ladujNazwy();
+            ladujStatusy();
+            DbSynchro.PobierzPomocnikow(this);
+        }
+
+        /// <summary>
+        /// Shows the job: company, address, person, phone, description, the office's alerts, the
+        /// helpers, the customer and the status.
+        /// </summary>
+        void SzczegolyZlecenia(View view)
+        {
+            List<jobsMobileAlerts> alerts;
+            lock (DbSynchro.SyncObject)
+            {
+                alerts = DbSynchro.db.Table<jobsMobileAlerts>().Where(a => a.jobID == id_zlecenia).ToList();
+                if (GlowneZlecenie.odbiorcaData == null && GlowneZlecenie.odbiorcaID.HasValue)
+                    GlowneZlecenie.odbiorcaData = DbSynchro.db.Table<Klient>().Where(k => k.ID == GlowneZlecenie.odbiorcaID).FirstOrDefault();
+            }
+            numerZlecenia.Text = GlowneZlecenie.numerZlecenia;
+            nazwaFirmy.Text = GlowneZlecenie.nazwaFirmy;
+            adres.Text = GlowneZlecenie.ulica + ", " + GlowneZlecenie.kod + " " + GlowneZlecenie.miasto;
+            osoba.Text = GlowneZlecenie.osoba;
+            telefon.Text = GlowneZlecenie.telefon;
+            opis.Text = GlowneZlecenie.opis;
+            alerty.Text = string.Join("\n", alerts.Select(a => a.message));
+            alerty.Visibility = alerts.Count > 0 ? ViewStates.Visible : ViewStates.Gone;
+            pomocnicy.Text = GlowneZlecenie.imieNazwiskoPomocnika ?? "";
+            if (GlowneZlecenie.odbiorcaData != null)
+                uzytkownikButton.Text = GlowneZlecenie.odbiorcaData.nazwa;
+        }
+
+        /// <summary>
+        /// A step of the visit: the event (status, time and the visit's sumaKontrolna) and the job's
+        /// status are stored; work start/end starts/stops the working-time notification, travel and
+        /// return start/end the route's positions.
+        /// </summary>
+        void zmienStatus(int nowyStatus)
+        {
+            zdarzenie krok = new zdarzenie
+            {
+                FirmaID = firmaid,
+                ZlecenieID = id_zlecenia,
+                serwisantID = GlowneZlecenie.serwisantID,
+                status = nowyStatus,
+                data = DateTime.Now,
+                data2 = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+                sumaKontrolna = GlowneZlecenie.sumaKontrolna,
+                modified = DateTime.Now
+            };
+            status = nowyStatus;
+            GlowneZlecenie.status = nowyStatus;
+            lock (DbSynchro.SyncObject)
+            {
+                DbSynchro.db.Insert(krok);
+                DbSynchro.db.Update(GlowneZlecenie);
+            }
+
+            Intent gps = new Intent(this, typeof(PozycjaGPS2));
+            Intent praca = new Intent(this, typeof(JobNotifyService));
+            switch (nowyStatus)
+            {
+                case 2:
+                case 6:
+                    gps.PutExtra("AktualneZlecenieID", id_zlecenia);
+                    gps.PutExtra("SumaKontrolna", GlowneZlecenie.sumaKontrolna);
+                    gps.PutExtra("Powrot", nowyStatus == 6 ? 1 : 0);
+                    StartService(gps);
+                    break;
+                case 3:
+                case 7:
+                    StopService(gps);
+                    break;
+                case 4:
+                    praca.PutExtra("id_zlecenia", id_zlecenia);
+                    StartService(praca);
+                    break;
+                case 5:
+                    StopService(praca);
+                    break;
+            }
+            UstawPrzyciski();
+        }
+
+        /// <summary>
+        /// The buttons of the next steps: travel or work from a new job (or one to continue), arrival,
+        /// work end, the return, then finish or interrupt; a finished or interrupted job is sent.
+        /// </summary>
+        void UstawPrzyciski()
+        {
+            bool nowaWizyta = status < 2 || status == 50;
+            dojazdButton.Text = GetString(status == 2 ? Resource.String.status_3 : Resource.String.status_2);
+            dojazdButton.Visibility = nowaWizyta || status == 2 ? ViewStates.Visible : ViewStates.Gone;
+            pracaButton.Text = GetString(status == 4 ? Resource.String.status_5 : Resource.String.status_4);
+            pracaButton.Visibility = nowaWizyta || status == 3 || status == 4 ? ViewStates.Visible : ViewStates.Gone;
+            powrotButton.Text = GetString(status == 6 ? Resource.String.status_7 : Resource.String.status_6);
+            powrotButton.Visibility = status == 5 || status == 6 ? ViewStates.Visible : ViewStates.Gone;
+            zakonczButton.Visibility = przerwijButton.Visibility = status == 5 || status == 7 ? ViewStates.Visible : ViewStates.Gone;
+            wyslijButton.Visibility = status == 98 || status == 49 ? ViewStates.Visible : ViewStates.Gone;
+            statusZlecenia.Text = GetString(Resource.String.status) + " " + status;
+        }
+
+        void ladujZadania()
+        {
+            List<CheckList> zadania;
+            lock (DbSynchro.SyncObject)
+            {
+                zadania = DbSynchro.db.Table<CheckList>().Where(c => c.zlecenieID == id_zlecenia).ToList();
+            }
+            adapterZadania = new AdapterZadania(this, zadania);
+            listaZadan.Adapter = adapterZadania;
+        }
+
+        void ladujUrzadzenia()
+        {
+            List<UrzadzenieZlecenie> urzadzenia;
+            lock (DbSynchro.SyncObject)
+            {
+                urzadzenia = DbSynchro.db.Table<UrzadzenieZlecenie>().Where(u => u.zlecenieID == id_zlecenia).ToList();
+            }
+            listaUrzadzen.Adapter = new AdapterUrzadzenia(this, urzadzenia);
+        }
+
+        /// <summary>The extra fields of a device of the job.</summary>
+        void ladujPola(int urzadzenieZlecenieID)
+        {
+            List<urzadzeniePolaDodatkowe> pola;
+            lock (DbSynchro.SyncObject)
+            {
+                pola = DbSynchro.db.Table<urzadzeniePolaDodatkowe>().Where(p => p.urzadzenieZlecenieID == urzadzenieZlecenieID).ToList();
+            }
+            listaPol.Adapter = new AdapterPolaDodatkowe(this, pola);
+            listaPol.Visibility = ViewStates.Visible;
+        }
+
+        /// <summary>
+        /// An editable field of a device takes a new value; the row keeps the field's ids.
+        /// </summary>
+        void edytujPole(View wiersz)
+        {
+            if (!bool.Parse(wiersz.FindViewById<TextView>(Resource.Id.editField).Text))
+                return;
+            int urzadzenieZlecenieID = int.Parse(wiersz.FindViewById<TextView>(Resource.Id.RachunekUrzadzenieId).Text);
+            int poleId = int.Parse(wiersz.FindViewById<TextView>(Resource.Id.polefieldid).Text);
+            urzadzeniePolaDodatkowe pole;
+            lock (DbSynchro.SyncObject)
+            {
+                pole = DbSynchro.db.Table<urzadzeniePolaDodatkowe>().Where(p => p.urzadzenieZlecenieID == urzadzenieZlecenieID && p.poleId == poleId).FirstOrDefault();
+            }
+            EditText wartosc = new EditText(this) { Text = pole.wartosc };
+            Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this);
+            alert.SetTitle(pole.nazwa);
+            alert.SetView(wartosc);
+            alert.SetPositiveButton(GetString(Resource.String.zapisz), (c, e) =>
+            {
+                pole.wartosc = wartosc.Text;
+                pole.modified = DateTime.Now;
+                lock (DbSynchro.SyncObject)
+                {
+                    DbSynchro.db.Update(pole);
+                }
+                ladujPola(urzadzenieZlecenieID);
+            });
+            alert.SetNegativeButton(GetString(Resource.String.anuluj), (c, e) => { });
+            alert.Show();
+        }
+
+        /// <summary>
+        /// Reads the job's service and product lines again and shows them.
+        /// </summary>
+        void OdczytajUslugi()
+        {
+            lock (DbSynchro.SyncObject)
+            {
+                ListaPozycjiZlecenia = DbSynchro.db.Table<ZlecenieTowary>().Where(t => t.ZlecenieId == id_zlecenia).ToList();
+            }
+            PobranyTowar = ListaPozycjiZlecenia.Where(t => t.Pobrano > 0).ToList();
+            RunOnUiThread(() => UstawRozmiarListySystemNazwa());
+        }
+
+        /// <summary>Shows the job's lines as they are now.</summary>
+        void UstawRozmiarListySystemNazwa()
+        {
+            listaPozycji.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1,
+                ListaPozycjiZlecenia.Select(t => t.Nazwa + "  " + t.Ilosc + " x " + t.CenaNetto + " = " + t.Wartosc).ToList());
+        }
+
+        /// <summary>The products offered for a new line, on the level asked for.</summary>
+        void pokazDostepneToatry(string poziom)
+        {
+            lock (DbSynchro.SyncObject)
+            {
+                dostepneTowary = DbSynchro.db.Table<FW_Android.Klasy.Baza.Towary>().Where(t => t.FirmaID == firmaid && !t.deleted).OrderBy(t => t.nazwa).ToList();
+            }
+            dostepneList.Clear();
+            dostepneList.AddRange(dostepneTowary.Select(t => t.nazwa));
+            naglowekList.Clear();
+            naglowekList.Add("Parametry");
+            if (poziom != null)
+                naglowekList.Add(poziom);
+            RunOnUiThread(() => uslugaAdapter.NotifyDataSetChanged());
+        }
+
+        /// <summary>Opens the choice of a new service or product line.</summary>
+        void uslugaDialog(View view)
+        {
+            if (dostepneTowary == null)
+                pokazDostepneToatry(null);
+            novi.uslugaDialog(this);
+        }
+
+        /// <summary>Shows that something is being stored (1) or that it is done (0).</summary>
+        void updateProces(int proces)
+        {
+            RunOnUiThread(() => procesBar.Visibility = proces == 1 ? ViewStates.Visible : ViewStates.Gone);
+        }
+
+        /// <summary>The system names typed before, offered while typing a new one.</summary>
+        void ladujNazwy()
+        {
+            List<string> nazwy;
+            lock (DbSynchro.SyncObject)
+            {
+                nazwy = DbSynchro.db.Table<NazwaWpisana>().ToList().Select(n => n.nazwa).ToList();
+            }
+            NazwaWyszukiwaneju.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleDropDownItem1Line, nazwy);
+        }
+
+        async void ladujStatusy()
+        {
+            statuses = await DbSynchro.PobierzExtraStatusy(this);
+            listView.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItemSingleChoice, statuses.Select(s => s.Text).ToList());
+        }
+
+        /// <summary>Shows one part of the closing (the receipt or the amount) with the job's amount.</summary>
+        void ChangeActiveFragment(View fragment)
+        {
+            foreach (View czesc in new[] { fragmentParagon, fragmentKwota, W_skanQrCode })
+                czesc.Visibility = czesc == fragment ? ViewStates.Visible : ViewStates.Gone;
+            ((TextView)((ViewGroup)fragment).GetChildAt(0)).Text = GetString(Resource.String.wartosc) + " " + obliczKwote();
+        }
+
+        void ZmienActive(View widok)
+        {
+            ChangeActiveFragment(widok);
+        }
+
+        /// <summary>
+        /// The last step of the closing: on confirmation the job is finished (status 98) and waits
+        /// to be sent.
+        /// </summary>
+        void ZakonczZlecenieDialog()
+        {
+            Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this);
+            alert.SetTitle(GetString(Resource.String.zakonczzlecenie));
+            alert.SetMessage(GetString(Resource.String.czyzakonczyc));
+            alert.SetPositiveButton(GetString(Resource.String.ok), (c, e) => zmienStatus(98));
+            alert.SetNegativeButton(GetString(Resource.String.anuluj), (c, e) => { });
+            alert.Show();
+        }
+
+        /// <summary>
+        /// Unusual returns and handovers close with the job's amount taken as collected.
+        /// </summary>
+        void przekazaniezwrot(int tryb)
+        {
+            GlowneZlecenie.pobranaKwota = obliczKwote().ToString();
+            lock (DbSynchro.SyncObject)
+            {
+                DbSynchro.db.Update(GlowneZlecenie);
+            }
+            ZakonczZlecenieDialog();
+        }
+
+        /// <summary>
+        /// A parcel locker or pick-up point as the customer: its code is typed and kept as the
+        /// customer's name on the job.
+        /// </summary>
+        void dodajPaczkomat()
+        {
+            EditText kod = new EditText(this);
+            Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this);
+            alert.SetTitle(GetString(Resource.String.paczkomat));
+            alert.SetView(kod);
+            alert.SetPositiveButton(GetString(Resource.String.ok), (c, e) =>
+            {
+                GlowneZlecenie.odbiorcaData = new Klient { ID = GlowneZlecenie.odbiorcaID ?? 0, nazwa = kod.Text };
+                uzytkownikButton.Text = kod.Text;
+            });
+            alert.Show();
+        }
+
+        /// <summary>
+        /// The lists the choice of a new line shows: the headers, then the products offered.
+        /// </summary>
+        class UslugaAdapter : BaseAdapter<string>
+        {
+            readonly Zlecenie zlecenie;
+
+            public UslugaAdapter(Zlecenie zlecenie)
+            {
+                this.zlecenie = zlecenie;
+            }
+
+            public override string this[int position] => position < zlecenie.naglowekList.Count ? zlecenie.naglowekList[position] : zlecenie.dostepneList[position - zlecenie.naglowekList.Count];
+            public override int Count => zlecenie.naglowekList.Count + zlecenie.dostepneList.Count;
+            public override long GetItemId(int position) => position;
+
+            public override View GetView(int position, View convertView, ViewGroup parent)
+            {
+                TextView view = (TextView)(convertView ?? zlecenie.LayoutInflater.Inflate(Android.Resource.Layout.SimpleListItem1, null));
+                view.Text = this[position];
+                return view;
+            }
+        }
+
+        /// <summary>
+        /// The job screen's dialogs that add something new: a service or product line and a customer,
+        /// and the step after a customer is chosen.
+        /// </summary>
+        class Novi
+        {
+            readonly Zlecenie zlecenie;
+
+            public Novi(Zlecenie zlecenie)
+            {
+                this.zlecenie = zlecenie;
+            }
+
+            /// <summary>
+            /// The products offered; the one tapped becomes a line of one piece at its price.
+            /// </summary>
+            public void uslugaDialog(Zlecenie z)
+            {
+                ListView lista = (ListView)z.LayoutInflater.Inflate(Resource.Layout.uslugi_dostepne, null);
+                lista.Adapter = z.uslugaAdapter;
+                Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(z);
+                alert.SetTitle(z.GetString(Resource.String.dodajusluge));
+                alert.SetView(lista);
+                alert.SetNegativeButton(z.GetString(Resource.String.anuluj), (c, e) => { });
+                Android.App.AlertDialog dialog = alert.Show();
+                lista.ItemClick += (s, e) =>
+                {
+                    int i = e.Position - z.naglowekList.Count;
+                    if (i < 0)
+                        return;
+                    FW_Android.Klasy.Baza.Towary towar = z.dostepneTowary[i];
+                    float netto = (float)towar.cena;
+                    float brutto = netto * (1 + stawkaVat(towar.vat) / 100);
+                    Bundle argumenty = new Bundle();
+                    argumenty.PutInt("towarID", towar.magazynID);
+                    argumenty.PutString("nazwa", towar.nazwa);
+                    argumenty.PutFloat("cenaNetto", netto);
+                    argumenty.PutFloat("cenaBrutto", brutto);
+                    argumenty.PutFloat("wartosc", netto);
+                    argumenty.PutFloat("ilosc", 1);
+                    argumenty.PutFloat("magazyn", towar.magazynID);
+                    dialog.Dismiss();
+                    z.uslugaDialogFunction(new AndroidX.Fragment.App.DialogFragment { Arguments = argumenty });
+                };
+            }
+
+            static float stawkaVat(string vat)
+            {
+                float stawka;
+                return float.TryParse(Regex.Replace(vat ?? "", "[^0-9.]", ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out stawka) ? stawka : 0;
+            }
+
+            /// <summary>
+            /// A customer the office does not know yet: its name is typed and it becomes the job's
+            /// customer.
+            /// </summary>
+            public void dodajKlienta(Zlecenie z)
+            {
+                EditText nazwa = new EditText(z);
+                Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(z);
+                alert.SetTitle(z.GetString(Resource.String.DodajKlButton));
+                alert.SetView(nazwa);
+                alert.SetPositiveButton(z.GetString(Resource.String.ok), (c, e) =>
+                {
+                    Klient klient = new Klient { ID = K.generateID(), nazwa = nazwa.Text };
+                    z.GlowneZlecenie.firmaID = -1;
+                    z.GlowneZlecenie.odbiorcaID = klient.ID;
+                    z.GlowneZlecenie.odbiorcaData = klient;
+                    lock (DbSynchro.SyncObject)
+                    {
+                        DbSynchro.db.Insert(klient);
+                        DbSynchro.db.Update(z.GlowneZlecenie);
+                    }
+                    z.acceptNext = false;
+                    z.SzczegolyZlecenia(null);
+                });
+                alert.SetNegativeButton(z.GetString(Resource.String.anuluj), (c, e) => { });
+                alert.Show();
+            }
+
+            /// <summary>
+            /// "Choose and go on": the customer chosen is kept with the job.
+            /// </summary>
+            public void uzytkownikDialogFunction(AndroidX.AppCompat.App.AlertDialog.Builder dialog)
+            {
+                lock (DbSynchro.SyncObject)
+                {
+                    DbSynchro.db.Update(zlecenie.GlowneZlecenie);
+                }
+                zlecenie.acceptNext = false;
+                zlecenie.SzczegolyZlecenia(null);
+            }
+        }
+
         async void dalejClick(object sender)
         {
             if (!DbSynchro.idzieSynchro)
@@ -93,12 +658,12 @@ namespace FW_Android.Activities
                         }
                     }
 
-                    if (DbSynchro.db.Table<Zdjecia>().Count(c => c.zlecenieID == this.id_zlecenia && !c.synchronized) > 0)
+                    if (DbSynchro.db.Table<FW_Android.Klasy.Baza.Zdjecia>().Count(c => c.zlecenieID == this.id_zlecenia && !c.synchronized) > 0)
                     {
-                        List<Zdjecia> listaZdjec;
+                        List<FW_Android.Klasy.Baza.Zdjecia> listaZdjec;
                         lock (DbSynchro.SyncObject)
                         {
-                            listaZdjec = DbSynchro.db.Table<Zdjecia>().Where(c => c.zlecenieID == this.id_zlecenia && !c.synchronized && c.sciezka !=null).ToList();
+                            listaZdjec = DbSynchro.db.Table<FW_Android.Klasy.Baza.Zdjecia>().Where(c => c.zlecenieID == this.id_zlecenia && !c.synchronized && c.sciezka !=null).ToList();
                         }
                         if (listaZdjec.Count > 0)
                         {
@@ -420,7 +985,7 @@ namespace FW_Android.Activities
                             {
                                 // The copied label is named from the order's zlecenieID followed
                                 // by its ID, with no separator, plus ".png".
-                                string idName = this.GlowneZlecenie.zlecenieID + this.GlowneZlecenie.ID + ".png";
+                                string idName = this.GlowneZlecenie.zlecenieID.ToString() + this.GlowneZlecenie.id + ".png";
                                 try
                                 {
                                     Android.Net.Uri uri = Android.Net.Uri.Parse(this.GlowneZlecenie.adresEtykiety);
@@ -477,9 +1042,29 @@ namespace FW_Android.Activities
             });
         }
 
-        public async void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        protected override async void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
+            // The checklist's camera answers with the task's mobileCheckListID; its photo is the file
+            // the adapter gave the camera.
+            CheckList zadanie;
+            lock (DbSynchro.SyncObject)
+            {
+                zadanie = DbSynchro.db.Table<CheckList>().Where(c => c.mobileCheckListID == requestCode && c.zlecenieID == id_zlecenia).FirstOrDefault();
+            }
+            if (zadanie == null)
+                return;
+            if (resultCode == Result.Ok && adapterZadania._file != null && adapterZadania._file.Exists())
+            {
+                zadanie.picURL = adapterZadania._file.AbsolutePath;
+                zadanie.wykonane = true;
+                zadanie.modified = DateTime.Now;
+                lock (DbSynchro.SyncObject)
+                {
+                    DbSynchro.db.Update(zadanie);
+                }
+            }
+            ladujZadania();
         }
 
         async void uslugaDialogFunction(AndroidX.Fragment.App.DialogFragment myFragment)
@@ -503,7 +1088,7 @@ namespace FW_Android.Activities
                         tmp.typStanowiskaUzytkownika = this.GlowneZlecenie.typStanowiskaUzytkownika;
 
 
-                        tmp.towarID = myFragment.Arguments.GetInt("towarID");
+                        tmp.TowarID = myFragment.Arguments.GetInt("towarID");
                         // When the product is a category, no item row is inserted. Instead the
                         // warehouse from the arguments is saved on the order.
                         if (tmp.towarData.kategoria)
@@ -516,7 +1101,7 @@ namespace FW_Android.Activities
                             tmp.Nazwa = myFragment.Arguments.GetString("nazwa");
                             tmp.CenaNetto = myFragment.Arguments.GetFloat("cenaNetto");
                             tmp.CenaBrutto = myFragment.Arguments.GetFloat("cenaBrutto");
-                            tmp.Wartosc = myFragment.Arguments.GetFloat("wartosc");
+                            tmp.Wartosc = (decimal)myFragment.Arguments.GetFloat("wartosc");
                             tmp.Ilosc = myFragment.Arguments.GetFloat("ilosc");
                             if (myFragment.Arguments.GetBoolean("from1"))
                             {
@@ -539,8 +1124,8 @@ namespace FW_Android.Activities
                             tmp.ZamowionoWMagazynie = 0;
                             // This id combines the generated value with towarID. The exact result
                             // depends on what K.generateID returns.
-                            tmp.pozycjaZleceniaID = K.generateID()+tmp.towarID;
-                            tmp.zlecenieID = this.GlowneZlecenie.zlecenieID;
+                            tmp.pozycjaZleceniaID = K.generateID()+tmp.TowarID;
+                            tmp.ZlecenieId = this.GlowneZlecenie.zlecenieID;
                         }
 
                         updateProces(1);
@@ -621,13 +1206,13 @@ namespace FW_Android.Activities
             {
                 // The collection and reservation flow runs only if collection is supported, the
                 // order has a mechanic, an amount other than empty or "-1" is recorded, and the
-                // document is not a warehouse one. Every other order is closed straight away
-                // below.
-                if (K.o.czyObslugujePobranie && GlowneZlecenie.mechanikID.HasValue && this.GlowneZlecenie.pobranaKwota != null && this.GlowneZlecenie.pobranaKwota != "" && this.GlowneZlecenie.pobranaKwota != "-1" && this.GlowneZlecenie.typDokumentu != (int)EdycjaPrzyjecieWZ_typDokumentu.magazyn)
+                // document is not a warehouse one. Every other order, and one whose missing goods
+                // the user confirmed, is closed straight away below.
+                if (!brakPobraniaPotwierdzony && K.o.czyObslugujePobranie && GlowneZlecenie.mechanikID.HasValue && this.GlowneZlecenie.pobranaKwota != null && this.GlowneZlecenie.pobranaKwota != "" && this.GlowneZlecenie.pobranaKwota != "-1" && this.GlowneZlecenie.typDokumentu != (int)EdycjaPrzyjecieWZ_typDokumentu.magazyn)
                 {
                     // With nothing collected, the user must confirm. On OK the method calls itself
-                    // again after saving. Since PobranyTowar is empty here, the reset loop does
-                    // nothing.
+                    // again after saving and closes the order. Since PobranyTowar is empty here, the
+                    // reset loop does nothing.
                     if (this.PobranyTowar.Count == 0)
                     {
                         Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this.kontekst);
@@ -649,6 +1234,7 @@ namespace FW_Android.Activities
                                 DbSynchro.db.Update(GlowneZlecenie);
                             }
 
+                            brakPobraniaPotwierdzony = true;
                             await this.zakonczCalkowicie();
 
                         });
@@ -684,10 +1270,10 @@ namespace FW_Android.Activities
                             {
                                 // The notification id is offset by the order ID: +100 for PZ and
                                 // +200 for WZ. These two ranges must stay apart.
-                                notificationManager.Cancel(GlowneZlecenie.ID + 100);
+                                notificationManager.Cancel(GlowneZlecenie.id + 100);
                                 // Printing is skipped if an output file for this order and suffix
                                 // already exists, so a note is printed only once.
-                                if (!fileExist(kontekst, firmaid, GlowneZlecenie.ID, "pzOut"))
+                                if (!fileExist(kontekst, firmaid, GlowneZlecenie.id, "pzOut"))
                                 {
                                     WydrukPrzyjeciaWydania print = new WydrukPrzyjeciaWydania();
                                     GlowneZlecenieLocal = GlowneZlecenie;
@@ -698,21 +1284,21 @@ namespace FW_Android.Activities
                                     PrzyjecieWydanieZewnetrzny = DbSynchro.db.Table<PrzyjecieWydanieZewnetrzny>().Where(i => (i.pzID == GlowneZlecenie.pzwzPZ && i.synchronized) || i.ID == GlowneZlecenie.pzwzID).FirstOrDefault();
 
                                     //pobranie towarów na potrzeby wydruku
-                                    ListaPozycjiZlecenia = DbSynchro.db.Table<ZlecenieTowary>().Where(i => i.zlecenieID == id_zlecenia).ToList();
+                                    ListaPozycjiZlecenia = DbSynchro.db.Table<ZlecenieTowary>().Where(i => i.ZlecenieId == id_zlecenia).ToList();
                                     ZlecenieWagaPobrana = GlowneZlecenie.waga;
 
                                     // These paths are relative to the process working directory.
                                     // The file holds a URI as text. When it is missing, an empty
                                     // URI is used.
-                                    if (System.IO.File.Exists(GlowneZlecenieLocal.ID + "_picture.png"))
-                                        WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.ID + "_picture.png"));
+                                    if (System.IO.File.Exists(GlowneZlecenieLocal.id + "_picture.png"))
+                                        WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.id + "_picture.png"));
                                     else
                                     {
                                         string adres = "";
                                         WagaObrazPobrany = Android.Net.Uri.Parse(adres);
                                     }
-                                    if (System.IO.File.Exists(GlowneZlecenieLocal.ID + "_signature.png"))
-                                        SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.ID + "_signature.png"));
+                                    if (System.IO.File.Exists(GlowneZlecenieLocal.id + "_signature.png"))
+                                        SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.id + "_signature.png"));
                                     else
                                     {
                                         string adres2 = "";
@@ -723,8 +1309,8 @@ namespace FW_Android.Activities
                                     {
                                         // globalneNazwyPlikow[0] is the PZ file name prefix, and
                                         // [1] is used for WZ.
-                                        string nazwaPlik = globalneNazwyPlikow[0] + GlowneZlecenie.ID + ".png";
-                                        var printJob = print.DrukujPZzewn(kontekst, nazwaPlik, GlowneZlecenie.ID.ToString(), firmaid);
+                                        string nazwaPlik = globalneNazwyPlikow[0] + GlowneZlecenie.id + ".png";
+                                        var printJob = print.DrukujPZzewn(kontekst, nazwaPlik, GlowneZlecenie.id.ToString(), firmaid);
 
                                         if (printJob != null)
                                         {
@@ -746,8 +1332,8 @@ namespace FW_Android.Activities
                             }
                         case (int)FW_Android.Klasy.ClassHelpers.EdycjaPrzyjecieWZ_typDokumentu.WZ:
                             {
-                                notificationManager.Cancel(GlowneZlecenie.ID + 200);
-                                if (!fileExist(kontekst, firmaid, GlowneZlecenie.ID, "wzOut"))
+                                notificationManager.Cancel(GlowneZlecenie.id + 200);
+                                if (!fileExist(kontekst, firmaid, GlowneZlecenie.id, "wzOut"))
                                 {
                                     WydrukPrzyjeciaWydania print = new WydrukPrzyjeciaWydania();
                                     GlowneZlecenieLocal = GlowneZlecenie;
@@ -755,19 +1341,19 @@ namespace FW_Android.Activities
                                     PrzyjecieWydanieZewnetrzny = DbSynchro.db.Table<PrzyjecieWydanieZewnetrzny>().Where(i => (i.wzID == GlowneZlecenie.pzwzWZ && i.synchronized) || i.ID == GlowneZlecenie.pzwzID).FirstOrDefault();
 
                                     //pobranie towarów na potrzeby wydruku
-                                    ListaPozycjiZlecenia = DbSynchro.db.Table<ZlecenieTowary>().Where(i => i.zlecenieID == id_zlecenia).ToList();
+                                    ListaPozycjiZlecenia = DbSynchro.db.Table<ZlecenieTowary>().Where(i => i.ZlecenieId == id_zlecenia).ToList();
 
                                     ZlecenieWagaPobrana = GlowneZlecenie.waga;
 
-                                    if (System.IO.File.Exists(GlowneZlecenieLocal.ID + "_picture.png"))
-                                        WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.ID + "_picture.png"));
+                                    if (System.IO.File.Exists(GlowneZlecenieLocal.id + "_picture.png"))
+                                        WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.id + "_picture.png"));
                                     else
                                     {
                                         string adres = "";
                                         WagaObrazPobrany = Android.Net.Uri.Parse(adres);
                                     }
-                                    if (System.IO.File.Exists(GlowneZlecenieLocal.ID + "_signature.png"))
-                                        SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.ID + "_signature.png"));
+                                    if (System.IO.File.Exists(GlowneZlecenieLocal.id + "_signature.png"))
+                                        SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.id + "_signature.png"));
                                     else
                                     {
                                         string adres2 = "";
@@ -781,8 +1367,8 @@ namespace FW_Android.Activities
 
                                     try
                                     {
-                                        string nazwaPlik = globalneNazwyPlikow[1] + GlowneZlecenie.ID + ".png";
-                                        var printJob = print.DrukujWZzewn(kontekst, nazwaPlik, GlowneZlecenie.ID.ToString(), firmaid);
+                                        string nazwaPlik = globalneNazwyPlikow[1] + GlowneZlecenie.id + ".png";
+                                        var printJob = print.DrukujWZzewn(kontekst, nazwaPlik, GlowneZlecenie.id.ToString(), firmaid);
 
                                         if (printJob != null)
                                         {
@@ -817,7 +1403,7 @@ namespace FW_Android.Activities
         /// example, firma "7", id 12 and suf "pzOut" looks for WL_7/ZAD_12_pzOut. A missing folder
         /// at any level gives false.
         /// </summary>
-        bool fileExist(Context context, string firma, int id, string suf)
+        bool fileExist(Context context, int firma, int id, string suf)
         {
             const string appFolderName = "FormWork";
             string firmaStr = "WL_" + firma;
@@ -1040,7 +1626,7 @@ namespace FW_Android.Activities
 
                                     lock (DbSynchro.SyncObject)
                                     {
-                                        DbSynchro.db.Insert(GlowneZlecenie);
+                                        DbSynchro.db.Update(GlowneZlecenie);
                                     }
                                 }
 
@@ -1059,7 +1645,7 @@ namespace FW_Android.Activities
 
                                 lock (DbSynchro.SyncObject)
                                 {
-                                    DbSynchro.db.Insert(GlowneZlecenie);
+                                    DbSynchro.db.Update(GlowneZlecenie);
                                 }
 
                                 typDialog.Dismiss();
@@ -1096,7 +1682,7 @@ namespace FW_Android.Activities
                     GlowneZlecenie.imieNazwiskoPomocnika = typPomocniczyArray[args.Which];
                     lock (DbSynchro.SyncObject)
                     {
-                        DbSynchro.db.Insert(GlowneZlecenie);
+                        DbSynchro.db.Update(GlowneZlecenie);
                     }
                     typDialog.Dismiss();
                     SzczegolyZlecenia(view);
@@ -1147,7 +1733,7 @@ namespace FW_Android.Activities
                         // This targets the first item with special_column 1. If there is none,
                         // FindIndex returns -1, ElementAtOrDefault gives null, and the catch
                         // swallows the error.
-                        ListaPozycjiZlecenia.ElementAtOrDefault(ListaPozycjiZlecenia.FindIndex(i => i.towarData.special_column == 1)).towarID = zmiennaWpisana.id;
+                        ListaPozycjiZlecenia.ElementAtOrDefault(ListaPozycjiZlecenia.FindIndex(i => i.towarData.special_column == 1)).TowarID = zmiennaWpisana.id;
                         ListaPozycjiZlecenia.ElementAtOrDefault(ListaPozycjiZlecenia.FindIndex(i => i.towarData.special_column == 1)).Nazwa = zmiennaWpisana.nazwa;
                     }
                     catch (System.Exception ex)
@@ -1282,7 +1868,7 @@ namespace FW_Android.Activities
                                 GlowneZlecenie.firmaID = -2;
                                 lock (DbSynchro.SyncObject)
                                 {
-                                    DbSynchro.db.Insert(GlowneZlecenie);
+                                    DbSynchro.db.Update(GlowneZlecenie);
                                 }
                                 acceptNext = true;
                                 ZmienActive(W_skanQrCode);
@@ -1362,7 +1948,7 @@ namespace FW_Android.Activities
                                             GlowneZlecenie.firmaID = -2;
                                             lock (DbSynchro.SyncObject)
                                             {
-                                                DbSynchro.db.Insert(GlowneZlecenie);
+                                                DbSynchro.db.Update(GlowneZlecenie);
                                             }
                                             acceptNext = true;
                                             ZmienActive(W_skanQrCode);

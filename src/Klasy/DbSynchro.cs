@@ -115,6 +115,10 @@ namespace FW_Android.Klasy
                                                 zlecenia1.tasksOpened = item.tasksOpened;
                                                 zlecenia1.locationDescryption = item.locationDescryption;
                                                 zlecenia1.paymentMethodID = item.paymentMethodID;
+                                                zlecenia1.typDokumentu = item.typDokumentu;
+                                                zlecenia1.sposobnaliczaniaWartosci = item.sposobnaliczaniaWartosci;
+                                                zlecenia1.rabat = item.rabat;
+                                                zlecenia1.mechanikID = item.mechanikID;
 
                                                 lock (SyncObject)
                                                 {
@@ -311,7 +315,11 @@ namespace FW_Android.Klasy
                                                         lat = item.lat,
                                                         lng = item.lng,
                                                         tasksOpened = item.tasksOpened,
-                                                        locationDescryption = item.locationDescryption
+                                                        locationDescryption = item.locationDescryption,
+                                                        typDokumentu = item.typDokumentu,
+                                                        sposobnaliczaniaWartosci = item.sposobnaliczaniaWartosci,
+                                                        rabat = item.rabat,
+                                                        mechanikID = item.mechanikID
                                                     };
                                                     lock (SyncObject)
                                                     {
@@ -616,6 +624,143 @@ namespace FW_Android.Klasy
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Sends the finished (98) and interrupted (49) jobs with WyslijPozycje, waits until it is
+        /// done, then downloads the jobs.
+        /// </summary>
+        public static async Task SynchroTryb(Context kontekst)
+        {
+            WyslijPozycje(kontekst);
+            while (idzieSynchro)
+                await Task.Delay(100);
+            await PobierzZlecenia(kontekst);
+        }
+
+        /// <summary>
+        /// The company's extra statuses of a job (Text to show, Value = the status's Guid); empty
+        /// when the server cannot be reached.
+        /// </summary>
+        public static async Task<List<API.SelectList>> PobierzExtraStatusy(Context kontekst)
+        {
+            return await PobierzZSerwera<List<API.SelectList>>("api/mobileapi/pobierzextrastatusy?firmaid=" + firmaid) ?? new List<API.SelectList>();
+        }
+
+        /// <summary>
+        /// Gives a job one of the company's extra statuses; true when the server took it.
+        /// </summary>
+        public static async Task<bool> changeExtraStatus(Context kontekst, API.changeStatusModel change)
+        {
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(change), System.Text.Encoding.UTF8, "application/json");
+                    HttpResponseMessage response = await client.PostAsync("api/mobileapi/changeextrastatus", content);
+                    return (int)response.StatusCode == 200;
+                }
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The customers and departments of the company, as dajUzytkownikow lists them.
+        /// </summary>
+        public static List<string> listaUzytkownikow = new List<string>();
+
+        /// <summary>
+        /// Downloads the company's customers and departments into Klient and Departament before it
+        /// returns (the request runs off the calling thread); the tables stay as they were when
+        /// the server cannot be reached.
+        /// </summary>
+        public static void DownloadUsers()
+        {
+            var dane = Task.Run(() => PobierzZSerwera<Dictionary<string, Newtonsoft.Json.Linq.JArray>>("api/mobileapi/downloadusers?firmaid=" + firmaid)).Result;
+            if (dane == null)
+                return;
+            ZastapTabele(dane["Klienci"].ToObject<List<Klient>>());
+            ZastapTabele(dane["Departamenty"].ToObject<List<Departament>>());
+        }
+
+        /// <summary>
+        /// Fills listaUzytkownikow from the local tables: "name (ID: n)" for a customer,
+        /// "name (n)" for a department.
+        /// </summary>
+        public static void dajUzytkownikow()
+        {
+            lock (SyncObject)
+            {
+                listaUzytkownikow = db.Table<Klient>().OrderBy(k => k.ID).ToList().Select(k => k.nazwa + " (ID: " + k.ID + ")")
+                    .Concat(db.Table<Departament>().OrderBy(d => d.ID).ToList().Select(d => d.nazwa + " (" + d.ID + ")")).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Downloads one customer again, before it returns.
+        /// </summary>
+        public static void DownloadKlientID(int id)
+        {
+            Klient klient = Task.Run(() => PobierzZSerwera<Klient>("api/mobileapi/downloadklientid?id=" + id)).Result;
+            if (klient == null)
+                return;
+            lock (SyncObject)
+                db.InsertOrReplace(klient);
+        }
+
+        /// <summary>
+        /// Downloads the system names the office keeps for the job's company; names not stored
+        /// yet are added.
+        /// </summary>
+        public static async Task DownloadZlecenieName(Context kontekst, int zlecenieID)
+        {
+            List<NazwaWpisana> nazwy = await PobierzZSerwera<List<NazwaWpisana>>("api/mobileapi/downloadzleceniename?zlecenieid=" + zlecenieID);
+            if (nazwy == null)
+                return;
+            lock (SyncObject)
+            {
+                foreach (NazwaWpisana nazwa in nazwy)
+                    if (!db.Table<NazwaWpisana>().Where(n => n.nazwa == nazwa.nazwa).Any())
+                        db.InsertOrReplace(nazwa);
+            }
+        }
+
+        /// <summary>
+        /// The helpers of the company (Pomoc).
+        /// </summary>
+        public static async Task PobierzPomocnikow(Context kontekst)
+        {
+            ZastapTabele(await PobierzZSerwera<List<Pomoc>>("api/mobileapi/pobierzpomocnikow?firmaid=" + firmaid));
+        }
+
+        /// <summary>
+        /// A text made fit for a file name: every character other than a letter, a digit, '-' or
+        /// '_' becomes '_' ("13.12.2026 19:05:18" gives "13_12_2026_19_05_18").
+        /// </summary>
+        public static string FileNameCheck(string nazwa)
+        {
+            return new string(nazwa.Select(c => char.IsLetterOrDigit(c) || c == '-' || c == '_' ? c : '_').ToArray());
+        }
+
+        /// <summary>
+        /// Sends the job's part orders. The upload itself comes with the part-orders screen.
+        /// </summary>
+        public static async Task SendPartOrders(Context kontekst, int zlecenieID)
+        {
+            await Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Sends the handover protocols (Ralvolix). The upload itself comes with the summary screen.
+        /// </summary>
+        public static void RalvoLix(Context kontekst)
+        {
         }
     }
 }

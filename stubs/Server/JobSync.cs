@@ -44,6 +44,8 @@ namespace OfficeStandIn
             foreach (var (key, value) in sent)
                 if (key != "id") job[key] = value?.DeepClone();
             job["status"] = sentStatus == 49 ? 50 : sentStatus == 98 ? 99 : sentStatus;
+            // The app counts the visit on (sumaKontrolna + 1) once the server took a finished or interrupted job.
+            if (sentStatus == 49 || sentStatus == 98) job["sumaKontrolna"] = OfficeData.Int(sent["sumaKontrolna"]) + 1;
             job["modified"] = OfficeData.Now();
 
             foreach (var z in List(sync, "zadania"))

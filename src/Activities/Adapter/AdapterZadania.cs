@@ -22,7 +22,7 @@ namespace FW_Android.Activities.Adapter
     {
         List<CheckList> items;
         Activity context;
-        Java.IO.File _file;
+        internal Java.IO.File _file;
         Java.IO.File _dir;
         public AdapterZadania(Activity context, List<CheckList> items):base() 
         {

@@ -1,3 +1,4 @@
+using System;
 using SQLite;
 
 namespace FW_Android.Klasy.Baza
@@ -67,5 +68,55 @@ namespace FW_Android.Klasy.Baza
         public bool receipt { get; set; }
         public string mail { get; set; }
         public bool additional { get; set; }
+
+        /// <summary>
+        /// Closing of the job: the kind of document (EdycjaPrzyjecieWZ_typDokumentu), how line
+        /// values are counted (EdycjaPrzyjecieWZ_sposobNaliczaniaWartosci), the discount (a
+        /// negative one as it stands, a positive one in percent) and the mechanic, from the server.
+        /// </summary>
+        public int typDokumentu { get; set; }
+        public int sposobnaliczaniaWartosci { get; set; }
+        public double rabat { get; set; }
+        public int? mechanikID { get; set; }
+        public DateTime? dataZakonczenia { get; set; }
+        /// <summary>
+        /// PZ/WZ document of the job and the weight of the goods taken.
+        /// </summary>
+        public int pzwzID { get; set; }
+        public int pzwzPZ { get; set; }
+        public int pzwzWZ { get; set; }
+        public decimal waga { get; set; }
+        public string adresEtykiety { get; set; }
+        public int magazynID { get; set; }
+        [Ignore]
+        public Magazyn magazynData { get; set; } = new Magazyn();
+        public int typStanowiskaUzytkownika { get; set; }
+        /// <summary>
+        /// Helpers who did the job with the technician, comma separated.
+        /// </summary>
+        public string imieNazwiskoPomocnika { get; set; }
+
+        /// <summary>
+        /// The customer chosen on the job and the people kept with it.
+        /// </summary>
+        public int? odbiorcaID { get; set; }
+        [Ignore]
+        public Klient odbiorcaData { get; set; }
+        public int? HandlowiecID { get; set; }
+        public int? SpecjalistaID { get; set; }
+        [Ignore]
+        public UserCache userHandlowiecData { get; set; }
+        [Ignore]
+        public UserCache userspecData { get; set; }
+        [Ignore]
+        public UserCache glownyAutorIDUzytkownikData { get; set; }
+        [Ignore]
+        public UserCache domyslnyAutorUzytkownika { get; set; }
+        /// <summary>
+        /// State of the customer choice: -3 choosing, -1 customer set, -2 cleared. Not the
+        /// company (FirmaID), neither stored nor sent.
+        /// </summary>
+        [Ignore, Newtonsoft.Json.JsonIgnore]
+        public int firmaID { get; set; }
     }
 }

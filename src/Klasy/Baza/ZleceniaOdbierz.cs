@@ -68,5 +68,10 @@ namespace FW_Android.Klasy.Baza
         public List<jobsMobileAlerts> jobAlerts { get; set; }
 
          public bool additional { get; set; }
+
+        public int typDokumentu { get; set; }
+        public int sposobnaliczaniaWartosci { get; set; }
+        public double rabat { get; set; }
+        public int? mechanikID { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace FW_Android.Klasy.Baza
     /// Product used on a job. Quantity ile is stored as text, so parsing it to a number is up to
     /// the reader and may fail on bad input.
     /// </summary>
-    public class ZlecenieTowary
+    public partial class ZlecenieTowary
     {
 
         [AutoIncrement, PrimaryKey]
@@ -23,5 +23,23 @@ namespace FW_Android.Klasy.Baza
         /// Meaning comes from the server's type list. 0 is also the value of an unset int.
         /// </summary>
         public int TypeOfProReleID { get; set; }
+
+        /// <summary>
+        /// A service or product line of the job: its name, prices, quantity and value, how much was
+        /// taken (Pobrano) and ordered in the storage, and the levels it was chosen from.
+        /// </summary>
+        public int pozycjaZleceniaID { get; set; }
+        public string Nazwa { get; set; }
+        public float CenaNetto { get; set; }
+        public float CenaBrutto { get; set; }
+        public float Ilosc { get; set; }
+        public decimal Wartosc { get; set; }
+        public decimal Pobrano { get; set; }
+        public decimal ZamowionoWMagazynie { get; set; }
+        public string poziom1 { get; set; }
+        public string poziom2 { get; set; }
+        public string poziom3 { get; set; }
+        public int typStanowiskaUzytkownika { get; set; }
+
     }
 }

@@ -26,5 +26,14 @@ namespace FW_Android.Klasy.Baza
         public string ean { get; set; }
         public bool deleted { get; set; }
 
+        /// <summary>
+        /// The product's number, its VAT rate as text ("23%"), whether it is a category (choosing it
+        /// sets the job's storage) and special_column 1 for the line that carries the system name.
+        /// </summary>
+        public int id_towary { get; set; }
+        public string vat { get; set; }
+        public bool kategoria { get; set; }
+        public int special_column { get; set; }
+
     }
 }

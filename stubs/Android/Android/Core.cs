@@ -55,6 +55,19 @@ namespace Android.Net
 
 namespace Android.Util
 {
+    /// <summary>Int keys (kept in order) to booleans, as a list view's checked rows.</summary>
+    public class SparseBooleanArray : Java.Lang.Object
+    {
+        readonly System.Collections.Generic.SortedDictionary<int, bool> map = new System.Collections.Generic.SortedDictionary<int, bool>();
+        public int Size() => map.Count;
+        public int KeyAt(int index) => map.Keys.ElementAt(index);
+        public bool ValueAt(int index) => map.Values.ElementAt(index);
+        public bool Get(int key) => map.TryGetValue(key, out var v) && v;
+        public void Put(int key, bool value) => map[key] = value;
+        public void Delete(int key) => map.Remove(key);
+        public void Clear() => map.Clear();
+    }
+
     public static class Log
     {
         public static int Info(string tag, string msg) => 0;
@@ -133,7 +146,14 @@ namespace Android.Text.Method
     public class LinkMovementMethod : Java.Lang.Object, IMovementMethod { public static IMovementMethod Instance { get; } = new LinkMovementMethod(); }
     public class PasswordTransformationMethod : Java.Lang.Object, ITransformationMethod { public static ITransformationMethod Instance { get; } = new PasswordTransformationMethod(); }
     public class HideReturnsTransformationMethod : Java.Lang.Object, ITransformationMethod { public static ITransformationMethod Instance { get; } = new HideReturnsTransformationMethod(); }
-    public class DigitsKeyListener : Java.Lang.Object { public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener(); }
+    public interface IKeyListener : Java.Lang.IJavaObject { }
+    /// <summary>Which characters a field accepts (digits, then the sign and the decimal point when allowed).</summary>
+    public class DigitsKeyListener : Java.Lang.Object, IKeyListener
+    {
+        public string Accepted { get; private set; }
+        public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener { Accepted = accepted };
+        public static DigitsKeyListener GetInstance(bool sign, bool @decimal) => GetInstance("0123456789" + (sign ? "-+" : "") + (@decimal ? "." : ""));
+    }
 }
 
 namespace Java.Lang
@@ -378,8 +398,11 @@ namespace Android.App
             n.Id = id;
             lock (Host.Notifications) { Host.Notifications.RemoveAll(x => x.Id == id); Host.Notifications.Add(n); }
         }
-        public void Notify(int id, Notification notification) => Record(id, notification);
-        public void Notify(string tag, int id, Notification notification) => Record(id, notification);
+        bool disposed;
+        /// <summary>A disposed manager has let go of its Java peer: calling it throws, as on Android.</summary>
+        public override void Dispose() { disposed = true; }
+        public void Notify(int id, Notification notification) { if (disposed) throw new ObjectDisposedException(nameof(NotificationManager)); Record(id, notification); }
+        public void Notify(string tag, int id, Notification notification) => Notify(id, notification);
         public void Cancel(int id) { lock (Host.Notifications) Host.Notifications.RemoveAll(x => x.Id == id); }
         public void CancelAll() { lock (Host.Notifications) Host.Notifications.Clear(); }
         public void CreateNotificationChannel(NotificationChannel channel) { }

@@ -41,6 +41,7 @@ namespace Android.OS
         public bool GetBoolean(string key, bool def) => Read(key, def);
         public double GetDouble(string key) => Read(key, 0d);
         public double GetDouble(string key, double def) => Read(key, def);
+        public float GetFloat(string key) => Read(key, 0f);
         public float GetFloat(string key, float def) => Read(key, def);
         public string[] GetStringArray(string key) => Read<string[]>(key, null);
         public Bundle GetBundle(string key) => Read<Bundle>(key, null);

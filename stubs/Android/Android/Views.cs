@@ -431,6 +431,7 @@ namespace Android.Views
     {
         public WindowManagerLayoutParams() : base(-1, -2) { }
         public GravityFlags Gravity { get; set; }
+        public WindowManagerFlags Flags { get; set; }
         public int X, Y;
     }
 

@@ -55,6 +55,7 @@ namespace Android.Widget
         public Android.Text.InputTypes InputType { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
         public Android.Text.Method.ITransformationMethod TransformationMethod { get; set; }
+        public Android.Text.Method.IKeyListener KeyListener { get; set; }
         public Android.Graphics.PaintFlags PaintFlags { get; set; }
         public int Length() => Text.Length;
         public Drawable[] CompoundDrawables { get; private set; } = new Drawable[4];
@@ -475,11 +476,29 @@ namespace Android.Widget
         public bool SmoothScrollbar { get; set; }
         public event EventHandler<ScrollEventArgs> Scroll;
         public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
-        public void SetItemChecked(int position, bool value) { }
+        readonly Android.Util.SparseBooleanArray checkedPositions = new Android.Util.SparseBooleanArray();
+        /// <summary>In a choice mode a tap on a row checks it (single) or flips it (multiple).</summary>
+        public void SetItemChecked(int position, bool value)
+        {
+            if (ChoiceMode == ChoiceMode.Single) checkedPositions.Clear();
+            if (ChoiceMode != ChoiceMode.None) checkedPositions.Put(position, value);
+        }
+        public bool IsItemChecked(int position) => checkedPositions.Get(position);
+        public Android.Util.SparseBooleanArray CheckedItemPositions => ChoiceMode == ChoiceMode.None ? null : checkedPositions;
+        public override bool PerformItemClick(View view, int position, long id)
+        {
+            if (ChoiceMode == ChoiceMode.Single) SetItemChecked(position, true);
+            else if (ChoiceMode == ChoiceMode.Multiple) SetItemChecked(position, !IsItemChecked(position));
+            return base.PerformItemClick(view, position, id) || ChoiceMode != ChoiceMode.None;
+        }
         public void SmoothScrollToPosition(int position) { }
         public void SetSelector(int id) { }
         public void SetSelection(int position) { SelectedItemPosition = position; }
-        public int CheckedItemPosition { get; set; } = -1;
+        public int CheckedItemPosition
+        {
+            get { for (int i = 0; i < checkedPositions.Size(); i++) if (checkedPositions.ValueAt(i)) return checkedPositions.KeyAt(i); return -1; }
+            set => SetItemChecked(value, true);
+        }
         public class ScrollEventArgs : EventArgs { }
         public class ScrollStateChangedEventArgs : EventArgs { }
     }
