@@ -302,6 +302,7 @@ namespace FW_Android.Activities
                     {
                         progressDialog.Dismiss();
                     }
+                    RunOnUiThread(() => UstawPrzyciski());
                 }
             }
             else

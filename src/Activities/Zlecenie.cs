@@ -1604,7 +1604,8 @@ namespace FW_Android.Activities
                         {
                             pomocnicyDialog.SetSingleChoiceItems(stringDb.ToArray(), -1, async (object o2, DialogClickEventArgs args2) =>
                             {
-                                Pomoc pomoc = DbSynchro.db.Table<Pomoc>().Where(i => i.imieNazwisko == stringDb[args2.Which]).FirstOrDefault();
+                                string wybrany = stringDb[args2.Which];
+                                Pomoc pomoc = DbSynchro.db.Table<Pomoc>().Where(i => i.imieNazwisko == wybrany).FirstOrDefault();
 
                                 // K.czyPomoc blocks adding once the helper limit is reached.
                                 if (K.czyPomoc())

@@ -19,5 +19,8 @@ namespace FW_Android.Klasy.Baza
         public bool deleted { get; set; }
         public Guid guid { get; set; }
         public bool isDefault { get; set; } // do automatycznej zaznaczania
+
+        /// <summary>The method's name, as the payment dialog lists it.</summary>
+        public override string ToString() => name;
     }
 }

@@ -261,6 +261,12 @@ namespace Android.Views
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
+            if (Android.Resource.Layout.IsFramework(resource))
+            {
+                var made = Android.Resource.Layout.Make(context, resource);
+                if (attachToRoot && root != null) { root.AddView(made); return root; }
+                return made;
+            }
             var xml = XDocument.Load(AppResources.File("layout", resource)).Root;
             if (xml.Name.LocalName == "merge")
             {
