@@ -7,13 +7,17 @@ using Microsoft.WindowsAzure.Storage.Blob;
 namespace FW_Android.Klasy
 {
     /// <summary>
-    /// The blob storage of the photos and documents.
+    /// The app's blob storage (Constans.storageAddress).
     /// </summary>
     public class BlobStorage
     {
+        /// <summary>
+        /// A reference to the container of that name; the container is not created here.
+        /// </summary>
         public CloudBlobContainer GetContainer(string nazwa)
         {
-            return CloudStorageAccount.Parse(Constans.storageAddress).CreateCloudBlobClient().GetContainerReference(nazwa);
+            CloudStorageAccount konto = CloudStorageAccount.Parse(Constans.storageAddress);
+            return konto.CreateCloudBlobClient().GetContainerReference(nazwa);
         }
 
         /// <summary>
