@@ -854,7 +854,7 @@ namespace FW_Android.Activities
                         decimal _pobranaKwota;
                         try
                         {
-                            _pobranaKwota = Decimal.Parse(GlowneZlecenie.pobranaKwota);
+                            _pobranaKwota = Decimal.Parse(GlowneZlecenie.pobranaKwota, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         catch (System.Exception ex)
                         {
@@ -1385,8 +1385,8 @@ namespace FW_Android.Activities
                                 break;
                             }
                     }
+                    this.ZakonczZlecenieDialog();
                 }
-                this.ZakonczZlecenieDialog();
             }
             else
             {
@@ -1450,7 +1450,7 @@ namespace FW_Android.Activities
                 decimal _pobranaKwota;
                 try
                 {
-                    _pobranaKwota = Decimal.Parse(GlowneZlecenie.pobranaKwota);
+                    _pobranaKwota = Decimal.Parse(GlowneZlecenie.pobranaKwota, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch (System.Exception ex)
                 {
@@ -1495,7 +1495,7 @@ namespace FW_Android.Activities
 
             // Decimal.Parse here has no guard. A non-empty, unparsable amount throws here, even
             // though the code above tolerated it.
-            if (this.GlowneZlecenie.pobranaKwota == null || this.GlowneZlecenie.pobranaKwota == "" || Decimal.Parse(this.GlowneZlecenie.pobranaKwota) <= 0)
+            if (this.GlowneZlecenie.pobranaKwota == null || this.GlowneZlecenie.pobranaKwota == "" || Decimal.Parse(this.GlowneZlecenie.pobranaKwota, System.Globalization.CultureInfo.InvariantCulture) <= 0)
             {
                 pobraniePopup.SetNeutralButton(kontekst.Resources.GetString(Resource.String.wydajrezerwacje), async (c, ds) =>
               {

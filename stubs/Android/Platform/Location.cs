@@ -56,6 +56,9 @@ namespace Android.Locations
 
         public void RemoveUpdates(ILocationListener listener) { lock (requests) requests.Remove(listener); }
 
+        /// <summary>A new phone: no app is listening for positions.</summary>
+        internal static void Clear() { lock (requests) requests.Clear(); }
+
         /// <summary>Device hook (`gps LAT LNG`): the phone is now here. Every listener on an enabled
         /// provider that has moved at least its minDistance since its last fix gets OnLocationChanged.</summary>
         public static void MoveTo(double lat, double lng)

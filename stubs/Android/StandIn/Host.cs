@@ -81,6 +81,7 @@ namespace StandIn
             lock (Android.App.Outside.Pending) Android.App.Outside.Pending.Clear();
             Connected = GpsOn = true;
             Latitude = Longitude = null;
+            Android.Locations.LocationManager.Clear();
         }
 
         static void Loop()
