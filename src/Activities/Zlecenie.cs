@@ -433,14 +433,15 @@ namespace FW_Android.Activities
         /// <summary>Shows one part of the closing (the receipt or the amount) with the job's amount.</summary>
         void ChangeActiveFragment(View fragment)
         {
-            foreach (View czesc in new[] { fragmentParagon, fragmentKwota, W_skanQrCode })
-                czesc.Visibility = czesc == fragment ? ViewStates.Visible : ViewStates.Gone;
+            ZmienActive(fragment);
             ((TextView)((ViewGroup)fragment).GetChildAt(0)).Text = GetString(Resource.String.wartosc) + " " + obliczKwote();
         }
 
+        /// <summary>Shows one part of the closing (receipt, amount or the customer's QR code) alone.</summary>
         void ZmienActive(View widok)
         {
-            ChangeActiveFragment(widok);
+            foreach (View czesc in new[] { fragmentParagon, fragmentKwota, W_skanQrCode })
+                czesc.Visibility = czesc == widok ? ViewStates.Visible : ViewStates.Gone;
         }
 
         /// <summary>
