@@ -50,6 +50,13 @@ namespace FW_Android
                 wybranyDzien = DateTimeOffset.FromUnixTimeMilliseconds((long)e.P0.NewSelection[0]).ToLocalTime().Date;
                 dzien.Text = wybranyDzien.ToString("D");
             };
+            calendarView.InlineEventSelected += (s, e) =>
+            {
+                ListaDzien zlecenie = JsonConvert.DeserializeObject<ListaDzien>(e.P0.OriginalEvent().Details);
+                Intent intent = new Intent(this, typeof(Activities.Zlecenie));
+                intent.PutExtra("ZlecenieID", zlecenie.ZlecenieId);
+                StartActivity(intent);
+            };
 
             // A fling to the left shows the next day, to the right the day before.
             var gestureListener = new GestureListener();

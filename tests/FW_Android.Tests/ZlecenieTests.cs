@@ -31,13 +31,17 @@ namespace FW_Android.Tests
                 app.Run("tap menuButton", "tap sideMenu 0");
                 app.WaitUntil(() => Host.Toasts.Contains("Synchronizacja zakończona"), "the full sync");
             }
-            Host.Invoke(() =>
-            {
-                var intent = new Intent(Host.Top, typeof(Zlecenie));
-                intent.PutExtra("ZlecenieID", id);
-                Host.Top.StartActivity(intent);
-            });
+            // The job's row among the day's jobs on Start (they are listed by their start time).
+            var day = DateTime.Parse(Job(id).data).Date;
+            int row;
+            lock (DbSynchro.SyncObject)
+                row = DbSynchro.db.Table<Zlecenia>().Where(z => z.serwisantID == 1).ToList()
+                    .Where(z => DateTime.Parse(z.data).Date == day).OrderBy(z => DateTime.Parse(z.data)).ToList().FindIndex(z => z.zlecenieID == id);
+            if (day != DateTime.Today) app.Run("date " + day.ToString("yyyy-MM-dd"));
+            app.WaitUntil(() => app.Phone.Screen().Contains("row " + row + ":"), "the job's row");
+            app.Run("tap calendarView " + row);
             app.WaitFor<Zlecenie>();
+            Assert.Equal(id, Host.Invoke(() => Host.Top.Intent.GetIntExtra("ZlecenieID", 0)));
         }
 
         static Zlecenia Job(int id)
