@@ -454,10 +454,19 @@ namespace FW_Android.Activities
         /// <summary>
         /// Appends one WorkTime row with the given status (0 start work, 1 start break, 2 end
         /// break, 3 end work) and the current checksum, then triggers a sheet sync inside the same
-        /// lock so the sync sees the new row.
+        /// lock so the sync sees the new row. With a location provider the sheet service records
+        /// the event instead, with the position; without one the row has none and the technician
+        /// is told to turn GPS on.
         /// </summary>
         public void SaveData(int status)
         {
+            InitializeLocationManager();
+            if (_locationProvider != string.Empty)
+            {
+                StartService(new Intent(this, typeof(WorkSheetService)).PutExtra("Status", status));
+                return;
+            }
+            powiadomienieGPS();
             WorkTime wt = new WorkTime()
             {
                 firmaID = firmaID,

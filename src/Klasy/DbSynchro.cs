@@ -617,5 +617,55 @@ namespace FW_Android.Klasy
                 return false;
             }
         }
+
+        /// <summary>
+        /// Sends the work time rows kept on the phone (as WorkTimeAPI) and the leave requests (as
+        /// LoaAPI); the server keeps each row once, so rows sent before may go again.
+        /// </summary>
+        public static async Task WorkTimeSheetSync(Context kontekst)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return;
+            createDB(kontekst);
+            var kultura = System.Globalization.CultureInfo.InvariantCulture;
+            List<WorkTimeAPI> workTime;
+            List<LoaAPI> loa;
+            lock (SyncObject)
+            {
+                workTime = db.Table<WorkTime>().ToList().Select(w => new WorkTimeAPI
+                {
+                    firmaID = w.firmaID,
+                    userID = w.userID,
+                    startDate = w.startDate.ToString("yyyy-MM-dd HH:mm:ss", kultura),
+                    latid = w.latid,
+                    longt = w.longt,
+                    GPSdesc = w.GPSdesc,
+                    status = w.status,
+                    CheckSum = w.CheckSum
+                }).ToList();
+                loa = db.Table<LeaveOfAbsence>().ToList().Select(l => new LoaAPI
+                {
+                    userID = l.userID,
+                    dateF = l.dateF.ToString("yyyy-MM-dd", kultura),
+                    dateT = l.dateT.ToString("yyyy-MM-dd", kultura),
+                    reeasonID = l.loarID,
+                    modified = l.modified.ToString("yyyy-MM-dd HH:mm:ss", kultura)
+                }).ToList();
+            }
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(new { WorkTimeAPI = workTime, LoaAPI = loa }), System.Text.Encoding.UTF8, "application/json");
+                    await client.PostAsync("api/mobileapi/worktimesheetsync", content);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+        }
     }
 }

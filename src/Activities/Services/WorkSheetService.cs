@@ -93,6 +93,7 @@ namespace FW_Android.Activities.Services
                     lock (DbSynchro.SyncObject)
                     {
                         DbSynchro.db.Insert(wtn);
+                        DbSynchro.WorkTimeSheetSync(kontekst);
                         Toast.MakeText(kontekst, "GPS position saved", ToastLength.Short).Show();
                         // Only one fix is wanted, so updates are removed as soon as it is saved.
                         _locationManager.RemoveUpdates(this);

@@ -120,7 +120,13 @@ namespace Android.App
         public void InvalidateOptionsMenu() { }
         public void RequestPermissions(string[] permissions, int requestCode) { }
         public bool ShouldShowRequestPermissionRationale(string permission) => false;
-        public void ShowDialog(int id) => OnCreateDialog(id)?.Show();
+        readonly Dictionary<int, Dialog> managedDialogs = new Dictionary<int, Dialog>();
+        /// <summary>A managed dialog: OnCreateDialog is asked once per id, later calls show that same dialog.</summary>
+        public void ShowDialog(int id)
+        {
+            if (!managedDialogs.TryGetValue(id, out var d)) managedDialogs[id] = d = OnCreateDialog(id);
+            d?.Show();
+        }
         public void FinishAffinity() { foreach (var a in Host.Stack.ToList()) a.Finish(); }
         public virtual void Recreate() { }
 

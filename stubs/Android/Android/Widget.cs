@@ -83,6 +83,8 @@ namespace Android.Widget
         public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) => SetCompoundDrawables(left, top, right, bottom);
         public void SetTextAppearance(int resId) { }
         public void SetSelection(int index) { }
+        public bool IsCursorVisible { get; private set; } = true;
+        public void SetCursorVisible(bool visible) => IsCursorVisible = visible;
         public void SelectAll() { }
         /// <summary>What the device's `type` command does: the text as typed, then the editor's done action.</summary>
         public void Type(string t) { Text = t; }
