@@ -53,6 +53,8 @@ namespace OfficeStandIn
             var api = app.MapGroup("api/mobileapi");
             MapTracking(api, d);
             OffersEndpoints.MapOffers(api, d);
+            JobEndpoints.MapJob(api, d);
+            WorkTimeEndpoints.MapWorkTime(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
             api.MapPost("logowanie", async (HttpRequest req, string appName = null) =>

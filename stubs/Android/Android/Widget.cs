@@ -84,9 +84,11 @@ namespace Android.Widget
         public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) => SetCompoundDrawables(left, top, right, bottom);
         public void SetTextAppearance(int resId) { }
         public void SetSelection(int index) { }
+        public bool IsCursorVisible { get; private set; } = true;
+        public void SetCursorVisible(bool visible) => IsCursorVisible = visible;
         public void SelectAll() { }
         /// <summary>What the device's `type` command does: the text as typed, then the editor's done action.</summary>
-        public void Type(string t) { Text = KeyListener is Android.Text.Method.DigitsKeyListener d ? d.Filter(t) : t; }
+        public void Type(string t) { Text = t; }
         public void FireEditorAction(Android.Views.InputMethods.ImeAction action) => EditorAction?.Invoke(this, new EditorActionEventArgs(true, action, null));
 
         protected internal override void Inflated(XElement e)
@@ -476,11 +478,29 @@ namespace Android.Widget
         public bool SmoothScrollbar { get; set; }
         public event EventHandler<ScrollEventArgs> Scroll;
         public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
-        public void SetItemChecked(int position, bool value) { }
+        readonly Android.Util.SparseBooleanArray checkedPositions = new Android.Util.SparseBooleanArray();
+        /// <summary>In a choice mode a tap on a row checks it (single) or flips it (multiple).</summary>
+        public void SetItemChecked(int position, bool value)
+        {
+            if (ChoiceMode == ChoiceMode.Single) checkedPositions.Clear();
+            if (ChoiceMode != ChoiceMode.None) checkedPositions.Put(position, value);
+        }
+        public bool IsItemChecked(int position) => checkedPositions.Get(position);
+        public Android.Util.SparseBooleanArray CheckedItemPositions => ChoiceMode == ChoiceMode.None ? null : checkedPositions;
+        public override bool PerformItemClick(View view, int position, long id)
+        {
+            if (ChoiceMode == ChoiceMode.Single) SetItemChecked(position, true);
+            else if (ChoiceMode == ChoiceMode.Multiple) SetItemChecked(position, !IsItemChecked(position));
+            return base.PerformItemClick(view, position, id) || ChoiceMode != ChoiceMode.None;
+        }
         public void SmoothScrollToPosition(int position) { }
         public void SetSelector(int id) { }
         public void SetSelection(int position) { SelectedItemPosition = position; }
-        public int CheckedItemPosition { get; set; } = -1;
+        public int CheckedItemPosition
+        {
+            get { for (int i = 0; i < checkedPositions.Size(); i++) if (checkedPositions.ValueAt(i)) return checkedPositions.KeyAt(i); return -1; }
+            set => SetItemChecked(value, true);
+        }
         public class ScrollEventArgs : EventArgs { }
         public class ScrollStateChangedEventArgs : EventArgs { }
     }
