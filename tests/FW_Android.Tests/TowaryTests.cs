@@ -96,7 +96,7 @@ namespace FW_Android.Tests
                 var screen = app.Run("type action_search " + query);
                 Assert.Equal(found == null ? new string[0] : new[] { found }, Texts(screen, "tv_zamownienie_nazwa"));
                 Assert.Equal(found == null, screen.Contains("toast: Brak towarów"));
-                Assert.Equal(4, Texts(app.Run("type action_search \"\""), "tv_zamownienie_nazwa").Length);
+                Assert.Equal(Rows<Towary>(t => t.FirmaID == 1).Length, Texts(app.Run("type action_search \"\""), "tv_zamownienie_nazwa").Length);
             }
         }
 
@@ -116,7 +116,7 @@ namespace FW_Android.Tests
                 var screen = app.Run("screen");
                 // The job's product comes first, with its quantity.
                 Assert.Equal("Termostat Danfoss 077B\n077B", Texts(screen, "tv_zamownienie_nazwa")[0]);
-                Assert.Equal(new[] { "2", "0", "0", "0" }, Texts(screen, "tv_Towr_ile"));
+                Assert.Equal(new[] { "2" }.Concat(Enumerable.Repeat("0", Rows<Towary>(t => t.FirmaID == 1).Length - 1)), Texts(screen, "tv_Towr_ile"));
                 app.Run("tap listView1 " + row, "type #2 " + quantity, "dialog positive", "tap zapiszTowar");
                 app.WaitFor<Towarydodane>();
                 var rows = Rows<ZlecenieTowary>(z => z.ZlecenieId == Job);
