@@ -256,7 +256,7 @@ namespace FW_Android.Activities
                 List<IListBlobItem> results = new List<IListBlobItem>();
 
                 CloudBlobContainer container = blobStorage.GetContainerReference("job" + zlecenieID.ToString() + "deviceid" + deviceID);
-                if (await container.ExistsAsync())
+                if (!await container.ExistsAsync())
                 {
                     if (await container.CreateIfNotExistsAsync())
                     {
@@ -280,7 +280,7 @@ namespace FW_Android.Activities
                     zdjecia.Add(new ZdjeciaAdapter() { sciezka = blob.Uri.ToString(), url = true });
                 }
 
-                mAdapter = new adapterZdjeciaFF(zdjecia, (Activity)kontekst);
+                mAdapter = new adapterZdjeciaFF(zdjecia, (Android.App.Activity)kontekst);
                 mRecyclerView.SetAdapter(mAdapter);
                 mAdapter.ItemClick += MAdapter_ItemClick;
             }

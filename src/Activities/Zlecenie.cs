@@ -164,12 +164,15 @@ namespace FW_Android.Activities
 
             listaUrzadzen = FindViewById<ListView>(Resource.Id.listaUrzadzen);
             listaUrzadzen.ItemClick += (s, e) => ladujPola(int.Parse(e.View.FindViewById<TextView>(Resource.Id.hiddenId).Text));
+            // A long tap on a device opens its photos (the customer's device number names its container).
+            listaUrzadzen.ItemLongClick += (s, e) => StartActivity(new Intent(this, typeof(UrzadzenieZdjecia)).PutExtra("zlecenieID", id_zlecenia).PutExtra("deviceID", ((AdapterUrzadzenia)listaUrzadzen.Adapter)[e.Position].urzadzeniaKlienciID.ToString()));
             listaPol = FindViewById<ListView>(Resource.Id.listaPol);
             listaPol.ItemClick += (s, e) => edytujPole(e.View);
 
             listaPozycji = FindViewById<ListView>(Resource.Id.listaPozycji);
             uslugaAdapter = new UslugaAdapter(this);
             FindViewById<Button>(Resource.Id.dodajUslugeButton).Click += (s, e) => uslugaDialog((View)s);
+            FindViewById<Button>(Resource.Id.kosztyButton).Click += (s, e) => StartActivity(new Intent(this, typeof(CostsActivity)).PutExtra("ZlecenieID", id_zlecenia));
 
             listView = FindViewById<ListView>(Resource.Id.listaStatusow);
             listView.ChoiceMode = ChoiceMode.Single;

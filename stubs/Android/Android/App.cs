@@ -107,6 +107,8 @@ namespace Android.App
 
         public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
         public void SetContentView(View view) { ContentView = view; }
+        public Android.Database.ICursor ManagedQuery(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+            => ContentResolver.Query(uri, projection, selection, selectionArgs, sortOrder);
         public View FindViewById(int id) => ContentView?.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
         public void RunOnUiThread(Action action) => Host.Post(action);

@@ -245,8 +245,11 @@ namespace Android.Content
         public Stream OpenInputStream(Android.Net.Uri uri) => System.IO.File.OpenRead(Android.Net.Uri.LocalPath(uri));
         public Stream OpenOutputStream(Android.Net.Uri uri) => System.IO.File.Create(Android.Net.Uri.LocalPath(uri));
         public string GetType(Android.Net.Uri uri) => MimeOf(Android.Net.Uri.LocalPath(uri));
+        /// <summary>A file's row; an image of the media store asked by its id ("_id =?") is the file of that
+        /// id, which on this phone is the path a picked image's row gives first.</summary>
         public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
-            => new Android.Database.FileCursor(uri);
+            => new Android.Database.FileCursor(uri.ToString() == Android.Provider.MediaStore.Images.Media.ExternalContentUri.ToString() && selectionArgs?.Length == 1
+                ? Android.Net.Uri.FromFile(new Java.IO.File(selectionArgs[0])) : uri);
         public Android.Net.Uri Insert(Android.Net.Uri uri, ContentValues values)
         {
             var name = values.Values.TryGetValue("_display_name", out var n) ? n.ToString() : ("IMG_" + DateTime.Now.Ticks + ".jpg");
