@@ -608,22 +608,7 @@ namespace FW_Android.Klasy
         /// </summary>
         public static async Task<bool> AddComment(Context kontekst, Uwagi uwaga)
         {
-            try
-            {
-                using (var client = new HttpClient())
-                {
-                    client.BaseAddress = new Uri(Constans.APIAddress);
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(uwaga), System.Text.Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync("api/mobileapi/addcomment", content);
-                    return (int)response.StatusCode == 200;
-                }
-            }
-            catch (System.Exception)
-            {
-                return false;
-            }
+            return await WyslijDoSerwera("api/mobileapi/addcomment", uwaga);
         }
 
         /// <summary>
@@ -799,22 +784,7 @@ namespace FW_Android.Klasy
         /// </summary>
         public static async Task<bool> changeExtraStatus(Context kontekst, API.changeStatusModel change)
         {
-            try
-            {
-                using (var client = new HttpClient())
-                {
-                    client.BaseAddress = new Uri(Constans.APIAddress);
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(change), System.Text.Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync("api/mobileapi/changeextrastatus", content);
-                    return (int)response.StatusCode == 200;
-                }
-            }
-            catch (System.Exception)
-            {
-                return false;
-            }
+            return await WyslijDoSerwera("api/mobileapi/changeextrastatus", change);
         }
 
         /// <summary>
