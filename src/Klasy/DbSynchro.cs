@@ -603,6 +603,7 @@ namespace FW_Android.Klasy
                 db.InsertAll(wiersze);
             }
         }
+
         /// <summary>
         /// Sends a note of a job that was already sent; true when the server took it.
         /// </summary>
