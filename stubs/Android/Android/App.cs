@@ -117,6 +117,7 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) => Launch(intent, this, requestCode);
         public void StartActivityForResult(Type type, int requestCode) => Launch(new Intent(this, type), this, requestCode);
         public bool MoveTaskToBack(bool nonRoot) => true;
+        public Android.Database.ICursor ManagedQuery(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) => ContentResolver.Query(uri, projection, selection, selectionArgs, sortOrder);
         public void InvalidateOptionsMenu() { }
         public void RequestPermissions(string[] permissions, int requestCode) { }
         public bool ShouldShowRequestPermissionRationale(string permission) => false;
@@ -200,7 +201,10 @@ namespace Android.App
         /// <summary>Called by the device's back key.</summary>
         public void PressBack() => OnBackPressed();
         public void SelectMenuItem(IMenuItem item) => OnOptionsItemSelected(item);
-        public void DeliverResult(int requestCode, Result result, Intent data) => OnActivityResult(requestCode, result, data);
+        /// <summary>An answer from outside the app: as on a phone, the result comes first, then the screen resumes.</summary>
+        public void DeliverResult(int requestCode, Result result, Intent data) { OnActivityResult(requestCode, result, data); ResumeTop(); }
+        /// <summary>The app leaves for another app (camera, gallery, picker): the screen pauses and stops.</summary>
+        internal void GoOut() { if (resumed) { resumed = false; OnPause(); OnStop(); } }
     }
 
     public class ActionBar : Java.Lang.Object
@@ -351,6 +355,7 @@ namespace Android.App
         {
             var kind = KindOf(sent);
             if (kind == null) return;
+            caller.GoOut();
             var file = Host.TakeAnswer(kind);
             if (file == null) { lock (Pending) Pending.Add((caller, requestCode, sent, kind)); return; }
             Deliver(caller, requestCode, sent, kind, file);

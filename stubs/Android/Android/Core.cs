@@ -254,7 +254,7 @@ namespace Android.Provider
             {
                 public static Android.Net.Uri ExternalContentUri { get; } = Android.Net.Uri.Parse("content://media/external/images/media");
                 public const string InterfaceConsts_Data = "_data";
-                public static class InterfaceConsts { public const string Data = "_data"; public const string DisplayName = "_display_name"; public const string MimeType = "mime_type"; public const string Id = "_id"; }
+                public static class InterfaceConsts { public const string Data = "_data"; public const string DisplayName = "_display_name"; public const string Title = "title"; public const string Description = "description"; public const string MimeType = "mime_type"; public const string Id = "_id"; }
             }
         }
         public static class MediaColumns { public const string Data = "_data"; public const string DisplayName = "_display_name"; public const string Size = "_size"; public const string MimeType = "mime_type"; }
