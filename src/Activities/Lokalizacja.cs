@@ -15,11 +15,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Widget;
 using FW_Android.Klasy;
-using FW_Android.AdapterLokalizacja;
-using FW_Android.AdapterZdjecia;
 using Java.IO;
-using ZXing;
-using ZXing.Mobile;
 using Java.Util;
 using FW_Android.Klasy.Baza;
 using com.refractored.fab;
@@ -281,8 +277,7 @@ namespace FW_Android.Activities
                         {
                             dialog = ProgressDialog.Show(kontekst, kontekst.Resources.GetString(Resource.String.load), "", true, false);
                         });
-                        StorageCredentials storageCredentials = new StorageCredentials("<storage-account-name>", "<storage-account-key>");
-                        CloudBlobClient cloudBlobClient = new CloudStorageAccount(storageCredentials, true).CreateCloudBlobClient();
+                        CloudBlobClient cloudBlobClient = CloudStorageAccount.Parse(Constans.storageAddress).CreateCloudBlobClient();
                         CloudBlobContainer container = cloudBlobClient.GetContainerReference("lokalizacja" + lokalizacjaID.ToString());
 
                         // A missing container is created and given blob-level public access. Image
@@ -299,13 +294,14 @@ namespace FW_Android.Activities
 
                         // The blob is named after the local file. An existing blob with that name
                         // is left unchanged.
-                        CloudBlockBlob blob = container.GetBlockBlobReference(_file.Name);
+                        string sciezka = requestCode != 0 ? _file.Path : UriHelper.GetActualPathFromFile(data.Data, kontekst);
+                        CloudBlockBlob blob = container.GetBlockBlobReference(System.IO.Path.GetFileName(sciezka));
 
                         if (!await blob.ExistsAsync())
                         {
                             MemoryStream memoryStream = new MemoryStream();
 
-                            using (FileStream fileStream = new FileStream(_file.AbsolutePath, FileMode.Open, FileAccess.Read))
+                            using (FileStream fileStream = new FileStream(sciezka, FileMode.Open, FileAccess.Read))
                             {
                                 fileStream.CopyTo(memoryStream);
                             }

@@ -96,11 +96,12 @@ namespace FW_Android.Activities
                 // Failures here are swallowed and the tap carries on.
                 if (zdjecia[e].sciezka == null || !System.IO.File.Exists(zdjecia[e].sciezka))
                 {
+                    var sciezka = zdjecia[e].sciezka;
                     lock (DbSynchro.SyncObject)
                     {
                         // This removes every row with a null path across all jobs, not just this
                         // one, plus every row sharing the tapped path.
-                        var cos = DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Where(z => z.sciezka == null || z.sciezka == zdjecia[e].sciezka).ToList();
+                        var cos = DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Where(z => z.sciezka == null || z.sciezka == sciezka).ToList();
                         foreach (var item in cos)
                         {
                             DbSynchro.db.Delete(item);

@@ -151,6 +151,8 @@ namespace FW_Android.Activities
             wyslijButton.Click += (s, e) => WyslijZmianyPrzezTask();
             dalejButton = FindViewById<Button>(Resource.Id.dalejButton);
             dalejButton.Click += (s, e) => dalejClick(s);
+            FindViewById<Button>(Resource.Id.zdjeciaButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Zdjecia)).PutExtra("zlecenieID", id_zlecenia).PutExtra("serwisantID", GlowneZlecenie.serwisantID));
+            FindViewById<Button>(Resource.Id.lokalizacjaButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Lokalizacja)).PutExtra("lokalizacjaID", GlowneZlecenie.lokalizacjaID));
 
             listaZadan = FindViewById<ListView>(Resource.Id.listaZadan);
             // A tap on a task ticks it (or takes its photo), a long tap adds the technician's note.

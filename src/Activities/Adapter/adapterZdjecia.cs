@@ -14,16 +14,16 @@ namespace FW_Android.Activities.Adapter
     /// <summary>
     /// List adapter showing photos decoded straight from their file paths.
     /// </summary>
-    public class adapterZdjecia : BaseAdapter<Zdjecia>
+    public class adapterZdjecia : BaseAdapter<Klasy.Baza.Zdjecia>
     { 
 
-        List<Zdjecia> items;
+        List<Klasy.Baza.Zdjecia> items;
         Activity context;
         Context c;
         MyViewHolder holder;
         Android.Views.LayoutInflater inflater;
 
-        public adapterZdjecia(Activity context, List<Zdjecia> items) : base()
+        public adapterZdjecia(Activity context, List<Klasy.Baza.Zdjecia> items) : base()
         {
             this.context = context;
             this.items = items;
@@ -39,7 +39,7 @@ namespace FW_Android.Activities.Adapter
             {
                 convertView = context.LayoutInflater.Inflate(Resource.Layout.ZdjecieAdapter, parent, false);
             }
-            Zdjecia item = items[position];
+            Klasy.Baza.Zdjecia item = items[position];
 
                 // A new holder is built on every bind, so lookups are not cached in the view.
                 MyViewHolder holder = new MyViewHolder(convertView);
@@ -52,7 +52,7 @@ namespace FW_Android.Activities.Adapter
 
         public override int Count => items.Count;
 
-        public override Zdjecia this[int index]
+        public override Klasy.Baza.Zdjecia this[int index]
         {
             get { return items[index]; }
         }
