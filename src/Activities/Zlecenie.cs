@@ -176,6 +176,7 @@ namespace FW_Android.Activities
             FindViewById<Button>(Resource.Id.statusButton).Click += select_singe_choice;
 
             FindViewById<Button>(Resource.Id.pomocnicyButton).Click += (s, e) => ZrobMoiPomocnicy((View)s);
+            FindViewById<Button>(Resource.Id.uwagiButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Uwagi)).PutExtra("ZlecenieID", id_zlecenia));
 
             NazwaWyszukiwaneju = FindViewById<AutoCompleteTextView>(Resource.Id.NazwaWyszukiwaneju);
             NazwaWyszukiwaneju.EditorAction += (s, e) => dodajSystemNazwaFunction(e.Event);
