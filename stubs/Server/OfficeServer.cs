@@ -20,6 +20,8 @@ namespace OfficeStandIn
         public static WebApplication Start(string url, string dataFile = null)
         {
             var data = OfficeData.Load(dataFile ?? DefaultDataFile);
+            // No settings files to watch: many servers in one test run would use up the watchers.
+            Environment.SetEnvironmentVariable("DOTNET_hostBuilder__reloadConfigOnChange", "false");
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions
             {
                 ApplicationName = typeof(OfficeServer).Assembly.GetName().Name,
