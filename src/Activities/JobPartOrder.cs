@@ -28,9 +28,7 @@ using Microsoft.WindowsAzure.Storage.Auth;
 using Newtonsoft.Json;
 using FW_Android.Klasy;
 using FW_Android.Klasy.Baza;
-using FW_Android.AdapterZlecenie;
 using FW_Android.AdapterTowary;
-using FW_Android.AdapterZdjecia;
 using Java.IO;
 using System.Net.Http;
 using SQLite;
@@ -103,9 +101,9 @@ namespace FW_Android.Activities
         }
 
         /// <summary>
-        /// Opens a dialog to edit the tapped part. Saving writes the new quantity to the row's
-        /// view, to the bound TowaryWidok and to the stored OrderPartList row, then updates the
-        /// order's modified time.
+        /// Opens a dialog to edit the tapped part. Saving writes the new name and quantity to the
+        /// row's view, to the bound TowaryWidok and to the stored OrderPartList row, then updates
+        /// the order's modified time.
         /// </summary>
         private void _listView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
@@ -121,17 +119,17 @@ namespace FW_Android.Activities
                 var uwagi = new EditText(kontekst);
                 // Commas become dots so the text matches the key listener below, which accepts
                 // digits and a decimal point but no sign.
-                uwagi.Text = e.View.FindViewById<EditText>(Resource.Id.tvQty).Text.Replace(',', '.');
+                uwagi.Text = e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile).Text.Replace(',', '.');
                 uwagi.InputType = InputTypes.NumberFlagDecimal;
                 uwagi.KeyListener = DigitsKeyListener.GetInstance(false, true); ;
                 var nazwaT = new TextView(kontekst);
                 nazwaT.Text = kontekst.Resources.GetString(Resource.String.namePart);
                 nazwaT.SetTypeface(font, TypefaceStyle.Normal);
                 var nazwa = new EditText(kontekst);
-                nazwa.Text = e.View.FindViewById<TextView>(Resource.Id.textViewTitleP).Text;
+                nazwa.Text = e.View.FindViewById<TextView>(Resource.Id.tv_zamownienie_nazwa).Text.Trim();
 
 
-                var id = Int32.Parse(e.View.FindViewById<TextView>(Resource.Id.textViewTwoarId).Text);
+                var id = Int32.Parse(e.View.FindViewById<TextView>(Resource.Id.tv_Twoar_Id).Text);
                 lv.AddView(nazwaT);
                 lv.AddView(nazwa);
                 lv.AddView(ilosc);
@@ -139,9 +137,11 @@ namespace FW_Android.Activities
                 builder.SetView(lv);
                 builder.SetPositiveButton(kontekst.Resources.GetString(Resource.String.save), (c, t) =>
                 {
-                    e.View.FindViewById<EditText>(Resource.Id.tvQty).Text = uwagi.Text;
+                    e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile).Text = uwagi.Text;
+                    e.View.FindViewById<TextView>(Resource.Id.tv_zamownienie_nazwa).Text = nazwa.Text;
                     var sprzet = _listView.GetItemAtPosition(e.Position).Cast<TowaryWidok>();
                     sprzet.ile = uwagi.Text;
+                    sprzet.nazwa = nazwa.Text;
                     // Database work runs under DbSynchro.SyncObject so it cannot interleave with
                     // other code that takes the same lock.
                     lock (DbSynchro.SyncObject)
@@ -150,12 +150,11 @@ namespace FW_Android.Activities
                         // twoarID.
                         OrderPartList orderPartList = DbSynchro.db.Table<OrderPartList>().Where(o => o.partListPhoneID == sprzet.twoarID).FirstOrDefault();
                         orderPartList.name = sprzet.nazwa;
-                        orderPartList.qnty = decimal.Parse(sprzet.ile);
+                        orderPartList.qnty = decimal.Parse(sprzet.ile, System.Globalization.CultureInfo.InvariantCulture);
                         DbSynchro.db.Update(orderPartList);
 
-                        Order order = DbSynchro.db.Table<Order>().Where(o => o.zlecenieID == zlecenieID).FirstOrDefault();
-                        // Marks the parent order as changed, found by zlecenieID rather than
-                        // phoneOrderID.
+                        Order order = DbSynchro.db.Table<Order>().Where(o => o.phoneOrderID == phoneOrderID).FirstOrDefault();
+                        // Marks the parent order as changed.
                         order.modified = DateTime.Now;
                         DbSynchro.db.Update(order);
                     }

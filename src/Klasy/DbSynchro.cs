@@ -617,5 +617,107 @@ namespace FW_Android.Klasy
                 return false;
             }
         }
+
+        /// <summary>
+        /// Sends the job's part orders not sent yet, each with its parts, to the office. The
+        /// server answers with the orders as it stored them, numbered; each is then stored as sent
+        /// with its number and the server's lines.
+        /// </summary>
+        public static async Task SendPartOrders(Context kontekst, int zlecenieID)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return;
+            List<ApiOrder> zamowienia = new List<ApiOrder>();
+            lock (SyncObject)
+            {
+                foreach (Order order in db.Table<Order>().Where(o => o.zlecenieID == zlecenieID && !o.send).ToList())
+                {
+                    zamowienia.Add(new ApiOrder()
+                    {
+                        date = order.date.ToString("yyyy-MM-dd HH:mm:ss"),
+                        delivery = order.delivery,
+                        zlecenieID = order.zlecenieID,
+                        send = order.send,
+                        modified = order.modified.ToString("yyyy-MM-dd HH:mm:ss"),
+                        orderID = order.orderID,
+                        partOrderID = order.partOrderID,
+                        phoneOrderID = order.phoneOrderID,
+                        ApiOrderProductList = db.Table<OrderPartList>().Where(p => p.phoneOrderID == order.phoneOrderID).ToList()
+                            .Select(p => new ApiOrderProductList() { qnty = p.qnty, name = p.name, modified = p.modified, partOrderListID = p.partOrderListID, partOrderID = p.partOrderID }).ToList()
+                    });
+                }
+            }
+            if (zamowienia.Count == 0)
+                return;
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(zamowienia), System.Text.Encoding.UTF8, "application/json");
+                    HttpResponseMessage response = await client.PostAsync("api/mobileapi/sendpartorders", content);
+                    if ((int)response.StatusCode != 200)
+                        return;
+                    List<ApiOrder> zapisane = JsonConvert.DeserializeObject<List<ApiOrder>>(await response.Content.ReadAsStringAsync());
+                    lock (SyncObject)
+                    {
+                        foreach (ApiOrder zapisane1 in zapisane)
+                            ZapiszZamowienie(zapisane1, db.Table<Order>().Where(o => o.phoneOrderID == zapisane1.phoneOrderID).FirstOrDefault());
+                    }
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Downloads the technician's part orders as the office holds them (number, delivery
+        /// date, parts) and updates the stored orders, matched on the office's partOrderID; an
+        /// order the phone does not hold is added.
+        /// </summary>
+        public static async Task GetPartOrdersList(Context kontekst)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return;
+            createDB(kontekst);
+            List<ApiOrder> zamowienia = await PobierzZSerwera<List<ApiOrder>>("api/mobileapi/getpartorderslist?serwisantid=" + serwisantID);
+            if (zamowienia == null)
+                return;
+            lock (SyncObject)
+            {
+                foreach (ApiOrder zamowienie in zamowienia)
+                    ZapiszZamowienie(zamowienie, db.Table<Order>().Where(o => o.partOrderID == zamowienie.partOrderID).FirstOrDefault());
+            }
+        }
+
+        /// <summary>
+        /// Writes an order as the office holds it over the stored one (a new row when order is
+        /// null) and replaces the stored lines with the office's when it gave them. Call under
+        /// SyncObject.
+        /// </summary>
+        static void ZapiszZamowienie(ApiOrder zamowienie, Order order)
+        {
+            if (order == null)
+                order = new Order();
+            order.date = Convert.ToDateTime(zamowienie.date, System.Globalization.CultureInfo.InvariantCulture);
+            order.delivery = zamowienie.delivery;
+            order.zlecenieID = zamowienie.zlecenieID;
+            order.send = zamowienie.send;
+            order.modified = Convert.ToDateTime(zamowienie.modified, System.Globalization.CultureInfo.InvariantCulture);
+            order.partOrderID = zamowienie.partOrderID;
+            order.orderID = zamowienie.orderID;
+            if (order.phoneOrderID == 0)
+                db.Insert(order);
+            else
+                db.Update(order);
+            if (zamowienie.ApiOrderProductList == null)
+                return;
+            db.Table<OrderPartList>().Delete(p => p.phoneOrderID == order.phoneOrderID);
+            foreach (ApiOrderProductList p in zamowienie.ApiOrderProductList)
+                db.Insert(new OrderPartList() { phoneOrderID = order.phoneOrderID, qnty = p.qnty, name = p.name, modified = p.modified, partOrderListID = p.partOrderListID, partOrderID = p.partOrderID });
+        }
     }
 }

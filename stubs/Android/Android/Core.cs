@@ -133,7 +133,15 @@ namespace Android.Text.Method
     public class LinkMovementMethod : Java.Lang.Object, IMovementMethod { public static IMovementMethod Instance { get; } = new LinkMovementMethod(); }
     public class PasswordTransformationMethod : Java.Lang.Object, ITransformationMethod { public static ITransformationMethod Instance { get; } = new PasswordTransformationMethod(); }
     public class HideReturnsTransformationMethod : Java.Lang.Object, ITransformationMethod { public static ITransformationMethod Instance { get; } = new HideReturnsTransformationMethod(); }
-    public class DigitsKeyListener : Java.Lang.Object { public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener(); }
+    public interface IKeyListener : Java.Lang.IJavaObject { }
+    /// <summary>Lets only the accepted characters through when the device types into the field.</summary>
+    public class DigitsKeyListener : Java.Lang.Object, IKeyListener
+    {
+        string accepted = "0123456789";
+        public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener { accepted = accepted };
+        public static DigitsKeyListener GetInstance(bool sign, bool @decimal) => GetInstance("0123456789" + (sign ? "-+" : "") + (@decimal ? "." : ""));
+        internal string Filter(string typed) => string.Concat(typed.Where(c => accepted.IndexOf(c) >= 0));
+    }
 }
 
 namespace Java.Lang

@@ -72,6 +72,7 @@ namespace Android.App
     public class AlertDialog : Dialog
     {
         public AlertDialog(Context context) : base(context) { }
+        public const int ThemeTraditional = 1;
         internal List<string> items;
         internal EventHandler<DialogClickEventArgs> itemHandler;
         internal bool[] checkedItems;

@@ -55,6 +55,7 @@ namespace Android.Widget
         public Android.Text.InputTypes InputType { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
         public Android.Text.Method.ITransformationMethod TransformationMethod { get; set; }
+        public Android.Text.Method.IKeyListener KeyListener { get; set; }
         public Android.Graphics.PaintFlags PaintFlags { get; set; }
         public int Length() => Text.Length;
         public Drawable[] CompoundDrawables { get; private set; } = new Drawable[4];
@@ -85,7 +86,7 @@ namespace Android.Widget
         public void SetSelection(int index) { }
         public void SelectAll() { }
         /// <summary>What the device's `type` command does: the text as typed, then the editor's done action.</summary>
-        public void Type(string t) { Text = t; }
+        public void Type(string t) { Text = KeyListener is Android.Text.Method.DigitsKeyListener d ? d.Filter(t) : t; }
         public void FireEditorAction(Android.Views.InputMethods.ImeAction action) => EditorAction?.Invoke(this, new EditorActionEventArgs(true, action, null));
 
         protected internal override void Inflated(XElement e)

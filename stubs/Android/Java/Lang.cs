@@ -26,6 +26,8 @@ namespace Java.Lang
     {
         public T Value { get; }
         public JavaValue(T value) { Value = value; }
+        /// <summary>The wrapped value, as Xamarin's wrapper (Android.Runtime.JavaObject) names it.</summary>
+        public T Instance => Value;
         public override string ToString() => Value?.ToString();
         public override bool Equals(object obj) => obj is JavaValue<T> o && Equals(o.Value, Value);
         public override int GetHashCode() => Value?.GetHashCode() ?? 0;
