@@ -1,17 +1,15 @@
 // Stand-in for the office server: the part orders of jobs (sendpartorders, getpartorderslist), kept in
 // the top-level array partOrders as ApiOrder nodes with their ApiOrderProductList.
-using System.Text.Encodings.Web;
-using System.Text.Json;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
 
 namespace OfficeStandIn
 {
-    public static class OrdersEndpoints
+    public static partial class OfficeServer
     {
-        static readonly JsonSerializerOptions Out = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
-        static IResult Json(JsonNode node) => Results.Text(node.ToJsonString(Out), "application/json; charset=utf-8");
-
-        public static void MapOrders(RouteGroupBuilder api, OfficeData d)
+        static void MapOrders(RouteGroupBuilder api, OfficeData d)
         {
             // Body: List<ApiOrder>. Each order is stored as sent (send = true, modified = now): a new one
             // (partOrderID 0) gets the next partOrderID and the number "ZAM/<partOrderID>/<year>", its
@@ -19,10 +17,7 @@ namespace OfficeStandIn
             // orders, with the phone's phoneOrderID as sent.
             api.MapPost("sendpartorders", async (HttpRequest req) =>
             {
-                JsonArray body;
-                try { body = (await JsonNode.ParseAsync(req.Body)) as JsonArray; }
-                catch (JsonException) { return Results.BadRequest(); }
-                if (body == null) return Results.BadRequest();
+                if (await Body(req) is not JsonArray body) return Results.BadRequest();
                 lock (d.Sync)
                 {
                     var orders = d.Arr("partOrders");
@@ -63,7 +58,7 @@ namespace OfficeStandIn
                 lock (d.Sync)
                 {
                     var jobs = d.JobsOf(serwisantid).Select(j => OfficeData.Int(j["zlecenieID"])).ToHashSet();
-                    return Json(new JsonArray(d.Arr("partOrders").Where(o => jobs.Contains(OfficeData.Int(o["zlecenieID"]))).Select(o => o.DeepClone()).ToArray()));
+                    return Json(Copy(d.Arr("partOrders").Where(o => jobs.Contains(OfficeData.Int(o["zlecenieID"])))));
                 }
             });
         }
