@@ -52,6 +52,7 @@ namespace OfficeStandIn
         {
             var api = app.MapGroup("api/mobileapi");
             MapTracking(api, d);
+            OffersEndpoints.MapOffers(api, d);
             MapOrders(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
