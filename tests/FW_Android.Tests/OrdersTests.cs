@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Text.Json.Nodes;
-using Android.Content;
 using FW_Android.Activities;
 using FW_Android.Klasy;
 using FW_Android.Klasy.Baza;
@@ -35,37 +34,50 @@ namespace FW_Android.Tests
             lock (DbSynchro.SyncObject) return DbSynchro.db.Table<OrderPartList>().Where(p => p.phoneOrderID == phoneOrderID).ToArray();
         }
 
-        /// <summary>Logged in as jan, on Start, then the order screen opened with its extras.</summary>
-        static void OpenOrder(AppSession app, int zlecenieID, int phoneOrderID)
+        /// <summary>
+        /// Logs in as jan, waits for job 1001 (the day's first) on the phone, stores what prepare
+        /// stores and opens the job from its row on Start.
+        /// </summary>
+        static void OpenJob(AppSession app, Action prepare = null)
         {
-            Host.Invoke(() =>
-            {
-                var intent = new Intent(Host.Top, typeof(JobPartOrder));
-                intent.PutExtra("zlecenieID", zlecenieID);
-                intent.PutExtra("phoneOrderID", phoneOrderID);
-                Host.Top.StartActivity(intent);
-            });
-            app.WaitFor<JobPartOrder>();
+            app.LogIn();
+            app.WaitUntil(() => { lock (DbSynchro.SyncObject) return DbSynchro.db?.Table<Zlecenia>().Where(z => z.zlecenieID == 1001).Count() == 1; }, "job 1001 on the phone");
+            prepare?.Invoke();
+            app.WaitUntil(() => app.Phone.Screen().Contains("row 0:"), "the day's jobs");
+            app.Run("tap calendarView 0");
+            app.WaitFor<Zlecenie>();
         }
 
         [Fact]
-        public void SeeAnOrderWithItsPartsAndHeader()
+        public void SeeAnOrderFromTheJob()
         {
             using (var app = new AppSession())
             {
-                app.LogIn();
-                int id = StoreOrder(1001, true, 7, ("Filtr", 2m), ("Uszczelka", 10m));
-                lock (DbSynchro.SyncObject)
+                int id = 0;
+                OpenJob(app, () =>
                 {
-                    var o = Stored(id);
-                    o.orderID = "ZAM/7/2026";
-                    o.delivery = new DateTime(2026, 3, 5);
-                    DbSynchro.db.Update(o);
-                }
-                OpenOrder(app, 1001, id);
+                    id = StoreOrder(1001, true, 7, ("Filtr", 2m), ("Uszczelka", 10m));
+                    lock (DbSynchro.SyncObject)
+                    {
+                        var o = Stored(id);
+                        o.orderID = "ZAM/7/2026";
+                        o.delivery = new DateTime(2026, 3, 5);
+                        DbSynchro.db.Update(o);
+                    }
+                    StoreOrder(1002);
+                });
+                var date = new DateTime(2026, 3, 5).ToString("d", Host.Phone);
                 var screen = app.Run("screen");
+                Assert.Contains("numberV TextView \"Zamówienie nr ZAM/7/2026\"", screen);
+                Assert.Contains("dateV TextView \"Termin: " + date + "\"", screen);
+                Assert.Contains("sendV TextView \"Wysłane: ZAKOŃCZONE\"", screen);
+                Assert.DoesNotContain("row 1:", screen.Substring(screen.IndexOf("listaZamowien")));
+                app.Run("tap listaZamowien 0");
+                app.WaitFor<JobPartOrder>();
+                Assert.Equal((1001, id), Host.Invoke(() => (Host.Top.Intent.GetIntExtra("zlecenieID", 0), Host.Top.Intent.GetIntExtra("phoneOrderID", 0))));
+                screen = app.Run("screen");
                 Assert.Contains("tvNrParts TextView \"Nr zamówienia: ZAM/7/2026\"", screen);
-                Assert.Contains("tvPartDate TextView \"Termin dostawy: " + new DateTime(2026, 3, 5).ToString("d", Host.Phone) + "\"", screen);
+                Assert.Contains("tvPartDate TextView \"Termin dostawy: " + date + "\"", screen);
                 Assert.Contains("tvSend TextView \"Wysłane: TAK\"", screen);
                 Assert.Contains("tvReceived TextView \"Przyjęte: TAK\"", screen);
                 Assert.Contains("textViewDodajTowary TextView (gone)", screen);
@@ -79,18 +91,25 @@ namespace FW_Android.Tests
         }
 
         [Fact]
-        public void AnOrderWithoutPartsAsksForThem()
+        public void ANewOrderAsksForParts()
         {
             using (var app = new AppSession())
             {
-                app.LogIn();
-                int id = StoreOrder(1001);
-                OpenOrder(app, 1001, id);
+                OpenJob(app);
+                app.Run("tap noweZamowienieButton");
+                app.WaitFor<JobPartOrder>();
+                Order order;
+                lock (DbSynchro.SyncObject) order = DbSynchro.db.Table<Order>().Single();
+                Assert.Equal(1001, order.zlecenieID);
+                Assert.False(order.send);
                 var screen = app.Run("screen");
                 Assert.Contains("textViewDodajTowary TextView \"Brak części. Dodaj je przyciskiem +\"", screen);
                 Assert.Contains("tvSend TextView \"Wysłane: NIE\"", screen);
                 Assert.Contains("tvReceived TextView \"Przyjęte: NIE\"", screen);
                 Assert.Contains("tvPartDate TextView \"Termin dostawy: \"", screen);
+                app.Run("back");
+                app.WaitFor<Zlecenie>();
+                Assert.Contains("sendV TextView \"Wysłane: W TOKU\"", app.Run("screen"));
             }
         }
 
@@ -99,10 +118,20 @@ namespace FW_Android.Tests
         {
             using (var app = new AppSession())
             {
-                app.LogIn();
-                int first = StoreOrder(1001, false, 0, ("Pasek", 1m));
-                int id = StoreOrder(1001, false, 0, ("Filtr", 2m));
-                OpenOrder(app, 1001, id);
+                int first = 0, id = 0;
+                OpenJob(app, () =>
+                {
+                    first = StoreOrder(1001, false, 0, ("Pasek", 1m));
+                    id = StoreOrder(1001, false, 0, ("Filtr", 2m));
+                    lock (DbSynchro.SyncObject)
+                    {
+                        var o = Stored(first);
+                        o.date = DateTime.Now.AddDays(-1);
+                        DbSynchro.db.Update(o);
+                    }
+                });
+                app.Run("tap listaZamowien 0");
+                app.WaitFor<JobPartOrder>();
                 app.Run("tap listOrders 0");
                 Assert.Contains("#2 EditText \"Filtr\"", app.LastScreen);
                 Assert.Contains("#4 EditText \"2\"", app.LastScreen);
@@ -122,30 +151,35 @@ namespace FW_Android.Tests
         {
             using (var app = new AppSession())
             {
-                app.LogIn();
-                int id = StoreOrder(1001);
-                OpenOrder(app, 1001, id);
+                OpenJob(app);
+                app.Run("tap noweZamowienieButton");
+                app.WaitFor<JobPartOrder>();
                 app.Run("tap fabEkspert");
                 app.WaitFor<JobAddPartOrder>();
                 app.Run("type partName Filtr", "type partQty 2.5", "tap partAdd");
                 Assert.Contains("toast: Dodano część", app.LastScreen);
                 app.Run("type partName Uszczelka", "type partQty 4", "tap partAdd", "back");
                 app.WaitFor<JobPartOrder>();
+                int id;
+                lock (DbSynchro.SyncObject) id = DbSynchro.db.Table<Order>().Single().phoneOrderID;
                 app.WaitUntil(() => Stored(id).send, "the order sent");
-                var year = DateTime.Today.Year;
+                var number = "ZAM/1/" + DateTime.Today.Year;
                 JsonObject office;
                 lock (app.Office.Sync) office = (JsonObject)app.Office.Arr("partOrders").Single();
                 Assert.Equal(1001, (int)office["zlecenieID"]);
                 Assert.Equal(new[] { ("Filtr", 2.5m), ("Uszczelka", 4m) }, office["ApiOrderProductList"].AsArray().Select(l => ((string)l["name"], (decimal)l["qnty"])).ToArray());
                 var order = Stored(id);
                 Assert.Equal(1, order.partOrderID);
-                Assert.Equal("ZAM/1/" + year, order.orderID);
+                Assert.Equal(number, order.orderID);
                 Assert.Equal(new[] { 1, 2 }, StoredParts(id).Select(p => p.partOrderListID).OrderBy(x => x).ToArray());
                 app.WaitUntil(() => app.Phone.Screen().Contains("tvSend TextView \"Wysłane: TAK\""), "the order shown as sent");
                 var screen = app.Run("screen");
-                Assert.Contains("tvNrParts TextView \"Nr zamówienia: ZAM/1/" + year + "\"", screen);
+                Assert.Contains("tvNrParts TextView \"Nr zamówienia: " + number + "\"", screen);
                 Assert.Contains("tv_zamownienie_nazwa TextView \"Uszczelka\\n\"", screen);
                 Assert.Contains("fabEkspert FloatingActionButton (gone)", screen);
+                app.Run("back");
+                app.WaitFor<Zlecenie>();
+                Assert.Contains("numberV TextView \"Zamówienie nr " + number + "\"", app.Run("screen"));
             }
         }
 
@@ -156,33 +190,42 @@ namespace FW_Android.Tests
         {
             using (var app = new AppSession())
             {
-                app.LogIn();
-                int id = StoreOrder(1001);
-                OpenOrder(app, 1001, id);
+                OpenJob(app);
+                app.Run("tap noweZamowienieButton");
+                app.WaitFor<JobPartOrder>();
                 app.Run("tap fabEkspert");
                 app.WaitFor<JobAddPartOrder>();
-                app.Run("type partName " + name, "type partQty \"" + qnty + "\"", "tap partAdd");
+                app.Run("type partName " + name, "type partQty " + qnty, "tap partAdd");
                 Assert.Contains("toast: Podaj nazwę i ilość", app.LastScreen);
-                Assert.Empty(StoredParts(id));
+                lock (DbSynchro.SyncObject) Assert.Empty(DbSynchro.db.Table<OrderPartList>().ToList());
             }
         }
 
         [Fact]
-        public async Task OnlyTheJobsUnsentOrdersAreSentAndOfflineNothing()
+        public void PartsAddedOfflineGoWithTheJobsSend()
         {
             using (var app = new AppSession())
             {
-                app.LogIn();
-                int sent = StoreOrder(1001, true, 5, ("Pasek", 1m));
-                int other = StoreOrder(1002, false, 0, ("Wentylator", 1m));
-                int id = StoreOrder(1001, false, 0, ("Filtr", 2m));
-                var context = Host.Top;
-                app.Run("offline");
-                await DbSynchro.SendPartOrders(context, 1001);
+                int sent = 0, other = 0;
+                OpenJob(app, () =>
+                {
+                    sent = StoreOrder(1001, true, 5, ("Pasek", 1m));
+                    other = StoreOrder(1002, false, 0, ("Wentylator", 1m));
+                });
+                app.Run("tap noweZamowienieButton");
+                app.WaitFor<JobPartOrder>();
+                int id = Host.Invoke(() => Host.Top.Intent.GetIntExtra("phoneOrderID", 0));
+                app.Run("tap fabEkspert");
+                app.WaitFor<JobAddPartOrder>();
+                app.Run("offline", "type partName Filtr", "type partQty 2", "tap partAdd", "back");
+                app.WaitFor<JobPartOrder>();
+                app.WaitUntil(() => app.Phone.Screen().Contains("tv_zamownienie_nazwa TextView \"Filtr\\n\""), "the part listed");
                 Assert.False(Stored(id).send);
-                app.Run("online");
-                await DbSynchro.SendPartOrders(context, 1001);
-                Assert.True(Stored(id).send);
+                Assert.Contains("tvSend TextView \"Wysłane: NIE\"", app.Run("screen"));
+                app.Run("back", "online");
+                app.WaitFor<Zlecenie>();
+                app.Run("tap pracaButton", "tap pracaButton", "tap przerwijButton", "tap wyslijButton");
+                app.WaitUntil(() => Stored(id).send, "the order sent with the job");
                 Assert.False(Stored(other).send);
                 Assert.Equal(5, Stored(sent).partOrderID);
                 lock (app.Office.Sync)
@@ -216,8 +259,10 @@ namespace FW_Android.Tests
                     office = DbSynchro.db.Table<Order>().Where(o => o.partOrderID == 9).Single();
                 }
                 Assert.Equal("Pompa", StoredParts(office.phoneOrderID).Single().name);
-                OpenOrder(app, 1001, id);
-                Assert.Contains("tvPartDate TextView \"Termin dostawy: " + new DateTime(2026, 3, 5).ToString("d", Host.Phone) + "\"", app.Run("screen"));
+                app.WaitUntil(() => app.Phone.Screen().Contains("row 0:"), "the day's jobs");
+                app.Run("tap calendarView 0");
+                app.WaitFor<Zlecenie>();
+                Assert.Contains("dateV TextView \"Termin: " + new DateTime(2026, 3, 5).ToString("d", Host.Phone) + "\"", app.Run("screen"));
             }
         }
     }
