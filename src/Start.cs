@@ -70,6 +70,7 @@ namespace FW_Android
             DodajDoMenu(Resource.String.menu_wyloguj, Resource.Drawable.menu_wyloguj, Wyloguj);
             DodajDoMenu(Resource.String.menu_oferty, Resource.Drawable.menu_oferty, () => StartActivity(new Intent(this, typeof(Activities.AcceptJobsView))));
             DodajDoMenu(Resource.String.menu_nowe_zlecenie, Resource.Drawable.menu_nowe_zlecenie, () => StartActivity(new Intent(this, typeof(Activities.NewJob))));
+            DodajDoMenu(Resource.String.menu_czas_pracy, Resource.Drawable.menu_czaspracy, () => StartActivity(new Intent(this, typeof(Activities.WorkTimeView))));
             sideMenu.Adapter = new SideMenuAdapter(this, menu);
             sideMenu.ItemClick += (s, e) =>
             {
