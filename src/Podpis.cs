@@ -156,8 +156,7 @@ namespace FW_Android
 
         private static CloudBlobClient GetClient()
         {
-            var creds = new StorageCredentials("STORAGE_ACCOUNT_NAME", "STORAGE_ACCOUNT_KEY");
-            var account = new CloudStorageAccount(creds, true);
+            var account = CloudStorageAccount.Parse(Constans.storageAddress);
             var client = account.CreateCloudBlobClient();
             return client;
         }

@@ -61,6 +61,7 @@ namespace FW_Android
             sideMenu = FindViewById<ListView>(Resource.Id.sideMenu);
             DodajDoMenu(Resource.String.menu_synchronizacja, Resource.Drawable.menu_synchro, Synchronizuj);
             DodajDoMenu(Resource.String.menu_wyloguj, Resource.Drawable.menu_wyloguj, Wyloguj);
+            DodajDoMenu(Resource.String.menu_podpis, Resource.Drawable.menu_podpis, () => StartActivity(new Intent(this, typeof(Podpis)).PutExtra("techSignature", true)));
             sideMenu.Adapter = new SideMenuAdapter(this, menu);
             sideMenu.ItemClick += (s, e) =>
             {

@@ -246,7 +246,7 @@ namespace FW_Android.Activities
 
             // Only the total row carries this text. Every other row is a visit and opens the time
             // editor.
-            if (e.View.FindViewById<TextView>(Resource.Id.data).Text.ToLower() == "razem")
+            if (e.View.FindViewById<TextView>(Resource.Id.dataStatWin).Text.ToLower() == "razem")
             {
 
                 AlertDialog.Builder builder = new AlertDialog.Builder(kontekst);
@@ -257,7 +257,7 @@ namespace FW_Android.Activities
                 builder.SetView(edit);
                 builder.SetPositiveButton(kontekst.Resources.GetString(FW_Android.Resource.String.ok), delegate
                 {
-                    e.View.FindViewById<TextView>(Resource.Id.miejsce).Text = edit.Text;
+                    e.View.FindViewById<TextView>(Resource.Id.razemStat).Text = edit.Text;
                     // The label is updated before decimal.Parse runs. Parse uses the current
                     // culture and throws on empty or non-numeric text, so the label can change
                     // even when the job row is not saved.
@@ -271,7 +271,7 @@ namespace FW_Android.Activities
             {
                 List<Klasy.Baza.zdarzenie> zdarzenie = new List<Klasy.Baza.zdarzenie>();
                 // The row's sumaKontrolna text selects which visit's events are edited.
-                int sumaKontrolna = int.Parse(e.View.FindViewById<TextView>(Resource.Id.sumaKontrolna).Text);
+                int sumaKontrolna = int.Parse(e.View.FindViewById<TextView>(Resource.Id.IDstatwin).Text);
                 lock (Klasy.DbSynchro.SyncObject)
                 {
                     zdarzenie = Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenie.zlecenieID && z.sumaKontrolna == sumaKontrolna).ToList();

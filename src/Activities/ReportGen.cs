@@ -17,7 +17,6 @@ using AndroidX.Core.App;
 using FFImageLoading;
 using FFImageLoading.Views;
 using FW_Android.Klasy;
-using FW_Android.Klasy.Adaptery;
 using FW_Android.Klasy.Baza;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Auth;
@@ -111,7 +110,7 @@ namespace FW_Android.Activities
                 {
 
                     //przed wejściem do raportów sprawdzamy czy plik zdjęć w bazie nie jest pusty
-                    if (DbSynchro.db.Table<Zdjecia>().Any(x => x.zlecenieID == zlecenieID && !x.synchronized))
+                    if (DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Any(x => x.zlecenieID == zlecenieID && !x.synchronized))
                     {
                         Android.App.AlertDialog.Builder savealert = new Android.App.AlertDialog.Builder(context);
                         savealert.SetMessage("Masz nie zsychronizowane zdjęcia!" + System.Environment.NewLine + "Zrobić to teraz?");
@@ -258,10 +257,10 @@ namespace FW_Android.Activities
                 }
             }
 
-            List<Zdjecia> lista = new List<Zdjecia>();
+            List<Klasy.Baza.Zdjecia> lista = new List<Klasy.Baza.Zdjecia>();
             lock (DbSynchro.SyncObject)
             {
-                lista = DbSynchro.db.Table<Zdjecia>().Where(x => x.zlecenieID == this.zlecenieID && x.synchronized == false).ToList();
+                lista = DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Where(x => x.zlecenieID == this.zlecenieID && x.synchronized == false).ToList();
             }
 
             foreach (var i in lista)
@@ -317,9 +316,7 @@ namespace FW_Android.Activities
         {
           
 
-            var storageCredentials = new StorageCredentials("<storage-account-name>", "<storage-account-key>");
-
-            var storageAccount = new CloudStorageAccount(storageCredentials, true);
+            var storageAccount = CloudStorageAccount.Parse(Constans.storageAddress);
 
             var blobClient = storageAccount.CreateCloudBlobClient();
             return blobClient;

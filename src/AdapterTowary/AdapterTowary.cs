@@ -10,6 +10,7 @@ using Android.Views;
 using Android.Widget;
 using FW_Android.Klasy.Baza;
 using Environment = System.Environment;
+using Activity = Android.App.Activity;
 
 namespace FW_Android.AdapterTowary
 {

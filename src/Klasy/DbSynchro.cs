@@ -617,5 +617,32 @@ namespace FW_Android.Klasy
                 return false;
             }
         }
+
+        /// <summary>
+        /// Sends the handover protocols (Ralvolix) kept on the phone; the server keeps each by its
+        /// guid, so a protocol sent again replaces the one sent before.
+        /// </summary>
+        public static async Task RalvoLix(Context kontekst)
+        {
+            List<Ralvolix> protokoly;
+            lock (SyncObject)
+                protokoly = db.Table<Ralvolix>().ToList();
+            if (protokoly.Count == 0)
+                return;
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(protokoly), System.Text.Encoding.UTF8, "application/json");
+                    await client.PostAsync("api/mobileapi/ralvolix", content);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+        }
     }
 }

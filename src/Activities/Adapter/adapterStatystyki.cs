@@ -39,11 +39,12 @@ namespace FW_Android.Activities.Adapter
             view.FindViewById<TextView>(Resource.Id.dojazdyText).Text = item.dojazdTotal;
             view.FindViewById<TextView>(Resource.Id.dataStatWin).Text = item.data.ToString();
             view.FindViewById<TextView>(Resource.Id.IDstatwin).Text = item.statystykiID.ToString();
-            // A row whose data text is "razem", case-insensitive, is the totals row and gets the
-            // extra marker made visible. Recycled views are never hidden again here.
+            // A row whose data text is "razem", case-insensitive, is the totals row and shows its
+            // kilometres. Recycled views are never hidden again here.
             if (item.data.ToString().ToLower() == "razem")
             {
                 view.FindViewById<TextView>(Resource.Id.razemStat).Visibility = ViewStates.Visible;
+                view.FindViewById<TextView>(Resource.Id.razemStat).Text = item.kilometry.ToString();
             }
             return view;
         }

@@ -96,7 +96,8 @@ namespace Android.App
         protected virtual void OnPostCreate(Bundle savedInstanceState) { }
         protected virtual void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data) { }
         public virtual void OnBackPressed() => Finish();
-        public virtual bool OnCreateOptionsMenu(IMenu menu) => false;
+        /// <summary>As on Android, the default shows the menu the app filled (true).</summary>
+        public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
         public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
@@ -107,6 +108,8 @@ namespace Android.App
 
         public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
         public void SetContentView(View view) { ContentView = view; }
+        public Android.Database.ICursor ManagedQuery(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+            => ContentResolver.Query(uri, projection, selection, selectionArgs, sortOrder);
         public View FindViewById(int id) => ContentView?.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
         public void RunOnUiThread(Action action) => Host.Post(action);

@@ -71,6 +71,7 @@ namespace Android.App
 
     public class AlertDialog : Dialog
     {
+        public const int ThemeTraditional = 1;
         public AlertDialog(Context context) : base(context) { }
         internal List<string> items;
         internal EventHandler<DialogClickEventArgs> itemHandler;

@@ -18,6 +18,7 @@ namespace Android.Views
     public enum GravityFlags { NoGravity = 0, Center = 17, CenterHorizontal = 1, CenterVertical = 16, Left = 3, Right = 5, Top = 48, Bottom = 80, Start = 8388611, End = 8388613, FillHorizontal = 7 }
     public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4 }
     public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
+    public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = int.MinValue }
     public enum DescendantFocusability { BeforeDescendants, AfterDescendants, BlockDescendants }
 
     public interface IViewParent : Java.Lang.IJavaObject { IViewParent Parent { get; } }
@@ -151,15 +152,25 @@ namespace Android.Views
         public bool PostDelayed(Action action, long ms) => new Android.OS.Handler().PostDelayed(action, ms);
         public void GetLocationOnScreen(int[] location) { location[0] = 0; location[1] = 0; }
         public void Measure(int w, int h) { }
+        /// <summary>A size and a mode packed into one int, as Android packs them.</summary>
+        public static class MeasureSpec
+        {
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3FFFFFFF) | (int)mode;
+        }
         public void SetLayerType(LayerType type, Android.Graphics.Paint paint) { }
         public IViewParent ParentForAccessibility => Parent;
         public Android.Views.ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
         public IntPtr WindowToken => new IntPtr(1);
 
+        /// <summary>A layout_width/height value: match_parent, a size ("0dp", "48dp" as that number) or wrap_content.</summary>
+        static int LayoutSize(string v) => v == "match_parent" || v == "fill_parent" ? ViewGroup.LayoutParams.MatchParent
+            : !string.IsNullOrEmpty(v) && char.IsDigit(v[0]) ? int.Parse(new string(v.TakeWhile(char.IsDigit).ToArray())) : ViewGroup.LayoutParams.WrapContent;
+
         /// <summary>Reads the attributes a layout file gives this view.</summary>
         protected internal virtual void Inflated(XElement e)
         {
             Id = AppResources.IdOf((string)e.Attribute(AppResources.A + "id"));
+            LayoutParameters = new ViewGroup.LayoutParams(LayoutSize((string)e.Attribute(AppResources.A + "layout_width")), LayoutSize((string)e.Attribute(AppResources.A + "layout_height")));
             switch ((string)e.Attribute(AppResources.A + "visibility"))
             {
                 case "gone": Visibility = ViewStates.Gone; break;

@@ -51,6 +51,10 @@ namespace StandIn
             DataDir = Path.GetFullPath(dataDir);
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = Phone;
             Directory.CreateDirectory(DataDir);
+            // On Android the app's Personal (MyDocuments) folder is its files folder; .NET on Linux
+            // takes that folder from XDG's user-dirs.dirs.
+            File.WriteAllText(Path.Combine(Folder("config"), "user-dirs.dirs"), "XDG_DOCUMENTS_DIR=\"" + Folder("files") + "\"\n");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder("config"));
             var manifest = System.Xml.Linq.XDocument.Load(Path.Combine(AppDir, "Properties", "AndroidManifest.xml")).Root;
             PackageName = (string)manifest.Attribute("package");
             VersionName = (string)manifest.Attribute(System.Xml.Linq.XName.Get("versionName", "http://schemas.android.com/apk/res/android"));
