@@ -53,6 +53,7 @@ namespace OfficeStandIn
             var api = app.MapGroup("api/mobileapi");
             MapTracking(api, d);
             OffersEndpoints.MapOffers(api, d);
+            JobEndpoints.MapJob(api, d);
             ReportEndpoints.MapReport(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
