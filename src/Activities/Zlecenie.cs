@@ -188,6 +188,11 @@ namespace FW_Android.Activities
             MFABuzytkownik = FindViewById(Resource.Id.MFABuzytkownik);
             MFABuzytkownik.Click += (s, e) => uzytkownikOnClick((View)s);
 
+            // The job's summary, the customer's signature and the web report.
+            FindViewById<Button>(Resource.Id.podsumowanieButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Podsumowanie)).PutExtra("ZlecenieID", id_zlecenia));
+            FindViewById<Button>(Resource.Id.podpisButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Podpis)).PutExtra("zlecenieID", id_zlecenia).PutExtra("techSignature", false));
+            FindViewById<Button>(Resource.Id.raportButton).Click += (s, e) => StartActivity(new Intent(this, typeof(ReportGen)).PutExtra("www", Constans.APIAddress + "api/mobileapi/reportgen?zlecenieID=" + id_zlecenia + "&firmaID=" + firmaid).PutExtra("zlecenieID", id_zlecenia).PutExtra("firmaID", firmaid));
+
             fragmentParagon = FindViewById(Resource.Id.fragmentParagon);
             fragmentKwota = FindViewById(Resource.Id.fragmentKwota);
             W_skanQrCode = FindViewById(Resource.Id.W_skanQrCode);

@@ -16,13 +16,6 @@ namespace FW_Android.Tests
     /// handover protocol), the signature screen and the web report.</summary>
     public class SummaryTests
     {
-        /// <summary>Opens a screen of a job from the main screen with the extras it reads.</summary>
-        static void Open<T>(AppSession app, Func<Intent, Intent> extras) where T : Android.App.Activity
-        {
-            Host.Invoke(() => Host.Top.StartActivity(extras(new Intent(Host.Top, typeof(T)))));
-            Host.Settle();
-        }
-
         /// <summary>Logs in and waits for the day's jobs on the main screen.</summary>
         static void LogIn(AppSession app, string login = "jan", string password = "jan123")
         {
@@ -30,11 +23,17 @@ namespace FW_Android.Tests
             app.WaitUntil(() => app.Phone.Screen().Contains("zlecenieFirma"), "the day's jobs");
         }
 
-        static void OpenSummary(AppSession app, int job)
+        /// <summary>Opens the job screen (with the intent a row of Start gives) and there taps the
+        /// button of one of its screens.</summary>
+        static void FromJob<T>(AppSession app, int job, string button) where T : Android.App.Activity
         {
-            Open<Podsumowanie>(app, i => i.PutExtra("ZlecenieID", job));
-            app.WaitFor<Podsumowanie>();
+            Host.Invoke(() => Host.Top.StartActivity(new Intent(Host.Top, typeof(Zlecenie)).PutExtra("ZlecenieID", job)));
+            app.WaitFor<Zlecenie>();
+            app.Run("tap " + button);
+            app.WaitFor<T>();
         }
+
+        static void OpenSummary(AppSession app, int job) => FromJob<Podsumowanie>(app, job, "podsumowanieButton");
 
         static void Db(Action a) { lock (DbSynchro.SyncObject) a(); }
         static T Db<T>(Func<T> f) { lock (DbSynchro.SyncObject) return f(); }
@@ -131,7 +130,7 @@ namespace FW_Android.Tests
                 LogIn(app);
                 OpenSummary(app, 1001);
                 app.Run("tap DodajPodpis", "type #1 Bez zastrzeżeń", "sign", "dialog positive");
-                app.WaitFor<Start>();
+                app.WaitFor<Zlecenie>();
                 Assert.Contains("Podpis zapisany", Host.Toasts);
                 AssertSignatureStored(1001, "Bez zastrzeżeń");
             }
@@ -154,13 +153,12 @@ namespace FW_Android.Tests
             using (var app = new AppSession())
             {
                 LogIn(app);
-                Open<Podpis>(app, i => i.PutExtra("zlecenieID", 1001));
-                app.WaitFor<Podpis>();
+                FromJob<Podpis>(app, 1001, "podpisButton");
                 var screen = app.Run("menu CzyscPodpisKlienta");
                 Assert.Contains("toast: Złóż podpis", screen);
                 Assert.Empty(Db(() => DbSynchro.db.Table<Klasy.Baza.Zdjecia>().ToList()));
                 app.Run("sign", "type uwagiKlienta Klient zadowolony", "menu CzyscPodpisKlienta");
-                app.WaitFor<Start>();
+                app.WaitFor<Zlecenie>();
                 Assert.Contains("Podpis dodany", Host.Toasts);
                 AssertSignatureStored(1001, "Klient zadowolony");
             }
@@ -184,14 +182,16 @@ namespace FW_Android.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task HandoverProtocolOfCompany1746IsKeptAndSent()
+        public void HandoverProtocolOfCompany1746IsKeptAndSent()
         {
             using (var app = new AppSession())
             {
                 LogIn(app, "ewa", "ewa123");
                 OpenSummary(app, 1007);
                 app.Run("tap protokolButton", "type editText1 Osobiście", "type editText2 Kuchnia", "tap towary", "tap dopuszcza", "back");
-                OpenSummary(app, 1007);
+                app.WaitFor<Zlecenie>();
+                app.Run("tap podsumowanieButton");
+                app.WaitFor<Podsumowanie>();
                 var screen = app.Run("tap protokolButton");
                 Assert.Equal(new[] { "Osobiście", "Kuchnia" }, Texts(screen, "editText1").Concat(Texts(screen, "editText2")));
                 Assert.Contains("towary CheckBox \"Części płatne\" [x]", screen);
@@ -199,7 +199,9 @@ namespace FW_Android.Tests
                 var row = Db(() => DbSynchro.db.Table<Ralvolix>().Single());
                 Assert.Equal(1007, row.zlecenieID);
 
-                await DbSynchro.RalvoLix(Host.Top);
+                // Sending the job's changes from the job screen sends the protocol too.
+                app.Run("back", "tap pracaButton", "tap pracaButton", "tap przerwijButton", "tap wyslijButton");
+                app.WaitUntil(() => { lock (app.Office.Sync) return app.Office.Arr("ralvolix").Count == 1; }, "the protocol at the office");
                 var sent = app.Office.Arr("ralvolix").Single();
                 Assert.Equal(row.guid.ToString(), (string)sent["guid"]);
                 Assert.Equal("Kuchnia", (string)sent["miejsce"]);
@@ -208,12 +210,6 @@ namespace FW_Android.Tests
         }
 
         static Android.Webkit.WebView Page() => Host.Invoke(() => (Android.Webkit.WebView)Host.Top.FindViewById(Resource.Id.rg_webView));
-
-        static void OpenReport(AppSession app, int job, int firma)
-        {
-            Open<ReportGen>(app, i => i.PutExtra("www", Constans.APIAddress + "api/mobileapi/reportgen?zlecenieID=" + job + "&firmaID=" + firma).PutExtra("zlecenieID", job).PutExtra("firmaID", firma));
-            app.WaitFor<ReportGen>();
-        }
 
         [Fact]
         public void WebReportUploadsPhotosSavesAndSigns()
@@ -226,7 +222,7 @@ namespace FW_Android.Tests
                 Db(() => DbSynchro.db.Insert(new Klasy.Baza.Zdjecia { zlecenieID = 1001, sciezka = photo, serwisantID = 1 }));
                 int signatures = Blobs("firma1zlecenie1001").Count(b => b.StartsWith("podpis_"));
 
-                OpenReport(app, 1001, 1);
+                FromJob<ReportGen>(app, 1001, "raportButton");
                 Assert.Contains("Masz nie zsychronizowane zdjęcia!", app.Run("screen"));
                 app.Run("dialog positive");
                 app.WaitUntil(() => Db(() => DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Single().synchronized), "the photo's upload");
@@ -250,7 +246,7 @@ namespace FW_Android.Tests
                 LogIn(app);
                 int before = Blobs("firma1zlecenie1002").Length;
                 app.Run("offline");
-                OpenReport(app, 1002, 1);
+                FromJob<ReportGen>(app, 1002, "raportButton");
                 app.Run("tap signature_btn", "sign", "dialog positive");
                 app.WaitUntil(() => Host.Toasts.Contains("To slow internet connection"), "the refusal");
                 Assert.Equal("net::ERR_INTERNET_DISCONNECTED", Page().LoadError);
