@@ -50,6 +50,13 @@ namespace FW_Android
                 wybranyDzien = DateTimeOffset.FromUnixTimeMilliseconds((long)e.P0.NewSelection[0]).ToLocalTime().Date;
                 dzien.Text = wybranyDzien.ToString("D");
             };
+            calendarView.InlineEventSelected += (s, e) =>
+            {
+                ListaDzien zlecenie = JsonConvert.DeserializeObject<ListaDzien>(e.P0.OriginalEvent().Details);
+                Intent intent = new Intent(this, typeof(Activities.Zlecenie));
+                intent.PutExtra("ZlecenieID", zlecenie.ZlecenieId);
+                StartActivity(intent);
+            };
 
             // A fling to the left shows the next day, to the right the day before.
             var gestureListener = new GestureListener();
@@ -63,6 +70,7 @@ namespace FW_Android
             DodajDoMenu(Resource.String.menu_wyloguj, Resource.Drawable.menu_wyloguj, Wyloguj);
             DodajDoMenu(Resource.String.menu_oferty, Resource.Drawable.menu_oferty, () => StartActivity(new Intent(this, typeof(Activities.AcceptJobsView))));
             DodajDoMenu(Resource.String.menu_nowe_zlecenie, Resource.Drawable.menu_nowe_zlecenie, () => StartActivity(new Intent(this, typeof(Activities.NewJob))));
+            DodajDoMenu(Resource.String.menu_czas_pracy, Resource.Drawable.menu_czaspracy, () => StartActivity(new Intent(this, typeof(Activities.WorkTimeView))));
             DodajDoMenu(Resource.String.menu_podpis, Resource.Drawable.menu_podpis, () => StartActivity(new Intent(this, typeof(Podpis)).PutExtra("techSignature", true)));
             sideMenu.Adapter = new SideMenuAdapter(this, menu);
             sideMenu.ItemClick += (s, e) =>

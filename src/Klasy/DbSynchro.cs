@@ -603,27 +603,13 @@ namespace FW_Android.Klasy
                 db.InsertAll(wiersze);
             }
         }
+
         /// <summary>
         /// Sends a note of a job that was already sent; true when the server took it.
         /// </summary>
         public static async Task<bool> AddComment(Context kontekst, Uwagi uwaga)
         {
-            try
-            {
-                using (var client = new HttpClient())
-                {
-                    client.BaseAddress = new Uri(Constans.APIAddress);
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(uwaga), System.Text.Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync("api/mobileapi/addcomment", content);
-                    return (int)response.StatusCode == 200;
-                }
-            }
-            catch (System.Exception)
-            {
-                return false;
-            }
+            return await WyslijDoSerwera("api/mobileapi/addcomment", uwaga);
         }
 
         /// <summary>
@@ -799,22 +785,7 @@ namespace FW_Android.Klasy
         /// </summary>
         public static async Task<bool> changeExtraStatus(Context kontekst, API.changeStatusModel change)
         {
-            try
-            {
-                using (var client = new HttpClient())
-                {
-                    client.BaseAddress = new Uri(Constans.APIAddress);
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(change), System.Text.Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync("api/mobileapi/changeextrastatus", content);
-                    return (int)response.StatusCode == 200;
-                }
-            }
-            catch (System.Exception)
-            {
-                return false;
-            }
+            return await WyslijDoSerwera("api/mobileapi/changeextrastatus", change);
         }
 
         /// <summary>
@@ -914,6 +885,56 @@ namespace FW_Android.Klasy
                 protokoly = db.Table<Ralvolix>().ToList();
             if (protokoly.Count > 0)
                 await WyslijDoSerwera("api/mobileapi/ralvolix", protokoly);
+        }
+
+        /// <summary>
+        /// Sends the work time rows kept on the phone (as WorkTimeAPI) and the leave requests (as
+        /// LoaAPI); the server keeps each row once, so rows sent before may go again.
+        /// </summary>
+        public static async Task WorkTimeSheetSync(Context kontekst)
+        {
+            if (!Connectivity.IsConnected(kontekst))
+                return;
+            createDB(kontekst);
+            var kultura = System.Globalization.CultureInfo.InvariantCulture;
+            List<WorkTimeAPI> workTime;
+            List<LoaAPI> loa;
+            lock (SyncObject)
+            {
+                workTime = db.Table<WorkTime>().ToList().Select(w => new WorkTimeAPI
+                {
+                    firmaID = w.firmaID,
+                    userID = w.userID,
+                    startDate = w.startDate.ToString("yyyy-MM-dd HH:mm:ss", kultura),
+                    latid = w.latid,
+                    longt = w.longt,
+                    GPSdesc = w.GPSdesc,
+                    status = w.status,
+                    CheckSum = w.CheckSum
+                }).ToList();
+                loa = db.Table<LeaveOfAbsence>().ToList().Select(l => new LoaAPI
+                {
+                    userID = l.userID,
+                    dateF = l.dateF.ToString("yyyy-MM-dd", kultura),
+                    dateT = l.dateT.ToString("yyyy-MM-dd", kultura),
+                    reeasonID = l.loarID,
+                    modified = l.modified.ToString("yyyy-MM-dd HH:mm:ss", kultura)
+                }).ToList();
+            }
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(Constans.APIAddress);
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(new { WorkTimeAPI = workTime, LoaAPI = loa }), System.Text.Encoding.UTF8, "application/json");
+                    await client.PostAsync("api/mobileapi/worktimesheetsync", content);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
         }
     }
 }

@@ -54,6 +54,7 @@ namespace OfficeStandIn
             MapTracking(api, d);
             OffersEndpoints.MapOffers(api, d);
             JobEndpoints.MapJob(api, d);
+            WorkTimeEndpoints.MapWorkTime(api, d);
             ReportEndpoints.MapReport(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.

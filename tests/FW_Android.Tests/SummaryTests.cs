@@ -23,11 +23,23 @@ namespace FW_Android.Tests
             app.WaitUntil(() => app.Phone.Screen().Contains("zlecenieFirma"), "the day's jobs");
         }
 
-        /// <summary>Opens the job screen (with the intent a row of Start gives) and there taps the
-        /// button of one of its screens.</summary>
+        /// <summary>The row of Start that shows the job (by its number), or -1.</summary>
+        static int JobRow(string screen, int job)
+        {
+            int row = -1;
+            foreach (var line in screen.Split('\n'))
+            {
+                if (line.Trim().StartsWith("row ")) row = int.Parse(line.Trim().Substring(4).TrimEnd(':'));
+                if (line.Contains("zlecenieSymbol") && line.Contains("\"ZL/" + job + "/")) return row;
+            }
+            return -1;
+        }
+
+        /// <summary>Taps the job's row on Start and, on the job screen, the button of one of its screens.</summary>
         static void FromJob<T>(AppSession app, int job, string button) where T : Android.App.Activity
         {
-            Host.Invoke(() => Host.Top.StartActivity(new Intent(Host.Top, typeof(Zlecenie)).PutExtra("ZlecenieID", job)));
+            app.WaitUntil(() => JobRow(app.Phone.Screen(), job) >= 0, "the job's row");
+            app.Run("tap calendarView " + JobRow(app.Phone.Screen(), job));
             app.WaitFor<Zlecenie>();
             app.Run("tap " + button);
             app.WaitFor<T>();
