@@ -24,6 +24,8 @@ namespace OfficeStandIn
             {
                 ApplicationName = typeof(OfficeServer).Assembly.GetName().Name,
                 ContentRootPath = AppContext.BaseDirectory,
+                // No watching of the settings files: each watch holds one of the user's few inotify instances.
+                Args = new[] { "--hostBuilder:reloadConfigOnChange=false" },
             });
             builder.WebHost.UseUrls(url);
             builder.Logging.ClearProviders();
