@@ -20,12 +20,12 @@ namespace OfficeStandIn
         public static WebApplication Start(string url, string dataFile = null)
         {
             var data = OfficeData.Load(dataFile ?? DefaultDataFile);
+            // No settings files to watch: many servers in one test run would use up the watchers.
+            Environment.SetEnvironmentVariable("DOTNET_hostBuilder__reloadConfigOnChange", "false");
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions
             {
                 ApplicationName = typeof(OfficeServer).Assembly.GetName().Name,
                 ContentRootPath = AppContext.BaseDirectory,
-                // No watching of the settings files: each watch holds one of the user's few inotify instances.
-                Args = new[] { "--hostBuilder:reloadConfigOnChange=false" },
             });
             builder.WebHost.UseUrls(url);
             builder.Logging.ClearProviders();

@@ -71,8 +71,8 @@ namespace Android.App
 
     public class AlertDialog : Dialog
     {
-        public const int ThemeTraditional = 1;
         public AlertDialog(Context context) : base(context) { }
+        public const int ThemeTraditional = 1;
         internal List<string> items;
         internal EventHandler<DialogClickEventArgs> itemHandler;
         internal bool[] checkedItems;
