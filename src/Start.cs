@@ -71,6 +71,7 @@ namespace FW_Android
             DodajDoMenu(Resource.String.menu_oferty, Resource.Drawable.menu_oferty, () => StartActivity(new Intent(this, typeof(Activities.AcceptJobsView))));
             DodajDoMenu(Resource.String.menu_nowe_zlecenie, Resource.Drawable.menu_nowe_zlecenie, () => StartActivity(new Intent(this, typeof(Activities.NewJob))));
             DodajDoMenu(Resource.String.menu_czas_pracy, Resource.Drawable.menu_czaspracy, () => StartActivity(new Intent(this, typeof(Activities.WorkTimeView))));
+            DodajDoMenu(Resource.String.menu_podpis, Resource.Drawable.menu_podpis, () => StartActivity(new Intent(this, typeof(Podpis)).PutExtra("techSignature", true)));
             sideMenu.Adapter = new SideMenuAdapter(this, menu);
             sideMenu.ItemClick += (s, e) =>
             {
