@@ -76,7 +76,7 @@ namespace FW_Android.Activities
 
         TextView numerZlecenia, nazwaFirmy, adres, osoba, telefon, opis, alerty, pomocnicy, statusZlecenia;
         Button dojazdButton, pracaButton, powrotButton, zakonczButton, przerwijButton, wyslijButton, dalejButton;
-        ListView listaZadan, listaUrzadzen, listaPol, listaPozycji, listView;
+        ListView listaZadan, listaUrzadzen, listaPol, listaPozycji, listView, listaZamowien;
         AdapterZadania adapterZadania;
         ProgressBar procesBar;
         List<FW_Android.Klasy.API.SelectList> statuses = new List<FW_Android.Klasy.API.SelectList>();
@@ -183,6 +183,10 @@ namespace FW_Android.Activities
             FindViewById<Button>(Resource.Id.pomocnicyButton).Click += (s, e) => ZrobMoiPomocnicy((View)s);
             FindViewById<Button>(Resource.Id.uwagiButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Uwagi)).PutExtra("ZlecenieID", id_zlecenia));
 
+            listaZamowien = FindViewById<ListView>(Resource.Id.listaZamowien);
+            listaZamowien.ItemClick += (s, e) => otworzZamowienie(int.Parse(e.View.FindViewById<TextView>(Resource.Id.orderPhoneId).Text));
+            FindViewById<Button>(Resource.Id.noweZamowienieButton).Click += (s, e) => noweZamowienie();
+
             NazwaWyszukiwaneju = FindViewById<AutoCompleteTextView>(Resource.Id.NazwaWyszukiwaneju);
             NazwaWyszukiwaneju.EditorAction += (s, e) => dodajSystemNazwaFunction(e.Event);
             MFABsystemname = FindViewById(Resource.Id.MFABsystemname);
@@ -193,6 +197,11 @@ namespace FW_Android.Activities
             uzytkownikButton.Click += (s, e) => uzytkownikOnClick((View)s);
             MFABuzytkownik = FindViewById(Resource.Id.MFABuzytkownik);
             MFABuzytkownik.Click += (s, e) => uzytkownikOnClick((View)s);
+
+            // The job's summary, the customer's signature and the web report.
+            FindViewById<Button>(Resource.Id.podsumowanieButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Podsumowanie)).PutExtra("ZlecenieID", id_zlecenia));
+            FindViewById<Button>(Resource.Id.podpisButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Podpis)).PutExtra("zlecenieID", id_zlecenia).PutExtra("techSignature", false));
+            FindViewById<Button>(Resource.Id.raportButton).Click += (s, e) => StartActivity(new Intent(this, typeof(ReportGen)).PutExtra("www", Constans.APIAddress + "api/mobileapi/reportgen?zlecenieID=" + id_zlecenia + "&firmaID=" + firmaid).PutExtra("zlecenieID", id_zlecenia).PutExtra("firmaID", firmaid));
 
             fragmentParagon = FindViewById(Resource.Id.fragmentParagon);
             fragmentKwota = FindViewById(Resource.Id.fragmentKwota);
@@ -323,6 +332,53 @@ namespace FW_Android.Activities
                 urzadzenia = DbSynchro.db.Table<UrzadzenieZlecenie>().Where(u => u.zlecenieID == id_zlecenia).ToList();
             }
             listaUrzadzen.Adapter = new AdapterUrzadzenia(this, urzadzenia);
+        }
+
+        /// <summary>The part orders are read again on every return, as their screen sends them.</summary>
+        protected override void OnResume()
+        {
+            base.OnResume();
+            ladujZamowienia();
+        }
+
+        /// <summary>The job's part orders, newest first.</summary>
+        void ladujZamowienia()
+        {
+            List<Order> zamowienia;
+            lock (DbSynchro.SyncObject)
+            {
+                zamowienia = DbSynchro.db.Table<Order>().Where(o => o.zlecenieID == id_zlecenia).ToList();
+            }
+            listaZamowien.Adapter = new FW_Android.Activities.Adapter.adapterOrders(this, zamowienia.OrderByDescending(o => o.date).Select((o, i) => new OrderClass
+            {
+                lp = i + 1,
+                partOrderID = o.partOrderID,
+                orderDate = o.date,
+                orderNo = o.orderID,
+                send = o.send,
+                delivery = o.delivery,
+                phoneOrderID = o.phoneOrderID,
+                modified = o.modified
+            }).ToList());
+        }
+
+        void otworzZamowienie(int phoneOrderID)
+        {
+            Intent intent = new Intent(this, typeof(JobPartOrder));
+            intent.PutExtra("zlecenieID", id_zlecenia);
+            intent.PutExtra("phoneOrderID", phoneOrderID);
+            StartActivity(intent);
+        }
+
+        /// <summary>A new part order of the job, opened to add its parts.</summary>
+        void noweZamowienie()
+        {
+            Order order = new Order { zlecenieID = id_zlecenia, date = DateTime.Now, modified = DateTime.Now };
+            lock (DbSynchro.SyncObject)
+            {
+                DbSynchro.db.Insert(order);
+            }
+            otworzZamowienie(order.phoneOrderID);
         }
 
         /// <summary>The extra fields of a device of the job.</summary>

@@ -6,7 +6,7 @@ using Android.Content;
 namespace FW_Android.Klasy
 {
     /// <summary>
-    /// Questions about objects and components asked by their type.
+    /// Questions about objects and components asked by their type, and the objects list rows wrap.
     /// </summary>
     public static class ObjectTypeHelper
     {
@@ -21,8 +21,8 @@ namespace FW_Android.Klasy
         }
 
         /// <summary>
-        /// Lists hand their rows out as Java objects; a .NET row comes wrapped in one that holds it
-        /// as Instance. The .NET object a list row wraps, or null when it wraps none of type T.
+        /// The .NET object a list row wraps (Xamarin hands a .NET row out in a Java object that
+        /// holds it as Instance), or null when it wraps none of type T.
         /// </summary>
         public static T Cast<T>(this Java.Lang.Object obj) where T : class
         {
