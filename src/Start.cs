@@ -61,6 +61,8 @@ namespace FW_Android
             sideMenu = FindViewById<ListView>(Resource.Id.sideMenu);
             DodajDoMenu(Resource.String.menu_synchronizacja, Resource.Drawable.menu_synchro, Synchronizuj);
             DodajDoMenu(Resource.String.menu_wyloguj, Resource.Drawable.menu_wyloguj, Wyloguj);
+            DodajDoMenu(Resource.String.menu_mapa, Resource.Drawable.menu_mapa, () => StartActivity(new Intent(this, typeof(Activities.GoogleMaps))));
+            DodajDoMenu(Resource.String.menu_baza_wiedzy, Resource.Drawable.menu_baza_wiedzy, () => StartActivity(new Intent(this, typeof(Activities.KnowledgeBase))));
             sideMenu.Adapter = new SideMenuAdapter(this, menu);
             sideMenu.ItemClick += (s, e) =>
             {

@@ -617,5 +617,14 @@ namespace FW_Android.Klasy
                 return false;
             }
         }
+
+        /// <summary>
+        /// The past visits of the job's customer, newest first; null when the server does not
+        /// answer.
+        /// </summary>
+        public static async Task<List<ListaDzienHistoria>> PobierzHistorie(Context kontekst, int zlecenieID)
+        {
+            return await PobierzZSerwera<List<ListaDzienHistoria>>("api/mobileapi/pobierzhistorie?zlecenieID=" + zlecenieID);
+        }
     }
 }

@@ -196,6 +196,11 @@ namespace StandIn.Device
                 if (longTap) list.PerformItemLongClick(r); else list.PerformItemClick(null, r, list.GetItemIdAtPosition(r));
                 return;
             }
+            if (row != null && Host.Top?.FragmentManager.FindFragmentById(id) is Android.Gms.Maps.MapFragment map)
+            {
+                map.Map.TapMarker(int.Parse(row));
+                return;
+            }
             if (row != null && Roots().SelectMany(Walk).FirstOrDefault(x => x.Id == id && x is AndroidX.RecyclerView.Widget.RecyclerView) is AndroidX.RecyclerView.Widget.RecyclerView rv)
             {
                 var r = rv.Rows[int.Parse(row)];
@@ -274,6 +279,12 @@ namespace StandIn.Device
                 var top = Host.Top;
                 sb.AppendLine("== " + (top == null ? "(no activity)" : top.GetType().Name));
                 if (top?.ContentView != null) Print(sb, top.ContentView, 1);
+                foreach (var f in top?.FragmentManager.Fragments.OfType<Android.Gms.Maps.MapFragment>() ?? Enumerable.Empty<Android.Gms.Maps.MapFragment>())
+                {
+                    sb.AppendLine("  map " + AppResources.Name(f.Id) + ": camera " + f.Map.CameraPosition);
+                    for (int i = 0; i < f.Map.Markers.Count; i++) sb.AppendLine("    marker " + i + ": " + f.Map.Markers[i].ToString().Replace("\n", "\\n"));
+                    if (f.Map.InfoWindow != null) { sb.AppendLine("    info window:"); Print(sb, f.Map.InfoWindow, 3); }
+                }
                 foreach (var extra in ExtraRoots(top)) Print(sb, extra, 1);
                 if (top?.OptionsMenu is Android.Views.Menu m && m.All.Any(i => i.IsVisible))
                     sb.AppendLine("  menu: " + string.Join(", ", m.All.Where(i => i.IsVisible).Select(i => (AppResources.Name(i.ItemId) ?? "?") + " \"" + i.TitleFormatted + "\"")));
@@ -347,6 +358,7 @@ namespace StandIn.Device
             if (v is CompoundButton c) sb.Append(c.Checked ? " [x]" : " [ ]");
             if (v is AbsSpinner s && s.SelectedItem != null) sb.Append(" selected \"" + s.SelectedItem + "\"");
             if (v is ProgressBar p && !p.Indeterminate) sb.Append(" " + p.Progress + "/" + p.Max);
+            if (v is Android.Webkit.WebView w && w.PageText != null) sb.Append(" page \"" + w.PageText + "\"");
             if (!v.Enabled) sb.Append(" (disabled)");
             return sb.ToString();
         }

@@ -51,6 +51,7 @@ namespace OfficeStandIn
         static void Map(WebApplication app, OfficeData d)
         {
             var api = app.MapGroup("api/mobileapi");
+            MapEndpoints.MapMap(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
             api.MapPost("logowanie", async (HttpRequest req, string appName = null) =>

@@ -85,6 +85,13 @@ namespace Android.Webkit
             });
         }
 
+        /// <summary>Shows the given page text at once (no fetch); the address is the base URL, else about:blank.</summary>
+        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
+        {
+            ++loads;
+            Url = baseUrl ?? "about:blank"; Html = data; PageText = data == null ? null : TextOf(data); LoadError = null; Progress = 100; Title = Url;
+        }
+
         static async Task<(string html, string error)> Fetch(string url, string agent, bool noCache)
         {
             if (string.IsNullOrEmpty(url)) return (null, "net::ERR_INVALID_URL");

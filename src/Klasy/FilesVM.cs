@@ -1,0 +1,10 @@
+namespace FW_Android.Klasy
+{
+    /// <summary>
+    /// A photo of a past visit, as the customer's history gives it.
+    /// </summary>
+    public class FilesVM
+    {
+        public string FileUrl { get; set; }
+    }
+}

@@ -1,0 +1,65 @@
+// Stand-in for the office server: the technicians' map (gpscords), the knowledge base and the
+// customer's history of past visits.
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace OfficeStandIn
+{
+    public static class MapEndpoints
+    {
+        static readonly JsonSerializerOptions Out = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+        static IResult Json(JsonNode node) => Results.Text(node.ToJsonString(Out), "application/json; charset=utf-8");
+
+        static JsonArray Copy(IEnumerable<JsonNode> nodes) => new JsonArray(nodes.Select(n => n?.DeepClone()).ToArray());
+
+        public static void MapMap(RouteGroupBuilder api, OfficeData d)
+        {
+            // key = the device's push token, known from technicians[].token. Answer: List<GoogleMapAPI>
+            // {lat, lng, name, data}, the last position each technician of that company sent
+            // (gpsPositions); an unknown key -> 401.
+            api.MapGet("gpscords", (string key) =>
+            {
+                lock (d.Sync)
+                {
+                    var me = d.Technicians.OfType<JsonObject>().FirstOrDefault(t => !string.IsNullOrEmpty(key) && (string)t["token"] == key);
+                    if (me == null) return Results.Unauthorized();
+                    int firma = OfficeData.Int(me["firmaid"]);
+                    var positions = new JsonArray();
+                    foreach (var tech in d.Technicians.OfType<JsonObject>().Where(t => OfficeData.Int(t["firmaid"]) == firma))
+                    {
+                        var last = d.Where("gpsPositions", "serwisantID", OfficeData.Int(tech["serwisantID"]))
+                            .OrderBy(p => OfficeData.Date(p["data"])).LastOrDefault();
+                        if (last == null) continue;
+                        positions.Add(new JsonObject
+                        {
+                            ["lat"] = last["lat"]?.DeepClone(),
+                            ["lng"] = last["lng"]?.DeepClone(),
+                            ["name"] = (string)last["name"] ?? $"{tech["imie"]} {tech["nazwisko"]}",
+                            ["data"] = last["data"]?.DeepClone(),
+                        });
+                    }
+                    return Json(positions);
+                }
+            });
+
+            // List<knowledgeBaseAPI> {name, body, files [{fileName, fileUrl}]} of the company.
+            api.MapGet("getknowledgebase", (int firmaid) => { lock (d.Sync) return Json(Copy(d.Where("knowledgeBase", "firmaID", firmaid))); });
+
+            // List<ListaDzienHistoria>: the past visits (history) of the job's customer, the one with the
+            // job's company and name, newest first; an unknown job -> 404.
+            api.MapGet("pobierzhistorie", (int zlecenieID) =>
+            {
+                lock (d.Sync)
+                {
+                    var job = d.FindJob(zlecenieID);
+                    if (job == null) return Results.NotFound();
+                    return Json(Copy(d.Where("history", "FirmaID", OfficeData.Int(job["FirmaID"]))
+                        .Where(h => (string)h["Firma"] == (string)job["nazwaFirmy"])
+                        .OrderByDescending(h => OfficeData.Date(h["data"]))));
+                }
+            });
+        }
+    }
+}
