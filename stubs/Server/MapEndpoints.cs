@@ -1,20 +1,15 @@
 // Stand-in for the office server: the technicians' map (gpscords), the knowledge base and the
 // customer's history of past visits.
-using System.Text.Encodings.Web;
-using System.Text.Json;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
 
 namespace OfficeStandIn
 {
-    public static class MapEndpoints
+    public static partial class OfficeServer
     {
-        static readonly JsonSerializerOptions Out = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
-
-        static IResult Json(JsonNode node) => Results.Text(node.ToJsonString(Out), "application/json; charset=utf-8");
-
-        static JsonArray Copy(IEnumerable<JsonNode> nodes) => new JsonArray(nodes.Select(n => n?.DeepClone()).ToArray());
-
-        public static void MapMap(RouteGroupBuilder api, OfficeData d)
+        static void MapMap(RouteGroupBuilder api, OfficeData d)
         {
             // key = the device's push token, known from technicians[].token. Answer: List<GoogleMapAPI>
             // {lat, lng, name, data}, the last position each technician of that company sent
