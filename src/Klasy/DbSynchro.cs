@@ -617,16 +617,6 @@ namespace FW_Android.Klasy
                 return false;
             }
         }
-<<<<<<< HEAD
-
-        /// <summary>
-        /// The past visits of the job's customer, newest first; null when the server does not
-        /// answer.
-        /// </summary>
-        public static async Task<List<ListaDzienHistoria>> PobierzHistorie(Context kontekst, int zlecenieID)
-        {
-            return await PobierzZSerwera<List<ListaDzienHistoria>>("api/mobileapi/pobierzhistorie?zlecenieID=" + zlecenieID);
-=======
         /// <summary>
         /// Sends one position of the technician at once; the office keeps it for the map.
         /// </summary>
@@ -673,7 +663,15 @@ namespace FW_Android.Klasy
             var prefs = Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
             // Kind 1 of the office's notifications: the technician's location is switched off.
             new Powiadomienia().Wyslij(prefs.GetInt("firmaid", 0), 1, prefs.GetInt("serwisantid", 0), kontekst);
->>>>>>> main
+        }
+
+        /// <summary>
+        /// The past visits of the job's customer, newest first; null when the server does not
+        /// answer.
+        /// </summary>
+        public static async Task<List<ListaDzienHistoria>> PobierzHistorie(Context kontekst, int zlecenieID)
+        {
+            return await PobierzZSerwera<List<ListaDzienHistoria>>("api/mobileapi/pobierzhistorie?zlecenieID=" + zlecenieID);
         }
     }
 }
