@@ -1,54 +1,164 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
+using Android.Content;
+using Android.Widget;
 using FW_Android.Activities;
 using FW_Android.Klasy;
-using FW_Android.Klasy.Baza;
 using StandIn;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace FW_Android.Tests
 {
+    /// <summary>The technicians' map and the knowledge base of Start's side menu, and the customer's history of a job.</summary>
     public class MapTests
     {
-        readonly ITestOutputHelper output;
-        public MapTests(ITestOutputHelper output) { this.output = output; }
+        static string Pl(DateTime d) => d.ToString("d", Host.Phone) + " " + d.ToString("t", Host.Phone);
+
+        /// <summary>Opens the side menu's entry with this label (its row depends on the entries before it).</summary>
+        static void OpenFromMenu(AppSession app, string label)
+        {
+            int row = -1;
+            Host.Invoke(() =>
+            {
+                var menu = (BaseAdapter<SideMenuClass>)Host.Top.FindViewById<ListView>(Resource.Id.sideMenu).Adapter;
+                row = Enumerable.Range(0, menu.Count).First(i => menu[i].itemName == label);
+            });
+            app.Run("tap menuButton", "tap sideMenu " + row);
+        }
+
+        static void LogInWithMapPermission(AppSession app, bool checkUserGPS)
+        {
+            lock (app.Office.Sync) app.Office.Where("ustawienia", "firmaID", 1)[0]["checkUserGPS"] = checkUserGPS;
+            app.LogIn();
+            // The settings come with the full sync (the bundled database has no permission).
+            if (checkUserGPS)
+            {
+                app.Run("tap menuButton", "tap sideMenu 0");
+                app.WaitUntil(() => Host.Toasts.Contains("Synchronizacja zakończona"), "the end of the sync");
+            }
+            OpenFromMenu(app, "Mapa serwisantów");
+            app.WaitFor<GoogleMaps>();
+        }
 
         [Fact]
-        public void ExploreHistory()
+        public void MapShowsWhereTheCompanysTechniciansAre()
         {
             using (var app = new AppSession())
             {
-                app.LogIn();
-                Host.Invoke(() => Host.Top.StartActivity(new Android.Content.Intent(Host.Top, typeof(Historia)).PutExtra("ZlecenieID", 1001)));
-                app.WaitFor<Historia>();
+                LogInWithMapPermission(app, true);
+                app.WaitUntil(() => app.Phone.Screen().Contains("marker 1:"), "the markers");
+                var screen = app.Run("screen");
+                Assert.Contains("map confirmMap: camera lat/lng: (52.2297,21.0122) zoom 8", screen);
+                Assert.Contains("marker 0: Jan Kowalski\\n" + Pl(DateTime.Today.AddHours(8).AddMinutes(15)) + " @ lat/lng: (52.2297,21.0122)", screen);
+                Assert.DoesNotContain("marker 2:", screen);
+                Assert.DoesNotContain("Piotr", screen);
+                Assert.Contains("MyView TextView \"Anna Nowak\\n" + Pl(DateTime.Today.AddHours(8).AddMinutes(20)) + "\"", app.Run("tap confirmMap 1"));
+            }
+        }
+
+        [Theory]
+        [InlineData(false, true, "Brak uprawnień")]
+        [InlineData(true, false, null)]
+        public void MapNeedsThePermissionAndADeviceTheOfficeKnows(bool checkUserGPS, bool knownDevice, string toast)
+        {
+            using (var app = new AppSession())
+            {
+                if (!knownDevice) lock (app.Office.Sync) app.Office.FindTechnicianByLogin("jan").Remove("token");
+                LogInWithMapPermission(app, checkUserGPS);
                 Host.Settle(500);
-                output.WriteLine(app.Run("screen"));
-                output.WriteLine(app.Run("tap phoneButton 0"));
-                output.WriteLine(app.Run("tap button1 1"));
-                output.WriteLine(app.Run("tap listaHistoria 1"));
-                output.WriteLine(app.Run("dialog 0"));
-                output.WriteLine(app.Run("tap listaDatyUwagi 0"));
+                var screen = app.Run("screen");
+                Assert.DoesNotContain("marker 0:", screen);
+                Assert.Equal(toast, Host.Toasts.FirstOrDefault(t => t != "Synchronizacja zakończona"));
             }
         }
 
         [Fact]
-        public void Explore()
+        public void KnowledgeBaseListsTheCompanysEntriesAndOpensThem()
         {
             using (var app = new AppSession())
             {
                 app.LogIn();
-                output.WriteLine(app.Run("tap menuButton"));
-                output.WriteLine(app.Run("tap sideMenu 3"));
+                OpenFromMenu(app, "Baza wiedzy");
                 app.WaitFor<KnowledgeBase>();
-                Host.Settle(500);
-                output.WriteLine(app.Run("screen"));
-                output.WriteLine(app.Run("tap listaWiedzy 0"));
-                output.WriteLine(app.Run("tap #2"));
-                output.WriteLine(app.Run("back", "back"));
-                output.WriteLine(app.Run("tap menuButton", "tap sideMenu 2"));
-                Host.Settle(500);
-                output.WriteLine(app.Run("screen"));
+                app.WaitUntil(() => app.Phone.Screen().Contains("row 1:"), "the entries");
+                var screen = app.Run("screen");
+                Assert.Contains("nazwaWiedzy TextView \"Procedura próby szczelności\"", screen);
+                Assert.DoesNotContain("Czyszczenie klimatyzatorów", screen);
+                Assert.DoesNotContain("row 2:", screen);
+
+                screen = app.Run("tap listaWiedzy 0");
+                Assert.Contains("-- dialog AlertDialog \"Lista czynników chłodniczych\"", screen);
+                Assert.Contains("WebView page \"R404A – chłodnictwo niskotemperaturowe;", screen);
+                Assert.Contains("#2 Button \"czynniki.pdf\"", screen);
+                Assert.Contains("intent: android.intent.action.VIEW http://127.0.0.1:10000/devstoreaccount1/baza-wiedzy/czynniki.pdf", app.Run("tap #2"));
+
+                // An entry without files (files null) shows only its body.
+                screen = app.Run("back", "tap listaWiedzy 1");
+                Assert.Contains("WebView page \"Układ napełnić azotem", screen);
+                Assert.DoesNotContain("Button", screen);
+            }
+        }
+
+        [Fact]
+        public void KnowledgeBaseSaysSoWhenTheServerCannotBeReached()
+        {
+            using (var app = new AppSession())
+            {
+                app.LogIn();
+                Constans.APIAddress = "http://127.0.0.1:1/";
+                OpenFromMenu(app, "Baza wiedzy");
+                app.WaitFor<KnowledgeBase>();
+                app.WaitUntil(() => Host.Toasts.Contains("Nie udało się pobrać bazy wiedzy"), "the toast");
+                Assert.Contains("brakWiedzy TextView \"Brak wpisów\"", app.Run("screen"));
+            }
+        }
+
+        static void OpenHistory(AppSession app, int zlecenieID, bool serverDown = false)
+        {
+            app.LogIn();
+            if (serverDown) Constans.APIAddress = "http://127.0.0.1:1/";
+            Host.Invoke(() => Host.Top.StartActivity(new Intent(Host.Top, typeof(Historia)).PutExtra("ZlecenieID", zlecenieID)));
+            app.WaitFor<Historia>();
+        }
+
+        [Fact]
+        public void HistoryShowsTheCustomersPastVisitsWithTheirNotes()
+        {
+            using (var app = new AppSession())
+            {
+                OpenHistory(app, 1001);
+                app.WaitUntil(() => app.Phone.Screen().Contains("row 1:"), "the visits");
+                var screen = app.Run("screen");
+                Assert.DoesNotContain("row 2:", screen);
+                int newer = screen.IndexOf("dataText TextView \"" + Pl(DateTime.Today.AddDays(-10).AddHours(14)) + "\"");
+                int older = screen.IndexOf("dataText TextView \"" + Pl(DateTime.Today.AddDays(-40).AddHours(9).AddMinutes(30)) + "\"");
+                Assert.True(newer > 0 && older > newer, screen);
+                Assert.Contains("textUwagiSerwisanta TextView \"Wymieniono uszczelkę drzwi.\"", screen);
+
+                Assert.Contains("intent: android.intent.action.VIEW tel:501 111 222", app.Run("tap phoneButton 1"));
+                Assert.Contains("intent: android.intent.action.VIEW geo:0,0?q=ul. Marszałkowska 10, 00-590 Warszawa", app.Run("tap button1 1"));
+
+                Assert.Contains("item 0 \"Uwagi (2)\"", app.Run("tap listaHistoria 1"));
+                app.Run("dialog 0");
+                app.WaitFor<Uwagi>();
+                screen = app.Run("screen");
+                Assert.Contains("uwagajedentekst TextView \"Klient prosi o kontakt przed kolejną wizytą.\"", screen);
+                Assert.Contains("fab FloatingActionButton (invisible)", screen);
+                Assert.Contains("toast: Brak możliwości edycji", app.Run("tap listaDatyUwagi 0"));
+            }
+        }
+
+        [Theory]
+        [InlineData(1003, false)]
+        [InlineData(1001, true)]
+        public void HistoryWithoutVisitsOrServerShowsNone(int zlecenieID, bool serverDown)
+        {
+            using (var app = new AppSession())
+            {
+                OpenHistory(app, zlecenieID, serverDown);
+                app.WaitUntil(() => app.Phone.Screen().Contains("brakHistorii TextView \"Brak wcześniejszych wizyt\""), "no visits");
+                Assert.Equal(serverDown, Host.Toasts.Contains("Nie udało się pobrać historii"));
             }
         }
     }
