@@ -187,6 +187,7 @@ namespace FW_Android.Activities
             uzytkownikButton.Click += (s, e) => uzytkownikOnClick((View)s);
             MFABuzytkownik = FindViewById(Resource.Id.MFABuzytkownik);
             MFABuzytkownik.Click += (s, e) => uzytkownikOnClick((View)s);
+            FindViewById<Button>(Resource.Id.historiaButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Historia)).PutExtra("ZlecenieID", id_zlecenia));
 
             fragmentParagon = FindViewById(Resource.Id.fragmentParagon);
             fragmentKwota = FindViewById(Resource.Id.fragmentKwota);

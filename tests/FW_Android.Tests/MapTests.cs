@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.Json.Nodes;
-using Android.Content;
 using Android.Widget;
 using FW_Android.Activities;
 using FW_Android.Klasy;
@@ -10,7 +8,7 @@ using Xunit;
 
 namespace FW_Android.Tests
 {
-    /// <summary>The technicians' map and the knowledge base of Start's side menu, and the customer's history of a job.</summary>
+    /// <summary>The technicians' map and the knowledge base of Start's side menu, and the customer's history from the job screen.</summary>
     public class MapTests
     {
         static string Pl(DateTime d) => d.ToString("d", Host.Phone) + " " + d.ToString("t", Host.Phone);
@@ -114,11 +112,16 @@ namespace FW_Android.Tests
             }
         }
 
-        static void OpenHistory(AppSession app, int zlecenieID, bool serverDown = false)
+        /// <summary>Opens the job (the first of its day on Start) and its customer's history.</summary>
+        static void OpenHistory(AppSession app, DateTime day, bool serverDown = false)
         {
             app.LogIn();
+            if (day != DateTime.Today) app.Run("date " + day.ToString("yyyy-MM-dd"));
+            app.WaitUntil(() => app.Phone.Screen().Contains("row 0:"), "the day's jobs");
+            app.Run("tap calendarView 0");
+            app.WaitFor<Zlecenie>();
             if (serverDown) Constans.APIAddress = "http://127.0.0.1:1/";
-            Host.Invoke(() => Host.Top.StartActivity(new Intent(Host.Top, typeof(Historia)).PutExtra("ZlecenieID", zlecenieID)));
+            app.Run("tap historiaButton");
             app.WaitFor<Historia>();
         }
 
@@ -127,7 +130,7 @@ namespace FW_Android.Tests
         {
             using (var app = new AppSession())
             {
-                OpenHistory(app, 1001);
+                OpenHistory(app, DateTime.Today);
                 app.WaitUntil(() => app.Phone.Screen().Contains("row 1:"), "the visits");
                 var screen = app.Run("screen");
                 Assert.DoesNotContain("row 2:", screen);
@@ -150,13 +153,13 @@ namespace FW_Android.Tests
         }
 
         [Theory]
-        [InlineData(1003, false)]
-        [InlineData(1001, true)]
-        public void HistoryWithoutVisitsOrServerShowsNone(int zlecenieID, bool serverDown)
+        [InlineData(1, false)]
+        [InlineData(0, true)]
+        public void HistoryWithoutVisitsOrServerShowsNone(int daysAhead, bool serverDown)
         {
             using (var app = new AppSession())
             {
-                OpenHistory(app, zlecenieID, serverDown);
+                OpenHistory(app, DateTime.Today.AddDays(daysAhead), serverDown);
                 app.WaitUntil(() => app.Phone.Screen().Contains("brakHistorii TextView \"Brak wcześniejszych wizyt\""), "no visits");
                 Assert.Equal(serverDown, Host.Toasts.Contains("Nie udało się pobrać historii"));
             }
