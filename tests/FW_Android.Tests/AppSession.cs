@@ -64,6 +64,7 @@ namespace FW_Android.Tests
         public void Dispose()
         {
             Server.StopAsync().Wait();
+            Server.DisposeAsync().AsTask().Wait(); // frees the host's file watchers (a per-user inotify limit)
             try { Directory.Delete(dir, true); } catch (Exception) { }
         }
     }
