@@ -1,7 +1,7 @@
 namespace FW_Android.Klasy
 {
     /// <summary>
-    /// A photo of a past visit, as the customer's history gives it.
+    /// A file of a past visit, as the customer's history gives it.
     /// </summary>
     public class FilesVM
     {
