@@ -14,7 +14,7 @@ namespace FW_Android.Activities
 {
     /// <summary>
     /// The customer's past visits (the job's int extra "ZlecenieID"), from the server; a visit's
-    /// notes open in the history mode of Uwagi.
+    /// notes and photos open in the history modes of Uwagi and Zdjecia.
     /// </summary>
     [Activity(Label = "", Icon = "@drawable/logo_small", Theme = "@style/AppTheme", ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
     public class Historia : AppCompatActivity
@@ -48,20 +48,34 @@ namespace FW_Android.Activities
         }
 
         /// <summary>
-        /// Offers the visit's notes, each with their count.
+        /// Offers the visit's notes and photos, each with their count.
         /// </summary>
         void ListaHistoria_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
             var wizyta = historia[e.Position];
             var uwagi = wizyta.comments ?? new List<RemarksVM>();
+            var zdjecia = wizyta.pictures ?? new List<FilesVM>();
 
             Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this);
             alert.SetTitle(wizyta.data.ToString("d") + " " + wizyta.data.ToString("t"));
-            alert.SetItems(new[] { Resources.GetString(Resource.String.uwagi) + " (" + uwagi.Count + ")" }, (s, ev) =>
+            alert.SetItems(new[]
             {
-                Intent intent = new Intent(this, typeof(Uwagi));
+                Resources.GetString(Resource.String.uwagi) + " (" + uwagi.Count + ")",
+                Resources.GetString(Resource.String.historia_zdjecia) + " (" + zdjecia.Count + ")"
+            }, (s, ev) =>
+            {
+                Intent intent;
+                if (ev.Which == 0)
+                {
+                    intent = new Intent(this, typeof(Uwagi));
+                    intent.PutExtra("comments", JsonConvert.SerializeObject(uwagi));
+                }
+                else
+                {
+                    intent = new Intent(this, typeof(Zdjecia));
+                    intent.PutExtra("pictures", JsonConvert.SerializeObject(zdjecia));
+                }
                 intent.PutExtra("history", true);
-                intent.PutExtra("comments", JsonConvert.SerializeObject(uwagi));
                 StartActivity(intent);
             });
             alert.Show();

@@ -3,6 +3,8 @@ using System.Linq;
 using Android.Widget;
 using FW_Android.Activities;
 using FW_Android.Klasy;
+using Microsoft.WindowsAzure.Storage.Blob;
+using SkiaSharp;
 using StandIn;
 using Xunit;
 
@@ -126,7 +128,7 @@ namespace FW_Android.Tests
         }
 
         [Fact]
-        public void HistoryShowsTheCustomersPastVisitsWithTheirNotes()
+        public void HistoryShowsTheCustomersPastVisitsWithTheirNotesAndPhotos()
         {
             using (var app = new AppSession())
             {
@@ -149,6 +151,22 @@ namespace FW_Android.Tests
                 Assert.Contains("uwagajedentekst TextView \"Klient prosi o kontakt przed kolejną wizytą.\"", screen);
                 Assert.Contains("fab FloatingActionButton (invisible)", screen);
                 Assert.Contains("toast: Brak możliwości edycji", app.Run("tap listaDatyUwagi 0"));
+
+                // The visit's photo, a blob in storage, opens from the photos' history mode.
+                var container = new BlobStorage().GetContainer("historia");
+                container.CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, null, null).Wait();
+                using (var jpeg = new SKBitmap(8, 8).Encode(SKEncodedImageFormat.Jpeg, 80))
+                    container.GetBlockBlobReference("lada-1.jpg").UploadFromByteArrayAsync(jpeg.ToArray(), 0, (int)jpeg.Size).Wait();
+                app.Run("back");
+                app.WaitFor<Historia>();
+                Assert.Contains("item 1 \"Zdjęcia (1)\"", app.Run("tap listaHistoria 1"));
+                app.Run("dialog 1");
+                app.WaitFor<Zdjecia>();
+                screen = app.Run("screen");
+                Assert.Contains("fab FloatingActionButton (invisible)", screen);
+                Assert.DoesNotContain("row 1:", screen);
+                app.Run("tap recyclerView 0");
+                Assert.Equal(8, Host.Invoke(() => ((ImageView)Host.Dialogs.Last().View).ImageBitmap?.Width));
             }
         }
 
