@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.Widget;
 using FW_Android.Activities;
 using FW_Android.Klasy;
@@ -128,7 +129,7 @@ namespace FW_Android.Tests
         }
 
         [Fact]
-        public void HistoryShowsTheCustomersPastVisitsWithTheirNotesAndPhotos()
+        public async Task HistoryShowsTheCustomersPastVisitsWithTheirNotesAndPhotos()
         {
             using (var app = new AppSession())
             {
@@ -154,9 +155,9 @@ namespace FW_Android.Tests
 
                 // The visit's photo, a blob in storage, opens from the photos' history mode.
                 var container = new BlobStorage().GetContainer("historia");
-                container.CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, null, null).Wait();
+                await container.CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, null, null);
                 using (var jpeg = new SKBitmap(8, 8).Encode(SKEncodedImageFormat.Jpeg, 80))
-                    container.GetBlockBlobReference("lada-1.jpg").UploadFromByteArrayAsync(jpeg.ToArray(), 0, (int)jpeg.Size).Wait();
+                    await container.GetBlockBlobReference("lada-1.jpg").UploadFromByteArrayAsync(jpeg.ToArray(), 0, (int)jpeg.Size);
                 app.Run("back");
                 app.WaitFor<Historia>();
                 Assert.Contains("item 1 \"Zdjęcia (1)\"", app.Run("tap listaHistoria 1"));
