@@ -57,6 +57,8 @@ namespace OfficeStandIn
             OffersEndpoints.MapOffers(api, d);
             JobEndpoints.MapJob(api, d);
             WorkTimeEndpoints.MapWorkTime(api, d);
+            MapOrders(api, d);
+            ReportEndpoints.MapReport(api, d);
             MapMap(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
