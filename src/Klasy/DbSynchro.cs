@@ -1054,5 +1054,14 @@ namespace FW_Android.Klasy
             foreach (ApiOrderProductList p in zamowienie.ApiOrderProductList)
                 db.Insert(new OrderPartList() { phoneOrderID = order.phoneOrderID, qnty = p.qnty, name = p.name, modified = p.modified, partOrderListID = p.partOrderListID, partOrderID = p.partOrderID });
         }
+
+        /// <summary>
+        /// The past visits of the job's customer, newest first; null when the server does not
+        /// answer.
+        /// </summary>
+        public static async Task<List<ListaDzienHistoria>> PobierzHistorie(Context kontekst, int zlecenieID)
+        {
+            return await PobierzZSerwera<List<ListaDzienHistoria>>("api/mobileapi/pobierzhistorie?zlecenieID=" + zlecenieID);
+        }
     }
 }
