@@ -37,15 +37,38 @@ namespace FW_Android.Tests
             return app;
         }
 
-        /// <summary>Opens the job's products the way the summary's products button does.</summary>
+        /// <summary>The row of Start that shows the job (by its number), or -1.</summary>
+        static int JobRow(string screen, int job)
+        {
+            int row = -1;
+            foreach (var line in screen.Split('\n'))
+            {
+                if (line.Trim().StartsWith("row ")) row = int.Parse(line.Trim().Substring(4).TrimEnd(':'));
+                if (line.Contains("zlecenieSymbol") && line.Contains("\"ZL/" + job + "/")) return row;
+            }
+            return -1;
+        }
+
+        /// <summary>From Start: the job's row and the job's summary.</summary>
+        static string OpenSummary(AppSession app)
+        {
+            app.WaitUntil(() => JobRow(app.Phone.Screen(), Job) >= 0, "the job's row");
+            app.Run("tap calendarView " + JobRow(app.Phone.Screen(), Job));
+            app.WaitFor<Zlecenie>();
+            app.Run("tap podsumowanieButton");
+            app.WaitFor<Podsumowanie>();
+            return app.Run("screen");
+        }
+
+        /// <summary>From Start: the job's summary, the summary's menu and its products button.</summary>
         static void OpenProducts(AppSession app)
         {
-            bool storages;
-            lock (DbSynchro.SyncObject) storages = DbSynchro.db.Table<MobileStorage>().Any(m => !m.deleted);
-            var screen = storages ? typeof(TowaryDodaneStorage) : typeof(Towarydodane);
-            Host.Invoke(() => Host.Top.StartActivity(new Intent(Host.Top, screen).PutExtra("ZlecenieID", Job)));
-            app.WaitUntil(() => Host.Top?.GetType() == screen, screen.Name);
+            OpenSummary(app);
+            app.Run("tap fabMenu", "tap fabTowar");
+            app.WaitUntil(() => Host.Top is TowaryDodaneStorage || Host.Top is Towarydodane, "the job's products");
         }
+
+        static bool Shown(string screen, string id) => screen.Contains(id + " FloatingActionButton") && !screen.Contains(id + " FloatingActionButton (gone)");
 
         /// <summary>The texts a view shows in the rows of the screen.</summary>
         static string[] Texts(string screen, string id) =>
@@ -57,6 +80,30 @@ namespace FW_Android.Tests
         }
 
         static decimal Stock(int storage, int product) => Rows<MobileStorageProducts>(p => p.stroageID == storage && p.productID == product).Single().ilosc;
+
+        [Fact]
+        public void TheSummarysMenuOpensAndClosesAndStartsClosed()
+        {
+            using (var app = Start())
+            {
+                Assert.False(Shown(OpenSummary(app), "fabTowar"));
+                var screen = app.Run("tap fabMenu");
+                Assert.True(Shown(screen, "fabTowar") && Shown(screen, "fabStaty"));
+                app.Run("tap fabTowar");
+                app.WaitFor<TowaryDodaneStorage>();
+                app.Run("back");
+                app.WaitFor<Podsumowanie>();
+                app.Run("back");
+                app.WaitFor<Zlecenie>();
+                // Left with its menu open, the summary opens again with it closed, and the menu button opens it.
+                app.Run("tap podsumowanieButton");
+                app.WaitFor<Podsumowanie>();
+                Assert.False(Shown(app.Run("screen"), "fabTowar"));
+                Assert.True(Shown(app.Run("tap fabMenu"), "fabTowar"));
+                screen = app.Run("tap fabMenu");
+                Assert.False(Shown(screen, "fabTowar") || Shown(screen, "fabStaty"));
+            }
+        }
 
         [Fact]
         public void ProductsWithoutStorageArePickedFromTheCatalogue()
