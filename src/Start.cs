@@ -81,6 +81,11 @@ namespace FW_Android
                 sideMenu.Visibility = sideMenu.Visibility == ViewStates.Visible ? ViewStates.Gone : ViewStates.Visible;
 
             DbSynchro.createDB(this);
+            // The technician's position is tracked from login on, as the boot receiver does after a restart.
+            if ((int)Build.VERSION.SdkInt >= 26)
+                StartForegroundService(new Intent(this, typeof(Activities.Services.PozycjaSerwisant)));
+            else
+                StartService(new Intent(this, typeof(Activities.Services.PozycjaSerwisant)));
             ladujZlecenia();
             PokazDzien(wybranyDzien);
             await DbSynchro.PobierzDaneSerwisanta(this, prefs.GetInt("serwisantid", 0));

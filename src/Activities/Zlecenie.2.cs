@@ -129,6 +129,7 @@ namespace FW_Android.Activities
                                 // never sent back.
                                 synchro.urzadzeniePolaDodatkowe = DbSynchro.db.Table<urzadzeniePolaDodatkowe>().Where(u => u.zlecenieID == this.id_zlecenia && u.edytowalne).ToList();
                                 synchro.MobileProductsJobs = DbSynchro.db.Table<MobileProductsJobs>().Where(z => z.zlecenieID == this.id_zlecenia).ToList();
+                                synchro.pozycjaGPS = DbSynchro.db.Table<FW_Android.Klasy.GPS.PozycjaGpsZlecenie>().Where(p => p.zlecenieid == this.id_zlecenia).ToList();
                             }
                             synchro.zlecenie = GlowneZlecenie;
                             // The modified time is set just before serialization, with minute

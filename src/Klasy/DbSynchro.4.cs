@@ -69,6 +69,7 @@ namespace FW_Android.Klasy
                             sync.zadania = DbSynchro.db.Table<CheckList>().Where(c => c.zlecenieID == id_zlecenia).ToList();
                             // Only device fields marked editable are sent.
                             sync.urzadzeniePolaDodatkowe = DbSynchro.db.Table<urzadzeniePolaDodatkowe>().Where(u => u.zlecenieID == id_zlecenia && u.edytowalne == true).ToList();
+                            sync.pozycjaGPS = DbSynchro.db.Table<GPS.PozycjaGpsZlecenie>().Where(p => p.zlecenieid == id_zlecenia).ToList();
 
                         }
 

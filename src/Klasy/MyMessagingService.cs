@@ -178,7 +178,7 @@ namespace FW_Android.Klasy
             if (rodzaj == "towar")
             {
                 // Not awaited: the stock refresh runs on without an alert.
-                DbSynchro.PobierzTowary(this);
+                DbSynchro.pobierzTowary(this);
                 DbSynchro.PobierzMagazynProducts(this);
                 pokazAlert = false;
             }

@@ -64,6 +64,7 @@ namespace FW_Android.Tests
         public void Dispose()
         {
             Server.StopAsync().Wait();
+            Server.DisposeAsync().AsTask().Wait();
             try { Directory.Delete(dir, true); } catch (Exception) { }
         }
     }

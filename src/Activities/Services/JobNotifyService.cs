@@ -26,6 +26,7 @@ namespace FW_Android.Activities.Services
         private NotificationManager notificationManager;
         PendingIntent resultPendingIntent;
         TaskStackBuilder stackBuilder;
+        System.Timers.Timer t;
 
 
 
@@ -59,9 +60,9 @@ namespace FW_Android.Activities.Services
                 resultPendingIntent = stackBuilder.GetPendingIntent(0, (int)PendingIntentFlags.UpdateCurrent);
                 notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
 
-                    // The timer is held only by a local and is never stopped here; each start
-                    // command with a job adds another timer.
-                    System.Timers.Timer t = new System.Timers.Timer();
+                    // One timer per service: a new start command replaces it, OnDestroy stops it.
+                    t?.Stop();
+                    t = new System.Timers.Timer();
                     t.Interval = (900);
                     t.Elapsed += t_Elapsed;
                     t.Start();
@@ -113,10 +114,10 @@ namespace FW_Android.Activities.Services
 
         public override void OnDestroy()
         {
-            // Runs only if OnStartCommand set up the manager for a nonzero job; with id 0 the
-            // manager is still null here.
-            notificationManager.Cancel(id_zlecenia);
-            notificationManager.Dispose();
+            // Started without a job there is no timer and no manager.
+            t?.Stop();
+            notificationManager?.Cancel(id_zlecenia);
+            notificationManager?.Dispose();
             base.OnDestroy();
         }
 

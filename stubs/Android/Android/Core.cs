@@ -380,7 +380,8 @@ namespace Android.App
 
     public class NotificationChannel : Java.Lang.Object
     {
-        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; }
+        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; Importance = importance; }
+        public NotificationImportance Importance { get; set; }
         public string Id { get; }
         public string Name { get; }
         public string Description { get; set; }

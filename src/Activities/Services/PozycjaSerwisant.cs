@@ -22,7 +22,7 @@ namespace FW_Android.Activities.Services
 
 
     [Service]
-    public class PozycjaSerwisant2 : Service, ILocationListener
+    public class PozycjaSerwisant : Service, ILocationListener
     {
         LocationManager _locationManager;
         string _locationProvider;
