@@ -151,6 +151,8 @@ namespace FW_Android.Activities
             wyslijButton.Click += (s, e) => WyslijZmianyPrzezTask();
             dalejButton = FindViewById<Button>(Resource.Id.dalejButton);
             dalejButton.Click += (s, e) => dalejClick(s);
+            FindViewById<Button>(Resource.Id.zdjeciaButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Zdjecia)).PutExtra("zlecenieID", id_zlecenia).PutExtra("serwisantID", GlowneZlecenie.serwisantID));
+            FindViewById<Button>(Resource.Id.lokalizacjaButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Lokalizacja)).PutExtra("lokalizacjaID", GlowneZlecenie.lokalizacjaID));
 
             listaZadan = FindViewById<ListView>(Resource.Id.listaZadan);
             // A tap on a task ticks it (or takes its photo), a long tap adds the technician's note.
@@ -164,12 +166,15 @@ namespace FW_Android.Activities
 
             listaUrzadzen = FindViewById<ListView>(Resource.Id.listaUrzadzen);
             listaUrzadzen.ItemClick += (s, e) => ladujPola(int.Parse(e.View.FindViewById<TextView>(Resource.Id.hiddenId).Text));
+            // A long tap on a device opens its photos (the customer's device number names its container).
+            listaUrzadzen.ItemLongClick += (s, e) => StartActivity(new Intent(this, typeof(UrzadzenieZdjecia)).PutExtra("zlecenieID", id_zlecenia).PutExtra("deviceID", ((AdapterUrzadzenia)listaUrzadzen.Adapter)[e.Position].urzadzeniaKlienciID.ToString()));
             listaPol = FindViewById<ListView>(Resource.Id.listaPol);
             listaPol.ItemClick += (s, e) => edytujPole(e.View);
 
             listaPozycji = FindViewById<ListView>(Resource.Id.listaPozycji);
             uslugaAdapter = new UslugaAdapter(this);
             FindViewById<Button>(Resource.Id.dodajUslugeButton).Click += (s, e) => uslugaDialog((View)s);
+            FindViewById<Button>(Resource.Id.kosztyButton).Click += (s, e) => StartActivity(new Intent(this, typeof(CostsActivity)).PutExtra("ZlecenieID", id_zlecenia));
 
             listView = FindViewById<ListView>(Resource.Id.listaStatusow);
             listView.ChoiceMode = ChoiceMode.Single;
