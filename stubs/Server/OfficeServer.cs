@@ -20,6 +20,8 @@ namespace OfficeStandIn
         public static WebApplication Start(string url, string dataFile = null)
         {
             var data = OfficeData.Load(dataFile ?? DefaultDataFile);
+            // No settings files to watch: many servers in one test run would use up the watchers.
+            Environment.SetEnvironmentVariable("DOTNET_hostBuilder__reloadConfigOnChange", "false");
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions
             {
                 ApplicationName = typeof(OfficeServer).Assembly.GetName().Name,
@@ -55,6 +57,7 @@ namespace OfficeStandIn
             OffersEndpoints.MapOffers(api, d);
             JobEndpoints.MapJob(api, d);
             WorkTimeEndpoints.MapWorkTime(api, d);
+            MapOrders(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
             api.MapPost("logowanie", async (HttpRequest req, string appName = null) =>
