@@ -867,10 +867,16 @@ namespace FW_Android.Klasy
         }
 
         /// <summary>
-        /// Sends the handover protocols (Ralvolix). The upload itself comes with the summary screen.
+        /// Sends the handover protocols (Ralvolix) kept on the phone; the server keeps each by its
+        /// guid, so a protocol sent again replaces the one sent before.
         /// </summary>
-        public static void RalvoLix(Context kontekst)
+        public static async Task RalvoLix(Context kontekst)
         {
+            List<Ralvolix> protokoly;
+            lock (SyncObject)
+                protokoly = db.Table<Ralvolix>().ToList();
+            if (protokoly.Count > 0)
+                await WyslijDoSerwera("api/mobileapi/ralvolix", protokoly);
         }
 
         /// <summary>

@@ -58,6 +58,7 @@ namespace OfficeStandIn
             JobEndpoints.MapJob(api, d);
             WorkTimeEndpoints.MapWorkTime(api, d);
             MapOrders(api, d);
+            ReportEndpoints.MapReport(api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
             api.MapPost("logowanie", async (HttpRequest req, string appName = null) =>
