@@ -72,6 +72,8 @@ namespace FW_Android
             DodajDoMenu(Resource.String.menu_nowe_zlecenie, Resource.Drawable.menu_nowe_zlecenie, () => StartActivity(new Intent(this, typeof(Activities.NewJob))));
             DodajDoMenu(Resource.String.menu_czas_pracy, Resource.Drawable.menu_czaspracy, () => StartActivity(new Intent(this, typeof(Activities.WorkTimeView))));
             DodajDoMenu(Resource.String.menu_podpis, Resource.Drawable.menu_podpis, () => StartActivity(new Intent(this, typeof(Podpis)).PutExtra("techSignature", true)));
+            DodajDoMenu(Resource.String.menu_mapa, Resource.Drawable.menu_mapa, () => StartActivity(new Intent(this, typeof(Activities.GoogleMaps))));
+            DodajDoMenu(Resource.String.menu_baza_wiedzy, Resource.Drawable.menu_baza_wiedzy, () => StartActivity(new Intent(this, typeof(Activities.KnowledgeBase))));
             sideMenu.Adapter = new SideMenuAdapter(this, menu);
             sideMenu.ItemClick += (s, e) =>
             {

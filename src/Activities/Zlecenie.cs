@@ -197,6 +197,7 @@ namespace FW_Android.Activities
             uzytkownikButton.Click += (s, e) => uzytkownikOnClick((View)s);
             MFABuzytkownik = FindViewById(Resource.Id.MFABuzytkownik);
             MFABuzytkownik.Click += (s, e) => uzytkownikOnClick((View)s);
+            FindViewById<Button>(Resource.Id.historiaButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Historia)).PutExtra("ZlecenieID", id_zlecenia));
 
             // The job's summary, the customer's signature and the web report.
             FindViewById<Button>(Resource.Id.podsumowanieButton).Click += (s, e) => StartActivity(new Intent(this, typeof(Podsumowanie)).PutExtra("ZlecenieID", id_zlecenia));
