@@ -474,26 +474,14 @@ namespace FW_Android.Klasy
             var prefs = Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
             serwisantID = serwisantid;
             firmaid = prefs.GetInt("firmaid", firmaid);
-            try
+            var dane = await PobierzZSerwera<Dictionary<string, object>>("api/mobileapi/pobierzdaneserwisanta?serwisantid=" + serwisantid);
+            if (dane != null)
             {
-                using (var client = new HttpClient())
-                {
-                    client.BaseAddress = new Uri(Constans.APIAddress);
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    HttpResponseMessage response = await client.GetAsync("api/mobileapi/pobierzdaneserwisanta?serwisantid=" + serwisantid);
-                    if ((int)response.StatusCode == 200)
-                    {
-                        var dane = JsonConvert.DeserializeObject<Dictionary<string, object>>(await response.Content.ReadAsStringAsync());
-                        firmaid = Convert.ToInt32(dane["firmaid"]);
-                        prefs.Edit().PutString("daneSerwisanta", dane["ImieNazwisko"].ToString()).Commit();
-                    }
-                }
-            }
-            catch (System.Exception)
-            {
+                firmaid = Convert.ToInt32(dane["firmaid"]);
+                prefs.Edit().PutString("daneSerwisanta", dane["ImieNazwisko"].ToString()).Commit();
             }
         }
+
         /// <summary>
         /// The job part of the sync: new and changed jobs from the server, then the jobs the
         /// office deleted.
@@ -756,21 +744,10 @@ namespace FW_Android.Klasy
         /// </summary>
         public static async void LogowanieError(Context kontekst, System.Exception blad, string miejsce)
         {
-            try
-            {
-                if (!Connectivity.IsConnected(kontekst))
-                    return;
-                using (var client = new HttpClient())
-                {
-                    client.BaseAddress = new Uri(Constans.APIAddress);
-                    var wpis = new { serwisantID = serwisantID, firmaID = firmaid, miejsce = miejsce, blad = blad.Message, data = DateTime.Now };
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(wpis), System.Text.Encoding.UTF8, "application/json");
-                    await client.PostAsync("api/mobileapi/logowanieerror", content);
-                }
-            }
-            catch (System.Exception)
-            {
-            }
+            if (!Connectivity.IsConnected(kontekst))
+                return;
+            var wpis = new { serwisantID = serwisantID, firmaID = firmaid, miejsce = miejsce, blad = blad.Message, data = DateTime.Now };
+            await WyslijDoSerwera("api/mobileapi/logowanieerror", wpis);
         }
 
         /// <summary>
@@ -937,20 +914,7 @@ namespace FW_Android.Klasy
                     modified = l.modified.ToString("yyyy-MM-dd HH:mm:ss", kultura)
                 }).ToList();
             }
-            try
-            {
-                using (var client = new HttpClient())
-                {
-                    client.BaseAddress = new Uri(Constans.APIAddress);
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(new { WorkTimeAPI = workTime, LoaAPI = loa }), System.Text.Encoding.UTF8, "application/json");
-                    await client.PostAsync("api/mobileapi/worktimesheetsync", content);
-                }
-            }
-            catch (System.Exception)
-            {
-            }
+            await WyslijDoSerwera("api/mobileapi/worktimesheetsync", new { WorkTimeAPI = workTime, LoaAPI = loa });
         }
 
         /// <summary>
