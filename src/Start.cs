@@ -91,8 +91,10 @@ namespace FW_Android
                 StartService(new Intent(this, typeof(Activities.Services.PozycjaSerwisant)));
             ladujZlecenia();
             PokazDzien(wybranyDzien);
+            // After a login the phone gets all the screens read (settings, lookups, products), as the
+            // side menu's sync does; offline every part keeps what is stored.
             await DbSynchro.PobierzDaneSerwisanta(this, prefs.GetInt("serwisantid", 0));
-            await DbSynchro.PobierzZlecenia(this);
+            await DbSynchro.SynchronizacjaPelna(this, false);
             ladujZlecenia();
         }
 

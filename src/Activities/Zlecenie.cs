@@ -335,10 +335,18 @@ namespace FW_Android.Activities
             listaUrzadzen.Adapter = new AdapterUrzadzenia(this, urzadzenia);
         }
 
-        /// <summary>The part orders are read again on every return, as their screen sends them.</summary>
+        /// <summary>
+        /// On every return the job is read again as stored (the summary and Podpis write its row),
+        /// and the part orders, as their screen sends them.
+        /// </summary>
         protected override void OnResume()
         {
             base.OnResume();
+            lock (DbSynchro.SyncObject)
+            {
+                GlowneZlecenie = DbSynchro.db.Table<Zlecenia>().Where(z => z.zlecenieID == id_zlecenia).FirstOrDefault();
+            }
+            K.o.zlecenie = GlowneZlecenie;
             ladujZamowienia();
         }
 
@@ -657,7 +665,9 @@ namespace FW_Android.Activities
             }
 
             /// <summary>
-            /// "Choose and go on": the customer chosen is kept with the job.
+            /// "Choose and go on": the customer chosen is kept with the job, and the customer dialog
+            /// comes back with the choices the pick set on it ("Wyczyść dane", "Dodaj klienta");
+            /// its positive button then only closes it.
             /// </summary>
             public void uzytkownikDialogFunction(AndroidX.AppCompat.App.AlertDialog.Builder dialog)
             {
@@ -667,6 +677,8 @@ namespace FW_Android.Activities
                 }
                 zlecenie.acceptNext = false;
                 zlecenie.SzczegolyZlecenia(null);
+                dialog.SetPositiveButton(zlecenie.GetString(Resource.String.ok), (c, e) => { });
+                dialog.Show();
             }
         }
 

@@ -267,7 +267,8 @@ namespace FW_Android.Tests
                     settings["dodawanieZlecen"] = dodawanieZlecen;
                 }
                 app.LogIn();
-                Sync(app);
+                // The company's settings come with the login's download, without a sync from the menu.
+                app.WaitUntil(() => { lock (DbSynchro.SyncObject) { var us = DbSynchro.db.Table<ustawienia>().First(); return us.czyBuffor == czyBuffor && us.dodawanieZlecen == dodawanieZlecen; } }, "the company's settings");
                 Menu(app, "Nowe zlecenie");
                 app.WaitFor<NewJob>();
                 string screen = app.Run("screen");

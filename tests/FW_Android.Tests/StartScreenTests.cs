@@ -56,7 +56,8 @@ namespace FW_Android.Tests
                 app.LogIn();
                 WaitForJobs(app, 2);
                 Assert.Contains("intent: android.intent.action.VIEW tel:" + (string)app.Office.FindJob(1001)["telefon"], app.Run("tap call 0"));
-                Assert.Contains("intent: android.intent.action.VIEW geo:0,0?q=ul. Marszałkowska 10, 00-590 Warszawa&z=20", app.Run("tap mapButton 0"));
+                // Company 1's settings (downloaded at login) say the map takes the job's coordinates.
+                Assert.Contains("intent: android.intent.action.VIEW geo:0,0?q=52.2250,21.0170&z=20", app.Run("tap mapButton 0"));
             }
         }
 

@@ -149,8 +149,8 @@ namespace FW_Android.Tests
             using (var app = new AppSession())
             {
                 app.LogIn();
-                // The leave reasons come with the settings part of the full sync (side menu).
-                DbSynchro.PobierzUstawienia(Host.Top).Wait();
+                // The leave reasons come with the login's download.
+                app.WaitUntil(() => { lock (DbSynchro.SyncObject) return DbSynchro.db.Table<LeaveOfAbsenceReasons>().Count() > 0; }, "the leave reasons");
                 Open(app);
                 app.Run("tap wolneBTN", "tap #2");
                 // "From" after "to": "to" becomes the day after "from", also when "to" is picked earlier.

@@ -209,12 +209,19 @@ namespace FW_Android.Tests
             using (var app = new AppSession())
             {
                 OpenJob(app, 1001);
-                app.Run("tap pracaButton", "tap pracaButton", "tap " + button);
+                // What the summary stores in the job's row meanwhile goes out with the job.
+                app.Run("tap pracaButton", "tap pracaButton", "tap podsumowanieButton");
+                app.WaitFor<Podsumowanie>();
+                app.Run("tap StatystykiButton", "tap listaStaty 1", "type #0 44", "dialog positive", "tap DodajPodpis", "type #1 bez zastrzeżeń", "sign", "dialog positive");
+                app.WaitFor<Zlecenie>();
+                app.Run("tap " + button);
                 if (button == "zakonczButton") app.Run("dialog positive");
                 Assert.Equal(before, Job(1001).status);
                 app.Run("tap wyslijButton");
                 app.WaitUntil(() => Job(1001).status == after && (int)OfficeJob(app, 1001)["status"] == after, "the job sent");
                 Assert.Equal(1, Job(1001).sumaKontrolna);
+                Assert.Equal((44m, "bez zastrzeżeń"), ((decimal)OfficeJob(app, 1001)["kilometry"], (string)OfficeJob(app, 1001)["uwagkiKlienta"]));
+                Assert.Equal((44m, "bez zastrzeżeń"), (Job(1001).kilometry, Job(1001).uwagkiKlienta));
                 Assert.Equal(new[] { 4, 5, before }, app.Office.Where("zdarzenia", "zlecenieid", 1001).Select(z => (int)z["status"]));
                 var screen = app.Run("screen");
                 Assert.Contains("wyslijButton Button (gone)", screen);
@@ -407,6 +414,24 @@ namespace FW_Android.Tests
                 var rows = Rows<Zlecenia>(z => z.zlecenieID == 1001);
                 Assert.Single(rows);
                 Assert.Equal(id, rows[0].odbiorcaID);
+            }
+        }
+
+        [Fact]
+        public void ThePlaceholderCustomerIsReplacedByANewOneOrCleared()
+        {
+            using (var app = new AppSession())
+            {
+                OpenJob(app, 1001);
+                // After "Wybierz i dalej" the dialog offers adding a customer and clearing the data.
+                app.Run("tap uzytkownikButton", "dialog 0", "dialog positive", "dialog neutral", "type #0 Nowy Klient", "dialog positive");
+                Assert.Contains("uzytkownikButton Button \"Nowy Klient\"", app.LastScreen);
+                var klient = Rows<Klient>(k => k.nazwa == "Nowy Klient").Single();
+                Assert.Equal(klient.ID, Job(1001).odbiorcaID);
+
+                var screen = app.Run("tap uzytkownikButton", "dialog 0", "dialog positive", "dialog negative");
+                Assert.Contains("W_skanQrCode LinearLayout\n", screen);
+                Assert.DoesNotContain("-- dialog", screen);
             }
         }
     }
