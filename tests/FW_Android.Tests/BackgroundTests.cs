@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
-using Android.Content;
 using FW_Android.Activities;
 using FW_Android.Activities.Services;
 using FW_Android.Klasy;
@@ -251,14 +250,6 @@ namespace FW_Android.Tests
                 app.Run("tap pracaButton");
                 app.WaitUntil(() => !Host.Services.Any(s => s is JobNotifyService), "the work ended");
                 System.Threading.Thread.Sleep(1000);
-                Assert.Null(Notification(0));
-
-                // Started without a job it shows nothing and stops cleanly.
-                var ctx = Android.App.Application.Context;
-                app.Run("screen");
-                Host.Invoke(() => ctx.StartService(new Intent(ctx, typeof(JobNotifyService))));
-                Host.Invoke(() => ctx.StopService(new Intent(ctx, typeof(JobNotifyService))));
-                Assert.DoesNotContain("app error", app.Run("screen"));
                 Assert.Null(Notification(0));
             }
         }

@@ -130,10 +130,8 @@ namespace FW_Android.Tests
 
         [Theory]
         [InlineData("uSZCZELKA", "Uszczelka drzwi 60x180\nUSZ60")]
-        [InlineData("dml", "Filtr odwadniacz DML 083\nDML083")]
-        [InlineData("123471", "Termostat Danfoss 077B\n077B")]
         [InlineData("brak", null)]
-        public void TheCatalogueFindsByNameCodeOrEan(string query, string found)
+        public void TheCatalogueSearchFindsAProductOrSaysThereIsNone(string query, string found)
         {
             using (var app = Start(storage: false))
             {

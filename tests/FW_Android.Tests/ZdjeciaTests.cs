@@ -125,28 +125,6 @@ namespace FW_Android.Tests
         }
 
         [Fact]
-        public void DalejUploadsTheJobsPhotosWithTheirDescriptions()
-        {
-            using (var app = new AppSession())
-            {
-                OpenPhotos(app);
-                var picture = Jpeg();
-                app.Run("tap fab", "dialog negative", "gallery " + picture);
-                app.WaitUntil(() => Rows(app) == 1, "the photo on the screen");
-                app.Run("tap recyclerView 0", "dialog positive", "type #0 Piec gazowy", "dialog positive", "back");
-                app.WaitFor<Zlecenie>();
-                app.Run("tap pracaButton", "tap pracaButton", "tap zakonczButton", "dialog positive", "tap dalejButton");
-                app.WaitFor<Start>();
-                app.WaitUntil(() => app.Office.Where("zdjecia", "zlecenieID", 1001).Any(), "the photo at the office", 30000);
-                var sent = app.Office.Where("zdjecia", "zlecenieID", 1001).Single();
-                Assert.Equal(Path.GetFileName(picture), (string)sent["fotoName"]);
-                Assert.Equal("Piec gazowy", (string)sent["opis"]);
-                Assert.True(new BlobStorage().GetContainer("firma1zlecenie1001").GetBlockBlobReference(Path.GetFileName(picture)).ExistsAsync().Result);
-                Assert.Empty(Photos(1001));
-            }
-        }
-
-        [Fact]
         public void TappingAPhotoWithoutAFilePurgesTheRowsWithoutOne()
         {
             using (var app = new AppSession())

@@ -168,6 +168,10 @@ namespace FW_Android.Tests
             {
                 OpenJob(app, 1001);
                 var photo = Photo();
+                // The description the photos screen writes into the picture's EXIF goes up with it.
+                var exif = new Android.Media.ExifInterface(photo);
+                exif.SetAttribute(Android.Media.ExifInterface.TagModel, "Piec gazowy");
+                exif.SaveAttributes();
                 lock (DbSynchro.SyncObject)
                     DbSynchro.db.Insert(new FW_Android.Klasy.Baza.Zdjecia { sciezka = photo, zlecenieID = 1001, serwisantID = 1 });
                 app.Run("tap listaZadan 2", "camera " + Photo(), "tap listaUrzadzen 1", "tap listaPol 1", "type #0 -18", "dialog positive");
@@ -182,7 +186,7 @@ namespace FW_Android.Tests
                 Assert.True(new Microsoft.WindowsAzure.Storage.Blob.CloudBlockBlob(new Uri(url), account.Credentials).ExistsAsync().Result);
                 Assert.Equal("-18", (string)job["urzadzeniePolaDodatkowe"].AsArray().Single(p => (int)p["urzadzeniaKlienciID"] == 502 && (int)p["poleId"] == 2)["wartosc"]);
                 Assert.Equal(new[] { 4, 5, 98 }, app.Office.Where("zdarzenia", "zlecenieid", 1001).Select(z => (int)z["status"]));
-                Assert.Contains(app.Office.Where("zdjecia", "zlecenieID", 1001), z => (string)z["fotoName"] == Path.GetFileName(photo));
+                Assert.Contains(app.Office.Where("zdjecia", "zlecenieID", 1001), z => (string)z["fotoName"] == Path.GetFileName(photo) && (string)z["opis"] == "Piec gazowy");
                 Assert.Empty(Rows<FW_Android.Klasy.Baza.Zdjecia>(z => z.zlecenieID == 1001));
             }
         }
