@@ -56,7 +56,7 @@ namespace StandIn.Device
                         if (!Firebase.Messaging.FirebaseMessagingService.Deliver(data)) throw new InvalidOperationException("the app has no messaging service");
                         break;
                     case "time": Ui(() => { var t = TimeSpan.ParseExact(a1, "hh\\:mm", CultureInfo.InvariantCulture); TopDialog<TimePickerDialog>().SetTime(t.Hours, t.Minutes); }); break;
-                    case "camera": case "gallery": case "file": Outside.Give(cmd, System.IO.Path.GetFullPath(a1)); break;
+                    case "camera": case "gallery": case "file": Outside.Give(cmd, a1 == null ? "" : System.IO.Path.GetFullPath(a1)); break; // no file: cancelled
                     case "gps":
                         if (a1 == "off" || a1 == "on") Android.Locations.LocationManager.SetGps(a1 == "on");
                         else Android.Locations.LocationManager.MoveTo(double.Parse(a1, CultureInfo.InvariantCulture), double.Parse(a2, CultureInfo.InvariantCulture));
@@ -358,7 +358,11 @@ namespace StandIn.Device
             if (v is CompoundButton c) sb.Append(c.Checked ? " [x]" : " [ ]");
             if (v is AbsSpinner s && s.SelectedItem != null) sb.Append(" selected \"" + s.SelectedItem + "\"");
             if (v is ProgressBar p && !p.Indeterminate) sb.Append(" " + p.Progress + "/" + p.Max);
-            if (v is Android.Webkit.WebView w && w.PageText != null) sb.Append(" page \"" + w.PageText + "\"");
+            if (v is Android.Webkit.WebView w)
+            {
+                if (w.PageText != null) sb.Append(" page \"" + w.PageText + "\"");
+                if (w.JavaScriptCalls.Count > 0) sb.Append(" ran \"" + string.Join("; ", w.JavaScriptCalls) + "\""); // the scripts the app ran in it
+            }
             if (!v.Enabled) sb.Append(" (disabled)");
             return sb.ToString();
         }

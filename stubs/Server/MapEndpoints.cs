@@ -1,5 +1,5 @@
 // Stand-in for the office server: the technicians' map (gpscords), the knowledge base and the
-// customer's history of past visits.
+// customer's history of past visits with their pictures.
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -9,7 +9,7 @@ namespace OfficeStandIn
 {
     public static partial class OfficeServer
     {
-        static void MapMap(RouteGroupBuilder api, OfficeData d)
+        static void MapMap(WebApplication app, RouteGroupBuilder api, OfficeData d)
         {
             // key = the device's push token, known from technicians[].token. Answer: List<GoogleMapAPI>
             // {lat, lng, name, data}, the last position each technician of that company sent
@@ -43,17 +43,29 @@ namespace OfficeStandIn
             api.MapGet("getknowledgebase", (int firmaid) => { lock (d.Sync) return Json(Copy(d.Where("knowledgeBase", "firmaID", firmaid))); });
 
             // List<ListaDzienHistoria>: the past visits (history) of the job's customer, the one with the
-            // job's company and name, newest first; an unknown job -> 404.
-            api.MapGet("pobierzhistorie", (int zlecenieID) =>
+            // job's company and name, newest first; an unknown job -> 404. A picture's relative FileUrl
+            // (historia/<file>) is answered as its address on this server.
+            api.MapGet("pobierzhistorie", (int zlecenieID, HttpRequest req) =>
             {
                 lock (d.Sync)
                 {
                     var job = d.FindJob(zlecenieID);
                     if (job == null) return Results.NotFound();
-                    return Json(Copy(d.Where("history", "FirmaID", OfficeData.Int(job["FirmaID"]))
+                    var visits = Copy(d.Where("history", "FirmaID", OfficeData.Int(job["FirmaID"]))
                         .Where(h => (string)h["Firma"] == (string)job["nazwaFirmy"])
-                        .OrderByDescending(h => OfficeData.Date(h["data"]))));
+                        .OrderByDescending(h => OfficeData.Date(h["data"])));
+                    foreach (var pic in visits.SelectMany(h => h["pictures"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+                        if (!Uri.IsWellFormedUriString((string)pic["FileUrl"], UriKind.Absolute))
+                            pic["FileUrl"] = $"{req.Scheme}://{req.Host}/{pic["FileUrl"]}";
+                    return Json(visits);
                 }
+            });
+
+            // The history's pictures: the files beside data.json.
+            app.MapGet("historia/{file}", (string file) =>
+            {
+                var path = Path.Combine(d.Folder, Path.GetFileName(file));
+                return File.Exists(path) ? Results.File(path, "image/jpeg") : Results.NotFound();
             });
         }
     }

@@ -27,7 +27,11 @@ namespace OfficeStandIn
                     if (job[list] is not JsonArray) job[list] = new JsonArray(); // the app iterates these without a null check
         }
 
-        public static OfficeData Load(string file) => new OfficeData(JsonNode.Parse(File.ReadAllText(file)).AsObject());
+        public static OfficeData Load(string file) =>
+            new OfficeData(JsonNode.Parse(File.ReadAllText(file)).AsObject()) { Folder = Path.GetDirectoryName(Path.GetFullPath(file)) };
+
+        /// <summary>The folder of data.json, where the files it names by a relative address lie.</summary>
+        public string Folder { get; private set; }
 
         public static string Now() => DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture);
 

@@ -59,7 +59,7 @@ namespace OfficeStandIn
             WorkTimeEndpoints.MapWorkTime(api, d);
             MapOrders(api, d);
             ReportEndpoints.MapReport(api, d);
-            MapMap(api, d);
+            MapMap(app, api, d);
 
             // Logowanie {login, haslo} -> Status; wrong login or password -> 401.
             api.MapPost("logowanie", async (HttpRequest req, string appName = null) =>

@@ -1,5 +1,5 @@
-// Stand-in for the office server: the technician's positions, error reports and the office
-// notifications the phone asks for.
+// Stand-in for the office server: the technician's positions, error reports, the office
+// notifications the phone asks for and the text messages it sends.
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -44,6 +44,16 @@ namespace OfficeStandIn
             {
                 var n = await Body(req);
                 lock (d.Sync) d.Arr("notifications").Add(n);
+                return Results.Ok();
+            });
+
+            // Content {value = Compress(TextMessages JSON)}: a queued text message, kept in textMessages.
+            api.MapPost("uploadtextmessage", async (HttpRequest req) =>
+            {
+                JsonObject m;
+                try { m = JobSync.Unwrap(await Body(req)); }
+                catch (Exception e) { return Results.BadRequest("error: " + e.Message); }
+                lock (d.Sync) d.Arr("textMessages").Add(m);
                 return Results.Ok();
             });
         }

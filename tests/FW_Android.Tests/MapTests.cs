@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
-using System.Threading.Tasks;
 using Android.Widget;
 using FW_Android.Activities;
 using FW_Android.Klasy;
-using Microsoft.WindowsAzure.Storage.Blob;
-using SkiaSharp;
 using StandIn;
 using Xunit;
 
@@ -30,9 +27,8 @@ namespace FW_Android.Tests
 
         static void LogInWithMapPermission(AppSession app, bool checkUserGPS)
         {
-            lock (app.Office.Sync) app.Office.Where("ustawienia", "firmaID", 1)[0]["checkUserGPS"] = checkUserGPS;
             app.LogIn();
-            // The settings come with the full sync (the bundled database has no permission).
+            // The settings come with the full sync (data.json gives jan's company the permission, the bundled database none).
             if (checkUserGPS)
             {
                 app.Run("tap menuButton", "tap sideMenu 0");
@@ -129,7 +125,7 @@ namespace FW_Android.Tests
         }
 
         [Fact]
-        public async Task HistoryShowsTheCustomersPastVisitsWithTheirNotesAndPhotos()
+        public void HistoryShowsTheCustomersPastVisitsWithTheirNotesAndPhotos()
         {
             using (var app = new AppSession())
             {
@@ -153,11 +149,7 @@ namespace FW_Android.Tests
                 Assert.Contains("fab FloatingActionButton (invisible)", screen);
                 Assert.Contains("toast: Brak możliwości edycji", app.Run("tap listaDatyUwagi 0"));
 
-                // The visit's photo, a blob in storage, opens from the photos' history mode.
-                var container = new BlobStorage().GetContainer("historia");
-                await container.CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, null, null);
-                using (var jpeg = new SKBitmap(8, 8).Encode(SKEncodedImageFormat.Jpeg, 80))
-                    await container.GetBlockBlobReference("lada-1.jpg").UploadFromByteArrayAsync(jpeg.ToArray(), 0, (int)jpeg.Size);
+                // The visit's photo, the office's 40x30 picture, opens from the photos' history mode.
                 app.Run("back");
                 app.WaitFor<Historia>();
                 Assert.Contains("item 1 \"Zdjęcia (1)\"", app.Run("tap listaHistoria 1"));
@@ -167,7 +159,7 @@ namespace FW_Android.Tests
                 Assert.Contains("fab FloatingActionButton (invisible)", screen);
                 Assert.DoesNotContain("row 1:", screen);
                 app.Run("tap recyclerView 0");
-                Assert.Equal(8, Host.Invoke(() => ((ImageView)Host.Dialogs.Last().View).ImageBitmap?.Width));
+                Assert.Equal(40, Host.Invoke(() => ((ImageView)Host.Dialogs.Last().View).ImageBitmap?.Width));
             }
         }
 

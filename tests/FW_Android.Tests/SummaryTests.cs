@@ -242,8 +242,7 @@ namespace FW_Android.Tests
                 app.WaitUntil(() => Page().Progress == 100, "the report page");
                 Assert.Contains("Raport serwisowy ZL/1001/2026 Firma: Piekarnia Złoty Kłos", Page().PageText);
 
-                app.Run("tap button4");
-                Assert.Equal(new[] { "SaveReport()" }, Page().JavaScriptCalls);
+                Assert.Contains(" ran \"SaveReport()\"", app.Run("tap button4"));
                 app.Run("tap signature_btn", "sign", "dialog positive");
                 app.WaitUntil(() => Host.Toasts.Contains("Podpis wysłany"), "the signature's upload");
                 Assert.Equal(signatures + 1, Blobs("firma1zlecenie1001").Count(b => b.StartsWith("podpis_")));

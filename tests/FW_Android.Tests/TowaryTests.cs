@@ -14,24 +14,21 @@ namespace FW_Android.Tests
     /// <summary>Products on a job: the catalogue (no storage) and booking from the technician's storages.</summary>
     public class TowaryTests
     {
-        const int Job = 1001;
+        static int Job = 1001;
 
-        /// <summary>Logs in as jan and runs the full sync (products, storages, kinds of release); storages
-        /// are changed first when asked (none: jan books from no storage; extra: a second one).</summary>
+        /// <summary>Logs in and runs the full sync (products, storages, kinds of release): jan with his job
+        /// 1001 and storage (extra: a second one), or (no storage) anna, who has none, with her job 1005.</summary>
         static AppSession Start(bool storage = true, bool secondStorage = false)
         {
             var app = new AppSession();
-            lock (app.Office.Sync)
-            {
-                if (!storage)
-                    foreach (var s in app.Office.Where("storages", "serwisantID", 1)) app.Office.Arr("storages").Remove(s);
-                if (secondStorage)
+            Job = storage ? 1001 : 1005;
+            if (secondStorage)
+                lock (app.Office.Sync)
                 {
                     app.Office.Arr("storages").Add(new JsonObject { ["StorageID"] = 13, ["modified"] = OfficeData.Now(), ["deleted"] = false, ["nazwa"] = "Magazyn Wola", ["serwisantID"] = 1 });
                     app.Office.Arr("storageProducts").Add(new JsonObject { ["productID"] = 104, ["stroageID"] = 13, ["nazwa"] = "Uszczelka drzwi 60x180", ["cena"] = 65.0, ["modified"] = OfficeData.Now(), ["deleted"] = false, ["imageURL"] = "", ["ilosc"] = 6, ["ean"] = "5901234123488", ["kod"] = "USZ60" });
                 }
-            }
-            app.LogIn();
+            if (storage) app.LogIn(); else app.LogIn("anna", "anna123");
             app.Run("tap menuButton", "tap sideMenu 0");
             app.WaitUntil(() => Host.Toasts.Contains("Synchronizacja zakończona"), "the end of the sync");
             return app;
@@ -124,7 +121,7 @@ namespace FW_Android.Tests
                 Assert.Equal(new[] { "Termostat Danfoss 077B\n077B" }, Texts(screen, "tv_zamownienie_nazwa"));
                 Assert.Equal(new[] { "2" }, Texts(screen, "tv_Towr_ile"));
                 var row = Rows<ZlecenieTowary>(z => z.ZlecenieId == Job).Single();
-                Assert.Equal((103, "2", 1, 1, 1), (row.TowarID, row.ile, row.TypeOfProReleID, row.FirmaID, row.serwisantID));
+                Assert.Equal((103, "2", 1, 1, 2), (row.TowarID, row.ile, row.TypeOfProReleID, row.FirmaID, row.serwisantID));
             }
         }
 
@@ -156,7 +153,7 @@ namespace FW_Android.Tests
             using (var app = Start(storage: false))
             {
                 lock (DbSynchro.SyncObject)
-                    DbSynchro.db.Insert(new ZlecenieTowary { ZlecenieId = Job, TowarID = 103, ile = "2", FirmaID = 1, serwisantID = 1, TypeOfProReleID = 1 });
+                    DbSynchro.db.Insert(new ZlecenieTowary { ZlecenieId = Job, TowarID = 103, ile = "2", FirmaID = 1, serwisantID = 2, TypeOfProReleID = 1 });
                 OpenProducts(app);
                 app.Run("tap fab");
                 app.WaitFor<TowaryLista>();

@@ -74,6 +74,8 @@ namespace FW_Android.Tests
             using (var app = new AppSession())
             {
                 OpenPhotos(app);
+                Assert.DoesNotContain("error:", app.Run("tap fab", "dialog " + button, source)); // no file: cancelled
+                Assert.Empty(Photos(1001));
                 var picture = Jpeg();
                 app.Run("tap fab", "dialog " + button, source + " " + picture);
                 app.WaitUntil(() => Photos(1001).Length == 1, "the photo's row");

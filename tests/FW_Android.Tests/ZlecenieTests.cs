@@ -320,7 +320,8 @@ namespace FW_Android.Tests
                 int local = Job(id).id;
                 string page = kind + "_" + local + ".png";
                 Assert.Contains("notification 0: Wydrukowano " + kind + ": " + page, app.Run("screen"));
-                Assert.True(File.Exists(Path.Combine(Host.DataDir, "printer", page)));
+                var printed = Android.Graphics.BitmapFactory.DecodeFile(Path.Combine(Host.DataDir, "printer", page)).Sk;
+                Assert.Contains(Enumerable.Range(20, 100), x => printed.GetPixel(x, 25).Red < 100); // its first line is drawn
                 Assert.True(File.Exists(Path.Combine(Host.DataDir, "external", "FormWork", "WL_1", "ZAD_" + local + "_" + marker)));
                 app.Run("dialog positive");
                 Assert.Equal(98, Job(id).status);

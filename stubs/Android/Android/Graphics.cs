@@ -1,5 +1,5 @@
-// Stand-in for Android.Graphics: colours, typefaces, drawables; Bitmap and BitmapFactory hand
-// on to SkiaSharp.
+// Stand-in for Android.Graphics: colours, typefaces, drawables; Bitmap, BitmapFactory, Canvas and
+// the fonts read from assets hand on to SkiaSharp.
 using System;
 using System.IO;
 using SkiaSharp;
@@ -40,13 +40,22 @@ namespace Android.Graphics
 
     public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
 
-    /// <summary>Only records the font's name: the app ships no font file.</summary>
+    /// <summary>A font: its name and, when made from an asset, the font file read by SkiaSharp
+    /// (null: the system's default font).</summary>
     public class Typeface : Java.Lang.Object
     {
         public string Name { get; private set; }
-        public static Typeface CreateFromAsset(Android.Content.Res.AssetManager mgr, string path) => new Typeface { Name = path };
+        internal SKTypeface Sk { get; private set; }
+        /// <summary>As on Android, a missing or unreadable font asset fails.</summary>
+        public static Typeface CreateFromAsset(Android.Content.Res.AssetManager mgr, string path)
+        {
+            SKTypeface sk = null;
+            try { using (var s = mgr.Open(path)) sk = SKTypeface.FromData(SKData.Create(s)); }
+            catch (IOException) { }
+            return new Typeface { Name = path, Sk = sk ?? throw new Java.Lang.RuntimeException("Font asset not found " + path) };
+        }
         public static Typeface Create(string family, TypefaceStyle style) => new Typeface { Name = family };
-        public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface { Name = family?.Name };
+        public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface { Name = family?.Name, Sk = family?.Sk };
         public static Typeface Default { get; } = new Typeface { Name = "default" };
         public static Typeface DefaultBold { get; } = new Typeface { Name = "default-bold" };
     }
@@ -66,6 +75,7 @@ namespace Android.Graphics
         public bool AntiAlias { get; set; }
         public float StrokeWidth { get; set; }
         public float TextSize { get; set; }
+        public Typeface Typeface { get; set; }
         public Style Style { get; set; }
         public Shader Shader { get; set; }
         public Xfermode SetXfermode(Xfermode x) => x;
@@ -193,7 +203,11 @@ namespace Android.Graphics
         public void DrawColor(Color color) => c.Clear(new SKColor(color.R, color.G, color.B, color.A));
         public void DrawCircle(float x, float y, float r, Paint p) => c.DrawCircle(x, y, r, p.Sk());
         public void DrawLine(float x1, float y1, float x2, float y2, Paint p) => c.DrawLine(x1, y1, x2, y2, p.Sk());
-        public void DrawText(string text, float x, float y, Paint p) { }
+        public void DrawText(string text, float x, float y, Paint p)
+        {
+            using (var font = new SKFont(p.Typeface?.Sk ?? SKTypeface.Default, p.TextSize))
+            using (var sp = p.Sk()) c.DrawText(text, x, y, font, sp);
+        }
         public void DrawRoundRect(RectF r, float rx, float ry, Paint p) => c.DrawRoundRect(new SKRect(r.Left, r.Top, r.Right, r.Bottom), rx, ry, p.Sk());
     }
 }

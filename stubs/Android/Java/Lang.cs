@@ -49,6 +49,7 @@ namespace Java.Lang
     }
 
     public class InterruptedException : Exception { }
+    public class RuntimeException : Exception { public RuntimeException(string m) : base(m) { } }
     public class IllegalStateException : Exception { public IllegalStateException(string m) : base(m) { } }
 
     public class JavaSystem
