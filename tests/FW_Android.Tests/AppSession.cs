@@ -57,6 +57,21 @@ namespace FW_Android.Tests
             WaitFor<MainActivity>();
             Run("type loginText " + login, "type hasloText " + password, "tap buttonzaloguj");
             WaitFor<Start>();
+            // Start's download after the login ends with the company's settings (where the office has
+            // them; the bundled row is from 2011) and the technician's storages.
+            int firma = Prefs.GetInt("firmaid", 0), technik = Prefs.GetInt("serwisantid", 0), magazyny;
+            bool ustawienia;
+            lock (Office.Sync)
+            {
+                ustawienia = Office.Where("ustawienia", "firmaID", firma).Any();
+                magazyny = Office.Where("storages", "serwisantID", technik).Count;
+            }
+            WaitUntil(() =>
+            {
+                lock (FW_Android.Klasy.DbSynchro.SyncObject)
+                    return (!ustawienia || FW_Android.Klasy.DbSynchro.db.Table<FW_Android.Klasy.Baza.ustawienia>().First().modified.Year > 2011)
+                        && FW_Android.Klasy.DbSynchro.db.Table<FW_Android.Klasy.Baza.MobileStorage>().Count() == magazyny;
+            }, "the login's download");
         }
 
         public JsonObject Technician(string login) => (JsonObject)Office.FindTechnicianByLogin(login);

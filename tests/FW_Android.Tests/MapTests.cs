@@ -27,13 +27,8 @@ namespace FW_Android.Tests
 
         static void LogInWithMapPermission(AppSession app, bool checkUserGPS)
         {
-            app.LogIn();
-            // The settings come with the full sync (data.json gives jan's company the permission, the bundled database none).
-            if (checkUserGPS)
-            {
-                app.Run("tap menuButton", "tap sideMenu 0");
-                app.WaitUntil(() => Host.Toasts.Contains("Synchronizacja zakończona"), "the end of the sync");
-            }
+            // The settings come with the login's download: data.json gives jan's company the permission, piotr's none.
+            if (checkUserGPS) app.LogIn(); else app.LogIn("piotr", "piotr123");
             OpenFromMenu(app, "Mapa serwisantów");
             app.WaitFor<GoogleMaps>();
         }
