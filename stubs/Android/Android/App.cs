@@ -20,27 +20,14 @@ namespace Android.App
         public string Label { get; set; }
         public string Theme { get; set; }
         public string Icon { get; set; }
-        public string Name { get; set; }
         public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
-        public string ParentActivity { get; set; }
-        public Type ParentActivityType { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
-        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
-        public string Name { get; set; }
-        public bool Exported { get; set; }
-        public bool Enabled { get; set; }
-        public string Permission { get; set; }
-        public string Process { get; set; }
-        public bool IsolatedProcess { get; set; }
-        public Android.Content.PM.ForegroundService ForegroundServiceType { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -49,18 +36,11 @@ namespace Android.App
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
         public string[] Categories { get; set; }
-        public int Priority { get; set; }
-        public string DataScheme { get; set; }
-        public string DataMimeType { get; set; }
     }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ApplicationAttribute : Attribute { public string Label { get; set; } public string Icon { get; set; } }
 
     public class Application : ContextWrapper
     {
         public static Context Context { get; internal set; }
-        public virtual void OnCreate() { }
     }
 
     public class Activity : ContextWrapper
@@ -69,13 +49,10 @@ namespace Android.App
         public bool IsFinishing { get; private set; }
         public bool IsDestroyed { get; private set; }
         public View ContentView { get; private set; }
-        public string Title { get; set; }
         public ActionBar ActionBar { get; } = new ActionBar();
         public Window Window { get; } = new Window();
         public MenuInflater MenuInflater => new MenuInflater(this);
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-        public IWindowManager WindowManager { get; } = new WindowManagerImpl();
-        public View CurrentFocus => null;
         public FragmentManager FragmentManager { get; } = new FragmentManager();
         /// <summary>The options menu the activity made, for the device to show.</summary>
         public IMenu OptionsMenu { get; private set; }
@@ -92,7 +69,6 @@ namespace Android.App
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
-        protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnPostCreate(Bundle savedInstanceState) { }
         protected virtual void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data) { }
         public virtual void OnBackPressed() => Finish();
@@ -100,10 +76,7 @@ namespace Android.App
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
         public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
         public virtual void OnAttachedToWindow() { }
-        public virtual bool OnKeyDown([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
-        public virtual void OnWindowFocusChanged(bool hasFocus) { }
         protected virtual Dialog OnCreateDialog(int id) => null;
 
         public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
@@ -113,16 +86,10 @@ namespace Android.App
         public View FindViewById(int id) => ContentView?.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
         public void RunOnUiThread(Action action) => Host.Post(action);
-        public void RunOnUiThread(Java.Lang.IRunnable action) => Host.Post(action.Run);
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
-        public void SetResult(Result resultCode) { this.resultCode = resultCode; }
         public void SetResult(Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }
         public void StartActivityForResult(Intent intent, int requestCode) => Launch(intent, this, requestCode);
-        public void StartActivityForResult(Type type, int requestCode) => Launch(new Intent(this, type), this, requestCode);
         public bool MoveTaskToBack(bool nonRoot) => true;
-        public void InvalidateOptionsMenu() { }
-        public void RequestPermissions(string[] permissions, int requestCode) { }
-        public bool ShouldShowRequestPermissionRationale(string permission) => false;
         readonly Dictionary<int, Dialog> managedDialogs = new Dictionary<int, Dialog>();
         /// <summary>A managed dialog: OnCreateDialog is asked once per id, later calls show that same dialog.</summary>
         public void ShowDialog(int id)
@@ -130,8 +97,6 @@ namespace Android.App
             if (!managedDialogs.TryGetValue(id, out var d)) managedDialogs[id] = d = OnCreateDialog(id);
             d?.Show();
         }
-        public void FinishAffinity() { foreach (var a in Host.Stack.ToList()) a.Finish(); }
-        public virtual void Recreate() { }
 
         public virtual void Finish()
         {
@@ -211,22 +176,7 @@ namespace Android.App
 
     public class ActionBar : Java.Lang.Object
     {
-        public string Title { get; set; }
-        public string Subtitle { get; set; }
-        public bool Showing { get; private set; } = true;
-        public void SetDisplayHomeAsUpEnabled(bool v) { }
-        public void SetHomeButtonEnabled(bool v) { }
-        public void SetDisplayShowHomeEnabled(bool v) { }
-        public void SetDisplayShowTitleEnabled(bool v) { }
-        public void SetDisplayShowCustomEnabled(bool v) { }
-        public void SetIcon(int id) { }
-        public void SetHomeAsUpIndicator(int id) { }
-        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { }
-        public void SetCustomView(View v) { CustomView = v; }
         public View CustomView { get; private set; }
-        public void Hide() => Showing = false;
-        public void Show() => Showing = true;
-        public class LayoutParams : ViewGroup.LayoutParams { public LayoutParams(int w, int h) : base(w, h) { } }
     }
 
     public class FragmentManager : Java.Lang.Object
@@ -253,10 +203,6 @@ namespace Android.App
         public virtual StartCommandResult OnStartCommand(Intent intent, [Android.Runtime.GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
         public void StopSelf() => Host.Post(() => Stop(this));
-        public void StopSelf(int startId) => StopSelf();
-        public void StartForeground(int id, Notification notification) => NotificationManager.Record(id, notification);
-        public void StopForeground(bool removeNotification) { }
-        public void StopForeground(StopForegroundFlags flags) { }
 
         internal static ComponentName Launch(Context ctx, Intent intent)
         {
@@ -297,12 +243,10 @@ namespace Android.App
 
     public enum StartCommandResult { NotSticky = 2, Sticky = 1, RedeliverIntent = 3, StickyCompatibility = 0 }
     [Flags] public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
-    [Flags] public enum StopForegroundFlags { Remove = 1, Detach = 2 }
 
     public abstract class IntentService : Service
     {
         protected IntentService() { }
-        protected IntentService(string name) { }
         protected abstract void OnHandleIntent(Intent intent);
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
@@ -326,8 +270,6 @@ namespace Android.App
         public Intent Intent { get; private set; }
         public bool IsService { get; private set; }
         public static PendingIntent GetActivity(Context ctx, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
-        public static PendingIntent GetService(Context ctx, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent, IsService = true };
-        public static PendingIntent GetBroadcast(Context ctx, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
         /// <summary>What a tap on the notification does.</summary>
         public void Send()
         {

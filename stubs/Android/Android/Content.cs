@@ -22,13 +22,7 @@ namespace Android.Content
         public const string ActivityService = "activity";
         public const string LayoutInflaterService = "layout_inflater";
         public const string InputMethodService = "input_method";
-        public const string TelephonyService = "phone";
         public const string WindowService = "window";
-        public const string DownloadService = "download";
-        public const string VibratorService = "vibrator";
-        public const string AlarmService = "alarm";
-        public const string PowerService = "power";
-        public const string WifiService = "wifi";
 
         public virtual Context ApplicationContext => Application.Context;
         public virtual string PackageName => Host.PackageName;
@@ -37,36 +31,23 @@ namespace Android.Content
         public virtual Android.Content.Res.AssetManager Assets => Android.Content.Res.AssetManager.Instance;
         public virtual ContentResolver ContentResolver => ContentResolver.Instance;
         public virtual Java.IO.File FilesDir => new Java.IO.File(Host.Folder("files"));
-        public virtual Java.IO.File CacheDir => new Java.IO.File(Host.Folder("cache"));
-        public virtual Java.IO.File GetExternalFilesDir(string type) => new Java.IO.File(Host.Folder("external/Android/data/" + Host.PackageName + "/files" + (type == null ? "" : "/" + type)));
-        public virtual Java.IO.File GetDir(string name, FileCreationMode mode) => new Java.IO.File(Host.Folder("app_" + name));
-        public virtual Java.IO.File ExternalCacheDir => new Java.IO.File(Host.Folder("external/cache"));
-        public virtual Android.Content.Res.Resources.Theme Theme => null;
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
         public string GetString(int resId) => Resources.GetString(resId);
-        public string GetString(int resId, params Java.Lang.Object[] args) => string.Format(Resources.GetString(resId), args.Cast<object>().ToArray());
-        public string GetText(int resId) => Resources.GetString(resId);
         public Android.Graphics.Drawables.Drawable GetDrawable(int resId) => Resources.GetDrawable(resId);
 
         public virtual void StartActivity(Intent intent) => Activity.Launch(intent, null, -1);
-        public virtual void StartActivity(Type type) => StartActivity(new Intent(this, type));
         public virtual ComponentName StartService(Intent service) => Service.Launch(this, service);
         public virtual ComponentName StartForegroundService(Intent service) => Service.Launch(this, service);
         public virtual bool StopService(Intent service) => Service.Halt(service);
         public virtual void SendBroadcast(Intent intent) => BroadcastReceiver.Deliver(this, intent);
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { BroadcastReceiver.Register(receiver, filter); return null; }
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => BroadcastReceiver.Unregister(receiver);
         public virtual Java.Lang.Object GetSystemService(string name) => SystemServices.Get(this, name);
-        public virtual Java.IO.File GetFileStreamPath(string name) => new Java.IO.File(FilesDir, name);
-        public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) => Android.Content.PM.Permission.Granted;
     }
 
     public class ContextWrapper : Context
     {
         public ContextWrapper() { }
         public ContextWrapper(Context baseContext) { }
-        public Context BaseContext => this;
     }
 
     /// <summary>System services by name; each area's stand-in registers its own.</summary>
@@ -81,7 +62,6 @@ namespace Android.Content
     }
 
     public interface IDialogInterface : Java.Lang.IJavaObject { void Dismiss(); void Cancel(); }
-    public interface IDialogInterfaceOnClickListener : Java.Lang.IJavaObject { void OnClick(IDialogInterface dialog, int which); }
     public class DialogClickEventArgs : EventArgs
     {
         public DialogClickEventArgs(int which) { Which = which; }
@@ -96,35 +76,24 @@ namespace Android.Content
     public class ComponentName : Java.Lang.Object
     {
         public ComponentName(Context ctx, Type type) { ClassName = type.FullName; Type = type; }
-        public ComponentName(string pkg, string cls) { ClassName = cls; }
         public string ClassName { get; }
-        public string PackageName => Host.PackageName;
         internal Type Type;
-        public string ShortClassName => ClassName;
     }
 
     public class Intent : Java.Lang.Object, IParcelable
     {
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionDial = "android.intent.action.DIAL";
-        public const string ActionCall = "android.intent.action.CALL";
-        public const string ActionSend = "android.intent.action.SEND";
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
         public const string ActionPick = "android.intent.action.PICK";
         public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string ActionPhoneState = "android.intent.action.PHONE_STATE";
         public const string ActionNewOutgoingCall = "android.intent.action.NEW_OUTGOING_CALL";
-        public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string CategoryOpenable = "android.intent.category.OPENABLE";
-        public const string ExtraStream = "android.intent.extra.STREAM";
-        public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
-        public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
 
         internal Bundle extras;
         public Intent() { }
@@ -144,31 +113,17 @@ namespace Android.Content
         public ComponentName Component { get; set; }
         public ActivityFlags Flags { get; set; }
         public List<string> Categories { get; } = new List<string>();
-        public ClipData ClipData { get; set; }
-        public Bundle Extras => extras;
-        public string DataString => Data?.ToString();
         internal Type Target => Component?.Type;
 
         Bundle B => extras ?? (extras = new Bundle());
         public Intent PutExtra(string name, string value) { B.PutString(name, value); return this; }
         public Intent PutExtra(string name, int value) { B.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, long value) { B.PutLong(name, value); return this; }
         public Intent PutExtra(string name, bool value) { B.PutBoolean(name, value); return this; }
-        public Intent PutExtra(string name, double value) { B.PutDouble(name, value); return this; }
-        public Intent PutExtra(string name, float value) { B.PutFloat(name, value); return this; }
-        public Intent PutExtra(string name, string[] value) { B.PutStringArray(name, value); return this; }
-        public Intent PutExtra(string name, Bundle value) { B.PutBundle(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { B.PutParcelable(name, value); return this; }
-        public Intent PutExtras(Bundle b) { B.PutAll(b); return this; }
         public string GetStringExtra(string name) => extras?.GetString(name);
         public int GetIntExtra(string name, int def) => extras == null ? def : extras.GetInt(name, def);
-        public long GetLongExtra(string name, long def) => extras == null ? def : extras.GetLong(name, def);
         public bool GetBooleanExtra(string name, bool def) => extras == null ? def : extras.GetBoolean(name, def);
-        public double GetDoubleExtra(string name, double def) => extras == null ? def : extras.GetDouble(name, def);
-        public string[] GetStringArrayExtra(string name) => extras?.GetStringArray(name);
-        public Bundle GetBundleExtra(string name) => extras?.GetBundle(name);
         public Java.Lang.Object GetParcelableExtra(string name) => extras?.GetParcelable(name);
-        public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetAction(string action) { Action = action; return this; }
@@ -176,35 +131,20 @@ namespace Android.Content
         public Intent SetData(Android.Net.Uri uri) { Data = uri; return this; }
         public Intent SetDataAndType(Android.Net.Uri uri, string type) { Data = uri; Type = type; return this; }
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
-        public Intent SetClass(Context ctx, Type type) { Component = new ComponentName(ctx, type); return this; }
-        public Intent SetPackage(string pkg) => this;
-        public ComponentName ResolveActivity(Android.Content.PM.PackageManager pm) => new ComponentName("", Action ?? "");
         public static Intent CreateChooser(Intent target, string title) { var i = new Intent(ActionChooser); i.PutExtra(ExtraIntent, target); i.PutExtra(ExtraTitle, title); return i; }
         public override string ToString() => (Action ?? Component?.ClassName) + (Data != null ? " " + Data : "") + (Type != null ? " type=" + Type : "");
-    }
-
-    public class ClipData : Java.Lang.Object
-    {
-        public List<Item> Items = new List<Item>();
-        public int ItemCount => Items.Count;
-        public Item GetItemAt(int i) => Items[i];
-        public class Item : Java.Lang.Object { public Android.Net.Uri Uri { get; set; } }
     }
 
     public class IntentFilter : Java.Lang.Object
     {
         public List<string> Actions = new List<string>();
         public IntentFilter() { }
-        public IntentFilter(string action) { Actions.Add(action); }
-        public void AddAction(string action) => Actions.Add(action);
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
         static readonly List<(BroadcastReceiver r, IntentFilter f)> registered = new List<(BroadcastReceiver, IntentFilter)>();
         public abstract void OnReceive(Context context, Intent intent);
-        internal static void Register(BroadcastReceiver r, IntentFilter f) { lock (registered) registered.Add((r, f)); }
-        internal static void Unregister(BroadcastReceiver r) { lock (registered) registered.RemoveAll(x => x.r == r); }
         /// <summary>Delivers a broadcast to registered receivers and to receivers the app declares for the action.</summary>
         public static void Deliver(Context ctx, Intent intent)
         {
@@ -222,20 +162,12 @@ namespace Android.Content
 
     public class BroadcastReceiverAttribute : Attribute
     {
-        public bool Enabled { get; set; }
-        public bool Exported { get; set; }
-        public string Label { get; set; }
-        public string Name { get; set; }
-        public bool DirectBootAware { get; set; }
-        public string Permission { get; set; }
     }
 
     public class ContentValues : Java.Lang.Object
     {
         public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
         public void Put(string key, string value) => Values[key] = value;
-        public void Put(string key, int value) => Values[key] = value;
-        public void Put(string key, long value) => Values[key] = value;
     }
 
     public class ContentResolver : Java.Lang.Object
@@ -244,7 +176,6 @@ namespace Android.Content
         /// <summary>Opens a file:// or content:// uri of the device's data folder.</summary>
         public Stream OpenInputStream(Android.Net.Uri uri) => System.IO.File.OpenRead(Android.Net.Uri.LocalPath(uri));
         public Stream OpenOutputStream(Android.Net.Uri uri) => System.IO.File.Create(Android.Net.Uri.LocalPath(uri));
-        public string GetType(Android.Net.Uri uri) => MimeOf(Android.Net.Uri.LocalPath(uri));
         /// <summary>A file's row; an image of the media store asked by its id ("_id =?") is the file of that
         /// id, which on this phone is the path a picked image's row gives first.</summary>
         public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
@@ -272,11 +203,7 @@ namespace Android.Content
     {
         string GetString(string key, string defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
         bool GetBoolean(string key, bool defValue);
-        float GetFloat(string key, float defValue);
-        bool Contains(string key);
-        IDictionary<string, object> All { get; }
         ISharedPreferencesEditor Edit();
     }
 
@@ -284,13 +211,8 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
-        ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
     /// <summary>Preferences kept in a JSON file under the device's data folder.</summary>
@@ -326,11 +248,7 @@ namespace Android.Content
         T Read<T>(string key, T def) { lock (map) return map.TryGetValue(key, out var v) && v is T t ? t : def; }
         public string GetString(string key, string defValue) => Read(key, defValue);
         public int GetInt(string key, int defValue) => Read(key, defValue);
-        public long GetLong(string key, long defValue) { lock (map) return map.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt64(v) : defValue; }
         public bool GetBoolean(string key, bool defValue) => Read(key, defValue);
-        public float GetFloat(string key, float defValue) { lock (map) return map.TryGetValue(key, out var v) && (v is float || v is int) ? Convert.ToSingle(v) : defValue; }
-        public bool Contains(string key) { lock (map) return map.ContainsKey(key); }
-        public IDictionary<string, object> All { get { lock (map) return new Dictionary<string, object>(map); } }
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
         class Editor : Java.Lang.Object, ISharedPreferencesEditor
@@ -342,12 +260,7 @@ namespace Android.Content
             ISharedPreferencesEditor Put(string k, object v) { changes[k] = v; return this; }
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
             public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
-            public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-            public ISharedPreferencesEditor Clear() { clear = true; return this; }
-            public void Apply() => Commit();
             public bool Commit()
             {
                 lock (p.map)
@@ -368,26 +281,16 @@ namespace Android.Content.Res
     public class Resources : Java.Lang.Object
     {
         public static readonly Resources Instance = new Resources();
-        public static Resources System => Instance;
         public class NotFoundException : global::System.Exception { public NotFoundException(string m) : base(m) { } }
-        public class Theme : Java.Lang.Object { }
         public string GetString(int id) => AppResources.String(id);
-        public string GetString(int id, params Java.Lang.Object[] args) => string.Format(AppResources.String(id), args.Cast<object>().ToArray());
-        public string[] GetStringArray(int id) => AppResources.Array(id);
-        public string GetText(int id) => AppResources.String(id);
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.ResourceDrawable(id);
-        public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
-        public Configuration Configuration { get; } = new Configuration();
         public float GetDimension(int id) => ParseDimen(AppResources.Value("dimen", AppResources.Name(id)));
-        public int GetDimensionPixelSize(int id) => (int)GetDimension(id);
         public int GetIdentifier(string name, string defType, string defPackage)
         {
             var kinds = new Dictionary<string, string> { { "drawable", "Drawable" }, { "string", "String" }, { "id", "Id" }, { "layout", "Layout" }, { "mipmap", "Mipmap" }, { "color", "Color" }, { "dimen", "Dimension" } };
             return kinds.TryGetValue(defType ?? "", out var k) ? AppResources.Id(k, name) : 0;
         }
-        public Android.Graphics.Color GetColor(int id) => Android.Graphics.Color.ParseColor(AppResources.Value("color", AppResources.Name(id)) ?? "#000000");
-        public Android.Graphics.Color GetColor(int id, Theme theme) => GetColor(id);
         static float ParseDimen(string v)
         {
             if (v == null) return 0;
@@ -396,19 +299,11 @@ namespace Android.Content.Res
         }
     }
 
-    public class Configuration : Java.Lang.Object
-    {
-        public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
-        public Android.Content.Res.Orientation Orientation { get; set; } = Android.Content.Res.Orientation.Portrait;
-    }
-    public enum Orientation { Undefined, Portrait, Landscape }
-
     /// <summary>The app's Assets/ folder.</summary>
     public class AssetManager : Java.Lang.Object
     {
         public static readonly AssetManager Instance = new AssetManager();
         public Stream Open(string fileName) => File.OpenRead(Path.Combine(Host.AppDir, "Assets", fileName));
-        public string[] List(string path) => Directory.GetFiles(Path.Combine(Host.AppDir, "Assets", path)).Select(Path.GetFileName).ToArray();
     }
 }
 
@@ -417,10 +312,8 @@ namespace Android.Content.PM
     public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, Sensor = 4, FullSensor = 10, Locked = 14 }
     [Flags]
     public enum ConfigChanges { Orientation = 128, ScreenSize = 1024, KeyboardHidden = 32, Keyboard = 16, Locale = 4, UiMode = 512, ScreenLayout = 256, SmallestScreenSize = 2048, Density = 4096 }
-    public enum Permission { Denied = -1, Granted = 0 }
     [Flags]
     public enum PackageInfoFlags { Activities = 1, MetaData = 128 }
-    public enum LaunchMode { Multiple, SingleTop, SingleTask, SingleInstance }
 
     public class PackageInfo : Java.Lang.Object
     {
@@ -433,11 +326,7 @@ namespace Android.Content.PM
     public class PackageManager : Java.Lang.Object
     {
         public static readonly PackageManager Instance = new PackageManager();
-        public const string FeatureCamera = "android.hardware.camera";
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { VersionName = Host.VersionName, PackageName = packageName, VersionCode = 1 };
         public PackageInfo GetPackageInfo(string packageName, int flags) => GetPackageInfo(packageName, (PackageInfoFlags)flags);
-        public bool HasSystemFeature(string name) => true;
-        public System.Collections.Generic.IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new System.Collections.Generic.List<ResolveInfo> { new ResolveInfo() };
     }
-    public class ResolveInfo : Java.Lang.Object { }
 }

@@ -18,15 +18,8 @@ namespace Android.Net
         Uri(string s) { this.s = s; }
         public static Uri Parse(string s) => new Uri(s);
         public static Uri FromFile(Java.IO.File f) => new Uri("file://" + f.AbsolutePath);
-        public static Uri Empty { get; } = new Uri("");
         public string Scheme => s.Contains(':') ? s.Substring(0, s.IndexOf(':')) : null;
         public string Path => Scheme == "file" ? s.Substring(7) : Scheme != null && s.Contains("//") ? s.Substring(s.IndexOf('/', s.IndexOf("//") + 2) is int i && i >= 0 ? i : s.Length) : s;
-        public string LastPathSegment => Path.Split('/').LastOrDefault(x => x != "");
-        public string Host => new System.Uri(s).Host;
-        public string EncodedPath => Path;
-        public IList<string> PathSegments => Path.Split('/').Where(x => x != "").ToList();
-        public string Authority => Scheme == "content" ? s.Substring(10).Split('/')[0] : null;
-        public string GetQueryParameter(string key) => System.Web.HttpUtility.ParseQueryString(new System.Uri(s).Query)[key];
         public override string ToString() => s;
         public override bool Equals(object obj) => obj is Uri u && u.s == s;
         public override int GetHashCode() => s.GetHashCode();
@@ -37,19 +30,12 @@ namespace Android.Net
     public class NetworkInfo : Java.Lang.Object
     {
         public bool IsConnected => StandIn.Host.Connected;
-        public bool IsConnectedOrConnecting => IsConnected;
-        public bool IsAvailable => IsConnected;
-        public ConnectivityType Type => ConnectivityType.Wifi;
-        public string TypeName => "WIFI";
     }
-    public enum ConnectivityType { Mobile = 0, Wifi = 1 }
 
     /// <summary>Answers from the device's `offline` / `online` state.</summary>
     public class ConnectivityManager : Java.Lang.Object
     {
         public NetworkInfo ActiveNetworkInfo => StandIn.Host.Connected ? new NetworkInfo() : null;
-        public NetworkInfo GetNetworkInfo(ConnectivityType t) => ActiveNetworkInfo;
-        public NetworkInfo[] GetAllNetworkInfo() => StandIn.Host.Connected ? new[] { new NetworkInfo() } : new NetworkInfo[0];
     }
 }
 
@@ -61,10 +47,8 @@ namespace Android.Util
         readonly System.Collections.Generic.SortedDictionary<int, bool> map = new System.Collections.Generic.SortedDictionary<int, bool>();
         public int Size() => map.Count;
         public int KeyAt(int index) => map.Keys.ElementAt(index);
-        public bool ValueAt(int index) => map.Values.ElementAt(index);
         public bool Get(int key) => map.TryGetValue(key, out var v) && v;
         public void Put(int key, bool value) => map[key] = value;
-        public void Delete(int key) => map.Remove(key);
         public void Clear() => map.Clear();
     }
 
@@ -73,35 +57,16 @@ namespace Android.Util
         public static int Info(string tag, string msg) => 0;
         public static int Debug(string tag, string msg) => 0;
         public static int Error(string tag, string msg) => 0;
-        public static int Warn(string tag, string msg) => 0;
-        public static int Verbose(string tag, string msg) => 0;
         public static int WriteLine(LogPriority p, string tag, string msg) => 0;
     }
     public enum LogPriority { Verbose = 2, Debug = 3, Info = 4, Warn = 5, Error = 6 }
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3 }
 
     public class DisplayMetrics : Java.Lang.Object
     {
         public int WidthPixels { get; set; } = 1080;
         public int HeightPixels { get; set; } = 1920;
         public float Density { get; set; } = 2.625f;
-        public float ScaledDensity { get; set; } = 2.625f;
-        public int DensityDpi { get; set; } = 420;
-        public float Xdpi { get; set; } = 420;
-        public float Ydpi { get; set; } = 420;
     }
-
-    public static class TypedValue
-    {
-        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => unit == ComplexUnitType.Px ? value : value * metrics.Density;
-    }
-
-    public class Base64
-    {
-        public static byte[] Decode(string s, Base64Flags flags) => Convert.FromBase64String(s);
-        public static string EncodeToString(byte[] b, Base64Flags flags) => Convert.ToBase64String(b);
-    }
-    [Flags] public enum Base64Flags { Default = 0, NoWrap = 2 }
 }
 
 namespace Android.Text
@@ -121,31 +86,16 @@ namespace Android.Text
     }
     public interface IEditable : Java.Lang.ICharSequence { }
     public class Editable : Java.Lang.String, IEditable { public Editable(string s) : base(s) { } }
-    public interface IInputFilter : Java.Lang.IJavaObject { }
-    public interface ITextWatcher : Java.Lang.IJavaObject { }
     [Flags]
     public enum InputTypes
     {
         Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4, NumberFlagDecimal = 8192, NumberFlagSigned = 4096,
         TextVariationPassword = 128, TextVariationVisiblePassword = 144, TextFlagMultiLine = 131072, TextVariationEmailAddress = 32, TextFlagCapSentences = 16384
     }
-    public static class Html
-    {
-        public static Java.Lang.ICharSequence FromHtml(string source) => new Java.Lang.String(System.Text.RegularExpressions.Regex.Replace(source ?? "", "<br\\s*/?>", "\n").Pipe(s => System.Text.RegularExpressions.Regex.Replace(s, "<[^>]+>", "")));
-        public static Java.Lang.ICharSequence FromHtml(string source, FromHtmlOptions flags) => FromHtml(source);
-        static string Pipe(this string s, Func<string, string> f) => f(s);
-    }
-    public enum FromHtmlOptions { ModeLegacy = 0, ModeCompact = 63 }
 }
 
 namespace Android.Text.Method
 {
-    public interface IMovementMethod : Java.Lang.IJavaObject { }
-    public interface ITransformationMethod : Java.Lang.IJavaObject { }
-    public class ScrollingMovementMethod : Java.Lang.Object, IMovementMethod { }
-    public class LinkMovementMethod : Java.Lang.Object, IMovementMethod { public static IMovementMethod Instance { get; } = new LinkMovementMethod(); }
-    public class PasswordTransformationMethod : Java.Lang.Object, ITransformationMethod { public static ITransformationMethod Instance { get; } = new PasswordTransformationMethod(); }
-    public class HideReturnsTransformationMethod : Java.Lang.Object, ITransformationMethod { public static ITransformationMethod Instance { get; } = new HideReturnsTransformationMethod(); }
     public interface IKeyListener : Java.Lang.IJavaObject { }
     /// <summary>Which characters a field accepts (digits, then the sign and the decimal point when allowed).</summary>
     public class DigitsKeyListener : Java.Lang.Object, IKeyListener
@@ -172,7 +122,6 @@ namespace Java.Lang
         public System.Type Type { get; private set; }
         public static Class FromType(System.Type t) => new Class { Type = t };
         public string Name => Type.FullName;
-        public string SimpleName => Type.Name;
     }
 }
 
@@ -181,13 +130,6 @@ namespace Java.Util
     public class Locale : Java.Lang.Object
     {
         readonly string tag;
-        public Locale(string language) { tag = language; }
-        public Locale(string language, string country) { tag = language + "-" + country; }
-        public static Locale Default { get; set; } = new Locale("pl", "PL");
-        public static Locale Us { get; } = new Locale("en", "US");
-        public static Locale English { get; } = new Locale("en");
-        public string Language => tag.Split('-')[0];
-        public string Country => tag.Contains('-') ? tag.Split('-')[1] : "";
         public override string ToString() => tag.Replace('-', '_');
     }
 }
@@ -197,19 +139,14 @@ namespace Android.Database
     public abstract class DataSetObserver : Java.Lang.Object
     {
         public virtual void OnChanged() { }
-        public virtual void OnInvalidated() { }
     }
 
     public interface ICursor : Java.Lang.IJavaObject
     {
         bool MoveToFirst();
-        bool MoveToNext();
-        int Count { get; }
         int GetColumnIndex(string name);
         int GetColumnIndexOrThrow(string name);
         string GetString(int column);
-        long GetLong(int column);
-        int GetInt(int column);
         void Close();
     }
 
@@ -221,8 +158,6 @@ namespace Android.Database
         int pos = -1;
         public FileCursor(Android.Net.Uri uri) { path = Android.Net.Uri.LocalPath(uri); }
         public bool MoveToFirst() { pos = 0; return File.Exists(path); }
-        public bool MoveToNext() { pos++; return pos == 0 && File.Exists(path); }
-        public int Count => File.Exists(path) ? 1 : 0;
         public int GetColumnIndex(string name) => Array.IndexOf(columns, name);
         public int GetColumnIndexOrThrow(string name) => GetColumnIndex(name) is int i && i >= 0 ? i : throw new ArgumentException(name);
         public string GetString(int column)
@@ -236,8 +171,6 @@ namespace Android.Database
                 default: return "1";
             }
         }
-        public long GetLong(int column) => long.Parse(GetString(column));
-        public int GetInt(int column) => int.Parse(GetString(column));
         public void Close() { }
     }
 }
@@ -253,18 +186,14 @@ namespace Android.Provider
             public static class Media
             {
                 public static Android.Net.Uri ExternalContentUri { get; } = Android.Net.Uri.Parse("content://media/external/images/media");
-                public const string InterfaceConsts_Data = "_data";
-                public static class InterfaceConsts { public const string Data = "_data"; public const string DisplayName = "_display_name"; public const string Title = "title"; public const string Description = "description"; public const string MimeType = "mime_type"; public const string Id = "_id"; }
+                public static class InterfaceConsts { public const string Data = "_data"; public const string Title = "title"; public const string Description = "description"; public const string Id = "_id"; }
             }
         }
-        public static class MediaColumns { public const string Data = "_data"; public const string DisplayName = "_display_name"; public const string Size = "_size"; public const string MimeType = "mime_type"; }
     }
     public static class Settings
     {
         public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
-        public static class Secure { public const string AndroidId = "android_id"; public static string GetString(ContentResolver r, string name) => "standin-device"; }
     }
-    public static class OpenableColumns { public const string DisplayName = "_display_name"; public const string Size = "_size"; }
 }
 
 namespace Android.Animation
@@ -281,47 +210,13 @@ namespace Android.Animation
     }
 }
 
-namespace Android.Views.Animations
-{
-    public class Animation : Java.Lang.Object
-    {
-        public long Duration { get; set; }
-        public bool FillAfter { get; set; }
-        public event EventHandler<AnimationEndEventArgs> AnimationEnd;
-        public event EventHandler<AnimationStartEventArgs> AnimationStart;
-        internal void Run() { AnimationStart?.Invoke(this, new AnimationStartEventArgs()); AnimationEnd?.Invoke(this, new AnimationEndEventArgs()); }
-        public class AnimationEndEventArgs : EventArgs { }
-        public class AnimationStartEventArgs : EventArgs { }
-    }
-    public static class AnimationUtils
-    {
-        public static Animation LoadAnimation(Context context, int id) => new Animation();
-    }
-    public class AlphaAnimation : Animation { public AlphaAnimation(float from, float to) { } }
-    public class TranslateAnimation : Animation { public TranslateAnimation(float a, float b, float c, float d) { } }
-}
-
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction { Done = 6, Go = 2, Next = 5, Search = 3, Send = 4, None = 1 }
     [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
-    [Flags] public enum ShowFlags { Implicit = 1, Forced = 2 }
     public class InputMethodManager : Java.Lang.Object
     {
         public bool HideSoftInputFromWindow(IntPtr token, HideSoftInputFlags flags) => true;
-        public void ShowSoftInput(View view, ShowFlags flags) { }
-        public void ToggleSoftInput(ShowFlags show, HideSoftInputFlags hide) { }
     }
-}
-
-namespace Android.Content.PM
-{
-    [Flags] public enum ForegroundService { TypeLocation = 8, TypeDataSync = 1 }
-}
-
-namespace Android.Content.Res
-{
-    public class ColorStateList : Java.Lang.Object { public static ColorStateList ValueOf(Android.Graphics.Color c) => new ColorStateList(); }
 }
 
 namespace Android
@@ -329,32 +224,15 @@ namespace Android
     /// <summary>The framework's own resource ids and the simple layouts behind them.</summary>
     public static class Resource
     {
-        public static class Id { public const int Home = 0x0102002c; public const int Text1 = 0x01020014; public const int Text2 = 0x01020015; public const int Content = 0x01020002; }
+        public static class Id { public const int Home = 0x0102002c; public const int Text1 = 0x01020014; }
         public static class Layout
         {
             public const int SimpleListItem1 = 0x01090003, SimpleSpinnerItem = 0x01090008, SimpleSpinnerDropDownItem = 0x01090009, SimpleListItemSingleChoice = 0x0109000f, SimpleDropDownItem1Line = 0x0109000a;
             public static bool IsFramework(int id) => (id >> 24) == 0x01;
             public static View Make(Context ctx, int id) => new TextView(ctx) { Id = Android.Resource.Id.Text1 };
         }
-        public static class Drawable { public const int ArrowDownFloat = 0x01080003, ArrowUpFloat = 0x01080004, IcDialogAlert = 0x01080027, IcMenuCamera = 0x0108003c, IcDialogInfo = 0x01080029; }
-        public static class Animation { public const int SlideInLeft = 0x010a0002, SlideOutRight = 0x010a0003, FadeIn = 0x010a0000, FadeOut = 0x010a0001; }
-        public static class String { public const int Cancel = 0x01040000, Ok = 0x0104000a, Yes = 0x01040013, No = 0x01040009; }
-        public static class Style { public const int ThemeDeviceDefaultLightDialog = 0x010301ee; }
-        public static class Color { public const int White = 0x0106000b, Black = 0x0106000c, Transparent = 0x0106000d; }
-    }
-
-    public static class Manifest
-    {
-        public static class Permission
-        {
-            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
-            public const string Camera = "android.permission.CAMERA";
-            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
-            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
-            public const string CallPhone = "android.permission.CALL_PHONE";
-            public const string ReadPhoneState = "android.permission.READ_PHONE_STATE";
-        }
+        public static class Drawable { public const int ArrowDownFloat = 0x01080003, ArrowUpFloat = 0x01080004; }
+        public static class Animation { public const int SlideInLeft = 0x010a0002, SlideOutRight = 0x010a0003; }
     }
 }
 
@@ -375,8 +253,6 @@ namespace Android.App
     }
     [Flags] public enum NotificationFlags { AutoCancel = 16, OngoingEvent = 2, NoClear = 32 }
     public enum NotificationImportance { Default = 3, High = 4, Low = 2, Max = 5, Min = 1, None = 0 }
-    public enum NotificationPriority { Default = 0, High = 1, Low = -1, Max = 2, Min = -2 }
-    [Flags] public enum NotificationDefaults { All = -1, Sound = 1, Vibrate = 2, Lights = 4 }
 
     public class NotificationChannel : Java.Lang.Object
     {
@@ -385,10 +261,7 @@ namespace Android.App
         public string Id { get; }
         public string Name { get; }
         public string Description { get; set; }
-        public void EnableVibration(bool b) { }
         public void EnableLights(bool b) { }
-        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes attrs) { }
-        public void SetVibrationPattern(long[] pattern) { }
     }
 
     public class NotificationManager : Java.Lang.Object
@@ -403,16 +276,13 @@ namespace Android.App
         /// <summary>A disposed manager has let go of its Java peer: calling it throws, as on Android.</summary>
         public override void Dispose() { disposed = true; }
         public void Notify(int id, Notification notification) { if (disposed) throw new ObjectDisposedException(nameof(NotificationManager)); Record(id, notification); }
-        public void Notify(string tag, int id, Notification notification) => Notify(id, notification);
         public void Cancel(int id) { lock (Host.Notifications) Host.Notifications.RemoveAll(x => x.Id == id); }
-        public void CancelAll() { lock (Host.Notifications) Host.Notifications.Clear(); }
         public void CreateNotificationChannel(NotificationChannel channel) { }
     }
 }
 
 namespace Android.Media
 {
-    public class AudioAttributes : Java.Lang.Object { }
     public class RingtoneManager : Java.Lang.Object
     {
         public static Android.Net.Uri GetDefaultUri(RingtoneType type) => Android.Net.Uri.Parse("content://settings/system/notification_sound");

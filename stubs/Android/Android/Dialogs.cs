@@ -13,7 +13,6 @@ namespace Android.App
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         public Dialog(Context context) { Context = context; Owner = context as Activity ?? Host.Top; }
-        public Dialog(Context context, int theme) : this(context) { }
         public Context Context { get; }
         internal Activity Owner;
         public string TitleText { get; protected set; }
@@ -21,7 +20,6 @@ namespace Android.App
         public View View { get; protected set; }
         public bool IsShowing { get; private set; }
         public bool Cancelable { get; protected set; } = true;
-        public Window Window { get; } = new Window();
         public event EventHandler DismissEvent;
         public event EventHandler CancelEvent;
         public event EventHandler ShowEvent;
@@ -33,9 +31,7 @@ namespace Android.App
         public void SetTitle(string title) => TitleText = title;
         public void SetTitle(int id) => TitleText = AppResources.String(id);
         public void SetContentView(int layout) => View = LayoutInflater.From(Context).Inflate(layout, null);
-        public void SetContentView(View v) => View = v;
         public void SetCancelable(bool c) => Cancelable = c;
-        public void SetCanceledOnTouchOutside(bool c) { }
         public void RequestWindowFeature(int f) { }
         public View FindViewById(int id) => View?.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
@@ -82,12 +78,7 @@ namespace Android.App
         public override IList<string> Items => items;
         public bool[] CheckedItems => checkedItems;
         public int CheckedItem => checkedItem;
-        public ListView ListView { get; } = null;
         public void SetMessage(string m) => MessageText = m;
-        public void SetView(View v) => View = v;
-        public void SetButton(int which, string text, EventHandler<DialogClickEventArgs> handler) => Buttons[which] = (text, handler);
-        public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => Buttons[-1] = (text, handler);
-        public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => Buttons[-2] = (text, handler);
         readonly Dictionary<int, Button> buttonViews = new Dictionary<int, Button>();
         /// <summary>The button's view: a click handler the app attaches to it replaces the default
         /// (answer and dismiss), as on Android.</summary>
@@ -115,37 +106,19 @@ namespace Android.App
         {
             readonly AlertDialog d;
             public Builder(Context context) { d = new AlertDialog(context); }
-            public Builder(Context context, int theme) : this(context) { }
-            public Context Context => d.Context;
             public Builder SetTitle(string t) { d.TitleText = t; return this; }
             public Builder SetTitle(int id) { d.TitleText = AppResources.String(id); return this; }
             public Builder SetMessage(string m) { d.MessageText = m; return this; }
             public Builder SetMessage(int id) { d.MessageText = AppResources.String(id); return this; }
-            public Builder SetIcon(int id) => this;
-            public Builder SetIcon(Android.Graphics.Drawables.Drawable icon) => this;
             public Builder SetCancelable(bool c) { d.Cancelable = c; return this; }
             public Builder SetView(View v) { d.View = v; return this; }
-            public Builder SetView(int layout) { d.View = LayoutInflater.From(d.Context).Inflate(layout, null); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> h) { d.Buttons[-1] = (text, h); return this; }
             public Builder SetPositiveButton(int id, EventHandler<DialogClickEventArgs> h) => SetPositiveButton(AppResources.String(id), h);
-            public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener l) => SetPositiveButton(text, (s, e) => l?.OnClick(d, e.Which));
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> h) { d.Buttons[-2] = (text, h); return this; }
             public Builder SetNegativeButton(int id, EventHandler<DialogClickEventArgs> h) => SetNegativeButton(AppResources.String(id), h);
-            public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener l) => SetNegativeButton(text, (s, e) => l?.OnClick(d, e.Which));
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> h) { d.Buttons[-3] = (text, h); return this; }
             public Builder SetNeutralButton(int id, EventHandler<DialogClickEventArgs> h) => SetNeutralButton(AppResources.String(id), h);
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> h) { d.items = items.ToList(); d.itemHandler = h; return this; }
-            public Builder SetItems(int arrayId, EventHandler<DialogClickEventArgs> h) => SetItems(AppResources.Array(arrayId), h);
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> h) { d.items = items.ToList(); d.checkedItem = checkedItem; d.itemHandler = h; d.single = true; return this; }
-            public Builder SetSingleChoiceItems(IListAdapter adapter, int checkedItem, EventHandler<DialogClickEventArgs> h)
-            {
-                var list = new List<string>();
-                for (int i = 0; i < adapter.Count; i++) list.Add(adapter.GetItem(i)?.ToString());
-                return SetSingleChoiceItems(list.ToArray(), checkedItem, h);
-            }
-            public Builder SetMultiChoiceItems(string[] items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> h) { d.items = items.ToList(); d.checkedItems = checkedItems ?? new bool[items.Length]; d.multiHandler = h; return this; }
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener l) { d.DismissEvent += (s, e) => l.OnDismiss(d); return this; }
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener l) { d.CancelEvent += (s, e) => l.OnCancel(d); return this; }
             public AlertDialog Create() => d;
             public AlertDialog Show() { d.Show(); return d; }
         }
@@ -157,13 +130,6 @@ namespace Android.App
         public ProgressDialog(Context context, int theme) : base(context) { }
         public ProgressDialog(Context context, ProgressDialogStyle style) : base(context) { }
         public bool Indeterminate { get; set; }
-        public int Progress { get; set; }
-        public int Max { get; set; }
-        public void SetProgressStyle(ProgressDialogStyle s) { }
-        public void SetIndeterminate(bool i) { Indeterminate = i; }
-        public void IncrementProgressBy(int d) { Progress += d; }
-        public static ProgressDialog Show(Context context, string title, string message) => Show(context, title, message, true, false);
-        public static ProgressDialog Show(Context context, string title, string message, bool indeterminate) => Show(context, title, message, indeterminate, false);
         public static ProgressDialog Show(Context context, string title, string message, bool indeterminate, bool cancelable)
         {
             var p = new ProgressDialog(context) { Indeterminate = indeterminate };
@@ -194,9 +160,6 @@ namespace Android.App
             handler = callBack;
             DatePicker = new DatePicker(context) { DateTime = new DateTime(year, monthOfYear + 1, dayOfMonth) };
         }
-        public DatePickerDialog(Context context, IOnDateSetListener listener, int year, int monthOfYear, int dayOfMonth) : this(context, (EventHandler<DateSetEventArgs>)null, year, monthOfYear, dayOfMonth) { this.listener = listener; }
-        public DatePickerDialog(Context context, int theme, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : this(context, callBack, year, monthOfYear, dayOfMonth) { }
-        public void UpdateDate(int year, int month, int day) => DatePicker.DateTime = new DateTime(year, month + 1, day);
         /// <summary>The device's `date` command.</summary>
         public void SetDate(DateTime date)
         {
@@ -225,8 +188,6 @@ namespace Android.App
             handler = callBack;
             picker = new TimePicker(context) { Hour = hourOfDay, Minute = minute };
         }
-        public TimePickerDialog(Context context, IOnTimeSetListener listener, int hourOfDay, int minute, bool is24HourView) : this(context, (EventHandler<TimeSetEventArgs>)null, hourOfDay, minute, is24HourView) { this.listener = listener; }
-        public TimePickerDialog(Context context, int theme, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView) : this(context, callBack, hourOfDay, minute, is24HourView) { }
         /// <summary>The device's `time` command.</summary>
         public void SetTime(int hour, int minute)
         {
@@ -241,6 +202,4 @@ namespace Android.App
 namespace Android.Content
 {
     public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
-    public interface IDialogInterfaceOnDismissListener : Java.Lang.IJavaObject { void OnDismiss(IDialogInterface dialog); }
-    public interface IDialogInterfaceOnCancelListener : Java.Lang.IJavaObject { void OnCancel(IDialogInterface dialog); }
 }

@@ -9,12 +9,6 @@ namespace Android.Locations
         public string Provider { get; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public float Accuracy { get; set; } = 5;
-        public double Altitude { get; set; }
-        public float Speed { get; set; }
-        public float Bearing { get; set; }
-        public long Time { get; set; } = DateTimeOffset.Now.ToUnixTimeMilliseconds();
-        public bool HasAccuracy => true;
         public float DistanceTo(Location dest)
         {
             float[] r = new float[1];

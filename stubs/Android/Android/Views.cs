@@ -12,14 +12,9 @@ using StandIn;
 namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-    [Flags] public enum SoftInput { StateAlwaysHidden = 3, StateHidden = 2, AdjustResize = 16, AdjustPan = 32, StateVisible = 4, AdjustNothing = 48 }
-    public enum Keycode { Back = 4, Enter = 66, Menu = 82, Search = 84 }
     [Flags] public enum WindowManagerFlags { Fullscreen = 1024, KeepScreenOn = 128, Secure = 8192, ForceNotFullscreen = 2048, TranslucentStatus = 67108864, DrawsSystemBarBackgrounds = int.MinValue }
-    public enum GravityFlags { NoGravity = 0, Center = 17, CenterHorizontal = 1, CenterVertical = 16, Left = 3, Right = 5, Top = 48, Bottom = 80, Start = 8388611, End = 8388613, FillHorizontal = 7 }
-    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4 }
     public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
     public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = int.MinValue }
-    public enum DescendantFocusability { BeforeDescendants, AfterDescendants, BlockDescendants }
 
     public interface IViewParent : Java.Lang.IJavaObject { IViewParent Parent { get; } }
     public interface IAttributeSet : Java.Lang.IJavaObject { }
@@ -29,59 +24,33 @@ namespace Android.Views
         public interface IOnClickListener : Java.Lang.IJavaObject { void OnClick(View v); }
         public interface IOnLongClickListener : Java.Lang.IJavaObject { bool OnLongClick(View v); }
         public interface IOnTouchListener : Java.Lang.IJavaObject { bool OnTouch(View v, MotionEvent e); }
-        public interface IOnFocusChangeListener : Java.Lang.IJavaObject { void OnFocusChange(View v, bool hasFocus); }
         public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) { Handled = handled; } public bool Handled { get; set; } }
         public class TouchEventArgs : EventArgs { public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
         public class FocusChangeEventArgs : EventArgs { public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; } public bool HasFocus { get; } }
-        public class KeyEventArgs : EventArgs { public bool Handled { get; set; } public Keycode KeyCode { get; set; } public KeyEvent Event { get; set; } }
+        public class KeyEventArgs : EventArgs { }
 
         public View(Context context) { Context = context; }
-        public View(Context context, IAttributeSet attrs) : this(context) { }
 
         public Context Context { get; }
         public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Instance;
         public virtual int Id { get; set; }
         public virtual ViewStates Visibility { get; set; }
         public Java.Lang.Object Tag { get; set; }
-        readonly Dictionary<int, Java.Lang.Object> tags = new Dictionary<int, Java.Lang.Object>();
-        public Java.Lang.Object GetTag(int key) => tags.TryGetValue(key, out var t) ? t : null;
-        public void SetTag(int key, Java.Lang.Object tag) => tags[key] = tag;
         public IViewParent Parent { get; internal set; }
-        public View RootView { get { View v = this; while (v.Parent is View p) v = p; return v; } }
         public virtual bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool LongClickable { get; set; }
         public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
-        public bool Selected { get; set; }
-        public bool Activated { get; set; }
         public bool IsShown => Visibility == ViewStates.Visible && (!(Parent is View p) || p.IsShown);
         public bool IsFocused { get; private set; }
-        public float Alpha { get; set; } = 1;
-        public float TranslationX { get; set; }
         public float TranslationY { get; set; }
         public float Rotation { get; set; }
-        public float ScaleX { get; set; } = 1;
-        public float ScaleY { get; set; } = 1;
-        public int Width => 1080;
         public int Height => 100;
-        public int MeasuredWidth => Width;
-        public int MeasuredHeight => Height;
-        public int Left => 0;
-        public int Top => 0;
-        public int Bottom => Height;
-        public int Right => Width;
-        public int PaddingLeft { get; private set; }
-        public int PaddingTop { get; private set; }
-        public int PaddingRight { get; private set; }
-        public int PaddingBottom { get; private set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public Drawable Background { get; set; }
         public int BackgroundResource { get; private set; }
         public Android.Graphics.Color BackgroundColor { get; private set; }
-        public float Elevation { get; set; }
-        public string ContentDescription { get; set; }
-        public Android.Views.Animations.Animation Animation { get; private set; }
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
@@ -93,11 +62,7 @@ namespace Android.Views
         IOnTouchListener touchListener;
 
         public void SetOnClickListener(IOnClickListener l) { clickListener = l; Clickable = true; }
-        public void SetOnLongClickListener(IOnLongClickListener l) { longClickListener = l; }
-        public void SetOnTouchListener(IOnTouchListener l) { touchListener = l; }
-        public void SetOnFocusChangeListener(IOnFocusChangeListener l) { }
         public bool HasClickHandler => Click != null || clickListener != null;
-        public bool HasLongClickHandler => LongClick != null || longClickListener != null;
 
         public virtual bool PerformClick()
         {
@@ -131,35 +96,18 @@ namespace Android.Views
 
         public virtual View FindViewById(int id) => id != 0 && Id == id ? this : null;
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
-        public View FindViewWithTag(Java.Lang.Object tag) => Equals(Tag, tag) ? this : null;
         public void SetBackgroundResource(int resid) { BackgroundResource = resid; Background = new ResourceDrawable(resid); }
         public void SetBackgroundColor(Android.Graphics.Color color) { BackgroundColor = color; Background = new ColorDrawable(color); }
-        public void SetBackgroundDrawable(Drawable d) { Background = d; }
-        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
-        public void SetMinimumHeight(int h) { }
-        public void SetMinimumWidth(int w) { }
-        public void SetX(float x) { }
-        public void SetY(float y) { }
         public bool RequestFocus() { IsFocused = true; FocusChange?.Invoke(this, new FocusChangeEventArgs(true)); return true; }
         public void ClearFocus() { IsFocused = false; }
         public void Invalidate() { }
-        public void RequestLayout() { }
-        public void BringToFront() { }
-        public void StartAnimation(Android.Views.Animations.Animation a) { Animation = a; a?.Run(); }
-        public void ClearAnimation() { Animation = null; }
         public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
-        public bool Post(Action action) { Host.Post(action); return true; }
-        public bool PostDelayed(Action action, long ms) => new Android.OS.Handler().PostDelayed(action, ms);
-        public void GetLocationOnScreen(int[] location) { location[0] = 0; location[1] = 0; }
         public void Measure(int w, int h) { }
         /// <summary>A size and a mode packed into one int, as Android packs them.</summary>
         public static class MeasureSpec
         {
             public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3FFFFFFF) | (int)mode;
         }
-        public void SetLayerType(LayerType type, Android.Graphics.Paint paint) { }
-        public IViewParent ParentForAccessibility => Parent;
-        public Android.Views.ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
         public IntPtr WindowToken => new IntPtr(1);
 
         /// <summary>A layout_width/height value: match_parent, a size ("0dp", "48dp" as that number) or wrap_content.</summary>
@@ -183,26 +131,12 @@ namespace Android.Views
         }
     }
 
-    public enum LayerType { None, Software, Hardware }
-
-    public class ViewTreeObserver : Java.Lang.Object
-    {
-        public event EventHandler GlobalLayout;
-    }
-
     public class ViewPropertyAnimator : Java.Lang.Object
     {
         readonly View v;
         internal ViewPropertyAnimator(View v) { this.v = v; }
-        public ViewPropertyAnimator Alpha(float a) { v.Alpha = a; return this; }
         public ViewPropertyAnimator TranslationY(float y) { v.TranslationY = y; return this; }
-        public ViewPropertyAnimator TranslationX(float x) { v.TranslationX = x; return this; }
         public ViewPropertyAnimator Rotation(float r) { v.Rotation = r; return this; }
-        public ViewPropertyAnimator ScaleX(float s) { v.ScaleX = s; return this; }
-        public ViewPropertyAnimator ScaleY(float s) { v.ScaleY = s; return this; }
-        public ViewPropertyAnimator SetDuration(long ms) => this;
-        public ViewPropertyAnimator SetStartDelay(long ms) => this;
-        public ViewPropertyAnimator SetInterpolator(Java.Lang.Object i) => this;
         /// <summary>As on Android the animation also runs without Start: here once the current UI message ends.</summary>
         public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener l) { listener = l; StandIn.Host.Post(Start); return this; }
         Android.Animation.Animator.IAnimatorListener listener;
@@ -214,27 +148,16 @@ namespace Android.Views
     {
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1, FillParent = -1, WrapContent = -2;
+            public const int MatchParent = -1, WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
-            public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
             public int Width { get; set; }
             public int Height { get; set; }
-        }
-        public class MarginLayoutParams : LayoutParams
-        {
-            public MarginLayoutParams(int w, int h) : base(w, h) { }
-            public MarginLayoutParams(LayoutParams source) : base(source) { }
-            public int LeftMargin, TopMargin, RightMargin, BottomMargin;
-            public void SetMargins(int l, int t, int r, int b) { LeftMargin = l; TopMargin = t; RightMargin = r; BottomMargin = b; }
         }
 
         readonly List<View> children = new List<View>();
         public ViewGroup(Context context) : base(context) { }
-        public ViewGroup(Context context, IAttributeSet attrs) : base(context) { }
-        public int ChildCount => children.Count;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
         public IReadOnlyList<View> Children => children;
-        public DescendantFocusability DescendantFocusability { get; set; }
         public virtual void AddView(View child) => AddView(child, children.Count);
         public virtual void AddView(View child, int index)
         {
@@ -242,13 +165,6 @@ namespace Android.Views
             child.Parent = this;
             children.Insert(index < 0 || index > children.Count ? children.Count : index, child);
         }
-        public void AddView(View child, LayoutParams p) { child.LayoutParameters = p; AddView(child); }
-        public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
-        public void AddView(View child, int index, LayoutParams p) { child.LayoutParameters = p; AddView(child, index); }
-        public virtual void RemoveView(View child) { if (children.Remove(child)) child.Parent = null; }
-        public void RemoveViewAt(int index) => RemoveView(children[index]);
-        public virtual void RemoveAllViews() { foreach (var c in children) c.Parent = null; children.Clear(); }
-        public int IndexOfChild(View child) => children.IndexOf(child);
 
         public override View FindViewById(int id)
         {
@@ -269,7 +185,6 @@ namespace Android.Views
         readonly Context context;
         LayoutInflater(Context context) { this.context = context; }
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
-        public Context Context => context;
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
@@ -359,13 +274,7 @@ namespace Android.Views
         int ItemId { get; }
         string TitleFormatted { get; }
         IMenuItem SetVisible(bool visible);
-        IMenuItem SetIcon(int iconRes);
-        IMenuItem SetTitle(string title);
-        IMenuItem SetEnabled(bool enabled);
-        IMenuItem SetShowAsAction(ShowAsAction action);
         bool IsVisible { get; }
-        bool IsChecked { get; }
-        IMenuItem SetChecked(bool c);
         View ActionView { get; }
         IMenuItem SetActionView(View v);
     }
@@ -373,12 +282,7 @@ namespace Android.Views
     public interface IMenu : Java.Lang.IJavaObject
     {
         IMenuItem Add(int groupId, int itemId, int order, string title);
-        IMenuItem Add(string title);
         IMenuItem FindItem(int id);
-        IMenuItem GetItem(int index);
-        int Size();
-        void Clear();
-        void RemoveItem(int id);
     }
 
     public class MenuItem : Java.Lang.Object, IMenuItem
@@ -386,15 +290,8 @@ namespace Android.Views
         public int ItemId { get; internal set; }
         public string TitleFormatted { get; internal set; }
         public bool IsVisible { get; private set; } = true;
-        public bool IsEnabled { get; private set; } = true;
-        public bool IsChecked { get; private set; }
         public View ActionView { get; private set; }
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
-        public IMenuItem SetIcon(int iconRes) => this;
-        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
-        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetShowAsAction(ShowAsAction action) => this;
-        public IMenuItem SetChecked(bool c) { IsChecked = c; return this; }
         public IMenuItem SetActionView(View v) { ActionView = v; return this; }
         public override string ToString() => TitleFormatted;
     }
@@ -406,12 +303,7 @@ namespace Android.Views
         public Menu(Context context) { Context = context; }
         public IReadOnlyList<MenuItem> All => Items;
         public IMenuItem Add(int groupId, int itemId, int order, string title) { var i = new MenuItem { ItemId = itemId, TitleFormatted = title }; Items.Add(i); return i; }
-        public IMenuItem Add(string title) => Add(0, 0, 0, title);
         public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
-        public IMenuItem GetItem(int index) => Items[index];
-        public int Size() => Items.Count;
-        public void Clear() => Items.Clear();
-        public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
     }
 
     /// <summary>Reads the app's Resources/menu/*.xml.</summary>
@@ -433,39 +325,16 @@ namespace Android.Views
 
     public class Window : Java.Lang.Object
     {
-        public void AddFlags(WindowManagerFlags flags) { }
-        public void ClearFlags(WindowManagerFlags flags) { }
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
-        public void SetSoftInputMode(SoftInput mode) { }
-        public void SetStatusBarColor(Android.Graphics.Color color) { }
-        public void RequestFeature(WindowFeatures f) { }
-        public void SetLayout(int w, int h) { }
-        public void SetBackgroundDrawable(Drawable d) { }
-        public void SetBackgroundDrawableResource(int id) { }
-        public View DecorView => null;
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
     }
     public enum WindowFeatures { NoTitle = 1, ActionBar = 8 }
     public class WindowManagerLayoutParams : ViewGroup.LayoutParams
     {
         public WindowManagerLayoutParams() : base(-1, -2) { }
-        public GravityFlags Gravity { get; set; }
         public WindowManagerFlags Flags { get; set; }
-        public int X, Y;
     }
 
-    public interface IWindowManager : Java.Lang.IJavaObject { Display DefaultDisplay { get; } }
-    class WindowManagerImpl : Java.Lang.Object, IWindowManager { public Display DefaultDisplay { get; } = new Display(); }
-    public class Display : Java.Lang.Object
-    {
-        public void GetMetrics(Android.Util.DisplayMetrics m) { }
-        public void GetSize(Android.Graphics.Point p) { p.X = 1080; p.Y = 1920; }
-        public int Width => 1080;
-        public int Height => 1920;
-    }
-
-    public class KeyEvent : Java.Lang.Object { public Keycode KeyCode { get; set; } public KeyEventActions Action { get; set; } }
-    public enum KeyEventActions { Down = 0, Up = 1 }
+    public class KeyEvent : Java.Lang.Object { }
 
     public class MotionEvent : Java.Lang.Object
     {
@@ -474,8 +343,6 @@ namespace Android.Views
         public float RawY { get; set; }
         public float GetX() => RawX;
         public float GetY() => RawY;
-        public float GetX(int pointer) => RawX;
-        public float GetY(int pointer) => RawY;
         public static MotionEvent Obtain(MotionEventActions action, float x, float y) => new MotionEvent { Action = action, RawX = x, RawY = y };
     }
 
@@ -492,7 +359,6 @@ namespace Android.Views
             bool OnSingleTapUp(MotionEvent e);
         }
         public IOnGestureListener Listener { get; }
-        public GestureDetector(IOnGestureListener listener) { Listener = listener; }
         public GestureDetector(Context context, IOnGestureListener listener) { Listener = listener; }
         MotionEvent down;
         public bool OnTouchEvent(MotionEvent e)

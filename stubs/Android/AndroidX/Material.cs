@@ -18,10 +18,6 @@ namespace Google.Android.Material.TextField
         /// <summary>The text field inside the layout (its first EditText).</summary>
         public EditText EditText => First(this);
 
-        /// <summary>The floating label: the layout's own hint, else its field's.</summary>
-        public string Hint { get => hint ?? EditText?.Hint; set => hint = value; }
-        public string Error { get; set; }
-
         static EditText First(ViewGroup g)
         {
             foreach (var c in g.Children)

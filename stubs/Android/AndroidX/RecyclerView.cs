@@ -21,14 +21,6 @@ namespace AndroidX.RecyclerView.Widget
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual int GetItemViewType(int position) => 0;
-
-            /// <summary>The lists showing this adapter make and bind their rows again.</summary>
-            public void NotifyDataSetChanged()
-            {
-                RecyclerView[] lists;
-                lock (observers) lists = observers.ToArray();
-                foreach (var l in lists) l.dirty = true;
-            }
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -48,7 +40,6 @@ namespace AndroidX.RecyclerView.Widget
         bool dirty = true;
 
         public void SetLayoutManager(LayoutManager layout) { this.layout = layout; dirty = true; }
-        public LayoutManager GetLayoutManager() => layout;
 
         public void SetAdapter(Adapter adapter)
         {
@@ -59,7 +50,6 @@ namespace AndroidX.RecyclerView.Widget
             holders.Clear();
             dirty = true;
         }
-        public Adapter GetAdapter() => adapter;
 
         /// <summary>The row views: a holder per position, made by OnCreateViewHolder (or kept from the last
         /// pass when its view type is the same) and bound by OnBindViewHolder; made again after a change.</summary>
@@ -97,7 +87,7 @@ namespace AndroidX.RecyclerView.Widget
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        public const int Horizontal = 0, Vertical = 1;
+        public const int Vertical = 1;
         public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; ReverseLayout = reverseLayout; }
         public int Orientation { get; }
         public bool ReverseLayout { get; }

@@ -3,11 +3,10 @@ using System;
 
 namespace Java.Lang
 {
-    public interface IJavaObject : IDisposable { IntPtr Handle { get; } }
+    public interface IJavaObject : IDisposable { }
 
     public class Object : IJavaObject
     {
-        public IntPtr Handle => IntPtr.Zero;
         public virtual void Dispose() { }
         /// <summary>Wraps a .NET value the way Xamarin hands one to Java.</summary>
         public static implicit operator Object(string s) => new JavaValue<string>(s);
@@ -26,20 +25,11 @@ namespace Java.Lang
     {
         public T Value { get; }
         public JavaValue(T value) { Value = value; }
-        /// <summary>The wrapped value, as Xamarin's wrapper (Android.Runtime.JavaObject) names it.</summary>
+        /// <summary>The wrapped value, as Xamarin's wrapper (Android.Runtime.JavaObject) names it; the app reads it by reflection.</summary>
         public T Instance => Value;
         public override string ToString() => Value?.ToString();
         public override bool Equals(object obj) => obj is JavaValue<T> o && Equals(o.Value, Value);
         public override int GetHashCode() => Value?.GetHashCode() ?? 0;
-    }
-
-    public interface IRunnable : IJavaObject { void Run(); }
-
-    public class Runnable : Object, IRunnable
-    {
-        readonly Action action;
-        public Runnable(Action action) { this.action = action; }
-        public void Run() => action();
     }
 
     public class Exception : System.Exception
@@ -47,20 +37,8 @@ namespace Java.Lang
         public Exception() { }
         public Exception(string message) : base(message) { }
     }
-
-    public class InterruptedException : Exception { }
     public class RuntimeException : Exception { public RuntimeException(string m) : base(m) { } }
     public class IllegalStateException : Exception { public IllegalStateException(string m) : base(m) { } }
-
-    public class JavaSystem
-    {
-        public static long CurrentTimeMillis() => DateTimeOffset.Now.ToUnixTimeMilliseconds();
-    }
-
-    public class Thread
-    {
-        public static void Sleep(long ms) => System.Threading.Thread.Sleep((int)ms);
-    }
 
     /// <summary>java.lang.Long, as the Telerik binding hands dates (SelectedDates).</summary>
     public sealed class Long : Object
@@ -74,20 +52,12 @@ namespace Java.Lang
         public override int GetHashCode() => value.GetHashCode();
         public override string ToString() => value.ToString();
     }
-
-    public class Integer : Object
-    {
-        public static int ParseInt(string s) => int.Parse(s);
-    }
 }
 
 namespace Android.Runtime
 {
-    public sealed class RegisterAttribute : Attribute { public RegisterAttribute(string name) { } public RegisterAttribute(string name, string sig, string conn) { } }
     [AttributeUsage(AttributeTargets.All)]
     public sealed class GeneratedEnumAttribute : Attribute { }
-    public sealed class PreserveAttribute : Attribute { public bool AllMembers { get; set; } }
-    public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef }
 
     public static class Extensions
     {

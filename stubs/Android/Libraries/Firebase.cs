@@ -46,7 +46,6 @@ namespace Firebase.Messaging
 
         public override IBinder OnBind(Intent intent) => null;
         public virtual void OnMessageReceived(RemoteMessage message) { }
-        public virtual void OnNewToken(string token) { }
 
         /// <summary>
         /// The device's `push key=value ...`: creates the app's messaging service (the subclass whose

@@ -73,13 +73,6 @@ namespace Android.Gms.Maps
             InfoWindow = view;
             InfoWindowMarker = m;
         }
-
-        internal void HideInfoWindow(Marker m)
-        {
-            if (InfoWindowMarker != m) return;
-            InfoWindow = null;
-            InfoWindowMarker = null;
-        }
     }
 
     public class CameraUpdate : Java.Lang.Object
@@ -132,7 +125,6 @@ namespace Android.Gms.Maps.Model
         public string Snippet { get; private set; }
         public MarkerOptions SetPosition(LatLng position) { Position = position; return this; }
         public MarkerOptions SetTitle(string title) { Title = title; return this; }
-        public MarkerOptions SetSnippet(string snippet) { Snippet = snippet; return this; }
     }
 
     public sealed class Marker : Java.Lang.Object
@@ -142,9 +134,7 @@ namespace Android.Gms.Maps.Model
         public LatLng Position { get; set; }
         public string Title { get; set; }
         public string Snippet { get; set; }
-        public bool IsInfoWindowShown => map.InfoWindowMarker == this;
         public void ShowInfoWindow() => map.ShowInfoWindow(this);
-        public void HideInfoWindow() => map.HideInfoWindow(this);
         public override string ToString() => Title + (Snippet == null ? "" : " / " + Snippet) + " @ " + Position;
     }
 }

@@ -27,7 +27,6 @@ namespace SignaturePad
             AddView(Caption);
             AddView(ClearLabel);
         }
-        public SignaturePadView(Context context, Android.Views.IAttributeSet attrs) : this(context) { }
 
         public TextView Caption { get; }
         public TextView SignaturePrompt { get; }
@@ -40,7 +39,6 @@ namespace SignaturePad
         public bool IsBlank => strokes.All(s => s.Count == 0);
         /// <summary>All the points drawn, stroke after stroke.</summary>
         public System.Drawing.PointF[] Points => strokes.SelectMany(s => s).ToArray();
-        public int StrokeCount => strokes.Count;
 
         public void Clear() { strokes.Clear(); Invalidate(); }
 

@@ -15,7 +15,6 @@ using StandIn;
 
 namespace Com.Telerik.Widget.Calendar
 {
-    public enum CalendarDisplayMode { Month, Week, Year, Day }
     public enum CalendarSelectionMode { None, Single, Multiple, Range }
 
     public class RadCalendarView : ViewGroup
@@ -80,18 +79,8 @@ namespace Com.Telerik.Widget.Calendar
         public EventsDisplayMode EventsDisplayMode { get; set; } = EventsDisplayMode.Normal;
         public CalendarEventsManager EventsManager { get; }
         public CalendarSelectionMode SelectionMode { get; set; } = CalendarSelectionMode.Multiple;
-        public CalendarDisplayMode DisplayMode { get; private set; } = CalendarDisplayMode.Month;
-        public void ChangeDisplayMode(CalendarDisplayMode mode) { EventsManager.CloseEvents(); DisplayMode = mode; }
         /// <summary>The date whose month (or week) is on show.</summary>
         public long DisplayDate { get; set; }
-
-        public IList<Java.Lang.Long> SelectedDates
-        {
-            get => selected.ToList();
-            set => Select((value ?? new List<Java.Lang.Long>()).Select(d => new Java.Lang.Long(DayStart(d.LongValue()))).Distinct().ToList());
-        }
-
-        public void SetOnSelectedDatesChangedListener(IOnSelectedDatesChangedListener listener) { selectedDatesChangedListener = listener; }
 
         /// <summary>Redraws the events (and the open events list) after the adapter's events changed.</summary>
         public void NotifyDataChanged() => EventsManager.Refresh();
@@ -163,15 +152,7 @@ namespace Com.Telerik.Widget.Calendar
         }
         /// <summary>The open events list (a child of the calendar), whose rows the device reads.</summary>
         public ListView ListView { get; }
-        /// <summary>The day whose events are open (Java milliseconds), or null.</summary>
-        public long? OpenDay => openDay;
         public IList<global::Com.Telerik.Widget.Calendar.EventsManager.EventInfo> EventInfos { get; private set; } = new List<global::Com.Telerik.Widget.Calendar.EventsManager.EventInfo>();
-
-        public void CloseEvents()
-        {
-            openDay = null;
-            Refresh();
-        }
 
         internal void ShowEvents(long day)
         {
@@ -204,10 +185,7 @@ namespace Com.Telerik.Widget.Calendar.Events
         public string Title { get; set; }
         public long StartDate { get; set; }
         public long EndDate { get; set; }
-        public bool AllDay { get; set; }
-        public int CalendarId { get; set; }
         public string Details { get; set; }
-        public int EventColor { get; set; }
         public override string ToString() => Title;
     }
 
@@ -246,9 +224,6 @@ namespace Com.Telerik.Widget.Calendar.EventsManager
         readonly Event e;
         internal EventInfo(Event e) { this.e = e; }
         public Event OriginalEvent() => e;
-        public string Title() => e.Title;
-        public long StartTime() => e.StartDate;
-        public long EndTime() => e.EndDate;
         public override string ToString() => e.Title;
     }
 }

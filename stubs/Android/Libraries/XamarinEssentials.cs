@@ -30,7 +30,6 @@ namespace Xamarin.Essentials
         public string FullPath { get; }
         public string FileName { get; set; }
         public string ContentType { get; set; }
-        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
 
         internal static FileResult CopyOf(string picked)
         {

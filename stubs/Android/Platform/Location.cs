@@ -40,9 +40,7 @@ namespace Android.Locations
 
         public IList<string> AllProviders => new List<string> { GpsProvider };
         public IList<string> GetProviders(Criteria criteria, bool enabledOnly) => enabledOnly && !Host.GpsOn ? new List<string>() : AllProviders;
-        public string GetBestProvider(Criteria criteria, bool enabledOnly) => GetProviders(criteria, enabledOnly).FirstOrDefault();
         public bool IsProviderEnabled(string provider) => provider == GpsProvider && Host.GpsOn;
-        public Location GetLastKnownLocation(string provider) => IsProviderEnabled(provider) ? Fix() : null;
 
         /// <summary>Registers (or replaces) the listener. A disabled provider is reported at once
         /// (OnProviderDisabled); an enabled one with a known position gives its first fix soon after.</summary>

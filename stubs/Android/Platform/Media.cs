@@ -60,9 +60,6 @@ namespace Android.Media
             }
         }
 
-        public int GetAttributeInt(string tag, int defaultValue)
-            => int.TryParse(GetAttribute(tag)?.Split(',')[0], out var v) ? v : defaultValue;
-
         /// <summary>Sets (null removes) a tag in memory; SaveAttributes writes it to the file.</summary>
         public void SetAttribute(string tag, string value)
         {

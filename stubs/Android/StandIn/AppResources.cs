@@ -46,7 +46,6 @@ namespace StandIn
         static string Unescape(string s) => s.Replace("\\n", "\n").Replace("\\'", "'").Replace("\\\"", "\"");
 
         public static string Name(int id) => byId.TryGetValue(id, out var r) ? r.name : null;
-        public static string Kind(int id) => byId.TryGetValue(id, out var r) ? r.kind : null;
         public static int Id(string kind, string name) => byName.TryGetValue(kind + "/" + name, out var id) ? id : 0;
 
         public static string String(int id)
@@ -55,8 +54,6 @@ namespace StandIn
             if (n == null || !strings.TryGetValue(n, out var s)) throw new Android.Content.Res.Resources.NotFoundException("String resource ID #0x" + id.ToString("x"));
             return s;
         }
-
-        public static string[] Array(int id) => arrays.TryGetValue(Name(id) ?? "", out var a) ? a : throw new Android.Content.Res.Resources.NotFoundException("Array resource ID #0x" + id.ToString("x"));
 
         public static string Value(string kind, string name) => values.TryGetValue(kind + "/" + name, out var v) ? v : null;
 
