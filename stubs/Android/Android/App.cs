@@ -244,18 +244,6 @@ namespace Android.App
     public enum StartCommandResult { NotSticky = 2, Sticky = 1, RedeliverIntent = 3, StickyCompatibility = 0 }
     [Flags] public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
 
-    public abstract class IntentService : Service
-    {
-        protected IntentService() { }
-        protected abstract void OnHandleIntent(Intent intent);
-        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
-        {
-            System.Threading.Tasks.Task.Run(() => { OnHandleIntent(intent); StopSelf(); });
-            return StartCommandResult.NotSticky;
-        }
-        public override IBinder OnBind(Intent intent) => null;
-    }
-
     public class ActivityManager : Java.Lang.Object
     {
         public IList<RunningServiceInfo> GetRunningServices(int max)

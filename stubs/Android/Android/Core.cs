@@ -125,15 +125,6 @@ namespace Java.Lang
     }
 }
 
-namespace Java.Util
-{
-    public class Locale : Java.Lang.Object
-    {
-        readonly string tag;
-        public override string ToString() => tag.Replace('-', '_');
-    }
-}
-
 namespace Android.Database
 {
     public abstract class DataSetObserver : Java.Lang.Object

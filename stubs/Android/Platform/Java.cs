@@ -8,6 +8,7 @@ namespace Java.Lang.Reflect { internal static class NamespaceMarker { } }
 namespace Java.Nio.Channels { internal static class NamespaceMarker { } }
 namespace Java.Net { internal static class NamespaceMarker { } }
 namespace Java.Math { internal static class NamespaceMarker { } }
+namespace Java.Util { internal static class NamespaceMarker { } }
 namespace Java.Util.Logging { internal static class NamespaceMarker { } }
 namespace Java.Interop { internal static class NamespaceMarker { } }
 namespace Javax.Net.Ssl { internal static class NamespaceMarker { } }
