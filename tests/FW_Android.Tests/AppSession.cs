@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Android.Content;
+using FW_Android.Klasy;
+using FW_Android.Klasy.Baza;
 using Microsoft.AspNetCore.Builder;
 using OfficeStandIn;
 using StandIn;
@@ -60,17 +62,17 @@ namespace FW_Android.Tests
             // Start's download after the login ends with the company's settings (where the office has
             // them; the bundled row is from 2011) and the technician's storages.
             int firma = Prefs.GetInt("firmaid", 0), technik = Prefs.GetInt("serwisantid", 0), magazyny;
-            bool ustawienia;
+            bool maUstawienia;
             lock (Office.Sync)
             {
-                ustawienia = Office.Where("ustawienia", "firmaID", firma).Any();
+                maUstawienia = Office.Where("ustawienia", "firmaID", firma).Any();
                 magazyny = Office.Where("storages", "serwisantID", technik).Count;
             }
             WaitUntil(() =>
             {
-                lock (FW_Android.Klasy.DbSynchro.SyncObject)
-                    return (!ustawienia || FW_Android.Klasy.DbSynchro.db.Table<FW_Android.Klasy.Baza.ustawienia>().First().modified.Year > 2011)
-                        && FW_Android.Klasy.DbSynchro.db.Table<FW_Android.Klasy.Baza.MobileStorage>().Count() == magazyny;
+                lock (DbSynchro.SyncObject)
+                    return (!maUstawienia || DbSynchro.db.Table<ustawienia>().First().modified.Year > 2011)
+                        && DbSynchro.db.Table<MobileStorage>().Count() == magazyny;
             }, "the login's download");
         }
 

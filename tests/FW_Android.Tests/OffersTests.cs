@@ -268,7 +268,9 @@ namespace FW_Android.Tests
                 }
                 app.LogIn();
                 // The company's settings come with the login's download, without a sync from the menu.
-                app.WaitUntil(() => { lock (DbSynchro.SyncObject) { var us = DbSynchro.db.Table<ustawienia>().First(); return us.czyBuffor == czyBuffor && us.dodawanieZlecen == dodawanieZlecen; } }, "the company's settings");
+                ustawienia us;
+                lock (DbSynchro.SyncObject) us = DbSynchro.db.Table<ustawienia>().First();
+                Assert.Equal((czyBuffor, dodawanieZlecen), (us.czyBuffor, us.dodawanieZlecen));
                 Menu(app, "Nowe zlecenie");
                 app.WaitFor<NewJob>();
                 string screen = app.Run("screen");
