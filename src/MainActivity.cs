@@ -93,7 +93,7 @@ namespace FW_Android
                 number = number.Replace(".", ",");
                 var version1 = kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.ToString().Replace("b", "");
 
-                if (decimal.Parse(version1 ) < decimal.Parse(number) && number != null)
+                if (decimal.Parse(version1.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) < decimal.Parse(number.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) && number != null)
                 {
                     Android.App.AlertDialog.Builder builder1 = new Android.App.AlertDialog.Builder(kontekst);
                     builder1.SetMessage(kontekst.GetString(Resource.String.notceina) + " " + wersja.Text)
@@ -162,7 +162,7 @@ namespace FW_Android
 
                 if (activeConnection == null || !activeConnection.IsConnected)
                 {
-                    if (mail == prefs.GetString("Login", "") && this.CalculateMD5Hash(pass) == prefs.GetString("Haslo", ""))
+                    if (mail == prefs.GetString("Login", "") && this.CalculateMD5Hash(pass, Convert.FromBase64String(prefs.GetString("HasloSol", ""))) == prefs.GetString("Haslo", ""))
                     {
                         Android.Util.Log.Info("Przed start", "poszlo");
                         Intent intent = new Intent(this, typeof(Start));
@@ -224,7 +224,11 @@ namespace FW_Android
 
                             Android.Util.Log.Info("Wszedłem", "Jestem przed Start");
                             prefEditor.PutString("Login", mail);
-                            prefEditor.PutString("Haslo", CalculateMD5Hash(pass));
+                            byte[] sol = new byte[16];
+                            using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
+                                rng.GetBytes(sol);
+                            prefEditor.PutString("HasloSol", Convert.ToBase64String(sol));
+                            prefEditor.PutString("Haslo", CalculateMD5Hash(pass, sol));
                             prefEditor.PutInt("firmaid", zwroconyStatus.firmaid);
                             prefEditor.PutInt("pierwsze", 0);
                             prefEditor.PutInt("serwisantid", zwroconyStatus.userID);
@@ -276,17 +280,16 @@ namespace FW_Android
             }
         }
 
-        public string CalculateMD5Hash(string input)
+        public string CalculateMD5Hash(string input, byte[] salt)
         {
-            // step 1: instant of MD5
+            // step 1: convert strin to bytes (UTF-8, so national letters stay distinct)
+            byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(input);
 
-            System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
-
-            //step 2: convert strin to bytes
-            byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
+            //step 2: instance of PBKDF2 (SHA-256), a slow hash salted with the login's random salt
+            System.Security.Cryptography.Rfc2898DeriveBytes pbkdf2 = new System.Security.Cryptography.Rfc2898DeriveBytes(inputBytes, salt, 100000, System.Security.Cryptography.HashAlgorithmName.SHA256);
 
             //step 3: hash creation
-            byte[] hash = md5.ComputeHash(inputBytes);
+            byte[] hash = pbkdf2.GetBytes(32);
 
             //step 4 convert bytes array to  string
             StringBuilder sb = new StringBuilder();

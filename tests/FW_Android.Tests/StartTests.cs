@@ -8,7 +8,7 @@ namespace FW_Android.Tests
     /// <summary>The start of the app: Splash's routing, the login screen and the version check.</summary>
     public class StartTests
     {
-        static string Md5(string s) => string.Concat(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.ASCII.GetBytes(s)).Select(b => b.ToString("X2")));
+        static string Pbkdf2(string s, byte[] salt) => string.Concat(System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(System.Text.Encoding.UTF8.GetBytes(s), salt, 100000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32).Select(b => b.ToString("X2")));
 
         [Theory]
         [InlineData(null, false, 1, "MainActivity", false)]
@@ -41,7 +41,9 @@ namespace FW_Android.Tests
                 app.WaitFor<Start>();
                 var p = app.Prefs;
                 Assert.Equal("jan", p.GetString("Login", null));
-                Assert.Equal(Md5("jan123"), p.GetString("Haslo", null));
+                var salt = Convert.FromBase64String(p.GetString("HasloSol", ""));
+                Assert.Equal(16, salt.Length);
+                Assert.Equal(Pbkdf2("jan123", salt), p.GetString("Haslo", null));
                 Assert.Equal(1, p.GetInt("serwisantid", 0));
                 Assert.Equal(1, p.GetInt("firmaid", 0));
                 Assert.Equal((string)app.Technician("jan")["guid"], p.GetString("techGuid", null));
@@ -71,36 +73,43 @@ namespace FW_Android.Tests
         [Theory]
         [InlineData("jan123", true)]
         [InlineData("zle", false)]
-        public void LogInOfflineChecksTheStoredHash(string password, bool accepted)
+        public void LogInOfflineChecksThePasswordOfTheLastOnlineLogin(string password, bool accepted)
         {
             using (var app = new AppSession())
             {
-                app.Prefs.Edit().PutString("Login", "jan").PutString("Haslo", Md5("jan123")).Commit();
+                app.LogIn();
+                app.Prefs.Edit().PutString("ostatnieLogowanie", DateTime.Now.AddMinutes(-120).ToString()).Commit();
                 app.Boot();
                 app.WaitFor<MainActivity>();
                 app.Run("offline", "type hasloText " + password, "tap buttonzaloguj");
                 if (accepted) app.WaitFor<Start>();
                 else app.WaitUntil(() => Host.Dialogs.Any(d => d.MessageText == "Nieprawidłowy login lub hasło"), "the refusal");
-                Assert.Empty(app.Office.Arr("logins"));
+                Assert.Single(app.Office.Arr("logins"));
             }
         }
 
         [Theory]
-        [InlineData("1.0", false)]
-        [InlineData("1.1", true)]
-        public void VersionCheckOffersANewerVersion(string serverVersion, bool offered)
+        [InlineData("1.0", false, "pl-PL")]
+        [InlineData("1.1", true, "pl-PL")]
+        [InlineData("1.00", false, "en-US")]
+        public void VersionCheckOffersANewerVersion(string serverVersion, bool offered, string culture)
         {
             using (var app = new AppSession())
             {
-                app.Office.AppVersion = serverVersion;
-                app.Boot();
-                app.WaitFor<MainActivity>();
-                if (offered) app.WaitUntil(() => Host.Dialogs.Any(), "the version dialog");
-                else Host.Settle(500);
-                var screen = app.Run("screen");
-                Assert.Equal(offered, screen.Contains("button positive \"Download v1,1\""));
-                Assert.Contains("wersja TextView \"v1.0\"", screen);
-                if (offered) Assert.Contains("intent: android.intent.action.VIEW market://details?id=", app.Run("dialog positive"));
+                Host.Invoke(() => System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture));
+                try
+                {
+                    app.Office.AppVersion = serverVersion;
+                    app.Boot();
+                    app.WaitFor<MainActivity>();
+                    if (offered) app.WaitUntil(() => Host.Dialogs.Any(), "the version dialog");
+                    else Host.Settle(500);
+                    var screen = app.Run("screen");
+                    Assert.Equal(offered, screen.Contains("button positive \"Download v" + serverVersion.Replace('.', ',') + "\""));
+                    Assert.Contains("wersja TextView \"v1.0\"", screen);
+                    if (offered) Assert.Contains("intent: android.intent.action.VIEW market://details?id=", app.Run("dialog positive"));
+                }
+                finally { Host.Invoke(() => System.Globalization.CultureInfo.CurrentCulture = Host.Phone); }
             }
         }
     }
