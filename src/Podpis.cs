@@ -266,6 +266,7 @@ namespace FW_Android
                     int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                     string fileName = "\n numer lini:" + line.ToString();
                     RunOnUiThread(() => { Toast.MakeText(this, e.Message, ToastLength.Long).Show(); });
+                    progressDialog.Dismiss();
                     return true;
                 }
                 return true;
@@ -302,8 +303,13 @@ namespace FW_Android
             {
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                 string fileName = "\n numer lini:" + line.ToString();
+                pokazBlad();
                 this.Finish();
 
+            }
+            finally
+            {
+                file.Dispose();
             }
         
         }

@@ -49,9 +49,9 @@ namespace FW_Android
 
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                Android.Util.Log.Error("Splash", e.ToString());
 
             }
 
@@ -107,6 +107,9 @@ namespace FW_Android
             {
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                 string fileName = "\n numer lini:" + line.ToString();
+                Android.Util.Log.Error("Splash", e.ToString());
+                this.StartActivity(new Intent(this, typeof(MainActivity)));
+                Finish();
             }
         }
     }

@@ -194,6 +194,28 @@ namespace FW_Android.Tests
         }
 
         [Fact]
+        public void TechniciansSignatureThatTheStorageRefusesIsReported()
+        {
+            using (var app = new AppSession())
+            {
+                LogIn(app);
+                var menu = app.Run("tap menuButton").Split('\n').Where(l => l.Contains("sideMenuText")).ToList();
+                app.Run("tap sideMenu " + menu.FindIndex(l => l.Contains("Mój podpis")));
+                app.WaitFor<Podpis>();
+                string storage = Constans.storageAddress;
+                // The storage emulator's account with another key: the upload is refused.
+                Constans.storageAddress = "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=" + Convert.ToBase64String(new byte[64]) + ";BlobEndpoint=http://127.0.0.1:10000/devstoreaccount1";
+                try
+                {
+                    app.Run("sign", "menu CzyscPodpisKlienta");
+                    app.WaitFor<Start>();
+                    app.WaitUntil(() => Host.Toasts.Contains("Error"), "the upload's failure");
+                }
+                finally { Constans.storageAddress = storage; }
+            }
+        }
+
+        [Fact]
         public void HandoverProtocolOfCompany1746IsKeptAndSent()
         {
             using (var app = new AppSession())
