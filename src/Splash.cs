@@ -108,8 +108,6 @@ namespace FW_Android
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                 string fileName = "\n numer lini:" + line.ToString();
                 Android.Util.Log.Error("Splash", e.ToString());
-                this.StartActivity(new Intent(this, typeof(MainActivity)));
-                Finish();
             }
         }
     }
