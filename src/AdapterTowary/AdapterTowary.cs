@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -62,16 +63,20 @@ namespace FW_Android.AdapterTowary
             view.FindViewById<ImageButton>(Resource.Id.fb_towary_img).SetOnClickListener(this);
 
             // A row with no picture address hides its picture button but keeps its space in the
-            // layout.
+            // layout; a row with one shows it, also in a recycled view.
             if (imgUrl == null || imgUrl == "")
             {
                 view.FindViewById<ImageButton>(Resource.Id.fb_towary_img).Visibility = ViewStates.Invisible;
+            }
+            else
+            {
+                view.FindViewById<ImageButton>(Resource.Id.fb_towary_img).Visibility = ViewStates.Visible;
             }
             return view;
         }
 
       
-        public void OnClick(View v)
+        public async void OnClick(View v)
         {
         
                 switch (v.Id)
@@ -145,9 +150,10 @@ namespace FW_Android.AdapterTowary
             dialog.RequestWindowFeature(1);
             dialog.SetContentView(Resource.Layout.zwijPiktogram);
 
-            // The download runs on the calling thread, so the screen waits until it finishes or
-            // fails.
-            var imgUrl = GetImageBitmapFromUrl(tv_towary_img.Text);
+            // The download runs off the UI thread while the progress dialog shows; the dialog's
+            // views are set back on the UI thread.
+            string adres = tv_towary_img.Text;
+            var imgUrl = await Task.Run(() => GetImageBitmapFromUrl(adres));
             
                         dialog.FindViewById<ImageView>(Resource.Id.item_img).SetImageBitmap(imgUrl);
                 

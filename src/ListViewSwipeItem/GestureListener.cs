@@ -40,6 +40,7 @@ namespace ListViewSwipeItem
             {
                 var t = new System.Diagnostics.StackTrace(exception, true).GetFrame(0).GetFileLineNumber();
                 var res = exception.Message + "\n numer lini:" + t;
+                Android.Util.Log.Error("GestureListener", res);
             }
             return false;
         }

@@ -134,7 +134,7 @@ namespace FW_Android.Tests
                 Assert.Contains("textUwagiSerwisanta TextView \"Wymieniono uszczelkę drzwi.\"", screen);
 
                 Assert.Contains("intent: android.intent.action.VIEW tel:501 111 222", app.Run("tap phoneButton 1"));
-                Assert.Contains("intent: android.intent.action.VIEW geo:0,0?q=ul. Marszałkowska 10, 00-590 Warszawa", app.Run("tap button1 1"));
+                Assert.Contains("intent: android.intent.action.VIEW geo:0,0?q=ul.%20Marsza%C5%82kowska%2010%2C%2000-590%20Warszawa", app.Run("tap button1 1"));
 
                 Assert.Contains("item 0 \"Uwagi (2)\"", app.Run("tap listaHistoria 1"));
                 app.Run("dialog 0");

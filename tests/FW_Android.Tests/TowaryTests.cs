@@ -1,10 +1,16 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Android.Content;
+using Android.Views;
+using Android.Widget;
 using FW_Android.Activities;
 using FW_Android.Klasy;
 using FW_Android.Klasy.Baza;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using OfficeStandIn;
 using StandIn;
 using Xunit;
@@ -17,11 +23,14 @@ namespace FW_Android.Tests
         static int Job = 1001;
 
         /// <summary>Logs in and runs the full sync (products, storages, kinds of release): jan with his job
-        /// 1001 and storage (extra: a second one), or (no storage) anna, who has none, with her job 1005.</summary>
-        static AppSession Start(bool storage = true, bool secondStorage = false)
+        /// 1001 and storage (extra: a second one), or (no storage) anna, who has none, with her job 1005;
+        /// the office's data changed first where asked.</summary>
+        static AppSession Start(bool storage = true, bool secondStorage = false, Action<OfficeData> office = null)
         {
             var app = new AppSession();
             Job = storage ? 1001 : 1005;
+            if (office != null)
+                lock (app.Office.Sync) office(app.Office);
             if (secondStorage)
                 lock (app.Office.Sync)
                 {
@@ -63,6 +72,18 @@ namespace FW_Android.Tests
             OpenSummary(app);
             app.Run("tap fabMenu", "tap fabTowar");
             app.WaitUntil(() => Host.Top is TowaryDodaneStorage || Host.Top is Towarydodane, "the job's products");
+        }
+
+        /// <summary>The first row of the screen's list that shows the view, or -1.</summary>
+        static int RowWith(string screen, string id)
+        {
+            int row = -1;
+            foreach (var line in screen.Split('\n'))
+            {
+                if (line.Trim().StartsWith("row ")) row = int.Parse(line.Trim().Substring(4).TrimEnd(':'));
+                if (line.TrimStart().StartsWith(id + " ")) return row;
+            }
+            return -1;
         }
 
         static bool Shown(string screen, string id) => screen.Contains(id + " FloatingActionButton") && !screen.Contains(id + " FloatingActionButton (gone)");
@@ -251,6 +272,49 @@ namespace FW_Android.Tests
                 Assert.Equal(4, Stock(13, 104));
                 app.Run("back");
                 app.WaitFor<TowaryDodaneStorage>();
+            }
+        }
+
+        /// <summary>One product with a picture among products without: from the catalogue (anna) or from
+        /// jan's storage. Its row shows the picture button, also in a row recycled from a product without
+        /// one, and a tap shows the progress dialog while the picture downloads, then the picture.</summary>
+        [Theory]
+        [InlineData(false, "towary", "magazynID", 103, "imgUrl", "listView1", "fb_towary_img", "item_img")]
+        [InlineData(true, "storageProducts", "productID", 102, "imageURL", "listaProduktowMagazynu", "imageproduct", "picexit")]
+        public void AProductsPictureButtonShowsAndLoadsThePictureWhileTheScreenWaits(bool storage, string array, string key, int product, string field, string list, string button, string picture)
+        {
+            // The picture's server answers when the test lets it (at the latest after 10 s).
+            var answer = new TaskCompletionSource();
+            var jpeg = new MemoryStream();
+            Android.Graphics.Bitmap.CreateBitmap(8, 8, Android.Graphics.Bitmap.Config.Argb8888).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, jpeg);
+            var pictures = WebApplication.Create();
+            pictures.Urls.Add("http://127.0.0.1:0");
+            pictures.MapGet("/p.jpg", async () => { await Task.WhenAny(answer.Task, Task.Delay(10000)); return Results.File(jpeg.ToArray(), "image/jpeg"); });
+            pictures.StartAsync().Wait();
+            try
+            {
+                using (var app = Start(storage, office: o => { foreach (var p in o.Where(array, key, product)) p[field] = pictures.Urls.First() + "/p.jpg"; }))
+                {
+                    OpenProducts(app);
+                    app.Run("tap fab");
+                    app.WaitUntil(() => Host.Top is TowaryLista || Host.Top is StorageProductListActivity, "the products to pick");
+                    int row = RowWith(app.Run("screen"), button), other = row == 0 ? 1 : 0;
+                    Assert.True(row >= 0);
+                    Assert.Equal(ViewStates.Visible, Host.Invoke(() =>
+                    {
+                        var l = Host.Top.FindViewById<ListView>(AppResources.Id("Id", list));
+                        return l.Adapter.GetView(row, l.Rows[other], l).FindViewById(AppResources.Id("Id", button)).Visibility;
+                    }));
+
+                    Assert.Contains("-- dialog ProgressDialog", app.Run("tap " + button + " " + row));
+                    answer.SetResult();
+                    app.WaitUntil(() => { lock (Host.Dialogs) return Host.Dialogs.Count == 1 && Host.Dialogs[0].FindViewById<ImageView>(AppResources.Id("Id", picture))?.ImageBitmap != null; }, "the picture");
+                }
+            }
+            finally
+            {
+                pictures.StopAsync().Wait();
+                ((IDisposable)pictures).Dispose();
             }
         }
     }

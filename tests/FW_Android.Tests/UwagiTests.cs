@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Android.Views;
+using Android.Widget;
 using FW_Android.Activities;
 using FW_Android.Klasy;
 using StandIn;
@@ -74,6 +76,12 @@ namespace FW_Android.Tests
                 Assert.Matches("row 0:\\s+uwagajedentekst TextView \"Wymieniono uszczelkę\"\\s+uwagadata TextView \"[^\"]*\\\\nJan Kowalski\"\\s+deleteUwaga ImageButton", rows);
                 // Only the technician's own notes can be deleted.
                 Assert.Matches("row 1:\\s+uwagajedentekst TextView \"Wjazd od podwórza, brama nr 2.\"\\s+uwagadata TextView \"[^\"]*\\\\nBiuro\"\\s+fab", rows);
+                // A row recycled from the office's note shows the delete button again for my own note.
+                Assert.Equal(ViewStates.Visible, Host.Invoke(() =>
+                {
+                    var list = Host.Top.FindViewById<ListView>(Resource.Id.listaDatyUwagi);
+                    return list.Adapter.GetView(0, list.Rows[1], list).FindViewById(Resource.Id.deleteUwaga).Visibility;
+                }));
             }
         }
 

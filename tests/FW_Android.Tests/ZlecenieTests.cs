@@ -146,6 +146,27 @@ namespace FW_Android.Tests
         }
 
         [Fact]
+        public void ALongTapOnATaskTheOfficeRemovedTakesNoNote()
+        {
+            using (var app = new AppSession())
+            {
+                OpenJob(app, 1001);
+                // While the job is open the office drops its first task and a push brings the job down again.
+                lock (app.Office.Sync)
+                {
+                    var job = app.Office.FindJob(1001);
+                    job["checkList"].AsArray().RemoveAt(0);
+                    job["modified"] = OfficeStandIn.OfficeData.Now();
+                }
+                app.Run("push rodzaj=zleceniaSynchro");
+                app.WaitUntil(() => Rows<CheckList>(c => c.zlecenieID == 1001).Length == 2, "the job's tasks synced");
+                var screen = app.Run("longtap listaZadan 0");
+                Assert.False(screen.StartsWith("error:"), screen);
+                Assert.Null(Dialog());
+            }
+        }
+
+        [Fact]
         public void EditableDeviceFieldTakesANewValue()
         {
             using (var app = new AppSession())

@@ -78,6 +78,9 @@ namespace FW_Android.Activities.Adapter
                         zadanie = DbSynchro.db.Table<CheckList>().Where(c => c.checkListID == checkID).SingleOrDefault();
                         
                     }
+                    // A task no longer stored (a sync removed it) takes no note.
+                    if (zadanie == null)
+                        break;
                     uwagi.Text = zadanie.opisSerwisanta == null ? "" : zadanie.opisSerwisanta;
                     alert.SetView(uwagi);
 

@@ -7,6 +7,7 @@ using Android.App;
 using Android.Graphics;
 using FW_Android.Klasy;
 using System.Linq;
+using System.Threading.Tasks;
 using FW_Android.Klasy.Baza;
 using Newtonsoft.Json;
 using Android.Views;
@@ -74,9 +75,8 @@ namespace FW_Android.Activities.Adapter
                 }
             }
 
-            // Status picks the icon: 0, 1, 2 to 97 except 50, then 99, 49, 50 and 98 each have
-            // their own picture. Since 49 already falls in the 2 to 97 range, its own branch is
-            // never reached; 100 and above set no icon and keep the recycled one.
+            // Status picks the icon: 0, 1, 2 to 97 except 49 and 50, then 99, 49, 50 and 98 each
+            // have their own picture; 100 and above set no icon and keep the recycled one.
             if (item.status == 0)
             {
                 convertView.FindViewById<ImageView>(Resource.Id.urgented).SetImageResource(Resource.Drawable.fw_informacia);
@@ -86,7 +86,7 @@ namespace FW_Android.Activities.Adapter
             {
                 convertView.FindViewById<ImageView>(Resource.Id.urgented).SetImageResource(Resource.Drawable.oczekujace01);
             }
-            else if (item.status >= 2 && item.status != 50 && item.status < 98)
+            else if (item.status >= 2 && item.status != 49 && item.status != 50 && item.status < 98)
             {
                 convertView.FindViewById<ImageView>(Resource.Id.urgented).SetImageResource(Resource.Drawable.jestpotwierdzony);
             }
@@ -244,9 +244,9 @@ namespace FW_Android.Activities.Adapter
                     var vi = (View)v.Parent;
 
                     TextView adres = vi.FindViewById<TextView>(Resource.Id.zlecenieAdresDupa);
-                    // Zoom level 20 is added to the query; the address is passed into the URI
-                    // without encoding.
-                    var geoUri = Android.Net.Uri.Parse("geo:0,0?q=" + adres.Text + "&z="+20);
+                    // Zoom level 20 is added to the query; the address is encoded so that a #, &
+                    // or ? stays part of it.
+                    var geoUri = Android.Net.Uri.Parse("geo:0,0?q=" + System.Uri.EscapeDataString(adres.Text) + "&z="+20);
 
                     // Coordinates are used only when latitude is present and the gps setting is
                     // on. Commas are turned into dots so decimal-comma values form a valid geo
@@ -266,13 +266,12 @@ namespace FW_Android.Activities.Adapter
 
                     var mapIntent = new Intent(Intent.ActionView, geoUri);
                     mapIntent.SetFlags(ActivityFlags.ClearTop);
-                    // Any failure, including having no map app, is swallowed, so the tap then does
-                    // nothing.
+                    // Any failure, including having no map app, is shown in a toast.
                     context.StartActivity(mapIntent);
                 }
                 catch (Exception ex)
                 {
-
+                    Toast.MakeText(context, ex.Message, ToastLength.Long).Show();
                 }
             }
         }
@@ -455,17 +454,21 @@ namespace FW_Android.Activities.Adapter
             view.FindViewById<TextView>(Resource.Id.productAmount).SetTypeface(tf, TypefaceStyle.Normal);
             view.FindViewById<ImageButton>(Resource.Id.imageproduct).SetOnClickListener(this);
 
-            // Rows without a picture URL hide the button but keep its space. Recycled rows are
-            // never made visible again.
+            // Rows without a picture URL hide the button but keep its space; rows with one show
+            // it, also in a recycled view.
             if (imageurls == null || imageurls == "")
             {
                 view.FindViewById<ImageButton>(Resource.Id.imageproduct).Visibility = ViewStates.Invisible;
+            }
+            else
+            {
+                view.FindViewById<ImageButton>(Resource.Id.imageproduct).Visibility = ViewStates.Visible;
             }
             
             return view;
         }
 
-        public void OnClick(View v)
+        public async void OnClick(View v)
         {
             switch (v.Id)
             {
@@ -473,8 +476,8 @@ namespace FW_Android.Activities.Adapter
 
                 case Resource.Id.imageproduct:
 
-                    // The dialog stays up while the picture downloads on the UI thread, so the
-                    // call blocks until the download finishes.
+                    // The dialog stays up while the picture downloads off the UI thread; the
+                    // picture is set back on the UI thread.
                     ProgressDialog progress = new ProgressDialog(this.context, 1);
                     try
                     {
@@ -497,7 +500,8 @@ namespace FW_Android.Activities.Adapter
                             dialog1.RequestWindowFeature((int)WindowFeatures.NoTitle);
                             dialog1.SetContentView(Resource.Layout.popupproduct);
 
-                            var imageBitmap = GetImageBitmapFromUrl(imageURL.Text);
+                            string adres = imageURL.Text;
+                            var imageBitmap = await Task.Run(() => GetImageBitmapFromUrl(adres));
                             dialog1.FindViewById<ImageView>(Resource.Id.picexit).SetImageBitmap(imageBitmap);
                             progress.Dismiss();
 
@@ -544,8 +548,8 @@ namespace FW_Android.Activities.Adapter
         }
 
         /// <summary>
-        /// Downloads synchronously. Empty data gives null, and so does data that BitmapFactory
-        /// cannot decode; network errors throw to the caller.
+        /// Downloads synchronously, so the caller runs it off the UI thread. Empty data gives null,
+        /// and so does data that BitmapFactory cannot decode; network errors throw to the caller.
         /// </summary>
         private Bitmap GetImageBitmapFromUrl(string url)
         {
@@ -620,11 +624,14 @@ namespace FW_Android.Activities.Adapter
                 view.FindViewById<ImageButton>(Resource.Id.deleteUwaga).SetOnClickListener(this);
 
                 // Delete is offered only for the current technician's own notes, and never in
-                // history mode. A recycled row stays Gone even when it is reused for an item that
-                // can be deleted.
+                // history mode; a recycled row shows it again for a note that can be deleted.
                 if (item.serwisantID != serwisantid || history)
                 {
                     view.FindViewById<ImageButton>(Resource.Id.deleteUwaga).Visibility = ViewStates.Gone;
+                }
+                else
+                {
+                    view.FindViewById<ImageButton>(Resource.Id.deleteUwaga).Visibility = ViewStates.Visible;
                 }
 
                 return view;

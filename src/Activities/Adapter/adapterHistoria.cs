@@ -100,14 +100,17 @@ namespace FW_Android.Activities.Adapter
                         View parent1 = (View)v.Parent;
                         TextView adres = parent1.FindViewById<TextView>(Resource.Id.adresCalosc);
                         // The geo URI with a 0,0 centre and a query makes the map app search for
-                        // the address text.
-                        var geoUri = Android.Net.Uri.Parse("geo:0,0?q=" + adres.Text);
+                        // the address text, encoded so that a #, & or ? stays part of it.
+                        var geoUri = Android.Net.Uri.Parse("geo:0,0?q=" + System.Uri.EscapeDataString(adres.Text));
                         var mapIntent = new Intent(Intent.ActionView, geoUri);
                         mapIntent.SetFlags(ActivityFlags.ClearTop);
                         context.StartActivity(mapIntent);
                     }
-                    catch (Exception)
-                    { }
+                    catch (Exception ex)
+                    {
+                        // No map app, or the launch failed: the technician is told so.
+                        Toast.MakeText(context, ex.Message, ToastLength.Long).Show();
+                    }
                     break;
                 case Resource.Id.phoneButton:
                     View parent = (View)v.Parent;

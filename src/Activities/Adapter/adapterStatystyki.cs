@@ -40,11 +40,15 @@ namespace FW_Android.Activities.Adapter
             view.FindViewById<TextView>(Resource.Id.dataStatWin).Text = item.data.ToString();
             view.FindViewById<TextView>(Resource.Id.IDstatwin).Text = item.statystykiID.ToString();
             // A row whose data text is "razem", case-insensitive, is the totals row and shows its
-            // kilometres. Recycled views are never hidden again here.
+            // kilometres; any other row hides them, also in a recycled view.
             if (item.data.ToString().ToLower() == "razem")
             {
                 view.FindViewById<TextView>(Resource.Id.razemStat).Visibility = ViewStates.Visible;
                 view.FindViewById<TextView>(Resource.Id.razemStat).Text = item.kilometry.ToString();
+            }
+            else
+            {
+                view.FindViewById<TextView>(Resource.Id.razemStat).Visibility = ViewStates.Gone;
             }
             return view;
         }

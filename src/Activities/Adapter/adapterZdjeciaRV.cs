@@ -41,8 +41,8 @@ namespace FW_Android.Activities.Adapter
             PhotoViewHolder vh = holder as PhotoViewHolder;
             vh.Caption.Text = mPhotoAlbum[position].id.ToString();
 
-            // ResizeDimen takes dimension resource ids, not pixel sizes.
-            Picasso.With(activity).Load(new Java.IO.File(mPhotoAlbum[position].sciezka)).ResizeDimen(200, 200).Into(vh.Image);
+            // Resize takes the target size in pixels.
+            Picasso.With(activity).Load(new Java.IO.File(mPhotoAlbum[position].sciezka)).Resize(200, 200).Into(vh.Image);
         }
 
         public override int ItemCount

@@ -24,8 +24,8 @@ namespace Square.Picasso
     {
         readonly Android.Net.Uri source;
         internal RequestCreator(Android.Net.Uri source) { this.source = source; }
-        /// <summary>Target size from dimension resources; recorded only.</summary>
-        public RequestCreator ResizeDimen(int targetWidthResId, int targetHeightResId) => this;
+        /// <summary>Target size in pixels; recorded only.</summary>
+        public RequestCreator Resize(int targetWidth, int targetHeight) => this;
         public void Into(ImageView target) => target.SetImageURI(source);
     }
 }
