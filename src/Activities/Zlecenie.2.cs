@@ -257,11 +257,12 @@ namespace FW_Android.Activities
                                 {
                                     // On a response other than OK, nothing local changes. The
                                     // order status and the photo rows stay as they were, so a
-                                    // later sync resends everything.
+                                    // later sync resends everything. The user is told it failed.
                                     var errorJson = await response.Content.ReadAsStringAsync();
                                     var message = JsonConvert.DeserializeObject<Exception>(errorJson);
                                     this.RunOnUiThread(() =>
                                     {
+                                        Toast.MakeText(this, message?.Message ?? GetString(Resource.String.ErrorWidok), ToastLength.Long).Show();
                                     });
                                 }
                             }
@@ -277,11 +278,13 @@ namespace FW_Android.Activities
                     }
                 }
 
-                catch (StorageException)
+                catch (StorageException e)
                 {
+                    RunOnUiThread(() => Toast.MakeText(kontekst, e.Message, ToastLength.Long).Show());
                 }
-                catch (ProtocolViolationException)
+                catch (ProtocolViolationException e)
                 {
+                    RunOnUiThread(() => Toast.MakeText(kontekst, e.Message, ToastLength.Long).Show());
                 }
                 catch (Exception e)
                 {

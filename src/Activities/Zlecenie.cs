@@ -790,7 +790,7 @@ namespace FW_Android.Activities
                     {
                         Toast.MakeText(this, kontekst.Resources.GetString(Resource.String.brakpolaczenia), ToastLength.Long).Show();
                     });
-                    Dispose();
+                    progressDialog.Dismiss();
                 }
             }
             else
@@ -852,10 +852,9 @@ namespace FW_Android.Activities
                     }
                     else if ((GlowneZlecenie.sposobnaliczaniaWartosci == (int)EdycjaPrzyjecieWZ_sposobNaliczaniaWartosci.CenaBrutto))
                     {
-                        // If the lookup or the parse fails, vat stays 0 and the gross branch adds
-                        // 0 for this line. A parsed rate of 0 also stays 0, so a 0% line adds
-                        // nothing either.
-                        decimal vat = 0;
+                        // If the lookup or the parse fails, vat stays 1 and the gross branch adds
+                        // the net value for this line, as it does for a 0% line.
+                        decimal vat = 1;
                         try
                         {
                             List<FW_Android.Klasy.Baza.Towary> zm = DbSynchro.db.Query<FW_Android.Klasy.Baza.Towary>("select * from Towary where id_towary=?", item.towarData.id_towary);
@@ -865,8 +864,7 @@ namespace FW_Android.Activities
                             vat = Convert.ToDecimal(Regex.Replace(zm.First().vat, "[^0-9.]", ""));
                             // This turns a percent into a multiplier. For example, 23 becomes
                             // 1.23, so a net value of 100 contributes 123 before any discount.
-                            if (vat > 0)
-                                vat = vat / 100 + 1;
+                            vat = vat / 100 + 1;
                         }
                         catch (System.Exception ex)
                         {
@@ -1067,20 +1065,19 @@ namespace FW_Android.Activities
                                     Android.Net.Uri uri = Android.Net.Uri.Parse(this.GlowneZlecenie.adresEtykiety);
                                     Java.IO.File file = new Java.IO.File(uri.Path);
 
-                                    // Mkdirs runs on the label path itself before the Exists
-                                    // check. The copy below is attempted only when that path
-                                    // exists afterwards.
-                                    file.Mkdirs();
+                                    // Mkdirs makes the labels' folder before the Exists check.
+                                    // The copy below is attempted only when the label exists.
+                                    new Java.IO.File(K.sciezkaDokumnetyAdresEtykiety).Mkdirs();
 
                                     if (file.Exists())
                                     {
                                         try
                                         {
-                                            Android.Net.Uri uriSource = Android.Net.Uri.Parse(file.AbsolutePath);
+                                            Android.Net.Uri uriSource = Android.Net.Uri.FromFile(file);
                                             ContentResolver cr = kontekst.ContentResolver;
                                             System.IO.Stream Input = cr.OpenInputStream(uriSource);
 
-                                            Android.Net.Uri uriDestination = Android.Net.Uri.Parse(K.sciezkaDokumnetyAdresEtykiety + '/' + idName);
+                                            Android.Net.Uri uriDestination = Android.Net.Uri.FromFile(new Java.IO.File(K.sciezkaDokumnetyAdresEtykiety + '/' + idName));
                                             cr = kontekst.ContentResolver;
                                             System.IO.Stream Output = cr.OpenOutputStream(uriDestination);
 
@@ -1363,18 +1360,17 @@ namespace FW_Android.Activities
                                     ListaPozycjiZlecenia = DbSynchro.db.Table<ZlecenieTowary>().Where(i => i.ZlecenieId == id_zlecenia).ToList();
                                     ZlecenieWagaPobrana = GlowneZlecenie.waga;
 
-                                    // These paths are relative to the process working directory.
-                                    // The file holds a URI as text. When it is missing, an empty
-                                    // URI is used.
-                                    if (System.IO.File.Exists(GlowneZlecenieLocal.id + "_picture.png"))
-                                        WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.id + "_picture.png"));
+                                    // These files are in the app's files folder. Each holds a URI
+                                    // as text. When it is missing, an empty URI is used.
+                                    if (System.IO.File.Exists(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_picture.png"))
+                                        WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_picture.png"));
                                     else
                                     {
                                         string adres = "";
                                         WagaObrazPobrany = Android.Net.Uri.Parse(adres);
                                     }
-                                    if (System.IO.File.Exists(GlowneZlecenieLocal.id + "_signature.png"))
-                                        SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.id + "_signature.png"));
+                                    if (System.IO.File.Exists(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_signature.png"))
+                                        SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_signature.png"));
                                     else
                                     {
                                         string adres2 = "";
@@ -1421,15 +1417,15 @@ namespace FW_Android.Activities
 
                                     ZlecenieWagaPobrana = GlowneZlecenie.waga;
 
-                                    if (System.IO.File.Exists(GlowneZlecenieLocal.id + "_picture.png"))
-                                        WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.id + "_picture.png"));
+                                    if (System.IO.File.Exists(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_picture.png"))
+                                        WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_picture.png"));
                                     else
                                     {
                                         string adres = "";
                                         WagaObrazPobrany = Android.Net.Uri.Parse(adres);
                                     }
-                                    if (System.IO.File.Exists(GlowneZlecenieLocal.id + "_signature.png"))
-                                        SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(GlowneZlecenieLocal.id + "_signature.png"));
+                                    if (System.IO.File.Exists(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_signature.png"))
+                                        SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_signature.png"));
                                     else
                                     {
                                         string adres2 = "";
@@ -1674,9 +1670,8 @@ namespace FW_Android.Activities
                         }
 
                         AndroidX.AppCompat.App.AlertDialog dialog = null;
-                        // A choice list is shown only when there is more than one helper. A single
-                        // helper gets the "none available" message.
-                        if (stringDb.Count > 1)
+                        // A choice list is shown whenever there is a helper, a single one too.
+                        if (stringDb.Count > 0)
                         {
                             pomocnicyDialog.SetSingleChoiceItems(stringDb.ToArray(), -1, async (object o2, DialogClickEventArgs args2) =>
                             {

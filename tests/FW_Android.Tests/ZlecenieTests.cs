@@ -8,6 +8,8 @@ using FW_Android.Activities.Services;
 using FW_Android.Klasy;
 using FW_Android.Klasy.Baza;
 using FW_Android.Klasy.GPS;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Logging;
 using StandIn;
 using Xunit;
 
@@ -239,6 +241,29 @@ namespace FW_Android.Tests
             }
         }
 
+        [Fact]
+        public void SendingTheOfficeRefusesIsShownAndKeepsTheJob()
+        {
+            using (var app = new AppSession())
+            {
+                OpenJob(app, 1001);
+                app.Run("tap pracaButton", "tap pracaButton", "tap zakonczButton", "dialog positive");
+                // The office's address answers 503 with no body (its server is down for maintenance).
+                var builder = WebApplication.CreateBuilder();
+                builder.Logging.ClearProviders();
+                var down = builder.Build();
+                down.Urls.Add("http://127.0.0.1:0");
+                down.MapFallback(() => Microsoft.AspNetCore.Http.Results.StatusCode(503));
+                down.StartAsync().Wait();
+                Constans.APIAddress = down.Urls.First() + "/";
+                app.Run("tap wyslijButton");
+                app.WaitUntil(() => Host.Toasts.Contains("Wystąpił błąd"), "the failure shown");
+                down.StopAsync().Wait();
+                Assert.Equal(98, Job(1001).status);
+                Assert.Contains("wyslijButton Button \"", app.Run("screen"));
+            }
+        }
+
         [Theory]
         [InlineData(-1, false, "Empty", null)]
         [InlineData(1, false, "Ok", "0000e5a1-0000-4000-8000-000000000002")]
@@ -298,16 +323,18 @@ namespace FW_Android.Tests
         }
 
         [Theory]
-        [InlineData(15, 0, 8, "38,675")]
-        [InlineData(-0.1, 0, 8, "50,05")]
-        [InlineData(0, 1, 8, "55,965")]
-        [InlineData(15, 0, 10, "45,5")]
-        public void TransferShowsTheJobsValue(double rabat, int sposob, int typDokumentu, string value)
+        [InlineData(15, 0, 8, "23%", "38,675")]
+        [InlineData(-0.1, 0, 8, "23%", "50,05")]
+        [InlineData(0, 1, 8, "23%", "55,965")]
+        [InlineData(0, 1, 8, "0%", "45,5")]
+        [InlineData(15, 0, 10, "23%", "45,5")]
+        public void TransferShowsTheJobsValue(double rabat, int sposob, int typDokumentu, string vat, string value)
         {
             using (var app = new AppSession())
             {
                 lock (app.Office.Sync)
                 {
+                    app.Office.Arr("towary").OfType<JsonObject>().Single(t => (int)t["id"] == 102)["vat"] = vat;
                     var job = app.Office.FindJob(1002);
                     job["rabat"] = rabat;
                     job["sposobnaliczaniaWartosci"] = sposob;
@@ -327,17 +354,44 @@ namespace FW_Android.Tests
             using (var app = new AppSession())
             {
                 OpenJob(app, id, sync: true);
-                app.Run("tap pracaButton", "tap pracaButton", "tap zakonczButton", "dialog positive", "dialog positive");
                 int local = Job(id).id;
+                // The weight's photo and the signature: files in the app's files folder name them.
+                foreach (var name in new[] { "_picture.png", "_signature.png" })
+                    File.WriteAllText(Path.Combine(Host.Folder("files"), local + name), "file://" + Photo());
+                app.Run("tap pracaButton", "tap pracaButton", "tap zakonczButton", "dialog positive", "dialog positive");
                 string page = kind + "_" + local + ".png";
                 Assert.Contains("notification 0: Wydrukowano " + kind + ": " + page, app.Run("screen"));
                 var printed = Android.Graphics.BitmapFactory.DecodeFile(Path.Combine(Host.DataDir, "printer", page)).Sk;
                 Assert.Contains(Enumerable.Range(20, 100), x => printed.GetPixel(x, 25).Red < 100); // its first line is drawn
+                int lines = 5 + Rows<ZlecenieTowary>(t => t.ZlecenieId == id).Length;
+                Assert.Equal(40 + lines * 30 + 2 * (8 + 10), printed.Height); // and the two pictures under the lines
                 Assert.True(File.Exists(Path.Combine(Host.DataDir, "external", "FormWork", "WL_1", "ZAD_" + local + "_" + marker)));
                 app.Run("dialog positive");
                 Assert.Equal(98, Job(id).status);
                 Assert.True(Job(id).przelew);
                 Assert.Equal(2, Job(id).paymentMethodID);
+            }
+        }
+
+        [Fact]
+        public void AnAmountTakenBeforeCopiesTheJobsLabel()
+        {
+            using (var app = new AppSession())
+            {
+                string label = null;
+                OpenJob(app, 1002, prepare: () =>
+                {
+                    label = Path.Combine(Host.Folder("external"), "etykieta.jpg");
+                    File.Copy(Photo(), label);
+                    var job = Job(1002);
+                    job.pobranaKwota = "45.5";
+                    job.adresEtykiety = "file://" + label;
+                    lock (DbSynchro.SyncObject) DbSynchro.db.Update(job);
+                });
+                app.Run("tap pracaButton", "tap pracaButton", "tap zakonczButton");
+                Assert.Equal("Zakończenie zlecenia: Czy zakończyć zlecenie?", Dialog());
+                var copy = Path.Combine(Host.DataDir, "external", "FormWork", "Etykiety", "1002" + Job(1002).id + ".png");
+                Assert.Equal(File.ReadAllBytes(label), File.ReadAllBytes(copy));
             }
         }
 
@@ -378,6 +432,20 @@ namespace FW_Android.Tests
                 var rows = Rows<Zlecenia>(z => z.zlecenieID == 1001);
                 Assert.Single(rows);
                 Assert.Equal("Tomasz Nowak, Paweł Wiśniewski, Tomasz Nowak, Paweł Wiśniewski", rows[0].imieNazwiskoPomocnika);
+            }
+        }
+
+        [Fact]
+        public void ASingleHelperIsOfferedToo()
+        {
+            using (var app = new AppSession())
+            {
+                lock (app.Office.Sync) app.Office.Arr("pomocnicy").RemoveAt(1);
+                OpenJob(app, 1001);
+                app.WaitUntil(() => Rows<Pomoc>(p => true).Length == 1, "the company's helper");
+                app.Run("tap pomocnicyButton", "dialog 2", "dialog 0");
+                Assert.Contains("pomocnicy TextView \"Tomasz Nowak\"", app.Run("screen"));
+                Assert.Equal("Tomasz Nowak", Job(1001).imieNazwiskoPomocnika);
             }
         }
 

@@ -98,8 +98,13 @@ namespace Android.App
             d?.Show();
         }
 
+        bool disposed;
+        /// <summary>As in Xamarin, a disposed peer calls into Java no more: Finish then throws.</summary>
+        public override void Dispose() { disposed = true; }
+
         public virtual void Finish()
         {
+            if (disposed) throw new ObjectDisposedException(GetType().Name);
             if (IsFinishing) return;
             IsFinishing = true;
             Host.Post(() =>
