@@ -30,11 +30,12 @@ namespace FW_Android.Klasy
             }
             string dbPath = pathToDB(Constans.DBFileName, kontekst);
             bool createTables = false;
-            // Every call replaces the shared connection, so callers must use db only after
-            // createDB has run.
-            db = new SQLiteConnection(dbPath);
+            // The first call opens the shared connection and later calls keep it, so callers
+            // must use db only after createDB has run.
+            if (db == null)
+                db = new SQLiteConnection(dbPath);
             // An empty table list for "serwisant" means the opened file has no such table. When
-            // the table exists, the method returns with db set to the connection it just opened.
+            // the table exists, the method returns with db set to the shared connection.
             if (db.GetTableInfo("serwisant").Count == 0)
             {
                 createTables = true;

@@ -31,6 +31,8 @@ namespace FW_Android.Tests
             Server = OfficeServer.Start("http://127.0.0.1:0");
             Office = OfficeServer.Data;
             Constans.APIAddress = Server.Urls.First() + "/";
+            // A new phone is a new app process: the app has not opened its database yet.
+            DbSynchro.db = null;
             Phone = new Phone(dir);
         }
 
