@@ -26,7 +26,7 @@ namespace FW_Android.Klasy
         /// Sends every order of the current technician whose status is 98 or 49, one POST per
         /// order, with all of its related rows and pictures. Being async void, callers cannot await
         /// it or see its exceptions; every failure ends in the catch blocks below, which stop the
-        /// remaining orders.
+        /// remaining orders and show the error's message as a toast.
         /// </summary>
         async public static void WyslijPozycje(Context kontekst)
         {
@@ -201,10 +201,10 @@ namespace FW_Android.Klasy
                             }
                             else
                             {
-                                // The server's response body is shown as it is. The loop then goes
-                                // on to the next order.
+                                // The server's response body is shown as it is, on the main thread,
+                                // as this runs off it. The loop then goes on to the next order.
                                 string message = await response.Content.ReadAsStringAsync();
-                                Toast.MakeText(kontekst, message, ToastLength.Long).Show();
+                                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, message, ToastLength.Long).Show());
                             }
 
                         }
@@ -214,21 +214,21 @@ namespace FW_Android.Klasy
                 }
                 else
                 {
-                    Toast.MakeText(kontekst, "No internet connection", ToastLength.Long).Show();
+                    new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, "No internet connection", ToastLength.Long).Show());
                 }
             }
             catch (StorageException px)
             {
-
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, px.Message, ToastLength.Long).Show());
             }
-            catch (ProtocolViolationException)
+            catch (ProtocolViolationException pv)
             {
-
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, pv.Message, ToastLength.Long).Show());
             }
 
             catch (Exception ss)
             {
-
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, ss.Message, ToastLength.Long).Show());
             }
             finally
             {
@@ -240,8 +240,8 @@ namespace FW_Android.Klasy
         }
 
         /// <summary>
-        /// Uploads every queued text message and deletes each row after its POST returns, whatever
-        /// the response status was.
+        /// Uploads every queued text message and deletes each row the server took (status 200); a
+        /// row the server answers otherwise stays queued for the next call.
         /// </summary>
         public static async Task WyslijPozycjeZlecenie2(Context kontekst)
         {
@@ -272,14 +272,14 @@ namespace FW_Android.Klasy
                                 "application/json");
 
                     response = await client.PostAsync("api/mobileapi/uploadtextmessage", content);
-
+                    if (response.StatusCode != System.Net.HttpStatusCode.OK)
+                        continue;
                 }
 
                 lock (DbSynchro.SyncObject)
                 {
-                    // The delete runs whenever PostAsync returns without an exception, even on an
-                    // error status. If the POST throws, this row and the ones after it stay queued
-                    // for the next call.
+                    // The delete runs only when the server answered 200. If the POST throws, this
+                    // row and the ones after it stay queued for the next call.
                     DbSynchro.db.Delete(item);
                 }
             }

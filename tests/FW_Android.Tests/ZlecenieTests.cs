@@ -205,6 +205,39 @@ namespace FW_Android.Tests
             }
         }
 
+        [Fact]
+        public void DalejWithTheOfficeDownSaysSo()
+        {
+            using (var app = new AppSession())
+            {
+                OpenJob(app, 1001);
+                app.Run("tap pracaButton", "tap pracaButton", "tap zakonczButton", "dialog positive");
+                app.Server.StopAsync().Wait();
+                app.Run("tap dalejButton");
+                app.WaitFor<Start>();
+                app.WaitUntil(() => Host.Toasts.ToList().Any(t => t.Contains("Connection refused")), "the failure shown");
+                Assert.Equal(98, Job(1001).status);
+            }
+        }
+
+        [Fact]
+        public void DalejKeepsATextMessageTheOfficeDidNotTake()
+        {
+            using (var app = new AppSession())
+            {
+                OpenJob(app, 1001);
+                lock (DbSynchro.SyncObject)
+                    DbSynchro.db.Insert(new TextMessages { firmaID = 1, name = "Klient prosi o telefon", modified = DateTime.Now });
+                app.Run("tap pracaButton", "tap pracaButton", "tap zakonczButton", "dialog positive");
+                // The office answers every call with 404.
+                Constans.APIAddress += "brak/";
+                int toasts = Host.Toasts.Count;
+                app.Run("tap dalejButton");
+                app.WaitUntil(() => Host.Toasts.Count > toasts, "the office's answer shown");
+                Assert.Single(Rows<TextMessages>(m => m.name == "Klient prosi o telefon"));
+            }
+        }
+
         [Theory]
         [InlineData("przerwijButton", 49, 50)]
         [InlineData("zakonczButton", 98, 99)]
