@@ -129,9 +129,8 @@ namespace FW_Android.Klasy
                                                 }
 
                                                 // For status 50 the existing devices and their extra
-                                                // fields are kept, yet the server's devices below
-                                                // are still inserted. A status 50 refresh can
-                                                // therefore leave duplicate device rows.
+                                                // fields are kept, so the server's devices below
+                                                // are not inserted again.
                                                 if (item.status != 50)
                                                 {
                                                     lock (SyncObject)
@@ -156,7 +155,7 @@ namespace FW_Android.Klasy
 
                                                 // Devices are stored with the job's zlecenieID and
                                                 // guid, not the values on the server device record.
-                                                if (item.urzadzenieZlecenie != null && item.urzadzenieZlecenie.Count > 0)
+                                                if (item.status != 50 && item.urzadzenieZlecenie != null && item.urzadzenieZlecenie.Count > 0)
                                                 {
                                                     foreach (var serervurz in item.urzadzenieZlecenie)
                                                     {
@@ -179,12 +178,11 @@ namespace FW_Android.Klasy
                                                             db.Insert(urzadzenie);
                                                         }
 
-                                                        // urzadzeniePolaDodatkowe is not null-checked; a
-                                                        // null list throws here and ends the whole sync.
+                                                        // A null urzadzeniePolaDodatkowe means no fields.
                                                         // Fields are matched to a device only by
                                                         // urzadzeniaKlienciID, so two devices with the same
                                                         // customer-device ID both receive the same fields.
-                                                        if (item.urzadzeniePolaDodatkowe.Where(w => w.urzadzeniaKlienciID == serervurz.urzadzeniaKlienciID).ToList().Count > 0)
+                                                        if (item.urzadzeniePolaDodatkowe != null && item.urzadzeniePolaDodatkowe.Where(w => w.urzadzeniaKlienciID == serervurz.urzadzeniaKlienciID).ToList().Count > 0)
                                                         {
                                                             foreach (var serverPole in item.urzadzeniePolaDodatkowe.Where(w => w.urzadzeniaKlienciID == serervurz.urzadzeniaKlienciID).ToList())
                                                             {
@@ -227,9 +225,8 @@ namespace FW_Android.Klasy
 
 
 
-                                                // A null checkList throws here, after the job row
-                                                // has already been updated.
-                                                if (item.checkList.Count > 0)
+                                                // A null checkList means no checklists.
+                                                if (item.checkList != null && item.checkList.Count > 0)
                                                 {
                                                     foreach (var chklst in item.checkList)
                                                     {
@@ -316,6 +313,7 @@ namespace FW_Android.Klasy
                                                         lng = item.lng,
                                                         tasksOpened = item.tasksOpened,
                                                         locationDescryption = item.locationDescryption,
+                                                        paymentMethodID = item.paymentMethodID,
                                                         typDokumentu = item.typDokumentu,
                                                         sposobnaliczaniaWartosci = item.sposobnaliczaniaWartosci,
                                                         rabat = item.rabat,
@@ -329,9 +327,8 @@ namespace FW_Android.Klasy
                                                     }
                                                     // Alerts are inserted without taking the lock; the
                                                     // outer lock already held covers them. A null
-                                                    // jobAlerts list throws into the per-item catch
-                                                    // after the job row is already stored.
-                                                    foreach (var jobMobileAlerts in item.jobAlerts)
+                                                    // jobAlerts list means no alerts.
+                                                    foreach (var jobMobileAlerts in item.jobAlerts ?? new List<jobsMobileAlerts>())
                                                     {
                                                         db.Insert(new jobsMobileAlerts
                                                         {
@@ -359,9 +356,8 @@ namespace FW_Android.Klasy
                                                             }
                                                             // Field lookup is the same as on the update path,
                                                             // but without the Count guard. A null
-                                                            // urzadzeniePolaDodatkowe throws into the per-item
-                                                            // catch.
-                                                            foreach (var itemPole in item.urzadzeniePolaDodatkowe.Where(w => w.urzadzeniaKlienciID == serervurz.urzadzeniaKlienciID).ToList())
+                                                            // urzadzeniePolaDodatkowe means no fields.
+                                                            foreach (var itemPole in (item.urzadzeniePolaDodatkowe ?? new List<urzadzeniePolaDodatkowe>()).Where(w => w.urzadzeniaKlienciID == serervurz.urzadzeniaKlienciID).ToList())
                                                             {
                                                                 var Uzadzeniepole = new urzadzeniePolaDodatkowe
                                                                 {
@@ -390,7 +386,7 @@ namespace FW_Android.Klasy
                                                     // New checklists are not checked for duplicate
                                                     // checkListID, and they keep the server's
                                                     // opisSerwisanta while wykonane is forced to false.
-                                                    foreach (var itemCheckList in item.checkList)
+                                                    foreach (var itemCheckList in item.checkList ?? new List<CheckList>())
                                                     {
                                                         CheckList chk = new CheckList
                                                         {

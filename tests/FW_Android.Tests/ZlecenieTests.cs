@@ -272,6 +272,41 @@ namespace FW_Android.Tests
             }
         }
 
+        /// <summary>An interrupted job goes up with the office's payment method; the office's later change brings its devices once.</summary>
+        [Fact]
+        public void InterruptedJobKeepsItsPaymentMethodAndItsDevicesOnce()
+        {
+            using (var app = new AppSession())
+            {
+                OpenJob(app, 1001);
+                app.Run("tap pracaButton", "tap pracaButton", "tap przerwijButton", "tap wyslijButton");
+                app.WaitUntil(() => Job(1001).status == 50 && (int)OfficeJob(app, 1001)["status"] == 50, "the job sent");
+                Assert.Equal(1, (int?)OfficeJob(app, 1001)["paymentMethodID"]);
+                lock (app.Office.Sync)
+                {
+                    app.Office.FindJob(1001)["opis"] = "Zmieniony opis";
+                    app.Office.FindJob(1001)["modified"] = DateTime.Now.AddMinutes(1).ToString(OfficeStandIn.OfficeData.DateFormat, System.Globalization.CultureInfo.InvariantCulture);
+                }
+                app.Run("back", "tap menuButton", "tap sideMenu 0");
+                app.WaitUntil(() => Job(1001).opis == "Zmieniony opis", "the office's change");
+                Assert.Equal(2, Rows<UrzadzenieZlecenie>(u => u.zlecenieID == 1001).Length);
+                Assert.Equal(5, Rows<urzadzeniePolaDodatkowe>(p => p.zlecenieID == 1001).Length);
+            }
+        }
+
+        [Fact]
+        public void JobWithoutAlertsComesWithItsDevicesAndChecklist()
+        {
+            using (var app = new AppSession())
+            {
+                lock (app.Office.Sync) app.Office.FindJob(1003).Remove("jobAlerts");
+                app.LogIn();
+                app.WaitUntil(() => Job(1003) != null, "job 1003 on the phone");
+                Assert.Single(Rows<UrzadzenieZlecenie>(u => u.zlecenieID == 1003));
+                Assert.Equal(2, Rows<CheckList>(c => c.zlecenieID == 1003).Length);
+            }
+        }
+
         [Theory]
         [InlineData(-1, false, "Empty", null)]
         [InlineData(1, false, "Ok", "0000e5a1-0000-4000-8000-000000000002")]
