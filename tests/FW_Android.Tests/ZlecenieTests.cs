@@ -228,6 +228,39 @@ namespace FW_Android.Tests
             }
         }
 
+        [Fact]
+        public void DalejWithTheOfficeDownSaysSo()
+        {
+            using (var app = new AppSession())
+            {
+                OpenJob(app, 1001);
+                app.Run("tap pracaButton", "tap pracaButton", "tap zakonczButton", "dialog positive");
+                app.Server.StopAsync().Wait();
+                app.Run("tap dalejButton");
+                app.WaitFor<Start>();
+                app.WaitUntil(() => Host.Toasts.ToList().Any(t => t.Contains("Connection refused")), "the failure shown");
+                Assert.Equal(98, Job(1001).status);
+            }
+        }
+
+        [Fact]
+        public void DalejKeepsATextMessageTheOfficeDidNotTake()
+        {
+            using (var app = new AppSession())
+            {
+                OpenJob(app, 1001);
+                lock (DbSynchro.SyncObject)
+                    DbSynchro.db.Insert(new TextMessages { firmaID = 1, name = "Klient prosi o telefon", modified = DateTime.Now });
+                app.Run("tap pracaButton", "tap pracaButton", "tap zakonczButton", "dialog positive");
+                // The office answers every call with 404.
+                Constans.APIAddress += "brak/";
+                int toasts = Host.Toasts.Count;
+                app.Run("tap dalejButton");
+                app.WaitUntil(() => Host.Toasts.Count > toasts, "the office's answer shown");
+                Assert.Single(Rows<TextMessages>(m => m.name == "Klient prosi o telefon"));
+            }
+        }
+
         [Theory]
         [InlineData("przerwijButton", 49, 50)]
         [InlineData("zakonczButton", 98, 99)]
@@ -282,6 +315,41 @@ namespace FW_Android.Tests
                 down.StopAsync().Wait();
                 Assert.Equal(98, Job(1001).status);
                 Assert.Contains("wyslijButton Button \"", app.Run("screen"));
+            }
+        }
+
+        /// <summary>An interrupted job goes up with the office's payment method; the office's later change brings its devices once.</summary>
+        [Fact]
+        public void InterruptedJobKeepsItsPaymentMethodAndItsDevicesOnce()
+        {
+            using (var app = new AppSession())
+            {
+                OpenJob(app, 1001);
+                app.Run("tap pracaButton", "tap pracaButton", "tap przerwijButton", "tap wyslijButton");
+                app.WaitUntil(() => Job(1001).status == 50 && (int)OfficeJob(app, 1001)["status"] == 50, "the job sent");
+                Assert.Equal(1, (int?)OfficeJob(app, 1001)["paymentMethodID"]);
+                lock (app.Office.Sync)
+                {
+                    app.Office.FindJob(1001)["opis"] = "Zmieniony opis";
+                    app.Office.FindJob(1001)["modified"] = DateTime.Now.AddMinutes(1).ToString(OfficeStandIn.OfficeData.DateFormat, System.Globalization.CultureInfo.InvariantCulture);
+                }
+                app.Run("back", "tap menuButton", "tap sideMenu 0");
+                app.WaitUntil(() => Job(1001).opis == "Zmieniony opis", "the office's change");
+                Assert.Equal(2, Rows<UrzadzenieZlecenie>(u => u.zlecenieID == 1001).Length);
+                Assert.Equal(5, Rows<urzadzeniePolaDodatkowe>(p => p.zlecenieID == 1001).Length);
+            }
+        }
+
+        [Fact]
+        public void JobWithoutAlertsComesWithItsDevicesAndChecklist()
+        {
+            using (var app = new AppSession())
+            {
+                lock (app.Office.Sync) app.Office.FindJob(1003).Remove("jobAlerts");
+                app.LogIn();
+                app.WaitUntil(() => Job(1003) != null, "job 1003 on the phone");
+                Assert.Single(Rows<UrzadzenieZlecenie>(u => u.zlecenieID == 1003));
+                Assert.Equal(2, Rows<CheckList>(c => c.zlecenieID == 1003).Length);
             }
         }
 
