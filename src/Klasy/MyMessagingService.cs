@@ -117,8 +117,8 @@ namespace FW_Android.Klasy
                 builder.SetContentTitle(Resources.GetString(Resource.String.AckaJ));
                 builder.SetContentText(Resources.GetString(Resource.String.PowiadomienieN_O) + " " + nrZlecenia);
 
-                // Requires a "title" key. "popraw" swaps in the edited-job wording.
-                if (message.Data["title"] == "popraw")
+                // An optional "title" key: "popraw" swaps in the edited-job wording.
+                if (message.Data.TryGetValue("title", out var title) && title == "popraw")
                 {
                     builder.SetContentTitle(Resources.GetString(Resource.String.JobEdited));
                     // "[numer]" in the resource string becomes a space plus the job number.
@@ -253,7 +253,7 @@ namespace FW_Android.Klasy
                 builder.SetContentTitle(Resources.GetString(Resource.String.AckaJ));
                 builder.SetContentText("Zostałeś dodany jako dodatkowy pracownik" + " " + nrZlecenia);
 
-                if (message.Data["title"] == "popraw")
+                if (message.Data.TryGetValue("title", out var title) && title == "popraw")
                 {
                     builder.SetContentTitle(Resources.GetString(Resource.String.JobEdited));
                     builder.SetContentText(Resources.GetString(Resource.String.JobEditedBody).Replace("[numer]", " " + nrZlecenia));

@@ -15,8 +15,8 @@ namespace FW_Android.Klasy
 
 
         /// <summary>
-        /// Asks the server to send custom notifications. When there is no connection, nothing is
-        /// sent and no message is shown.
+        /// Asks the server to send custom notifications. When there is no connection or the server
+        /// is not reached, nothing is sent and no message is shown.
         /// </summary>
         public async void Wyslij(int firmaid, int rodzaj, int workerid, Context kontekst)
         {
@@ -49,20 +49,25 @@ namespace FW_Android.Klasy
 
                     HttpResponseMessage response = null;
 
-
-                    response = await client.PostAsync("api/mobileapi/sendcustomnotifications/", Cont);
-
-                    // Only 200 counts as success. Any other status shows the response body as a
-                    // long toast.
-                    if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                    try
                     {
+                        response = await client.PostAsync("api/mobileapi/sendcustomnotifications/", Cont);
 
+                        // Only 200 counts as success. Any other status shows the response body as a
+                        // long toast.
+                        if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                        {
+
+                        }
+                        else
+                        {
+                            var result = await response.Content.ReadAsStringAsync();
+                            Toast.MakeText(kontekst, result, ToastLength.Long).Show();
+
+                        }
                     }
-                    else
+                    catch (Exception)
                     {
-                        var result = await response.Content.ReadAsStringAsync();
-                        Toast.MakeText(kontekst, result, ToastLength.Long).Show();
-
                     }
 
                 }

@@ -66,6 +66,7 @@ namespace FW_Android.Tests
         [Theory]
         [InlineData("zlecenieDodaj", "nowe", "Nowe zlecenie: Otrzymałeś nowe zlecenie ZL/1010/2026")]
         [InlineData("zlecenieDodaj", "popraw", "Zmiana zlecenia: Zlecenie ZL/1010/2026 zostało zmienione")]
+        [InlineData("zlecenieDodaj", null, "Nowe zlecenie: Otrzymałeś nowe zlecenie ZL/1010/2026")]
         [InlineData("extraworker", "nowe", "Nowe zlecenie: Zostałeś dodany jako dodatkowy pracownik ZL/1010/2026")]
         [InlineData("zamowienie", "nowe", "Zamówienie części: Zmienił się status zamówienia do zlecenia ZL/1010/2026")]
         public void PushOfAJobDownloadsItAndItsNotificationOpensIt(string rodzaj, string title, string text)
@@ -81,7 +82,7 @@ namespace FW_Android.Tests
                     foreach (var list in new[] { "checkList", "urzadzenieZlecenie", "urzadzeniePolaDodatkowe", "jobAlerts" }) job[list] = new JsonArray();
                     app.Office.Jobs.Add(job);
                 }
-                app.Run("push rodzaj=" + rodzaj + " zlecenieID=1010 numerZlecenia=ZL/1010/2026 title=" + title);
+                app.Run("push rodzaj=" + rodzaj + " zlecenieID=1010 numerZlecenia=ZL/1010/2026" + (title == null ? "" : " title=" + title));
                 app.WaitUntil(() => Notification(0) == text, "the notification");
                 Assert.NotNull(Job(1010));
                 app.Run("notification 0");
@@ -192,17 +193,25 @@ namespace FW_Android.Tests
             }
         }
 
-        [Fact]
-        public void TrackingWithGpsOffAlertsTheTechnicianAndTheOffice()
+        /// <summary>The technician's alert comes also when the office cannot be reached (its server stopped).</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TrackingWithGpsOffAlertsTheTechnicianAndTheOffice(bool officeReached)
         {
             using (var app = LogIn())
             {
                 Settings(0, 1, alertGpsOff: true);
+                if (!officeReached) app.Server.StopAsync().Wait();
                 app.Run("gps off");
-                app.WaitUntil(() => Office(app, "notifications").Length == 1, "the office told");
-                var n = Office(app, "notifications")[0];
-                Assert.Equal(new[] { 1, 1, 1 }, new[] { (int)n["firmaID"], (int)n["rodzaj"], (int)n["workerid"] });
-                Assert.StartsWith("Lokalizacja jest wyłączona", Notification(0));
+                app.WaitUntil(() => Notification(0)?.StartsWith("Lokalizacja jest wyłączona") == true, "the alert");
+                if (officeReached) app.WaitUntil(() => Office(app, "notifications").Length == 1, "the office told");
+                else System.Threading.Thread.Sleep(500);
+                Assert.DoesNotContain("app error", app.Run("screen"));
+                var told = Office(app, "notifications");
+                Assert.Equal(officeReached ? 1 : 0, told.Length);
+                if (officeReached)
+                    Assert.Equal(new[] { 1, 1, 1 }, new[] { (int)told[0]["firmaID"], (int)told[0]["rodzaj"], (int)told[0]["workerid"] });
             }
         }
 
@@ -214,9 +223,12 @@ namespace FW_Android.Tests
             using (var app = new AppSession())
             {
                 app.Prefs.Edit().PutInt("serwisantid", serwisantid).PutInt("firmaid", 1).Commit();
+                DbSynchro.db = null; // a phone just started: the app has not opened its database yet
                 app.Run("boot");
                 Assert.Null(Host.Top);
                 Assert.Equal(started, Host.Services.ToList().Any(s => s is PozycjaSerwisant));
+                // Location switched off before the app is opened.
+                Assert.DoesNotContain("app error", app.Run("gps off"));
             }
         }
 
@@ -227,7 +239,7 @@ namespace FW_Android.Tests
             {
                 OpenJob1001(app);
                 app.Run("tap dojazdButton", "gps 52.20 21.00", "gps 52.21 21.00", "gps 52.22 21.00");
-                app.WaitUntil(() => Job(1001).kilometry == 0.045m, "three positions of the route");
+                app.WaitUntil(() => Job(1001).kilometry == 0.45m, "three positions of the route");
                 app.Run("tap dojazdButton", "gps 52.23 21.00", "tap pracaButton", "tap pracaButton", "tap przerwijButton", "tap wyslijButton");
                 app.WaitUntil(() => Office(app, "synchroLog").Length == 1, "the job sent");
                 var route = Office(app, "pozycjeGPS").Where(p => (int)p["zlecenieid"] == 1001).ToArray();

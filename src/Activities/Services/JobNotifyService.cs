@@ -114,11 +114,10 @@ namespace FW_Android.Activities.Services
 
         public override void OnDestroy()
         {
-            // Runs only if OnStartCommand set up the manager for a nonzero job; with id 0 the
-            // manager is still null here.
-            t.Stop();
-            notificationManager.Cancel(id_zlecenia);
-            notificationManager.Dispose();
+            // Started without a job there is no timer and no manager.
+            t?.Stop();
+            notificationManager?.Cancel(id_zlecenia);
+            notificationManager?.Dispose();
             base.OnDestroy();
         }
 

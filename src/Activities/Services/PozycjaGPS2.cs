@@ -172,10 +172,10 @@ namespace FW_Android.Activities.Services
 
                         DbSynchro.db.Insert(p);
 
-                        // Each fix adds 0.015 to the job's kilometry, independent of the real
-                        // distance; throws if the job row is missing.
+                        // Each fix adds 0.15 (the 150 m between fixes) to the job's kilometry,
+                        // independent of the real distance; throws if the job row is missing.
                         Zlecenia z = DbSynchro.db.Table<Zlecenia>().Where(t => t.zlecenieID == zlecenieId).FirstOrDefault();
-                        z.kilometry += new decimal(0.015);
+                        z.kilometry += new decimal(0.15);
                         DbSynchro.db.Update(z);
 
                     }

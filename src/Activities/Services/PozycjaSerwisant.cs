@@ -81,7 +81,7 @@ namespace FW_Android.Activities.Services
 
                 Criteria criteriaForLocationService = new Criteria
                 {
-                    Accuracy = Accuracy.High,
+                    Accuracy = Accuracy.Fine,
                     PowerRequirement = Power.NoRequirement
                 };
 
@@ -252,9 +252,16 @@ namespace FW_Android.Activities.Services
         /// </summary>
         public async void OnProviderDisabled(string provider)
         {  
+            if (DbSynchro.db == null)
+            {
+                // Started at boot, the service may see location switched off before the app
+                // opens the database.
+                DbSynchro.createDB(this);
+            }
+
             lock (DbSynchro.SyncObject)
             {
-                if (DbSynchro.db.Table<FW_Android.Klasy.Baza.ustawienia>().FirstOrDefault().czyGPSdojazd)
+                if (DbSynchro.db.Table<FW_Android.Klasy.Baza.ustawienia>().FirstOrDefault()?.czyGPSdojazd == true)
                 {
                     powiadomienieGPS();
                 }

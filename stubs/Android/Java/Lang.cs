@@ -39,6 +39,7 @@ namespace Java.Lang
     }
     public class RuntimeException : Exception { public RuntimeException(string m) : base(m) { } }
     public class IllegalStateException : Exception { public IllegalStateException(string m) : base(m) { } }
+    public class IllegalArgumentException : RuntimeException { public IllegalArgumentException(string m) : base(m) { } }
 
     /// <summary>java.lang.Long, as the Telerik binding hands dates (SelectedDates).</summary>
     public sealed class Long : Object

@@ -24,7 +24,13 @@ namespace Android.Locations
 
     public class Criteria : Java.Lang.Object
     {
-        public Accuracy Accuracy { get; set; }
+        Accuracy accuracy;
+        /// <summary>As Android's setAccuracy: no requirement, fine or coarse; any other value (High) is refused.</summary>
+        public Accuracy Accuracy
+        {
+            get => accuracy;
+            set => accuracy = value >= Accuracy.NoRequirement && value <= Accuracy.Coarse ? value : throw new Java.Lang.IllegalArgumentException("accuracy=" + (int)value);
+        }
         public Power PowerRequirement { get; set; }
     }
 
