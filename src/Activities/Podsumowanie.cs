@@ -258,16 +258,19 @@ namespace FW_Android.Activities
                 AlertDialog.Builder builder = new AlertDialog.Builder(kontekst);
                 builder.SetTitle(GetString(FW_Android.Resource.String.km));
                 EditText edit = new EditText(kontekst);
-                edit.InputType = Android.Text.InputTypes.NumberFlagDecimal;
+                edit.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
                 edit.Text = zlecenie.kilometry.ToString();
                 builder.SetView(edit);
                 builder.SetPositiveButton(kontekst.Resources.GetString(FW_Android.Resource.String.ok), delegate
                 {
+                    // Commas become dots before an invariant-culture parse, so "12,5" and "12.5"
+                    // both give 12.5; an empty or non-numeric text changes neither the label nor
+                    // the job row.
+                    decimal kilometry;
+                    if (!decimal.TryParse(edit.Text.Replace(',', '.'), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out kilometry))
+                        return;
                     e.View.FindViewById<TextView>(Resource.Id.razemStat).Text = edit.Text;
-                    // The label is updated before decimal.Parse runs. Parse uses the current
-                    // culture and throws on empty or non-numeric text, so the label can change
-                    // even when the job row is not saved.
-                    zlecenie.kilometry = decimal.Parse(edit.Text);
+                    zlecenie.kilometry = kilometry;
                     Klasy.DbSynchro.db.Update(zlecenie);
                 });
                 builder.Show();
@@ -476,16 +479,27 @@ namespace FW_Android.Activities
                     {
                         dojazdOD.data = DateTime.Parse(dataODDojazd.Text + " " + czasODDojazd.Text);
                         dojazdOD.modified = DateTime.Now;
-                        dojazdDo.data = DateTime.Parse(dataDODojazd.Text + " " + czasDODojazd.Text);
-                        dojazdDo.modified = DateTime.Now;
+                        if (dojazdDo != null)
+                        {
+                            dojazdDo.data = DateTime.Parse(dataDODojazd.Text + " " + czasDODojazd.Text);
+                            dojazdDo.modified = DateTime.Now;
+                        }
                     }
 
 
-                    pracaOD.data = DateTime.Parse(dataOD.Text + " " + czasOD.Text);
-                    pracaOD.modified = DateTime.Now;
+                    // A visit may have no work events yet (travel only); only the events it has
+                    // get new timestamps.
+                    if (pracaOD != null)
+                    {
+                        pracaOD.data = DateTime.Parse(dataOD.Text + " " + czasOD.Text);
+                        pracaOD.modified = DateTime.Now;
+                    }
 
-                    pracaDo.data = DateTime.Parse(dataDO.Text + " " + czasDO.Text);
-                    pracaDo.modified = DateTime.Now;
+                    if (pracaDo != null)
+                    {
+                        pracaDo.data = DateTime.Parse(dataDO.Text + " " + czasDO.Text);
+                        pracaDo.modified = DateTime.Now;
+                    }
 
                     // ladujStatystyki takes the same lock again. C# lock is reentrant on the same
                     // thread, so the nesting does not block.

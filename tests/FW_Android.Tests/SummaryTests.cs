@@ -121,6 +121,10 @@ namespace FW_Android.Tests
                 app.Run("tap StatystykiButton", "tap listaStaty 1", "type #0 12,5", "dialog positive");
                 Assert.Equal(new[] { "12,5" }, Texts(app.Run("screen"), "razemStat"));
                 Assert.Equal(12.5m, Db(() => DbSynchro.db.Table<Zlecenia>().First(z => z.zlecenieID == 1001).kilometry));
+                // A decimal point is taken too; a cleared field changes nothing.
+                app.Run("tap listaStaty 1", "type #0 7.5", "dialog positive", "tap listaStaty 1", "type #0 ", "dialog positive");
+                Assert.Equal(new[] { "7.5" }, Texts(app.Run("screen"), "razemStat"));
+                Assert.Equal(7.5m, Db(() => DbSynchro.db.Table<Zlecenia>().First(z => z.zlecenieID == 1001).kilometry));
 
                 // The visit's work from 11:00 to 10:45 is refused and the dialog stays; to 12:00 it is saved.
                 app.Run("tap listaStaty 0", "tap #6", "time 11:00", "dialog positive");
@@ -131,6 +135,22 @@ namespace FW_Android.Tests
                 Assert.Equal(new[] { DateTime.Today.AddHours(11), DateTime.Today.AddHours(12) },
                     Db(() => DbSynchro.db.Table<zdarzenie>().OrderBy(z => z.status).Select(z => z.data).ToList()));
                 Assert.Equal("01h 00min", Texts(screen, "praceText")[0]);
+            }
+        }
+
+        [Fact]
+        public void TheTravelOfAVisitWithoutWorkIsEdited()
+        {
+            using (var app = new AppSession())
+            {
+                LogIn(app);
+                Visit(1001, 0, (2, 8), (3, 8.5));
+                OpenSummary(app, 1001);
+                var screen = app.Run("tap StatystykiButton", "tap listaStaty 0", "item #2 1", "tap #14", "time 09:00", "dialog positive");
+                Assert.DoesNotContain("-- dialog", screen);
+                Assert.Equal(new[] { DateTime.Today.AddHours(8), DateTime.Today.AddHours(9) },
+                    Db(() => DbSynchro.db.Table<zdarzenie>().OrderBy(z => z.status).Select(z => z.data).ToList()));
+                Assert.Equal("01h 00min", Texts(screen, "dojazdyText")[0]);
             }
         }
 
