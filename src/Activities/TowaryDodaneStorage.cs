@@ -120,9 +120,10 @@ namespace FW_Android.Activities
                 // First() throws if the order has no booking row for this product.
                 spinnerSelection = DbSynchro.db.Table<MobileProductsJobs>().Where(z=> z.zlecenieID == zlecenieid && z.productID == towarID).ToList().First().TypeOfProReleID;
             }
+            // The selection is set after the adapter, as setting an adapter selects its first entry.
+            spinner.Adapter = adapter;
             spinner.SetSelection(TypeOfProRele.FindIndex(z => z.TypeOfProReleID == spinnerSelection));
 
-            spinner.Adapter = adapter;
             linearLayout.AddView(statusText);
             linearLayout.AddView(uwagi);
             linearLayout.AddView(labelSpinner);
@@ -156,11 +157,16 @@ namespace FW_Android.Activities
                 // difference between old and new.
                 decimal tempIlo = temp.ilosc;
 
-                temp.TypeOfProReleID = TypeOfProRele[spinner.SelectedItemPosition].TypeOfProReleID;
+                // With no kind of release selected (none stored, or the company has none) the
+                // stored kind stays.
+                temp.TypeOfProReleID = spinner.SelectedItemPosition >= 0 && spinner.SelectedItemPosition < TypeOfProRele.Count ? TypeOfProRele[spinner.SelectedItemPosition].TypeOfProReleID : spinnerSelection;
 
                 // The typed value uses '.', so it is switched back to ',' before parsing, matching
-                // the parse of the stock text.
-                temp.ilosc = decimal.Parse(uwagi.Text.Replace('.', ','));
+                // the parse of the stock text; an empty or non-numeric text keeps the dialog open.
+                decimal nowaIlosc;
+                if (!decimal.TryParse(uwagi.Text.Replace('.', ','), out nowaIlosc))
+                    return;
+                temp.ilosc = nowaIlosc;
 
                 if (((ilosc > temp.ilosc) && temp.ilosc > 0) || tempIlo >= temp.ilosc)
                 {
@@ -176,6 +182,7 @@ namespace FW_Android.Activities
                             var temp2 = DbSynchro.db.Table<MobileProductsJobs>().Where(p => p.zlecenieID == zlecenieid && p.productID == temp.productID).First();
 
                             temp2.ilosc = temp.ilosc;
+                            temp2.TypeOfProReleID = temp.TypeOfProReleID;
                             // Stored as text in "yyyy-MM-dd HH:mm" form, so seconds are not kept.
                             temp2.modified = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                             DbSynchro.db.Update(temp2);
@@ -217,12 +224,17 @@ namespace FW_Android.Activities
                 }
                 else if (ilosc == temp.ilosc)
                 {
+                    // Nothing is saved, so the row keeps the booked quantity for the next edit.
+                    temp.ilosc = tempIlo;
                     dialog.Dismiss();
                     dialog.Dispose();
                     alert.Dispose();
                 }
                 else
+                {
+                    temp.ilosc = tempIlo;
                     ((Activity)kontekst).RunOnUiThread(() => { Toast.MakeText(kontekst, "Za mały stan magazynowy!", ToastLength.Long).Show(); });
+                }
             };
 
         }

@@ -146,8 +146,8 @@ namespace FW_Android.Activities
                         zt1.ile = item.ile;
                         zt1.TypeOfProReleID = item.TypeOfProReleID;
                         // Commas are turned into dots before an invariant-culture parse, so "1,5"
-                        // and "1.5" both give 1.5; an empty or non-numeric quantity throws and
-                        // stops the loop, leaving earlier items already saved.
+                        // and "1.5" both give 1.5; the dialog takes only a quantity this parse
+                        // reads.
                         if (decimal.Parse(zt1.ile.Replace(',', '.'), CultureInfo.InvariantCulture) > 0)
                         {
                             lock (DbSynchro.SyncObject)
@@ -275,14 +275,18 @@ namespace FW_Android.Activities
 
             alertt.SetPositiveButton(kontekst.Resources.GetString(Resource.String.pobierz), (c, r) =>
             {
+                // An empty or non-numeric quantity is not taken, as saving could not read it.
+                decimal ile;
+                if (!decimal.TryParse(uwagi.Text.Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out ile))
+                    return;
                 // Copies the quantity into the tapped row's view so the list shows it before
                 // saving; recycled rows may later show it elsewhere.
                 EditText uwagii = e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile);
                 uwagii.Text = uwagi.Text;
                 TowaryWidok item1 = ObjectTypeHelper.Cast<TowaryWidok>(_listView.GetItemAtPosition(e.Position));
-                // If the company has no categories the spinner position is -1 and this index
-                // throws.
-                item1.TypeOfProReleID = TypeOfProRele[spinner.SelectedItemPosition].TypeOfProReleID;
+                // If the company has no categories the spinner position is -1 and no category
+                // (0) is stored.
+                item1.TypeOfProReleID = spinner.SelectedItemPosition >= 0 && spinner.SelectedItemPosition < TypeOfProRele.Count ? TypeOfProRele[spinner.SelectedItemPosition].TypeOfProReleID : 0;
                 item1.ile = uwagi.Text;
                 // Stores the same object the adapter holds, so later edits to it also change what
                 // the list displays.
@@ -399,6 +403,7 @@ namespace FW_Android.Activities
         public async void SkanowanieTwoaru()
         {
 
+            var kod = "";
             try
             {
 
@@ -412,7 +417,6 @@ namespace FW_Android.Activities
                 scanner.TopText = "Ptrzytrzymaj aparat nad kodem.";
                 scanner.BottomText = "Poczekaj chwilę aż kod zostanie zeskanowany";
 
-                var kod = "";
                 // Background loop that refocuses the camera every two seconds while the scan is
                 // open; it ends once kod is set to something non-empty.
                 new System.Threading.Thread(new System.Threading.ThreadStart(() =>
@@ -443,7 +447,8 @@ namespace FW_Android.Activities
             }
             catch (Exception ex)
             {
-
+                // A failed scan also ends the autofocus loop.
+                kod = "Koniec";
             }
         }
 

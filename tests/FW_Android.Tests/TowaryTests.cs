@@ -125,6 +125,36 @@ namespace FW_Android.Tests
             }
         }
 
+        [Fact]
+        public void AGoodWithAnEmptyQuantityIsNotTakenAndTheRestIsSaved()
+        {
+            using (var app = Start(storage: false))
+            {
+                OpenProducts(app);
+                app.Run("tap fab");
+                app.WaitFor<TowaryLista>();
+                app.Run("tap listView1 0", "dialog positive", "tap listView1 1", "type #2 2", "dialog positive", "tap zapiszTowar");
+                app.WaitFor<Towarydodane>();
+                Assert.Equal(new[] { "2" }, Rows<ZlecenieTowary>(z => z.ZlecenieId == Job).Select(z => z.ile).ToArray());
+            }
+        }
+
+        [Fact]
+        public void ACompanyWithoutKindsOfReleaseTakesGoods()
+        {
+            using (var app = Start(storage: false))
+            {
+                lock (DbSynchro.SyncObject) DbSynchro.db.DeleteAll<TypeOfProRele>();
+                OpenProducts(app);
+                app.Run("tap fab");
+                app.WaitFor<TowaryLista>();
+                app.Run("tap listView1 0", "type #2 2", "dialog positive", "tap zapiszTowar");
+                app.WaitFor<Towarydodane>();
+                var row = Rows<ZlecenieTowary>(z => z.ZlecenieId == Job).Single();
+                Assert.Equal(("2", 0), (row.ile, row.TypeOfProReleID));
+            }
+        }
+
         [Theory]
         [InlineData("uSZCZELKA", "Uszczelka drzwi 60x180\nUSZ60")]
         [InlineData("brak", null)]
@@ -213,6 +243,50 @@ namespace FW_Android.Tests
                 Assert.Equal(booked == 2, screen.Contains("toast: Za mały stan magazynowy!"));
                 Assert.Equal(booked == null ? new decimal[0] : new[] { (decimal)booked.Value }, Rows<MobileProductsJobs>(p => p.zlecenieID == Job).Select(p => p.ilosc).ToArray());
                 Assert.Equal((decimal)stock, Stock(11, 103));
+            }
+        }
+
+        [Fact]
+        public void EditingABookingShowsItsKindOfReleaseAndCountsFromTheBookedQuantity()
+        {
+            using (var app = Start())
+            {
+                // 2 of the 5 thermostats of storage 11 are on the job, as a sale; 3 are left.
+                lock (DbSynchro.SyncObject)
+                {
+                    DbSynchro.db.Insert(new MobileProductsJobs { zlecenieID = Job, productID = 103, ilosc = 2, storageID = 11, firmaID = 1, serwisantID = 1, TypeOfProReleID = 1 });
+                    var s = DbSynchro.db.Table<MobileStorageProducts>().Where(p => p.stroageID == 11 && p.productID == 103).First();
+                    s.ilosc = 3;
+                    DbSynchro.db.Update(s);
+                }
+                OpenProducts(app);
+                Assert.Contains("#4 Spinner selected \"Sprzedaż\"", app.Run("tap produkty_dodane 0"));
+                // A cleared quantity and a refused one keep the dialog open; the next try counts from the booked 2.
+                var screen = app.Run("type #2 ", "dialog positive");
+                Assert.Contains("-- dialog", screen);
+                Assert.DoesNotContain("error: ", screen);
+                Assert.Contains("toast: Za mały stan magazynowy!", app.Run("type #2 5", "dialog positive"));
+                app.Run("type #2 1", "item #4 0", "dialog positive");
+                var booked = Rows<MobileProductsJobs>(p => p.zlecenieID == Job).Single();
+                Assert.Equal((1m, 2), (booked.ilosc, booked.TypeOfProReleID));
+                Assert.Equal(4, Stock(11, 103));
+            }
+        }
+
+        [Fact]
+        public void ABookingOfACompanyWithoutKindsOfReleaseIsEdited()
+        {
+            using (var app = Start())
+            {
+                lock (DbSynchro.SyncObject)
+                {
+                    DbSynchro.db.DeleteAll<TypeOfProRele>();
+                    DbSynchro.db.Insert(new MobileProductsJobs { zlecenieID = Job, productID = 103, ilosc = 2, storageID = 11, firmaID = 1, serwisantID = 1 });
+                }
+                OpenProducts(app);
+                app.Run("tap produkty_dodane 0", "type #2 1", "dialog positive");
+                var booked = Rows<MobileProductsJobs>(p => p.zlecenieID == Job).Single();
+                Assert.Equal((1m, 0), (booked.ilosc, booked.TypeOfProReleID));
             }
         }
 
