@@ -218,7 +218,16 @@ namespace FW_Android.Activities
                         }
                     })).Start();
 
-                    ZXing.Result scanResult = await scanner.Scan(kontekst, option);
+                    ZXing.Result scanResult = null;
+                    try
+                    {
+                        scanResult = await scanner.Scan(kontekst, option);
+                    }
+                    catch (Exception)
+                    {
+                        // The camera could not scan (no permission or none free): nothing is added.
+                        Toast.MakeText(kontekst, "Error", ToastLength.Short).Show();
+                    }
                     kod = null;
                     if (scanResult != null)
                     {
@@ -269,7 +278,9 @@ namespace FW_Android.Activities
                         uwagiText.deleted = false;
                         uwagiText.modified = DateTime.Now;
 
-                        if (zlecenie.status < 50)
+                        // A job that is not on the phone is not sent from it, so its note goes
+                        // to the office at once, as for a sent job.
+                        if (zlecenie != null && zlecenie.status < 50)
                         {
                             lock (DbSynchro.SyncObject)
                             {

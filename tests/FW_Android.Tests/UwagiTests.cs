@@ -137,6 +137,22 @@ namespace FW_Android.Tests
         }
 
         [Fact]
+        public void ANoteOfAJobNoLongerOnThePhoneGoesToTheOffice()
+        {
+            using (var app = new AppSession())
+            {
+                app.LogIn();
+                OpenJob(app);
+                lock (DbSynchro.SyncObject) DbSynchro.db.Delete(Job());
+                app.Run("tap uwagiButton");
+                app.WaitFor<Uwagi>();
+                Add(app, "Klient prosi o fakturę");
+                app.WaitUntil(() => Host.Toasts.Contains("Added") && Notes().Length == 1, "Added");
+                Assert.Equal("Klient prosi o fakturę", (string)OfficeNote(app, Notes().Single().uwagiGuid)["uwagiText"]);
+            }
+        }
+
+        [Fact]
         public void ATapOnANoteEditsIt()
         {
             using (var app = new AppSession())
