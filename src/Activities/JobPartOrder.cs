@@ -137,6 +137,10 @@ namespace FW_Android.Activities
                 builder.SetView(lv);
                 builder.SetPositiveButton(kontekst.Resources.GetString(Resource.String.save), (c, t) =>
                 {
+                    // An empty or unreadable quantity changes nothing.
+                    decimal qnty;
+                    if (!decimal.TryParse(uwagi.Text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out qnty))
+                        return;
                     e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile).Text = uwagi.Text;
                     e.View.FindViewById<TextView>(Resource.Id.tv_zamownienie_nazwa).Text = nazwa.Text;
                     var sprzet = _listView.GetItemAtPosition(e.Position).Cast<TowaryWidok>();
@@ -150,7 +154,7 @@ namespace FW_Android.Activities
                         // twoarID.
                         OrderPartList orderPartList = DbSynchro.db.Table<OrderPartList>().Where(o => o.partListPhoneID == sprzet.twoarID).FirstOrDefault();
                         orderPartList.name = sprzet.nazwa;
-                        orderPartList.qnty = decimal.Parse(sprzet.ile, System.Globalization.CultureInfo.InvariantCulture);
+                        orderPartList.qnty = qnty;
                         DbSynchro.db.Update(orderPartList);
 
                         Order order = DbSynchro.db.Table<Order>().Where(o => o.phoneOrderID == phoneOrderID).FirstOrDefault();

@@ -143,6 +143,10 @@ namespace FW_Android.Tests
                 Assert.Equal(1.5m, part.qnty);
                 Assert.True(DateTime.Now - Stored(id).modified < TimeSpan.FromMinutes(1));
                 Assert.True(DateTime.Now - Stored(first).modified > TimeSpan.FromMinutes(30));
+                // A cleared quantity changes nothing.
+                screen = app.Run("tap listOrders 0", "type #4 ", "dialog positive");
+                Assert.Contains("tv_Towr_ile EditText \"1.5\"", screen);
+                Assert.Equal(1.5m, StoredParts(id).Single().qnty);
             }
         }
 
