@@ -124,44 +124,54 @@ namespace FW_Android.Activities
                                 kontekst.Resources.GetString(Resource.String.NewLocationPopulate), true, false);
                             progress.Show();
 
-                            BlobStorage c = new BlobStorage();
-                            CloudBlobContainer container = c.GetContainer(zlecenieGuid);
-
-                            bool existContainer = await container.ExistsAsync();
-
-                            if (!existContainer)
+                            try
                             {
-                                if (await container.CreateIfNotExistsAsync())
+                                BlobStorage c = new BlobStorage();
+                                CloudBlobContainer container = c.GetContainer(zlecenieGuid);
+
+                                bool existContainer = await container.ExistsAsync();
+
+                                if (!existContainer)
                                 {
-                                    BlobContainerPermissions permissions = await container.GetPermissionsAsync();
-                                    permissions.PublicAccess = BlobContainerPublicAccessType.Container;
+                                    if (await container.CreateIfNotExistsAsync())
+                                    {
+                                        BlobContainerPermissions permissions = await container.GetPermissionsAsync();
+                                        permissions.PublicAccess = BlobContainerPublicAccessType.Blob;
 
-                                    await container.SetPermissionsAsync(permissions);
+                                        await container.SetPermissionsAsync(permissions);
+                                    }
                                 }
+
+                                CloudBlockBlob blob = container.GetBlockBlobReference($"techFiles_{result.FileName}");
+
+                                using (var s = new FileStream(result.FullPath, FileMode.Open, FileAccess.Read))
+                                {
+                                    await blob.UploadFromStreamAsync(s);
+                                }
+
+                                if (!await DbSynchro.AddFileToJob(new AddJobFileAPI()
+                                {
+                                    Guid = Guid.Parse(zlecenieGuid),
+                                    FileName = name.Text,
+                                    Description = editDesc.Text,
+                                    FileUrl = blob.Uri.AbsoluteUri
+                                }))
+                                    throw new HttpRequestException(kontekst.Resources.GetString(Resource.String.ErrorWidok));
+
+                                var thread = new System.Threading.Thread(ladujDokumenty);
+                                thread.Start();
+
+                                progress.Dismiss();
+                                progress.Dispose();
+                                dialog.Dismiss();
+                                dialog.Dispose();
                             }
-
-                            CloudBlockBlob blob = container.GetBlockBlobReference($"techFiles_{result.FileName}");
-
-                            using (var s = new FileStream(result.FullPath, FileMode.Open, FileAccess.Read))
+                            catch (Exception ex)
                             {
-                                await blob.UploadFromStreamAsync(s);
+                                // The name dialog stays open, so the file can be saved again.
+                                progress.Dismiss();
+                                Toast.MakeText(kontekst, "Error - " + ex.Message, ToastLength.Long).Show();
                             }
-
-                            await DbSynchro.AddFileToJob(new AddJobFileAPI()
-                            {
-                                Guid = Guid.Parse(zlecenieGuid),
-                                FileName = name.Text,
-                                Description = editDesc.Text,
-                                FileUrl = blob.Uri.AbsoluteUri
-                            });
-
-                            var thread = new System.Threading.Thread(ladujDokumenty);
-                            thread.Start();
-
-                            progress.Dismiss();
-                            progress.Dispose();
-                            dialog.Dismiss();
-                            dialog.Dispose();
                         }
                         else
                         {
@@ -321,13 +331,18 @@ namespace FW_Android.Activities
                     List<DokumentyWidok> blobs = new List<DokumentyWidok>();
                     BlobContinuationToken continuationToken = null;
                     List<IListBlobItem> results = new List<IListBlobItem>();
-                    do
+                    // A job's container is made with its first uploaded file; until then only the
+                    // office's documents are listed.
+                    if (await blobContainer.ExistsAsync())
                     {
-                        var response = await blobContainer.ListBlobsSegmentedAsync(continuationToken);
-                        continuationToken = response.ContinuationToken;
-                        results.AddRange(response.Results);
+                        do
+                        {
+                            var response = await blobContainer.ListBlobsSegmentedAsync(continuationToken);
+                            continuationToken = response.ContinuationToken;
+                            results.AddRange(response.Results);
+                        }
+                        while (continuationToken != null);
                     }
-                    while (continuationToken != null);
 
                     foreach (var item in results)
                     {

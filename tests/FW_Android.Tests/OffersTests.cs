@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using FW_Android.Activities;
 using FW_Android.Klasy;
 using FW_Android.Klasy.Baza;
+using Microsoft.WindowsAzure.Storage.Blob;
 using OfficeStandIn;
 using StandIn;
 using Xunit;
@@ -152,6 +154,45 @@ namespace FW_Android.Tests
                 Assert.EndsWith(guid + "/techFiles_" + Path.GetFileName(file), (string)doc["url"]);
                 Assert.Equal("tabliczka znamionowa", await container.GetBlockBlobReference("techFiles_" + Path.GetFileName(file)).DownloadTextAsync());
                 app.WaitUntil(() => app.Phone.Screen().Contains("\"Tabliczka\"") && !app.Phone.Screen().Contains("-- dialog"), "the list again");
+            }
+        }
+
+        [Fact]
+        public async Task TheFirstFileMakesTheJobsContainerAndAFailedSaveCanBeRepeated()
+        {
+            using (var app = new AppSession())
+            {
+                string guid = await FreshOffer(app);
+                var container = new BlobStorage().GetContainer(guid);
+                await container.DeleteAsync();
+                string file = Path.Combine(Path.GetTempPath(), "tabliczka-" + Guid.NewGuid().ToString("N") + ".txt");
+                File.WriteAllText(file, "tabliczka znamionowa");
+
+                app.LogIn();
+                Menu(app, "Oferty zleceń");
+                app.WaitUntil(() => app.Phone.Screen().Contains("Kawiarnia Mocca"), "the offer");
+                app.Run("tap imgViewPinClient 0");
+                app.WaitFor<DokumentZlecenie>();
+                app.WaitUntil(() => app.Phone.Screen().Contains("Schemat ekspresu.pdf"), "the office's documents");
+
+                // The office cannot be reached: the name dialog stays for another try.
+                string office = Constans.APIAddress;
+                Constans.APIAddress = "http://127.0.0.1:1/";
+                app.Run("tap fab", "file " + file);
+                app.WaitUntil(() => app.Phone.Screen().Contains("\"Zapisz\""), "the name dialog");
+                app.Run("type #2 Tabliczka", "dialog positive");
+                app.WaitUntil(() => Toast("Error - Wystąpił błąd"), "the failure");
+                Assert.Contains("\"Zapisz\"", app.Run("screen"));
+                Assert.DoesNotContain("ProgressDialog", app.LastScreen);
+
+                Constans.APIAddress = office;
+                app.Run("dialog positive");
+                app.WaitUntil(() => app.Office.Arr("documents").OfType<JsonObject>().Any(d => (string)d["nazwa"] == "Tabliczka"), "the file at the office");
+                // Its files are read at their address, but the container does not list them.
+                Assert.Equal(BlobContainerPublicAccessType.Blob, (await container.GetPermissionsAsync()).PublicAccess);
+                var url = (string)app.Office.Arr("documents").OfType<JsonObject>().Single(d => (string)d["nazwa"] == "Tabliczka")["url"];
+                using (var http = new HttpClient())
+                    Assert.Equal("tabliczka znamionowa", await http.GetStringAsync(url));
             }
         }
 
