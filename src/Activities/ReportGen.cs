@@ -125,8 +125,9 @@ namespace FW_Android.Activities
 
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Toast.MakeText(this, e.Message, ToastLength.Long).Show();
             }
         }
 
@@ -197,7 +198,10 @@ namespace FW_Android.Activities
                         };
 
 
-                        await container.CreateIfNotExistsAsync();
+                        if (await container.CreateIfNotExistsAsync())
+                        {
+                            await container.SetPermissionsAsync(perms);
+                        }
 
 
                         CloudBlockBlob sign = container.GetBlockBlobReference("podpis_" + Guid.NewGuid().ToString() + ".jpg");
@@ -240,46 +244,55 @@ namespace FW_Android.Activities
         public async void PicSync()
         {
             var progressDialog2 = Android.App.ProgressDialog.Show(context, context.Resources.GetString(Resource.String.loading), context.Resources.GetString(Resource.String.wait), true, false);
-            var storageAccount = CloudStorageAccount.Parse(Constans.storageAddress);
-            var blobClient = storageAccount.CreateCloudBlobClient();
-
-
-            CloudBlobContainer container = blobClient.GetContainerReference("firma" + this.firmaID.ToString() + "zlecenie" + this.zlecenieID.ToString());
-
-            bool exists = await container.ExistsAsync();
-            if (!exists)
+            try
             {
-                if (await container.CreateIfNotExistsAsync())
+                var storageAccount = CloudStorageAccount.Parse(Constans.storageAddress);
+                var blobClient = storageAccount.CreateCloudBlobClient();
+
+
+                CloudBlobContainer container = blobClient.GetContainerReference("firma" + this.firmaID.ToString() + "zlecenie" + this.zlecenieID.ToString());
+
+                bool exists = await container.ExistsAsync();
+                if (!exists)
                 {
-                    var perms = await container.GetPermissionsAsync();
-                    perms.PublicAccess = BlobContainerPublicAccessType.Blob;
-                    await container.SetPermissionsAsync(perms);
+                    if (await container.CreateIfNotExistsAsync())
+                    {
+                        var perms = await container.GetPermissionsAsync();
+                        perms.PublicAccess = BlobContainerPublicAccessType.Blob;
+                        await container.SetPermissionsAsync(perms);
+                    }
                 }
-            }
 
-            List<Klasy.Baza.Zdjecia> lista = new List<Klasy.Baza.Zdjecia>();
-            lock (DbSynchro.SyncObject)
-            {
-                lista = DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Where(x => x.zlecenieID == this.zlecenieID && x.synchronized == false).ToList();
-            }
-
-            foreach (var i in lista)
-            {
-                using (var srm = new StreamReader(i.sciezka))
-                {
-                    CloudBlockBlob blob = container.GetBlockBlobReference(System.IO.Path.GetFileName(i.sciezka));//nazwa pic
-                    await blob.UploadFromStreamAsync(srm.BaseStream);
-                }
-                i.synchronized = true;
+                List<Klasy.Baza.Zdjecia> lista = new List<Klasy.Baza.Zdjecia>();
                 lock (DbSynchro.SyncObject)
                 {
-                    DbSynchro.db.Update(i);
+                    lista = DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Where(x => x.zlecenieID == this.zlecenieID && x.synchronized == false).ToList();
                 }
 
+                foreach (var i in lista)
+                {
+                    using (var srm = new StreamReader(i.sciezka))
+                    {
+                        CloudBlockBlob blob = container.GetBlockBlobReference(System.IO.Path.GetFileName(i.sciezka));//nazwa pic
+                        await blob.UploadFromStreamAsync(srm.BaseStream);
+                    }
+                    i.synchronized = true;
+                    lock (DbSynchro.SyncObject)
+                    {
+                        DbSynchro.db.Update(i);
+                    }
 
+
+                }
+
+                progressDialog2.Hide();
             }
-
-            progressDialog2.Hide();
+            catch (Exception e)
+            {
+                // Photos sent before the failure stay marked as synchronized; the rest are offered again.
+                progressDialog2.Hide();
+                RunOnUiThread(() => { Toast.MakeText(context, e.Message, ToastLength.Long).Show(); });
+            }
         }
 
         private string GetPathToImage(Android.Net.Uri uri)

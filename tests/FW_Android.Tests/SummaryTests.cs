@@ -265,6 +265,33 @@ namespace FW_Android.Tests
             }
         }
 
+        [Fact]
+        public void ReportOfAJobWithoutAContainer()
+        {
+            Container("firma1zlecenie1002").DeleteIfExistsAsync().Wait();
+            using (var app = new AppSession())
+            {
+                LogIn(app);
+                string gone = Path.Combine(Host.Folder("files"), "foto_" + Guid.NewGuid().ToString("N") + ".jpg");
+                Db(() => DbSynchro.db.Insert(new Klasy.Baza.Zdjecia { zlecenieID = 1002, sciezka = gone, serwisantID = 1 }));
+                FromJob<ReportGen>(app, 1002, "raportButton");
+                // The signature makes the container, public as for the photos the report page reads.
+                app.Run("dialog negative", "tap signature_btn", "sign", "dialog positive");
+                app.WaitUntil(() => Host.Toasts.Contains("Podpis wysłany"), "the signature's upload");
+                Assert.Equal(BlobContainerPublicAccessType.Blob, Container("firma1zlecenie1002").GetPermissionsAsync().Result.PublicAccess);
+
+                // A photo whose file is gone stops the sync with a message; it is offered again.
+                app.Run("back");
+                app.WaitFor<Zlecenie>();
+                app.Run("tap raportButton");
+                app.WaitFor<ReportGen>();
+                app.Run("dialog positive");
+                app.WaitUntil(() => { lock (Host.Toasts) return Host.Toasts.Any(t => t.Contains(Path.GetFileName(gone))); }, "the failure");
+                Assert.DoesNotContain("-- dialog", app.Run("screen"));
+                Assert.False(Db(() => DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Single().synchronized));
+            }
+        }
+
         [Theory]
         [InlineData(typeof(Podsumowanie), null)]
         [InlineData(typeof(Podpis), "Error")]
