@@ -49,52 +49,60 @@ namespace FW_Android.Activities
 
             if (key != "")
             {
-                using (var client = new HttpClient())
+                try
                 {
-                    // One options object is reused for every marker; AddMarker is called after
-                    // each update, so each position gets its own marker.
-                    MarkerOptions marker = new MarkerOptions();
-
-                    client.BaseAddress = new Uri(Constans.APIAddress);
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-
-                    HttpResponseMessage response = null;
-
-                    var responseUpdateTokenAsync = await client.GetAsync("api/mobileapi/gpscords?key=" + key);
-                    response = responseUpdateTokenAsync;
-
-                    // Any status other than 200 leaves the map empty without a message.
-                    if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                    using (var client = new HttpClient())
                     {
-                        var apiResponse = await response.Content.ReadAsStringAsync();
-                        var output = apiResponse as string;
+                        // One options object is reused for every marker; AddMarker is called after
+                        // each update, so each position gets its own marker.
+                        MarkerOptions marker = new MarkerOptions();
 
-                        List<GoogleMapAPI> googleMapAPIList = JsonConvert.DeserializeObject<List<GoogleMapAPI>>(output);
+                        client.BaseAddress = new Uri(Constans.APIAddress);
+                        client.DefaultRequestHeaders.Accept.Clear();
+                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                        foreach (var googleMapAPI in googleMapAPIList)
+                        HttpResponseMessage response = null;
+
+                        var responseUpdateTokenAsync = await client.GetAsync("api/mobileapi/gpscords?key=" + key);
+                        response = responseUpdateTokenAsync;
+
+                        // Any status other than 200 leaves the map empty without a message.
+                        if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
-                            // The builder is set only for the first position, so the camera
-                            // centres once on the first entry at zoom 8 and later entries only add
-                            // markers.
-                            if (builder == null)
-                            {
-                                builder = CameraPosition.InvokeBuilder();
-                                LatLng coords = new LatLng(googleMapAPI.lat, googleMapAPI.lng);
-                                builder.Target(coords);
-                                builder.Zoom(8);
-                                CameraPosition cameraPosition = builder.Build();
-                                CameraUpdate cameraUpdate = CameraUpdateFactory.NewCameraPosition(cameraPosition);
-                                mMap.MoveCamera(cameraUpdate);
-                            }
+                            var apiResponse = await response.Content.ReadAsStringAsync();
+                            var output = apiResponse as string;
 
-                            marker.SetPosition(new LatLng(googleMapAPI.lat, googleMapAPI.lng));
-                            // The newline makes name and date two lines in the info window, since
-                            // the adapter shows the title in a TextView.
-                            marker.SetTitle(googleMapAPI.name + System.Environment.NewLine + googleMapAPI.data.ToShortDateString() + " " + googleMapAPI.data.ToShortTimeString());
-                            mMap.AddMarker(marker);
+                            List<GoogleMapAPI> googleMapAPIList = JsonConvert.DeserializeObject<List<GoogleMapAPI>>(output);
+
+                            foreach (var googleMapAPI in googleMapAPIList)
+                            {
+                                // The builder is set only for the first position, so the camera
+                                // centres once on the first entry at zoom 8 and later entries only add
+                                // markers.
+                                if (builder == null)
+                                {
+                                    builder = CameraPosition.InvokeBuilder();
+                                    LatLng coords = new LatLng(googleMapAPI.lat, googleMapAPI.lng);
+                                    builder.Target(coords);
+                                    builder.Zoom(8);
+                                    CameraPosition cameraPosition = builder.Build();
+                                    CameraUpdate cameraUpdate = CameraUpdateFactory.NewCameraPosition(cameraPosition);
+                                    mMap.MoveCamera(cameraUpdate);
+                                }
+
+                                marker.SetPosition(new LatLng(googleMapAPI.lat, googleMapAPI.lng));
+                                // The newline makes name and date two lines in the info window, since
+                                // the adapter shows the title in a TextView.
+                                marker.SetTitle(googleMapAPI.name + System.Environment.NewLine + googleMapAPI.data.ToShortDateString() + " " + googleMapAPI.data.ToShortTimeString());
+                                mMap.AddMarker(marker);
+                            }
                         }
                     }
+                }
+                catch (Exception e)
+                {
+                    // The office could not be reached or its answer read: the map stays empty.
+                    Toast.MakeText(this, e.Message, ToastLength.Long).Show();
                 }
             }
         }
@@ -108,7 +116,7 @@ namespace FW_Android.Activities
                 SetContentView(Resource.Layout.googlemaps);
 
                 // FirstOrDefault returns null when the table is empty, so reading checkUserGPS
-                // then throws and the catch swallows it, leaving a blank map.
+                // then throws and the catch shows its message over a blank map.
                 ustawienia ustawienia = new ustawienia();
                 // Database access is serialised through DbSynchro.SyncObject so other threads do
                 // not use the connection at the same time.
@@ -130,8 +138,9 @@ namespace FW_Android.Activities
                     SetUpMap();
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Toast.MakeText(this, e.Message, ToastLength.Long).Show();
             }
         }
 

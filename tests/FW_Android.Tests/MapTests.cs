@@ -66,6 +66,20 @@ namespace FW_Android.Tests
         }
 
         [Fact]
+        public void MapSaysSoWhenTheServerCannotBeReached()
+        {
+            using (var app = new AppSession())
+            {
+                app.LogIn();
+                Constans.APIAddress = "http://127.0.0.1:1/";
+                OpenFromMenu(app, "Mapa serwisantów");
+                app.WaitFor<GoogleMaps>();
+                app.WaitUntil(() => { lock (Host.Toasts) return Host.Toasts.Any(t => t.Contains("127.0.0.1:1")); }, "the failure");
+                Assert.DoesNotContain("app error:", app.Run("screen"));
+            }
+        }
+
+        [Fact]
         public void KnowledgeBaseListsTheCompanysEntriesAndOpensThem()
         {
             using (var app = new AppSession())
