@@ -184,6 +184,13 @@ namespace FW_Android.Activities
 
             alert.SetPositiveButton( kontekst.Resources.GetString(Resource.String.Dodaj), (c, u) =>
             {
+                // A company without leave reasons leaves the spinner with no position (-1).
+                if (mySpinner.SelectedItemPosition < 0)
+                {
+                    Toast.MakeText(kontekst, "Brak powodów wolnego", ToastLength.Long).Show();
+                    return;
+                }
+
                 // Both dates are parsed from the fields in the current culture; the range order is
                 // only enforced when the picker is used.
                 LeaveOfAbsence loa = new LeaveOfAbsence()

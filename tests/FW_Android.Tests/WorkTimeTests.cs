@@ -169,5 +169,18 @@ namespace FW_Android.Tests
                 Assert.Equal(("2030-05-10", "2030-05-11", 2, 1), ((string)sent["dateF"], (string)sent["dateT"], (int)sent["reeasonID"], (int)sent["userID"]));
             }
         }
+
+        [Fact]
+        public void LeaveIsNotAddedWhereTheCompanyHasNoReasons()
+        {
+            using (var app = new AppSession())
+            {
+                app.LogIn("ewa", "ewa123"); // company 1746 has no leave reasons
+                Open(app);
+                Assert.Contains("toast: Brak powodów wolnego", app.Run("tap wolneBTN", "dialog positive"));
+                Assert.DoesNotContain("error:", app.LastScreen);
+                lock (DbSynchro.SyncObject) Assert.Empty(DbSynchro.db.Table<LeaveOfAbsence>().ToList());
+            }
+        }
     }
 }
