@@ -42,8 +42,8 @@ namespace FW_Android.Activities
         private adapterZdjeciaFF mAdapter;
         private Context kontekst;
         /// <summary>
-        /// Stops a second camera or gallery launch while one is pending. It is cleared only on the
-        /// upload path of a successful result.
+        /// Stops a second camera or gallery launch while one is pending. It is cleared when the
+        /// launched activity answers, or when the camera cannot be launched.
         /// </summary>
         private bool wlaczamAplikacje;
         private List<Klasy.Baza.ZdjeciaAdapter> zdjecia;
@@ -105,6 +105,8 @@ namespace FW_Android.Activities
                 }
                 catch (Exception z)
                 {
+                    wlaczamAplikacje = false;
+                    Toast.MakeText(kontekst, z.Message, ToastLength.Long).Show();
                 }
 
             });
@@ -257,6 +259,7 @@ namespace FW_Android.Activities
             try
             {
                 base.OnActivityResult(requestCode, resultCode, data);
+                wlaczamAplikacje = false;
 
                 // For the camera request, the media scanner is told about the new file so it
                 // appears in the device gallery. This happens whatever the result code.
@@ -317,6 +320,7 @@ namespace FW_Android.Activities
                     catch (Exception ex)
                     {
                         dialog.Dismiss();
+                        Toast.MakeText(kontekst, ex.Message, ToastLength.Long).Show();
                     }
                     // Reloads so the newly uploaded photo shows in the grid.
                     LoadPictures();

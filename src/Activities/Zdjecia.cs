@@ -111,9 +111,9 @@ namespace FW_Android.Activities
             }
             catch(Exception ex) { }
 
-            // The null check is read again after the purge; a null-path cell only triggers a
-            // reload, which drops the rows just deleted.
-            Boolean jest = zdjecia[e].sciezka == null;
+            // The check is made again after the purge; a null-path cell, or in a live job a cell
+            // whose file is gone, only triggers a reload, which drops the rows just deleted.
+            Boolean jest = zdjecia[e].sciezka == null || (!history && !System.IO.File.Exists(zdjecia[e].sciezka));
 
             if (!history && !jest) {
                 if (!reportPictures)
@@ -277,7 +277,7 @@ namespace FW_Android.Activities
                 try
                 {
                     // wlaczamAplikacje blocks a second camera or picker launch until OnResume
-                    // clears it, so a double tap can't start two activities.
+                    // (or a failed launch) clears it, so a double tap can't start two activities.
                     if (!wlaczamAplikacje)
                     {
                         wlaczamAplikacje = true;
@@ -304,6 +304,8 @@ namespace FW_Android.Activities
                 {
                     int i = new System.Diagnostics.StackTrace(ex, true).GetFrame(0).GetFileLineNumber();
                     string errorMessage = ex.Message + "\n numer lini:" + i.ToString();
+                    wlaczamAplikacje = false;
+                    Toast.MakeText(kontekst, ex.Message, ToastLength.Long).Show();
                 }
             });
 

@@ -134,13 +134,18 @@ namespace FW_Android.Tests
                 OpenPhotos(app);
                 Store(1001, null);
                 Store(1002, null);
-                Store(1001, Jpeg());
+                var gone = Store(1001, Jpeg());
                 Reopen(app);
                 Assert.Equal(2, Rows(app));
                 app.Run("tap recyclerView 0");
                 Assert.Single(Photos(1001));
                 Assert.Empty(Photos(1002));
                 Assert.Equal(1, Rows(app));
+                // A photo whose file was deleted goes the same way.
+                File.Delete(gone.sciezka);
+                Assert.DoesNotContain("error:", app.Run("tap recyclerView 0"));
+                Assert.Empty(Photos(1001));
+                Assert.Equal(0, Rows(app));
             }
         }
 
@@ -158,6 +163,7 @@ namespace FW_Android.Tests
                 app.Run("tap lokalizacjaButton");
                 app.WaitFor<Lokalizacja>();
                 app.WaitUntil(() => Host.Toasts.Contains("Brak zdjęć lokalizacji"), "the no-container toast");
+                app.Run("tap fabEkspert", "dialog " + button, source); // no file: cancelled
                 var picture = Jpeg();
                 app.Run("tap fabEkspert", "dialog " + button, source + " " + picture);
                 app.WaitUntil(() => Rows(app) == 1, "the uploaded photo on the screen", 30000);
@@ -170,6 +176,25 @@ namespace FW_Android.Tests
                 Assert.Contains("intent: android.intent.action.VIEW " + blob.Uri, app.Run("tap recyclerView 0"));
             }
             container.DeleteIfExistsAsync().Wait();
+        }
+
+        [Fact]
+        public void ALocationPhotoThatCannotBeReadIsReported()
+        {
+            int location = new Random().Next(100000, 999999);
+            using (var app = new AppSession())
+            {
+                lock (app.Office.Sync) app.Office.FindJob(1001)["lokalizacjaID"] = location;
+                OpenJob(app);
+                app.Run("tap lokalizacjaButton");
+                app.WaitFor<Lokalizacja>();
+                var gone = Jpeg();
+                File.Delete(gone);
+                app.Run("tap fabEkspert", "dialog negative", "gallery " + gone);
+                app.WaitUntil(() => { lock (Host.Toasts) return Host.Toasts.Any(t => t.Contains(Path.GetFileName(gone))); }, "the failure");
+                Assert.DoesNotContain("-- dialog", app.Run("screen"));
+            }
+            new BlobStorage().GetContainer("lokalizacja" + location).DeleteIfExistsAsync().Wait();
         }
     }
 }
