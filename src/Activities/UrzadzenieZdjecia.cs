@@ -127,6 +127,8 @@ namespace FW_Android.Activities
                     int line = frame.GetFileLineNumber();
 
                     var zmienna = ex.Message + "\n numer lini:" + line;
+                    wlaczamAplikacje = false;
+                    Toast.MakeText(kontekst, ex.Message, ToastLength.Long).Show();
                 }
 
             });
@@ -186,12 +188,14 @@ namespace FW_Android.Activities
 
                         await cloudBlockBlob.UploadFromStreamAsync(sr.BaseStream);
                     }
+                    // OnResume listed the photos while the upload was still running.
+                    loadPictures();
                 }
 
             }
             catch (Exception ex)
             {
-
+                Toast.MakeText(kontekst, ex.Message, ToastLength.Long).Show();
             }
         }
 

@@ -133,6 +133,7 @@ namespace FW_Android.Tests
                 if (source == "gallery") Assert.Equal(Path.GetFileName(picture), blob.Name);
                 else Assert.Matches("^myPhoto_[0-9A-Za-z_-]+\\.jpg$", blob.Name);
                 Assert.Equal(new FileInfo(picture).Length, blob.Properties.Length);
+                app.WaitUntil(() => app.Phone.Screen().Contains("row 0:"), "the photo listed after its upload");
 
                 app.Run("back", "longtap listaUrzadzen 0");
                 app.WaitFor<UrzadzenieZdjecia>();
@@ -144,6 +145,21 @@ namespace FW_Android.Tests
                 Assert.Equal(blob.Uri.ToString(), opened.Data.ToString());
                 using (var http = new HttpClient())
                     Assert.Equal(File.ReadAllBytes(picture), http.GetByteArrayAsync(opened.Data.ToString()).Result);
+            }
+        }
+
+        [Fact]
+        public void APhotoThatCannotBeReadIsReported()
+        {
+            using (var app = new AppSession())
+            {
+                JobScreen.Open(app);
+                app.Run("longtap listaUrzadzen 0");
+                app.WaitFor<UrzadzenieZdjecia>();
+                var gone = Photo();
+                File.Delete(gone);
+                app.Run("tap fab", "dialog negative", "gallery " + gone);
+                app.WaitUntil(() => { lock (Host.Toasts) return Host.Toasts.Any(t => t.Contains(Path.GetFileName(gone))); }, "the failure");
             }
         }
     }
