@@ -289,7 +289,8 @@ namespace FW_Android
                 permissions.PublicAccess = BlobContainerPublicAccessType.Blob;
                 // Creation is idempotent, so an existing container is reused and repeated uploads
                 // land in the same place.
-                await kontener.CreateIfNotExistsAsync();
+                if (await kontener.CreateIfNotExistsAsync())
+                    await kontener.SetPermissionsAsync(permissions);
                 //------BLOB------//
                 var blob = kontener.GetBlockBlobReference(Guid.NewGuid().ToString() + ".jpg");
                 await blob.UploadFromStreamAsync(file);

@@ -87,7 +87,7 @@ namespace FW_Android.Activities
         /// the adapter was built from in ladujZdjecia. The list is rebuilt on every resume and
         /// result, so the index is only valid against the current zdjecia.
         /// </summary>
-        void ImageList_ItemClick(object sender, int e)
+        async void ImageList_ItemClick(object sender, int e)
         {
             try
             {
@@ -223,9 +223,10 @@ namespace FW_Android.Activities
                 AlertDialog.Builder alert = new AlertDialog.Builder(kontekst);
                 ImageView pic = new ImageView(kontekst);
 
-                // The image is downloaded synchronously on the calling thread before the dialog
-                // shows. A failed download yields a null bitmap and an empty view.
-                pic.SetImageBitmap(GetImageBitmapFromUrl(zdjecia[e].sciezka));
+                // The image is downloaded off the UI thread before the dialog shows. A failed
+                // download yields a null bitmap and an empty view.
+                string adres = zdjecia[e].sciezka;
+                pic.SetImageBitmap(await System.Threading.Tasks.Task.Run(() => GetImageBitmapFromUrl(adres)));
                 
                 alert.SetNegativeButton(kontekst.Resources.GetString(Resource.String.Anuluj).ToUpper(), (c, ev) =>
                 {

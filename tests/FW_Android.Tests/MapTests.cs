@@ -1,8 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.Widget;
 using FW_Android.Activities;
 using FW_Android.Klasy;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using StandIn;
 using Xunit;
 
@@ -138,6 +142,14 @@ namespace FW_Android.Tests
         {
             using (var app = new AppSession())
             {
+                // The photo's server answers when the test lets it (at the latest after 10 s).
+                var answer = new TaskCompletionSource();
+                var pictures = WebApplication.Create();
+                pictures.Urls.Add("http://127.0.0.1:0");
+                pictures.MapGet("/p.jpg", async () => { await Task.WhenAny(answer.Task, Task.Delay(10000)); return Results.File(Path.Combine(app.Office.Folder, "lada-1.jpg"), "image/jpeg"); });
+                pictures.StartAsync().Wait();
+                lock (app.Office.Sync)
+                    foreach (var pic in app.Office.Arr("history").SelectMany(h => h["pictures"].AsArray())) pic["FileUrl"] = pictures.Urls.First() + "/p.jpg";
                 OpenHistory(app, DateTime.Today);
                 app.WaitUntil(() => app.Phone.Screen().Contains("row 1:"), "the visits");
                 var screen = app.Run("screen");
@@ -158,7 +170,8 @@ namespace FW_Android.Tests
                 Assert.Contains("fab FloatingActionButton (invisible)", screen);
                 Assert.Contains("toast: Brak możliwości edycji", app.Run("tap listaDatyUwagi 0"));
 
-                // The visit's photo, the office's 40x30 picture, opens from the photos' history mode.
+                // The visit's photo, the office's 40x30 picture, opens from the photos' history mode;
+                // the screen does not wait for its download (its server answers when the test lets it).
                 app.Run("back");
                 app.WaitFor<Historia>();
                 Assert.Contains("item 1 \"Zdjęcia (1)\"", app.Run("tap listaHistoria 1"));
@@ -168,7 +181,10 @@ namespace FW_Android.Tests
                 Assert.Contains("fab FloatingActionButton (invisible)", screen);
                 Assert.DoesNotContain("row 1:", screen);
                 app.Run("tap recyclerView 0");
-                Assert.Equal(40, Host.Invoke(() => ((ImageView)Host.Dialogs.Last().View).ImageBitmap?.Width));
+                Assert.Equal(0, Host.Invoke(() => Host.Dialogs.Count));
+                answer.SetResult();
+                app.WaitUntil(() => Host.Invoke(() => Host.Dialogs.Count == 1 && ((ImageView)Host.Dialogs.Last().View).ImageBitmap?.Width == 40), "the picture");
+                pictures.StopAsync().Wait();
             }
         }
 

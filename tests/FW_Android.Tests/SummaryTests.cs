@@ -199,16 +199,18 @@ namespace FW_Android.Tests
         [Fact]
         public void TechniciansOwnSignatureGoesToTheirContainer()
         {
+            Container("serwisant1").DeleteIfExistsAsync().Wait();
             using (var app = new AppSession())
             {
                 LogIn(app);
-                int before = Blobs("serwisant1").Length;
                 var menu = app.Run("tap menuButton").Split('\n').Where(l => l.Contains("sideMenuText")).ToList();
                 app.Run("tap sideMenu " + menu.FindIndex(l => l.Contains("Mój podpis")));
                 app.WaitFor<Podpis>();
                 app.Run("sign", "menu CzyscPodpisKlienta");
                 app.WaitFor<Start>();
-                app.WaitUntil(() => Blobs("serwisant1").Length == before + 1, "the signature in container serwisant1");
+                app.WaitUntil(() => Blobs("serwisant1").Length == 1, "the signature in container serwisant1");
+                // The signature makes the container with the public access to its files it asks for.
+                Assert.Equal(BlobContainerPublicAccessType.Blob, Container("serwisant1").GetPermissionsAsync().Result.PublicAccess);
                 Assert.Empty(Db(() => DbSynchro.db.Table<Klasy.Baza.Zdjecia>().ToList()));
             }
         }
