@@ -24,7 +24,7 @@ namespace OfficeStandIn
             ResolveDates(Root);
             foreach (var job in Jobs.OfType<JsonObject>())
                 foreach (var list in new[] { "checkList", "urzadzenieZlecenie", "urzadzeniePolaDodatkowe", "jobAlerts" })
-                    if (job[list] is not JsonArray) job[list] = new JsonArray(); // the app iterates these without a null check
+                    if (job[list] is not JsonArray) job[list] = new JsonArray(); // the office sends each list, empty where the job has none
         }
 
         public static OfficeData Load(string file) =>
