@@ -204,7 +204,7 @@ namespace FW_Android.Klasy
                                 // The server's response body is shown as it is, on the main thread,
                                 // as this runs off it. The loop then goes on to the next order.
                                 string message = await response.Content.ReadAsStringAsync();
-                                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, message, ToastLength.Long).Show());
+                                PokazToast(kontekst, message);
                             }
 
                         }
@@ -214,21 +214,21 @@ namespace FW_Android.Klasy
                 }
                 else
                 {
-                    new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, "No internet connection", ToastLength.Long).Show());
+                    PokazToast(kontekst, "No internet connection");
                 }
             }
             catch (StorageException px)
             {
-                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, px.Message, ToastLength.Long).Show());
+                PokazToast(kontekst, px.Message);
             }
             catch (ProtocolViolationException pv)
             {
-                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, pv.Message, ToastLength.Long).Show());
+                PokazToast(kontekst, pv.Message);
             }
 
             catch (Exception ss)
             {
-                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, ss.Message, ToastLength.Long).Show());
+                PokazToast(kontekst, ss.Message);
             }
             finally
             {
@@ -237,6 +237,14 @@ namespace FW_Android.Klasy
 
 
 
+        }
+
+        /// <summary>
+        /// Shows a long toast on the main thread, as the sending runs off it.
+        /// </summary>
+        static void PokazToast(Context kontekst, string tekst)
+        {
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(kontekst, tekst, ToastLength.Long).Show());
         }
 
         /// <summary>
