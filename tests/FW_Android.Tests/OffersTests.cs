@@ -65,6 +65,16 @@ namespace FW_Android.Tests
             return guid;
         }
 
+        /// <summary>Logs in as jan and opens the documents of the offer for Kawiarnia Mocca.</summary>
+        static void OpenOfferDocuments(AppSession app)
+        {
+            app.LogIn();
+            Menu(app, "Oferty zleceń");
+            app.WaitUntil(() => app.Phone.Screen().Contains("Kawiarnia Mocca"), "the offer");
+            app.Run("tap imgViewPinClient 0");
+            app.WaitFor<DokumentZlecenie>();
+        }
+
         [Fact]
         public void AcceptingAnOfferBringsTheJob()
         {
@@ -135,11 +145,7 @@ namespace FW_Android.Tests
                 string file = Path.Combine(Path.GetTempPath(), "tabliczka-" + Guid.NewGuid().ToString("N") + ".txt");
                 File.WriteAllText(file, "tabliczka znamionowa");
 
-                app.LogIn();
-                Menu(app, "Oferty zleceń");
-                app.WaitUntil(() => app.Phone.Screen().Contains("Kawiarnia Mocca"), "the offer");
-                app.Run("tap imgViewPinClient 0");
-                app.WaitFor<DokumentZlecenie>();
+                OpenOfferDocuments(app);
                 app.WaitUntil(() => app.Phone.Screen().Contains("Schemat ekspresu.pdf") && app.Phone.Screen().Contains(guid + "/instrukcja.pdf"), "the documents");
 
                 app.Run("tap fab", "file " + file);
@@ -168,11 +174,7 @@ namespace FW_Android.Tests
                 string file = Path.Combine(Path.GetTempPath(), "tabliczka-" + Guid.NewGuid().ToString("N") + ".txt");
                 File.WriteAllText(file, "tabliczka znamionowa");
 
-                app.LogIn();
-                Menu(app, "Oferty zleceń");
-                app.WaitUntil(() => app.Phone.Screen().Contains("Kawiarnia Mocca"), "the offer");
-                app.Run("tap imgViewPinClient 0");
-                app.WaitFor<DokumentZlecenie>();
+                OpenOfferDocuments(app);
                 app.WaitUntil(() => app.Phone.Screen().Contains("Schemat ekspresu.pdf"), "the office's documents");
 
                 // The office cannot be reached: the name dialog stays for another try.
@@ -211,11 +213,7 @@ namespace FW_Android.Tests
                     docs.Clear();
                     docs.Add(new JsonObject { ["zlecenieGuid"] = guid, ["nazwa"] = "Schemat", ["url"] = url, ["existLocal"] = existLocal, ["fileName"] = "schemat.pdf", ["MIMEType"] = "application/pdf" });
                 }
-                app.LogIn();
-                Menu(app, "Oferty zleceń");
-                app.WaitUntil(() => app.Phone.Screen().Contains("Kawiarnia Mocca"), "the offer");
-                app.Run("tap imgViewPinClient 0");
-                app.WaitFor<DokumentZlecenie>();
+                OpenOfferDocuments(app);
                 app.WaitUntil(() => app.Phone.Screen().Contains("\"Schemat\"") && !app.Phone.Screen().Contains("-- dialog"), "the document");
                 string screen = app.Run("tap listView1 0");
                 Assert.DoesNotContain("-- dialog", screen);

@@ -99,6 +99,18 @@ namespace FW_Android.Tests
 
         static decimal Stock(int storage, int product) => Rows<MobileStorageProducts>(p => p.stroageID == storage && p.productID == product).Single().ilosc;
 
+        /// <summary>Books 2 of the 5 thermostats (103) of storage 11 on the job, as a sale; 3 are left.</summary>
+        static void BookTwoThermostats()
+        {
+            lock (DbSynchro.SyncObject)
+            {
+                DbSynchro.db.Insert(new MobileProductsJobs { zlecenieID = Job, productID = 103, ilosc = 2, storageID = 11, firmaID = 1, serwisantID = 1, TypeOfProReleID = 1 });
+                var s = DbSynchro.db.Table<MobileStorageProducts>().Where(p => p.stroageID == 11 && p.productID == 103).First();
+                s.ilosc = 3;
+                DbSynchro.db.Update(s);
+            }
+        }
+
         [Fact]
         public void TheSummarysMenuOpensAndClosesAndStartsClosed()
         {
@@ -251,14 +263,7 @@ namespace FW_Android.Tests
         {
             using (var app = Start())
             {
-                // 2 of the 5 thermostats of storage 11 are on the job; 3 are left.
-                lock (DbSynchro.SyncObject)
-                {
-                    DbSynchro.db.Insert(new MobileProductsJobs { zlecenieID = Job, productID = 103, ilosc = 2, storageID = 11, firmaID = 1, serwisantID = 1, TypeOfProReleID = 1 });
-                    var s = DbSynchro.db.Table<MobileStorageProducts>().Where(p => p.stroageID == 11 && p.productID == 103).First();
-                    s.ilosc = 3;
-                    DbSynchro.db.Update(s);
-                }
+                BookTwoThermostats();
                 OpenProducts(app);
                 var screen = app.Run("tap produkty_dodane 0", "type #2 " + quantity, "dialog positive");
                 Assert.Equal(booked == 2, screen.Contains("toast: Za mały stan magazynowy!"));
@@ -272,14 +277,7 @@ namespace FW_Android.Tests
         {
             using (var app = Start())
             {
-                // 2 of the 5 thermostats of storage 11 are on the job, as a sale; 3 are left.
-                lock (DbSynchro.SyncObject)
-                {
-                    DbSynchro.db.Insert(new MobileProductsJobs { zlecenieID = Job, productID = 103, ilosc = 2, storageID = 11, firmaID = 1, serwisantID = 1, TypeOfProReleID = 1 });
-                    var s = DbSynchro.db.Table<MobileStorageProducts>().Where(p => p.stroageID == 11 && p.productID == 103).First();
-                    s.ilosc = 3;
-                    DbSynchro.db.Update(s);
-                }
+                BookTwoThermostats();
                 OpenProducts(app);
                 Assert.Contains("#4 Spinner selected \"Sprzedaż\"", app.Run("tap produkty_dodane 0"));
                 // A cleared quantity and a refused one keep the dialog open; the next try counts from the booked 2.
