@@ -98,10 +98,10 @@ namespace FW_Android.Activities
                             
 
                             var zdjecia = new List<FW_Android.Klasy.Baza.Zdjecia>();
-                            // Pending order items are sent before this order's rows are read. That
+                            // Queued text messages are sent before this order's rows are read. That
                             // way a failure in that step surfaces before anything of this order is
                             // sent.
-                            await DbSynchro.WyslijPozycjeZlecenie2(kontekst);
+                            await DbSynchro.WyslijWiadomosciTekstowe(kontekst);
 
                             var zdjeciaUploadList = new List<ZdjeciaUpload>();
 

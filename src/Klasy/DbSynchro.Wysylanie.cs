@@ -55,7 +55,7 @@ namespace FW_Android.Klasy
 
                         // Runs the whole text-message upload once for every order in the loop,
                         // before that order's rows are read, not once per run.
-                        await DbSynchro.WyslijPozycjeZlecenie2(kontekst);
+                        await DbSynchro.WyslijWiadomosciTekstowe(kontekst);
 
                         List<Zdjecia> zdjToDel = new List<Zdjecia>();
                         lock (DbSynchro.SyncObject)
@@ -251,7 +251,7 @@ namespace FW_Android.Klasy
         /// Uploads every queued text message and deletes each row the server took (status 200); a
         /// row the server answers otherwise stays queued for the next call.
         /// </summary>
-        public static async Task WyslijPozycjeZlecenie2(Context kontekst)
+        public static async Task WyslijWiadomosciTekstowe(Context kontekst)
         {
             List<TextMessages> all = new List<TextMessages>();
             lock (DbSynchro.SyncObject)

@@ -187,7 +187,7 @@ namespace FW_Android.Activities.Services
                     if (ileRazy == 15)
                     {
                      
-                        DbSynchro.WyslijPozycjeZlecenie2(kontekst);
+                        DbSynchro.WyslijWiadomosciTekstowe(kontekst);
                         ileRazy = 0;
                     }
 
