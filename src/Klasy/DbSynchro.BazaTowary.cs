@@ -239,7 +239,7 @@ namespace FW_Android.Klasy
         }
         public static async void pobierzUwagi(Android.Content.Context kontext)
         {
-            publiceClass.asa2 = true;
+            publiceClass.uwagiPobrane = true;
         }
         public static void createClients(List<FW_Android.Klasy.Baza.Uwagi> lista)
         {

@@ -15,6 +15,6 @@ namespace FW_Android.Klasy
     /// </summary>
     static class publiceClass
     {
-        public static bool asa2;
+        public static bool uwagiPobrane;
     }
 }
