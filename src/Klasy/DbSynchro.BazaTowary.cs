@@ -241,7 +241,7 @@ namespace FW_Android.Klasy
         {
             publiceClass.uwagiPobrane = true;
         }
-        public static void createClients(List<FW_Android.Klasy.Baza.Uwagi> lista)
+        public static void zapiszUwagi(List<FW_Android.Klasy.Baza.Uwagi> lista)
         {
             foreach (var item in lista)
             {
