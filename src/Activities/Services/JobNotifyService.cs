@@ -26,7 +26,7 @@ namespace FW_Android.Activities.Services
         private NotificationManager notificationManager;
         PendingIntent resultPendingIntent;
         TaskStackBuilder stackBuilder;
-        System.Timers.Timer t;
+        System.Timers.Timer timer;
 
 
 
@@ -61,11 +61,11 @@ namespace FW_Android.Activities.Services
                 notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
 
                     // One timer per service: a new start command replaces it, OnDestroy stops it.
-                    t?.Stop();
-                    t = new System.Timers.Timer();
-                    t.Interval = (900);
-                    t.Elapsed += t_Elapsed;
-                    t.Start();
+                    timer?.Stop();
+                    timer = new System.Timers.Timer();
+                    timer.Interval = (900);
+                    timer.Elapsed += timer_Elapsed;
+                    timer.Start();
      
             }
 
@@ -75,25 +75,25 @@ namespace FW_Android.Activities.Services
             // notification is not rebuilt either.
             return StartCommandResult.NotSticky;
         }
-        protected void t_Elapsed(object sender,System.Timers.ElapsedEventArgs e)
+        protected void timer_Elapsed(object sender,System.Timers.ElapsedEventArgs e)
         {
 
             // Hours is the hours component only, so after 24 h it wraps to 0 (25 h shows as "1h").
-            string ass = (DateTime.Now - czasStart).Hours.ToString();
+            string godziny = (DateTime.Now - czasStart).Hours.ToString();
 
 
-            string sss = (DateTime.Now - czasStart).Minutes.ToString();
+            string minuty = (DateTime.Now - czasStart).Minutes.ToString();
             // Pads to two digits, e.g. 7 minutes becomes "07".
-            if (sss.Length == 1)
+            if (minuty.Length == 1)
             {
-                sss = "0" + sss;
+                minuty = "0" + minuty;
             }
 
 
-            string dd = (DateTime.Now - czasStart).Seconds.ToString();
-            if ( dd.Length == 1)
+            string sekundy = (DateTime.Now - czasStart).Seconds.ToString();
+            if ( sekundy.Length == 1)
             {
-                 dd = "0" + dd;
+                 sekundy = "0" + sekundy;
             }
 
 
@@ -104,8 +104,8 @@ namespace FW_Android.Activities.Services
             .SetContentTitle("Fieldworker")
             .SetOngoing(true)
             .SetSmallIcon(Constans.favIco)
-            .SetContentText(kontekst.Resources.GetString(Resource.String.workingTime) + ass + "h : " 
-            + sss + "min : " + dd + "s");
+            .SetContentText(kontekst.Resources.GetString(Resource.String.workingTime) + godziny + "h : " 
+            + minuty + "min : " + sekundy + "s");
             // The job id doubles as the notification id, so each refresh replaces the same
             // notification instead of stacking.
             notificationManager.Notify(id_zlecenia, builder.Build());
@@ -115,7 +115,7 @@ namespace FW_Android.Activities.Services
         public override void OnDestroy()
         {
             // Started without a job there is no timer and no manager.
-            t?.Stop();
+            timer?.Stop();
             notificationManager?.Cancel(id_zlecenia);
             notificationManager?.Dispose();
             base.OnDestroy();
