@@ -78,7 +78,7 @@ namespace FW_Android.Activities.Services
 
 
 
-                    WorkTime wtn = new WorkTime
+                    WorkTime workTimeNew = new WorkTime
                     {
                        firmaID = this.firmaID,
                         GPSdesc = location.Provider.Trim().ToString(),
@@ -92,7 +92,7 @@ namespace FW_Android.Activities.Services
                   
                     lock (DbSynchro.SyncObject)
                     {
-                        DbSynchro.db.Insert(wtn);
+                        DbSynchro.db.Insert(workTimeNew);
                         DbSynchro.WorkTimeSheetSync(kontekst);
                         Toast.MakeText(kontekst, "GPS position saved", ToastLength.Short).Show();
                         // Only one fix is wanted, so updates are removed as soon as it is saved.
