@@ -75,57 +75,57 @@ namespace FW_Android.Klasy
                                         // is compared and updated.
                                         if (zlecenia.Count > 0)
                                         {
-                                            Zlecenia zlecenia1 = zlecenia.First();
+                                            Zlecenia zlecenieLokalne = zlecenia.First();
                                             // Both modified strings are parsed with DateTime.Parse
                                             // under the device culture; a value that will not
                                             // parse throws and ends the whole sync through the
                                             // outer catch. An equal or older server timestamp
                                             // leaves the local job and all its child rows
                                             // untouched.
-                                            if (DateTime.Parse(item.modified) > DateTime.Parse(zlecenia1.modified))
+                                            if (DateTime.Parse(item.modified) > DateTime.Parse(zlecenieLokalne.modified))
                                             {
-                                                zlecenia1.kod = item.kod;
-                                                zlecenia1.miasto = item.miasto;
-                                                zlecenia1.modified = item.modified;
-                                                zlecenia1.nazwaFirmy = item.nazwaFirmy;
-                                                zlecenia1.opis = item.opis;
-                                                zlecenia1.osoba = item.osoba;
+                                                zlecenieLokalne.kod = item.kod;
+                                                zlecenieLokalne.miasto = item.miasto;
+                                                zlecenieLokalne.modified = item.modified;
+                                                zlecenieLokalne.nazwaFirmy = item.nazwaFirmy;
+                                                zlecenieLokalne.opis = item.opis;
+                                                zlecenieLokalne.osoba = item.osoba;
                                                 // The collected amount is reset to "0" on every
                                                 // refresh rather than copied from the server, unlike
                                                 // the insert path, which takes item.pobranaKwota.
                                                 // FirmaID, uwagiSerwisanta and uwagkiKlienta are
                                                 // also not copied here, so the stored values stay.
-                                                zlecenia1.pobranaKwota = "0";
-                                                zlecenia1.przelew = item.przelew;
-                                                zlecenia1.serwisantID = item.serwisantID;
-                                                zlecenia1.status = item.status;
-                                                zlecenia1.telefon = item.telefon;
-                                                zlecenia1.ulica = item.ulica;
-                                                zlecenia1.wyslijRaport = item.wyslijRaport;
-                                                zlecenia1.wystawFV = item.wystawFV;
-                                                zlecenia1.guid = item.guid;
-                                                zlecenia1.sumaKontrolna = item.sumaKontrolna;
-                                                zlecenia1.numerZlecenia = item.numerZlecenia;
-                                                zlecenia1.lokalizacjaID = item.lokalizacjaID;
-                                                zlecenia1.data = item.data;
-                                                zlecenia1.rodzaj = item.rodzaj;
-                                                zlecenia1.dataDo = item.dataDo;
-                                                zlecenia1.lat = item.lat;
-                                                zlecenia1.lng = item.lng;
-                                                zlecenia1.tasksOpened = item.tasksOpened;
-                                                zlecenia1.locationDescryption = item.locationDescryption;
-                                                zlecenia1.paymentMethodID = item.paymentMethodID;
-                                                zlecenia1.typDokumentu = item.typDokumentu;
-                                                zlecenia1.sposobnaliczaniaWartosci = item.sposobnaliczaniaWartosci;
-                                                zlecenia1.rabat = item.rabat;
-                                                zlecenia1.mechanikID = item.mechanikID;
+                                                zlecenieLokalne.pobranaKwota = "0";
+                                                zlecenieLokalne.przelew = item.przelew;
+                                                zlecenieLokalne.serwisantID = item.serwisantID;
+                                                zlecenieLokalne.status = item.status;
+                                                zlecenieLokalne.telefon = item.telefon;
+                                                zlecenieLokalne.ulica = item.ulica;
+                                                zlecenieLokalne.wyslijRaport = item.wyslijRaport;
+                                                zlecenieLokalne.wystawFV = item.wystawFV;
+                                                zlecenieLokalne.guid = item.guid;
+                                                zlecenieLokalne.sumaKontrolna = item.sumaKontrolna;
+                                                zlecenieLokalne.numerZlecenia = item.numerZlecenia;
+                                                zlecenieLokalne.lokalizacjaID = item.lokalizacjaID;
+                                                zlecenieLokalne.data = item.data;
+                                                zlecenieLokalne.rodzaj = item.rodzaj;
+                                                zlecenieLokalne.dataDo = item.dataDo;
+                                                zlecenieLokalne.lat = item.lat;
+                                                zlecenieLokalne.lng = item.lng;
+                                                zlecenieLokalne.tasksOpened = item.tasksOpened;
+                                                zlecenieLokalne.locationDescryption = item.locationDescryption;
+                                                zlecenieLokalne.paymentMethodID = item.paymentMethodID;
+                                                zlecenieLokalne.typDokumentu = item.typDokumentu;
+                                                zlecenieLokalne.sposobnaliczaniaWartosci = item.sposobnaliczaniaWartosci;
+                                                zlecenieLokalne.rabat = item.rabat;
+                                                zlecenieLokalne.mechanikID = item.mechanikID;
 
                                                 lock (SyncObject)
                                                 {
                                                     // SQLite-net's Update matches the row by its primary
-                                                    // key, so zlecenia1 must be the row read above and
+                                                    // key, so zlecenieLokalne must be the row read above and
                                                     // not a new object.
-                                                    db.Update(zlecenia1);
+                                                    db.Update(zlecenieLokalne);
                                                 }
 
                                                 // For status 50 the existing devices and their extra
@@ -958,8 +958,8 @@ namespace FW_Android.Klasy
                     List<ApiOrder> zapisane = JsonConvert.DeserializeObject<List<ApiOrder>>(await response.Content.ReadAsStringAsync());
                     lock (SyncObject)
                     {
-                        foreach (ApiOrder zapisane1 in zapisane)
-                            ZapiszZamowienie(zapisane1, db.Table<Order>().Where(o => o.phoneOrderID == zapisane1.phoneOrderID).FirstOrDefault());
+                        foreach (ApiOrder zapisaneZamowienie in zapisane)
+                            ZapiszZamowienie(zapisaneZamowienie, db.Table<Order>().Where(o => o.phoneOrderID == zapisaneZamowienie.phoneOrderID).FirstOrDefault());
                     }
                 }
             }
