@@ -297,8 +297,8 @@ namespace FW_Android.Activities
                mags = DbSynchro.db.Table<MobileStorage>().Where(m => !m.deleted).ToList();
             }
 
-            // Adding goods is offered only when slt.Shared holds at least one entry.
-            if (slt.Shared.Count > 0)
+            // Adding goods is offered only when Magazyny.Shared holds at least one entry.
+            if (Magazyny.Shared.Count > 0)
             {
                 // With more than one active warehouse the user picks one; otherwise the product
                 // list opens straight on the single warehouse.

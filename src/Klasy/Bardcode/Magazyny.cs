@@ -7,7 +7,7 @@ namespace FW_Android.Klasy.Bardcode
     /// <summary>
     /// The storages goods can be booked from, shared by the screens that book them.
     /// </summary>
-    public class slt
+    public class Magazyny
     {
         /// <summary>
         /// The technician's active storages from the last sync; empty when there is none to book from.
