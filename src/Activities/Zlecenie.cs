@@ -117,7 +117,7 @@ namespace FW_Android.Activities
             {
                 GlowneZlecenie = DbSynchro.db.Table<Zlecenia>().Where(z => z.zlecenieID == id_zlecenia).FirstOrDefault();
             }
-            K.o.zlecenie = GlowneZlecenie;
+            K.opcje.zlecenie = GlowneZlecenie;
             status = GlowneZlecenie.status;
             W_typDokumentu = new TypDokumentu(GlowneZlecenie.typDokumentu);
             notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
@@ -346,7 +346,7 @@ namespace FW_Android.Activities
             {
                 GlowneZlecenie = DbSynchro.db.Table<Zlecenia>().Where(z => z.zlecenieID == id_zlecenia).FirstOrDefault();
             }
-            K.o.zlecenie = GlowneZlecenie;
+            K.opcje.zlecenie = GlowneZlecenie;
             ladujZamowienia();
         }
 
@@ -1281,7 +1281,7 @@ namespace FW_Android.Activities
                 // order has a mechanic, an amount other than empty or "-1" is recorded, and the
                 // document is not a warehouse one. Every other order, and one whose missing goods
                 // the user confirmed, is closed straight away below.
-                if (!brakPobraniaPotwierdzony && K.o.czyObslugujePobranie && GlowneZlecenie.mechanikID.HasValue && this.GlowneZlecenie.pobranaKwota != null && this.GlowneZlecenie.pobranaKwota != "" && this.GlowneZlecenie.pobranaKwota != "-1" && this.GlowneZlecenie.typDokumentu != (int)EdycjaPrzyjecieWZ_typDokumentu.magazyn)
+                if (!brakPobraniaPotwierdzony && K.opcje.czyObslugujePobranie && GlowneZlecenie.mechanikID.HasValue && this.GlowneZlecenie.pobranaKwota != null && this.GlowneZlecenie.pobranaKwota != "" && this.GlowneZlecenie.pobranaKwota != "-1" && this.GlowneZlecenie.typDokumentu != (int)EdycjaPrzyjecieWZ_typDokumentu.magazyn)
                 {
                     // With nothing collected, the user must confirm. On OK the method calls itself
                     // again after saving and closes the order. Since PobranyTowar is empty here, the
@@ -1930,7 +1930,7 @@ namespace FW_Android.Activities
                             GlowneZlecenie.glownyAutorIDUzytkownikData = null;
 
                             GlowneZlecenie.odbiorcaID = klient.ID;
-                            GlowneZlecenie.domyslnyAutorUzytkownika = K.o.user.ToUserCache();
+                            GlowneZlecenie.domyslnyAutorUzytkownika = K.opcje.user.ToUserCache();
                             GlowneZlecenie.odbiorcaData = klient;
 
 
@@ -1972,7 +1972,7 @@ namespace FW_Android.Activities
                             GlowneZlecenie.glownyAutorIDUzytkownikData = null;
 
                             GlowneZlecenie.odbiorcaID = test;
-                            GlowneZlecenie.domyslnyAutorUzytkownika = K.o.user.ToUserCache();
+                            GlowneZlecenie.domyslnyAutorUzytkownika = K.opcje.user.ToUserCache();
                         }
                         else
                         {
@@ -2010,7 +2010,7 @@ namespace FW_Android.Activities
                                         GlowneZlecenie.glownyAutorIDUzytkownikData = null;
 
                                         GlowneZlecenie.odbiorcaID = test;
-                                        GlowneZlecenie.domyslnyAutorUzytkownika = K.o.user.ToUserCache();
+                                        GlowneZlecenie.domyslnyAutorUzytkownika = K.opcje.user.ToUserCache();
                                         GlowneZlecenie.odbiorcaData = klient;
 
 

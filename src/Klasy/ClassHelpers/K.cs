@@ -8,12 +8,12 @@ using FW_Android.Klasy.Baza;
 namespace FW_Android.Klasy.ClassHelpers
 {
     /// <summary>
-    /// What the screens share: the logged-in user and the company's options (o), new local ids,
+    /// What the screens share: the logged-in user and the company's options (opcje), new local ids,
     /// the helper limit of the open job and the folder of the label documents.
     /// </summary>
     public static class K
     {
-        public static readonly Opcje o = new Opcje();
+        public static readonly Opcje opcje = new Opcje();
 
         /// <summary>At most this many helpers do a job with the technician.</summary>
         public const int maksPomocnikow = 3;
@@ -28,7 +28,7 @@ namespace FW_Android.Klasy.ClassHelpers
         /// </summary>
         public static int generateID()
         {
-            lock (o)
+            lock (opcje)
             {
                 ostatnieID = Math.Max(ostatnieID + 1, (int)(DateTimeOffset.Now.ToUnixTimeMilliseconds() % 1000000000));
                 return ostatnieID;
@@ -40,7 +40,7 @@ namespace FW_Android.Klasy.ClassHelpers
         /// </summary>
         public static bool czyPomoc()
         {
-            string pomocnicy = o.zlecenie?.imieNazwiskoPomocnika;
+            string pomocnicy = opcje.zlecenie?.imieNazwiskoPomocnika;
             if (pomocnicy == null)
                 return false;
             return pomocnicy.Split(',').Count(p => p.Trim() != "") >= maksPomocnikow;
