@@ -133,11 +133,10 @@ namespace FW_Android.Klasy
                     client.DefaultRequestHeaders.Accept.Add(new
                          System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
 
-                    HttpResponseMessage response = null;
                     // The watermark has minute precision, so products changed within the same
                     // minute as the last stored one can come back again. The newer-than check
                     // below skips them.
-                    response = await client.GetAsync("api/mobileapi/pobierztowary2?firmaid=" + firmaid.ToString() + "&data=" + data);
+                    HttpResponseMessage response = await client.GetAsync("api/mobileapi/pobierztowary2?firmaid=" + firmaid.ToString() + "&data=" + data);
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         var content = await response.Content.ReadAsStringAsync();
@@ -323,8 +322,7 @@ namespace FW_Android.Klasy
                     // An empty job list is still posted, serialized as "[]".
                     string data = JsonConvert.SerializeObject(parafki);
                     HttpContent stringContent = new StringContent(data, Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = null;
-                    response = await client.PostAsync("api/mobileapi/getmodifiedjobs", stringContent);
+                    HttpResponseMessage response = await client.PostAsync("api/mobileapi/getmodifiedjobs", stringContent);
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         var content = await response.Content.ReadAsStringAsync();

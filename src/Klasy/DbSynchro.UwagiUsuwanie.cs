@@ -53,8 +53,7 @@ namespace FW_Android.Klasy
                         httpClient.DefaultRequestHeaders.Accept.Clear();
                         httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                        HttpResponseMessage response = null;
-                        response = await httpClient.GetAsync("api/mobileapi/pobierzuwagiserwisanta?zlecenieID=" + zlecenieID.ToString());
+                        HttpResponseMessage response = await httpClient.GetAsync("api/mobileapi/pobierzuwagiserwisanta?zlecenieID=" + zlecenieID.ToString());
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
                             var responseString = await response.Content.ReadAsStringAsync();
@@ -133,8 +132,7 @@ namespace FW_Android.Klasy
 
 
 
-                        HttpResponseMessage response = null;
-                        response = await httpClient.GetAsync("api/mobileapi/deletejobs?serwisantid=" + serwisantID.ToString());
+                        HttpResponseMessage response = await httpClient.GetAsync("api/mobileapi/deletejobs?serwisantid=" + serwisantID.ToString());
 
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
@@ -209,10 +207,9 @@ namespace FW_Android.Klasy
                     string zlecenia_json = JsonConvert.SerializeObject(doUsuniecia);
 
                     HttpContent content = new StringContent(zlecenia_json, System.Text.Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = null;
                     // This endpoint sits under "api2", not the "api/mobileapi" prefix of the other
                     // calls.
-                    response = await httpClient.PostAsync("api2/mobileusunjobs", content);
+                    HttpResponseMessage response = await httpClient.PostAsync("api2/mobileusunjobs", content);
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         string responseString =  await response.Content.ReadAsStringAsync();

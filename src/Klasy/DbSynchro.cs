@@ -40,9 +40,8 @@ namespace FW_Android.Klasy
                         client.BaseAddress = new Uri(Constans.APIAddress);
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                        HttpResponseMessage response = null;
                         // serwisantID is added to the query string as it stands, with no encoding.
-                        response = await client.GetAsync("api/mobileapi/getnewjobs3?serwisantid=" + serwisantID);
+                        HttpResponseMessage response = await client.GetAsync("api/mobileapi/getnewjobs3?serwisantid=" + serwisantID);
 
 
                         // Only a 200 reply is parsed; any other status, including another 2xx
