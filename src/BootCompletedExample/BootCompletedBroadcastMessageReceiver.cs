@@ -26,7 +26,7 @@ namespace BootCompletedExample
                     if (serwisantid != 0)
                     {
 
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 26) 
+                        if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O) 
                         {
                             context.ApplicationContext.StartForegroundService(new Intent(context, typeof(PozycjaSerwisant)));
                         }

@@ -49,7 +49,7 @@ namespace FW_Android.Klasy
               .SetSmallIcon(Constans.favIco); // this is the icon to display
 
             // From API 26, a notification without a valid channel id is not shown.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var notifChannel = new NotificationChannel(ApplicationContext.PackageName, "Fieldworker", NotificationImportance.Default);
                 notifChannel.Description = "Fieldworker";
