@@ -31,9 +31,8 @@ namespace FW_Android.Activities.Adapter
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             var item = items[position];
-            Android.Graphics.Typeface face;
             // Loaded from assets on every row bind.
-            face = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "fonts/Roboto-Medium.ttf");         
+            Android.Graphics.Typeface face = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "fonts/Roboto-Medium.ttf");         
 
             DisplayMetrics metrics =
         ((View)parent).Resources.DisplayMetrics;
@@ -85,8 +84,7 @@ namespace FW_Android.Activities.Adapter
         }
         public void OnClick(View v)
         {
-            int id = v.Id;
-            if(id == Resource.Id.imgViewPinClient)
+            if(v.Id == Resource.Id.imgViewPinClient)
             {
                 View  parent = (View)v.Parent;
 

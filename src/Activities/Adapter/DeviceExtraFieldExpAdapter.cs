@@ -50,9 +50,8 @@ namespace FW_Android.Activities.Adapter
 
         public override int GetChildrenCount(int groupPosition)
         {
-            List<urzadzeniePolaDodatkowe> list = new List<urzadzeniePolaDodatkowe>();
             // A group key missing from the dictionary leaves list null and Count throws.
-            lstChild.TryGetValue(listGroup[groupPosition], out list);
+            lstChild.TryGetValue(listGroup[groupPosition], out List<urzadzeniePolaDodatkowe> list);
             return list.Count;
         }
 
@@ -65,8 +64,7 @@ namespace FW_Android.Activities.Adapter
                 convertView = inflater.Inflate(Resource.Layout.DeviceExtraFieldAdatper, null);
             }
 
-            List<urzadzeniePolaDodatkowe> list = new List<urzadzeniePolaDodatkowe>();
-            lstChild.TryGetValue(listGroup[groupPosition], out list);
+            lstChild.TryGetValue(listGroup[groupPosition], out List<urzadzeniePolaDodatkowe> list);
             // childPosition must be below the group's list count.
             urzadzeniePolaDodatkowe item = list[childPosition];
 

@@ -26,7 +26,6 @@ namespace FW_Android.Activities.Adapter
         {
             var item = items[position];
             View view = convertView;
-            Activity context1 = this.context;
 
             if (view == null) 
             {
@@ -35,20 +34,20 @@ namespace FW_Android.Activities.Adapter
             // Orders without a delivery date show only the label.
             if (item.delivery != null)
             {
-                view.FindViewById<TextView>(Resource.Id.dateV).Text = context1.Resources.GetString(Resource.String.termin) + item.delivery.Value.ToShortDateString();
+                view.FindViewById<TextView>(Resource.Id.dateV).Text = context.Resources.GetString(Resource.String.termin) + item.delivery.Value.ToShortDateString();
             }
             else
             {
-                view.FindViewById<TextView>(Resource.Id.dateV).Text = context1.Resources.GetString(Resource.String.termin);
+                view.FindViewById<TextView>(Resource.Id.dateV).Text = context.Resources.GetString(Resource.String.termin);
             }
             // A partOrderID of 0 shows one status string, any other value the other; the sent line
             // below uses the same two strings keyed on the send flag.
-            view.FindViewById<TextView>(Resource.Id.statusV).Text = context1.Resources.GetString(Resource.String.status) + (item.partOrderID == 0 ? context1.Resources.GetString(Resource.String.uslugaCzlonek).ToUpper() : context1.Resources.GetString(Resource.String.zakonczony).ToUpper());
-            view.FindViewById<TextView>(Resource.Id.numberV).Text = context1.Resources.GetString(Resource.String.numerZleceniaDo) + item.orderNo;
-            view.FindViewById<TextView>(Resource.Id.sendV).Text = context1.Resources.GetString(Resource.String.wyslane) + (item.send ? context1.Resources.GetString(Resource.String.zakonczony).ToUpper() : context1.Resources.GetString(Resource.String.uslugaCzlonek).ToUpper());
+            view.FindViewById<TextView>(Resource.Id.statusV).Text = context.Resources.GetString(Resource.String.status) + (item.partOrderID == 0 ? context.Resources.GetString(Resource.String.uslugaCzlonek).ToUpper() : context.Resources.GetString(Resource.String.zakonczony).ToUpper());
+            view.FindViewById<TextView>(Resource.Id.numberV).Text = context.Resources.GetString(Resource.String.numerZleceniaDo) + item.orderNo;
+            view.FindViewById<TextView>(Resource.Id.sendV).Text = context.Resources.GetString(Resource.String.wyslane) + (item.send ? context.Resources.GetString(Resource.String.zakonczony).ToUpper() : context.Resources.GetString(Resource.String.uslugaCzlonek).ToUpper());
             // The phone order id sits in a view so a row click can read it back.
             view.FindViewById<TextView>(Resource.Id.orderPhoneId).Text = item.phoneOrderID.ToString();
-            view.FindViewById<TextView>(Resource.Id.date).Text = context1.Resources.GetString(Resource.String.data) + item.orderDate.ToShortDateString();
+            view.FindViewById<TextView>(Resource.Id.date).Text = context.Resources.GetString(Resource.String.data) + item.orderDate.ToShortDateString();
             return view;
 
         }

@@ -39,8 +39,7 @@ using FW_Android.Klasy.Baza;
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup viewGroup, int position)
         {
             var view = LayoutInflater.From(viewGroup.Context).Inflate(Resource.Layout.ZdjecieAdapter, viewGroup, false);
-            var vh = new ViewHolder(view, OnClick);
-            return vh;
+            return new ViewHolder(view, OnClick);
         }
 
         void OnClick(int position)

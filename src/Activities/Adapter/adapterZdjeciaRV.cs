@@ -32,8 +32,7 @@ namespace FW_Android.Activities.Adapter
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             View itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.ZdjecieAdapter, parent, false);
-            PhotoViewHolder vh = new PhotoViewHolder(itemView, OnClick);
-            return vh;
+            return new PhotoViewHolder(itemView, OnClick);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
