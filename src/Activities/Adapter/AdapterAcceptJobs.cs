@@ -35,14 +35,14 @@ namespace FW_Android.Activities.Adapter
             Android.Graphics.Typeface face = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "fonts/Roboto-Medium.ttf");         
 
             DisplayMetrics metrics =
-        ((View)parent).Resources.DisplayMetrics;
+        parent.Resources.DisplayMetrics;
 
             // Width in density-independent pixels, e.g. 1080 px at density 3 gives 360.
             int screenwidth = (int)
-                (metrics.WidthPixels / ((View)parent).Resources.DisplayMetrics.Density);
+                (metrics.WidthPixels / parent.Resources.DisplayMetrics.Density);
 
             int screenheight = (int)
-                (metrics.HeightPixels / ((View)parent).Resources.DisplayMetrics.Density);
+                (metrics.HeightPixels / parent.Resources.DisplayMetrics.Density);
 
             string dlugiOpis;
             string dlugiAdres;
