@@ -146,8 +146,8 @@ namespace FW_Android.AdapterTowary
             if(tv_towary_img.Text != null && tv_towary_img.Text !="")
             {
 
-            // Window feature 1 must be requested before SetContentView, or Android throws.
-            dialog.RequestWindowFeature(1);
+            // The no-title feature must be requested before SetContentView, or Android throws.
+            dialog.RequestWindowFeature((int)WindowFeatures.NoTitle);
             dialog.SetContentView(Resource.Layout.zwijPiktogram);
 
             // The download runs off the UI thread while the progress dialog shows; the dialog's

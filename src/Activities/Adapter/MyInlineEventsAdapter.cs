@@ -478,7 +478,7 @@ namespace FW_Android.Activities.Adapter
 
                     // The dialog stays up while the picture downloads off the UI thread; the
                     // picture is set back on the UI thread.
-                    ProgressDialog progress = new ProgressDialog(this.context, 1);
+                    ProgressDialog progress = new ProgressDialog(this.context, AlertDialog.ThemeTraditional);
                     try
                     {
                         progress.SetTitle("");
