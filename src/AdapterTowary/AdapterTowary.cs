@@ -153,9 +153,9 @@ namespace FW_Android.AdapterTowary
             // The download runs off the UI thread while the progress dialog shows; the dialog's
             // views are set back on the UI thread.
             string adres = tv_towary_img.Text;
-            var imgUrl = await Task.Run(() => GetImageBitmapFromUrl(adres));
+            var imageBitmap = await Task.Run(() => GetImageBitmapFromUrl(adres));
             
-                        dialog.FindViewById<ImageView>(Resource.Id.item_img).SetImageBitmap(imgUrl);
+                        dialog.FindViewById<ImageView>(Resource.Id.item_img).SetImageBitmap(imageBitmap);
                 
                         progressDialog.Dismiss();
                         dialog.Show();

@@ -43,8 +43,8 @@ namespace FW_Android.Activities.Adapter
 
             DisplayMetrics metrics = parent.Resources.DisplayMetrics;
 
-            int widthPixels = (int)(metrics.WidthPixels / parent.Resources.DisplayMetrics.Density);
-            int heightPixels = (int)(metrics.HeightPixels / parent.Resources.DisplayMetrics.Density);
+            int widthDp = (int)(metrics.WidthPixels / parent.Resources.DisplayMetrics.Density);
+            int heightDp = (int)(metrics.HeightPixels / parent.Resources.DisplayMetrics.Density);
 
             if (convertView == null)
             {
@@ -62,7 +62,7 @@ namespace FW_Android.Activities.Adapter
             // Width is measured in dp. On screens narrower than 400dp, long company names and
             // addresses are cut to 20 and 25 characters plus an ellipsis. The untruncated address
             // is kept separately for the map button.
-            if (widthPixels < 400)
+            if (widthDp < 400)
             {
                 if (firma.Length > 25)
                 {
@@ -313,8 +313,8 @@ namespace FW_Android.Activities.Adapter
 
             DisplayMetrics metrics = parent.Resources.DisplayMetrics;
 
-            int widthPixels =  (int)(metrics.WidthPixels / parent.Resources.DisplayMetrics.Density);
-            int heightPixels = (int)(metrics.HeightPixels / parent.Resources.DisplayMetrics.Density);
+            int widthDp =  (int)(metrics.WidthPixels / parent.Resources.DisplayMetrics.Density);
+            int heightDp = (int)(metrics.HeightPixels / parent.Resources.DisplayMetrics.Density);
            
 
             if (view == null) // no view to re-use, create new
@@ -765,8 +765,8 @@ namespace FW_Android.Activities.Adapter
 
             DisplayMetrics metrics = parent.Resources.DisplayMetrics;
 
-            int widthPixels = (int)(metrics.WidthPixels / parent.Resources.DisplayMetrics.Density);
-            int heightPixels = (int)(metrics.HeightPixels / parent.Resources.DisplayMetrics.Density);
+            int widthDp = (int)(metrics.WidthPixels / parent.Resources.DisplayMetrics.Density);
+            int heightDp = (int)(metrics.HeightPixels / parent.Resources.DisplayMetrics.Density);
 
             if (view == null) // no view to re-use, create new
                 view = context.LayoutInflater.Inflate(Resource.Layout.dynamicitem, null);

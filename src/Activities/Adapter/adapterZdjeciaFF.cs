@@ -36,7 +36,7 @@ using FW_Android.Klasy.Baza;
         }
 
         public event EventHandler<int> ItemClick;
-        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup viewGroup, int position)
+        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup viewGroup, int viewType)
         {
             var view = LayoutInflater.From(viewGroup.Context).Inflate(Resource.Layout.ZdjecieAdapter, viewGroup, false);
             return new ViewHolder(view, OnClick);
