@@ -489,7 +489,7 @@ namespace FW_Android.Activities.Adapter
 
                         var vi = (View)v.Parent;
 
-                        Dialog dialog1 = new Dialog(this.context);
+                        Dialog dialog = new Dialog(this.context);
 
                         TextView imageURL = vi.FindViewById<TextView>(Resource.Id.PortalCenterUrl);
 
@@ -497,15 +497,15 @@ namespace FW_Android.Activities.Adapter
                         // the picture button.
                         if (imageURL.Text != null && imageURL.Text != "")
                         {
-                            dialog1.RequestWindowFeature((int)WindowFeatures.NoTitle);
-                            dialog1.SetContentView(Resource.Layout.popupproduct);
+                            dialog.RequestWindowFeature((int)WindowFeatures.NoTitle);
+                            dialog.SetContentView(Resource.Layout.popupproduct);
 
                             string adres = imageURL.Text;
                             var imageBitmap = await Task.Run(() => GetImageBitmapFromUrl(adres));
-                            dialog1.FindViewById<ImageView>(Resource.Id.picexit).SetImageBitmap(imageBitmap);
+                            dialog.FindViewById<ImageView>(Resource.Id.picexit).SetImageBitmap(imageBitmap);
                             progress.Dismiss();
 
-                            dialog1.Show();
+                            dialog.Show();
                         }
                         else
                         {
@@ -743,9 +743,9 @@ namespace FW_Android.Activities.Adapter
             return position;
         }
 
-        int position1;
-        View convertView1;
-        ViewGroup parent1;
+        int lastPosition;
+        View lastConvertView;
+        ViewGroup lastParent;
 
 
         /// <summary>
@@ -754,9 +754,9 @@ namespace FW_Android.Activities.Adapter
         /// </summary>
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            position1 = position;
-            this.convertView1 = convertView;
-            this.parent1 = parent;
+            lastPosition = position;
+            this.lastConvertView = convertView;
+            this.lastParent = parent;
 
             urzadzeniePolaDodatkowe item = items[position];
             View view = convertView;
@@ -865,13 +865,13 @@ namespace FW_Android.Activities.Adapter
             switch (v.Id)
             {
                 case Resource.Id.deletecost:
-                    var alert1 = new AlertDialog.Builder(this.context);
-                    alert1.SetTitle(this.context.Resources.GetString(Resource.String.usuwaniekosztu));
-                    alert1.SetMessage("Usunąc koszt?");
-                    alert1.SetPositiveButton("Usuń", (c, ev) =>
+                    var alert = new AlertDialog.Builder(this.context);
+                    alert.SetTitle(this.context.Resources.GetString(Resource.String.usuwaniekosztu));
+                    alert.SetMessage("Usunąc koszt?");
+                    alert.SetPositiveButton("Usuń", (c, ev) =>
                     {
-                        var vi2 = (View)v.Parent;
-                        int costid = int.Parse(vi2.FindViewById<TextView>(Resource.Id.costid).Text);
+                        var vi = (View)v.Parent;
+                        int costid = int.Parse(vi.FindViewById<TextView>(Resource.Id.costid).Text);
 
                         Costs costAktua = new Costs();
 
@@ -895,7 +895,7 @@ namespace FW_Android.Activities.Adapter
                             CostsActivity.ladujKoszty();
                         }
                     });
-                    alert1.Show();
+                    alert.Show();
                     break;
             }
         }
