@@ -146,16 +146,16 @@ namespace FW_Android.AdapterTowary
             if(tv_towary_img.Text != null && tv_towary_img.Text !="")
             {
 
-            // Window feature 1 must be requested before SetContentView, or Android throws.
-            dialog.RequestWindowFeature(1);
+            // The no-title feature must be requested before SetContentView, or Android throws.
+            dialog.RequestWindowFeature((int)WindowFeatures.NoTitle);
             dialog.SetContentView(Resource.Layout.zwijPiktogram);
 
             // The download runs off the UI thread while the progress dialog shows; the dialog's
             // views are set back on the UI thread.
             string adres = tv_towary_img.Text;
-            var imgUrl = await Task.Run(() => GetImageBitmapFromUrl(adres));
+            var imageBitmap = await Task.Run(() => GetImageBitmapFromUrl(adres));
             
-                        dialog.FindViewById<ImageView>(Resource.Id.item_img).SetImageBitmap(imgUrl);
+                        dialog.FindViewById<ImageView>(Resource.Id.item_img).SetImageBitmap(imageBitmap);
                 
                         progressDialog.Dismiss();
                         dialog.Show();

@@ -36,11 +36,10 @@ using FW_Android.Klasy.Baza;
         }
 
         public event EventHandler<int> ItemClick;
-        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup viewGroup, int position)
+        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup viewGroup, int viewType)
         {
             var view = LayoutInflater.From(viewGroup.Context).Inflate(Resource.Layout.ZdjecieAdapter, viewGroup, false);
-            var vh = new ViewHolder(view, OnClick);
-            return vh;
+            return new ViewHolder(view, OnClick);
         }
 
         void OnClick(int position)
