@@ -24,6 +24,6 @@ namespace Refractored.FloatingActionButton
 
 namespace Refractored.FabControl
 {
-    // Zlecenie.2.cs imports this namespace but uses none of its types.
+    // Zlecenie.Wysylanie.cs imports this namespace but uses none of its types.
     internal static class NamespaceMarker { }
 }
