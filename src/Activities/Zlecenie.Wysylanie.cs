@@ -47,7 +47,7 @@ namespace FW_Android.Activities
         /// </summary>
         private async void select_singe_choice(object sender, EventArgs e)
         {
-            SparseBooleanArray selectedItems = this.listView.CheckedItemPositions;
+            SparseBooleanArray selectedItems = this.listaStatusow.CheckedItemPositions;
             if (selectedItems.Size() > 0)
             {
                 var change = new changeStatusModel();
@@ -143,7 +143,7 @@ namespace FW_Android.Activities
                                 {
                                     var image = BitmapFactory.DecodeFile(fotoFile.Path);
                                     var stream = new MemoryStream();
-                                    var exifokItJest = "";
+                                    var opisZdjecia = "";
                                     // Files whose name contains "podpis" are compressed at quality
                                     // 100. Other PNGs and other JPEGs are compressed at quality
                                     // 50. The PNG or JPEG choice is made by a substring check on
@@ -161,7 +161,7 @@ namespace FW_Android.Activities
                                         // is read and sent as the photo's description. Every other
                                         // photo gets an empty description.
                                         var exif = new ExifInterface(fotka.sciezka);
-                                        exifokItJest = exif.GetAttribute("Model");
+                                        opisZdjecia = exif.GetAttribute("Model");
                                         image.Compress(Bitmap.CompressFormat.Jpeg, 50, stream);
                                     }
                                     image.Dispose();
@@ -171,7 +171,7 @@ namespace FW_Android.Activities
                                     {
                                         fotoName = fotoFile.Name,
                                         stream = stream.ToArray(),
-                                        opis = exifokItJest
+                                        opis = opisZdjecia
                                     });
                                 }
                             }

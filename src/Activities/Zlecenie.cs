@@ -76,7 +76,7 @@ namespace FW_Android.Activities
 
         TextView numerZlecenia, nazwaFirmy, adres, osoba, telefon, opis, alerty, pomocnicy, statusZlecenia;
         Button dojazdButton, pracaButton, powrotButton, zakonczButton, przerwijButton, wyslijButton, dalejButton;
-        ListView listaZadan, listaUrzadzen, listaPol, listaPozycji, listView, listaZamowien;
+        ListView listaZadan, listaUrzadzen, listaPol, listaPozycji, listaStatusow, listaZamowien;
         AdapterZadania adapterZadania;
         ProgressBar procesBar;
         List<FW_Android.Klasy.API.SelectList> statuses = new List<FW_Android.Klasy.API.SelectList>();
@@ -176,8 +176,8 @@ namespace FW_Android.Activities
             FindViewById<Button>(Resource.Id.dodajUslugeButton).Click += (s, e) => uslugaDialog((View)s);
             FindViewById<Button>(Resource.Id.kosztyButton).Click += (s, e) => StartActivity(new Intent(this, typeof(CostsActivity)).PutExtra("ZlecenieID", id_zlecenia));
 
-            listView = FindViewById<ListView>(Resource.Id.listaStatusow);
-            listView.ChoiceMode = ChoiceMode.Single;
+            listaStatusow = FindViewById<ListView>(Resource.Id.listaStatusow);
+            listaStatusow.ChoiceMode = ChoiceMode.Single;
             FindViewById<Button>(Resource.Id.statusButton).Click += select_singe_choice;
 
             FindViewById<Button>(Resource.Id.pomocnicyButton).Click += (s, e) => ZrobMoiPomocnicy((View)s);
@@ -498,7 +498,7 @@ namespace FW_Android.Activities
         async void ladujStatusy()
         {
             statuses = await DbSynchro.PobierzExtraStatusy(this);
-            listView.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItemSingleChoice, statuses.Select(s => s.Text).ToList());
+            listaStatusow.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItemSingleChoice, statuses.Select(s => s.Text).ToList());
         }
 
         /// <summary>Shows one part of the closing (the receipt or the amount) with the job's amount.</summary>
@@ -857,11 +857,11 @@ namespace FW_Android.Activities
                         decimal vat = 1;
                         try
                         {
-                            List<FW_Android.Klasy.Baza.Towary> zm = DbSynchro.db.Query<FW_Android.Klasy.Baza.Towary>("select * from Towary where id_towary=?", item.towarData.id_towary);
+                            List<FW_Android.Klasy.Baza.Towary> znalezione = DbSynchro.db.Query<FW_Android.Klasy.Baza.Towary>("select * from Towary where id_towary=?", item.towarData.id_towary);
                             // Every character other than a digit or a dot is removed before the
                             // parse, so "23%" becomes 23. The parse goes through
                             // Convert.ToDecimal, which uses the current culture.
-                            vat = Convert.ToDecimal(Regex.Replace(zm.First().vat, "[^0-9.]", ""));
+                            vat = Convert.ToDecimal(Regex.Replace(znalezione.First().vat, "[^0-9.]", ""));
                             // This turns a percent into a multiplier. For example, 23 becomes
                             // 1.23, so a net value of 100 contributes 123 before any discount.
                             vat = vat / 100 + 1;
@@ -923,7 +923,7 @@ namespace FW_Android.Activities
                     if (true)
                     {
                         decimal Kwota = obliczKwote();
-                        List<ustawienia> czyKwotaLista = DbSynchro.db.Query<ustawienia>("select * from ustawienia");
+                        List<ustawienia> ustawieniaLista = DbSynchro.db.Query<ustawienia>("select * from ustawienia");
 
                         decimal _pobranaKwota;
                         try
@@ -994,20 +994,20 @@ namespace FW_Android.Activities
                                     Android.App.AlertDialog.Builder alert3 = new Android.App.AlertDialog.Builder(this.kontekst);
                                     alert3.SetTitle(kontekst.Resources.GetString(Resource.String.pobranie));
                                     alert3.SetMessage(kontekst.Resources.GetString(Resource.String.wpiszwartoscpobrania));
-                                    EditText uwagi = new EditText(this.kontekst);
+                                    EditText kwotaPobrania = new EditText(this.kontekst);
                                     // The comma is replaced with a dot because the
                                     // DigitsKeyListener below accepts only digits and a dot. A
                                     // culture-formatted amount with a comma could not be edited
                                     // otherwise.
-                                    uwagi.Text = Kwota.ToString().Replace(',', '.');
-                                    uwagi.InputType = Android.Text.InputTypes.NumberFlagDecimal;
+                                    kwotaPobrania.Text = Kwota.ToString().Replace(',', '.');
+                                    kwotaPobrania.InputType = Android.Text.InputTypes.NumberFlagDecimal;
                                     // GetInstance(false, true) means no sign and a decimal point
                                     // allowed, so the amount can never be typed as negative.
-                                    uwagi.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(false, true);
+                                    kwotaPobrania.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(false, true);
 
                                     LinearLayout linear = new LinearLayout(this.kontekst);
                                     linear.Orientation = Orientation.Vertical;
-                                    linear.AddView(uwagi);
+                                    linear.AddView(kwotaPobrania);
 
                                     CheckBox checkReceipt = new CheckBox(this.kontekst);
                                     EditText email = new EditText(this.kontekst);
@@ -1015,7 +1015,7 @@ namespace FW_Android.Activities
                                     // This assumes the ustawienia table has at least one row. With
                                     // no rows, FirstOrDefault returns null and reading .receipt
                                     // throws.
-                                    if (czyKwotaLista.FirstOrDefault().receipt)
+                                    if (ustawieniaLista.FirstOrDefault().receipt)
                                     {
                                         checkReceipt.Text = "Paragon";
                                         email.Hint = "E-mail";
@@ -1030,7 +1030,7 @@ namespace FW_Android.Activities
                                         // The amount is stored as raw text. Later code parses it
                                         // with Decimal.Parse, where "-1" or an unparsable value
                                         // means "not collected".
-                                        this.GlowneZlecenie.pobranaKwota = uwagi.Text;
+                                        this.GlowneZlecenie.pobranaKwota = kwotaPobrania.Text;
                                         this.GlowneZlecenie.receipt = checkReceipt.Checked;
                                         this.GlowneZlecenie.mail = email.Text;
                                         lock (DbSynchro.SyncObject)
@@ -1157,48 +1157,48 @@ namespace FW_Android.Activities
                     try
                     {
 
-                        ZlecenieTowary tmp = new ZlecenieTowary();
-                        tmp.typStanowiskaUzytkownika = this.GlowneZlecenie.typStanowiskaUzytkownika;
+                        ZlecenieTowary pozycja = new ZlecenieTowary();
+                        pozycja.typStanowiskaUzytkownika = this.GlowneZlecenie.typStanowiskaUzytkownika;
 
 
-                        tmp.TowarID = myFragment.Arguments.GetInt("towarID");
+                        pozycja.TowarID = myFragment.Arguments.GetInt("towarID");
                         // When the product is a category, no item row is inserted. Instead the
                         // warehouse from the arguments is saved on the order.
-                        if (tmp.towarData.kategoria)
+                        if (pozycja.towarData.kategoria)
                         {
-                            tmp.Ilosc = 1;
+                            pozycja.Ilosc = 1;
                             kategoria = true;
                         }
                         else
                         {
-                            tmp.Nazwa = myFragment.Arguments.GetString("nazwa");
-                            tmp.CenaNetto = myFragment.Arguments.GetFloat("cenaNetto");
-                            tmp.CenaBrutto = myFragment.Arguments.GetFloat("cenaBrutto");
-                            tmp.Wartosc = (decimal)myFragment.Arguments.GetFloat("wartosc");
-                            tmp.Ilosc = myFragment.Arguments.GetFloat("ilosc");
+                            pozycja.Nazwa = myFragment.Arguments.GetString("nazwa");
+                            pozycja.CenaNetto = myFragment.Arguments.GetFloat("cenaNetto");
+                            pozycja.CenaBrutto = myFragment.Arguments.GetFloat("cenaBrutto");
+                            pozycja.Wartosc = (decimal)myFragment.Arguments.GetFloat("wartosc");
+                            pozycja.Ilosc = myFragment.Arguments.GetFloat("ilosc");
                             if (myFragment.Arguments.GetBoolean("from1"))
                             {
-                                tmp.poziom1 = myFragment.Arguments.GetString("poziom1");
+                                pozycja.poziom1 = myFragment.Arguments.GetString("poziom1");
                                 poziom1 = true;
                             }
                             if (myFragment.Arguments.GetBoolean("from2"))
                             {
-                                tmp.poziom2 = myFragment.Arguments.GetString("poziom2");
+                                pozycja.poziom2 = myFragment.Arguments.GetString("poziom2");
                                 poziom2 = true;
                             }
                             if (myFragment.Arguments.GetBoolean("from3"))
                             {
-                                tmp.poziom3 = myFragment.Arguments.GetString("poziom3");
+                                pozycja.poziom3 = myFragment.Arguments.GetString("poziom3");
                                 // from3 sets poziom2, not a separate flag, so it leads to the same
                                 // poziom2 follow-up as from2.
                                 poziom2 = true;
                             }
-                            tmp.Pobrano = 0;
-                            tmp.ZamowionoWMagazynie = 0;
+                            pozycja.Pobrano = 0;
+                            pozycja.ZamowionoWMagazynie = 0;
                             // This id combines the generated value with towarID. The exact result
                             // depends on what K.generateID returns.
-                            tmp.pozycjaZleceniaID = K.generateID()+tmp.TowarID;
-                            tmp.ZlecenieId = this.GlowneZlecenie.zlecenieID;
+                            pozycja.pozycjaZleceniaID = K.generateID()+pozycja.TowarID;
+                            pozycja.ZlecenieId = this.GlowneZlecenie.zlecenieID;
                         }
 
                         updateProces(1);
@@ -1217,7 +1217,7 @@ namespace FW_Android.Activities
                         {
                             lock (DbSynchro.SyncObject)
                             {
-                                DbSynchro.db.Insert(tmp);
+                                DbSynchro.db.Insert(pozycja);
                                 // The list is re-read inside the same lock as the insert, so it
                                 // already includes the new row.
                                 OdczytajUslugi();
@@ -1774,39 +1774,39 @@ namespace FW_Android.Activities
                 // gets Wartosc 1.
                 if (!NazwaWyszukiwaneju.Text.Contains(">"))
                 {
-                    NazwaWpisana zmiennaWpisana;
+                    NazwaWpisana zapisanaNazwa;
 
                     nazwaWpisana = ((EditText)NazwaWyszukiwaneju).Text;
 
-                    zmiennaWpisana = DbSynchro.db.Table<NazwaWpisana>().Where(i => i.nazwa == nazwaWpisana).FirstOrDefault();
+                    zapisanaNazwa = DbSynchro.db.Table<NazwaWpisana>().Where(i => i.nazwa == nazwaWpisana).FirstOrDefault();
 
 
                     // An existing name with the same text is reused, so each entered text is
                     // stored only once.
-                    if (zmiennaWpisana == null)
+                    if (zapisanaNazwa == null)
                     {
-                        zmiennaWpisana = new NazwaWpisana();
-                        zmiennaWpisana.nazwa = nazwaWpisana;
+                        zapisanaNazwa = new NazwaWpisana();
+                        zapisanaNazwa.nazwa = nazwaWpisana;
 
-                        zmiennaWpisana.id = K.generateID();
+                        zapisanaNazwa.id = K.generateID();
 
-                        zmiennaWpisana.firma = this.firmaid;
+                        zapisanaNazwa.firma = this.firmaid;
 
                         lock (DbSynchro.SyncObject)
                         {
-                            DbSynchro.db.Insert(zmiennaWpisana);
+                            DbSynchro.db.Insert(zapisanaNazwa);
                         }
                     }
 
 
-                    WybranaNazwa = zmiennaWpisana;
+                    WybranaNazwa = zapisanaNazwa;
                     try
                     {
                         // This targets the first item with special_column 1. If there is none,
                         // FindIndex returns -1, ElementAtOrDefault gives null, and the catch
                         // swallows the error.
-                        ListaPozycjiZlecenia.ElementAtOrDefault(ListaPozycjiZlecenia.FindIndex(i => i.towarData.special_column == 1)).TowarID = zmiennaWpisana.id;
-                        ListaPozycjiZlecenia.ElementAtOrDefault(ListaPozycjiZlecenia.FindIndex(i => i.towarData.special_column == 1)).Nazwa = zmiennaWpisana.nazwa;
+                        ListaPozycjiZlecenia.ElementAtOrDefault(ListaPozycjiZlecenia.FindIndex(i => i.towarData.special_column == 1)).TowarID = zapisanaNazwa.id;
+                        ListaPozycjiZlecenia.ElementAtOrDefault(ListaPozycjiZlecenia.FindIndex(i => i.towarData.special_column == 1)).Nazwa = zapisanaNazwa.nazwa;
                     }
                     catch (System.Exception ex)
                     {
@@ -1820,7 +1820,7 @@ namespace FW_Android.Activities
                     manager2.HideSoftInputFromWindow(inicjalizujNumerSeryjny.WindowToken, HideSoftInputFlags.None);
 
                     // An id of -555 stops the function before any download or list reset.
-                    if (zmiennaWpisana.id == -555)
+                    if (zapisanaNazwa.id == -555)
                         return;
                     if (!Connectivity.IsConnected(kontekst))
                         return;
@@ -1892,7 +1892,7 @@ namespace FW_Android.Activities
 
                     string kontrahent = stringKlient;
 
-                    int test = 0;
+                    int kontrahentID = 0;
 
                     // The customer id is taken from the display text. For "Name (ID: 42)"
                     // everything up to two characters past the first ':' is cut off, giving 42.
@@ -1900,11 +1900,11 @@ namespace FW_Android.Activities
                     // gives 42. Convert.ToInt32 throws when the rest is not a number.
                     if (kontrahent.Contains("(ID:"))
                     {
-                        test = Convert.ToInt32(kontrahent.Remove(0, stringKlient.IndexOf(':') + 2).Replace(")", string.Empty));
+                        kontrahentID = Convert.ToInt32(kontrahent.Remove(0, stringKlient.IndexOf(':') + 2).Replace(")", string.Empty));
                     }
                     else
                     {
-                        test = Convert.ToInt32(kontrahent.Remove(0, stringKlient.IndexOf('(') + 1).Replace(")", string.Empty));
+                        kontrahentID = Convert.ToInt32(kontrahent.Remove(0, stringKlient.IndexOf('(') + 1).Replace(")", string.Empty));
                     }
                         
 
@@ -1957,10 +1957,10 @@ namespace FW_Android.Activities
                     }
                     else
                     { 
-                        DbSynchro.DownloadKlientID(test);
+                        DbSynchro.DownloadKlientID(kontrahentID);
                         // A departament with this id takes priority over a customer with the same
                         // id.
-                        Departament departament = DbSynchro.db.Table<Departament>().Where(d => d.ID == test).FirstOrDefault();
+                        Departament departament = DbSynchro.db.Table<Departament>().Where(d => d.ID == kontrahentID).FirstOrDefault();
                         if (departament != null)
                         {
                             GlowneZlecenie.firmaID = -1;
@@ -1971,12 +1971,12 @@ namespace FW_Android.Activities
                             GlowneZlecenie.userspecData = null;
                             GlowneZlecenie.glownyAutorIDUzytkownikData = null;
 
-                            GlowneZlecenie.odbiorcaID = test;
+                            GlowneZlecenie.odbiorcaID = kontrahentID;
                             GlowneZlecenie.domyslnyAutorUzytkownika = K.o.user.ToUserCache();
                         }
                         else
                         {
-                            Klient klient = DbSynchro.db.Table<Klient>().Where(k => k.ID == test).FirstOrDefault();
+                            Klient klient = DbSynchro.db.Table<Klient>().Where(k => k.ID == kontrahentID).FirstOrDefault();
                             if (klient != null)
                             {
 
@@ -2009,7 +2009,7 @@ namespace FW_Android.Activities
                                         GlowneZlecenie.userspecData = null;
                                         GlowneZlecenie.glownyAutorIDUzytkownikData = null;
 
-                                        GlowneZlecenie.odbiorcaID = test;
+                                        GlowneZlecenie.odbiorcaID = kontrahentID;
                                         GlowneZlecenie.domyslnyAutorUzytkownika = K.o.user.ToUserCache();
                                         GlowneZlecenie.odbiorcaData = klient;
 
