@@ -288,14 +288,13 @@ namespace FW_Android.Activities
                 }
                 catch (Exception e)
                 {
-                    var x = this;
                     // GetFrame(0) can return null when no frame is available, so this line can
                     // itself throw inside the catch block. The message is built but not shown; the
                     // toast shows only e.Message.
                     var message = e.Message + "\n numer lini:" + new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
                     RunOnUiThread(() =>
                     {
-                        Toast.MakeText(x.kontekst, e.Message, ToastLength.Long)
+                        Toast.MakeText(kontekst, e.Message, ToastLength.Long)
                             .Show();
                     });
                 }

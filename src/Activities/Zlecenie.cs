@@ -887,7 +887,7 @@ namespace FW_Android.Activities
 
         void okKwota_click(object sender, EventArgs e)
         {
-            ((Activity)this).RunOnUiThread(async () =>
+            this.RunOnUiThread(async () =>
             {
                 if (W_typDokumentu.paragon)
                 {
@@ -1255,7 +1255,7 @@ namespace FW_Android.Activities
                         parametrySchowane = false;
                         dostepneList.Clear();
 
-                        ((Activity)this).RunOnUiThread(() =>
+                        this.RunOnUiThread(() =>
                         {
                             uslugaAdapter.NotifyDataSetChanged();
                         });
@@ -1265,7 +1265,7 @@ namespace FW_Android.Activities
             }
             else
             {
-                ((Activity)this).RunOnUiThread(new System.Action(() =>
+                this.RunOnUiThread(new System.Action(() =>
                 {
                     Toast.MakeText(this, kontekst.Resources.GetString(Resource.String.synchroniczacjajuztrwa), ToastLength.Long).Show();
                 }));
@@ -1366,15 +1366,13 @@ namespace FW_Android.Activities
                                         WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_picture.png"));
                                     else
                                     {
-                                        string adres = "";
-                                        WagaObrazPobrany = Android.Net.Uri.Parse(adres);
+                                        WagaObrazPobrany = Android.Net.Uri.Parse("");
                                     }
                                     if (System.IO.File.Exists(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_signature.png"))
                                         SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_signature.png"));
                                     else
                                     {
-                                        string adres2 = "";
-                                        SignatureWPobrany = Android.Net.Uri.Parse(adres2);
+                                        SignatureWPobrany = Android.Net.Uri.Parse("");
                                     }
 
                                     try
@@ -1421,15 +1419,13 @@ namespace FW_Android.Activities
                                         WagaObrazPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_picture.png"));
                                     else
                                     {
-                                        string adres = "";
-                                        WagaObrazPobrany = Android.Net.Uri.Parse(adres);
+                                        WagaObrazPobrany = Android.Net.Uri.Parse("");
                                     }
                                     if (System.IO.File.Exists(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_signature.png"))
                                         SignatureWPobrany = Android.Net.Uri.Parse(System.IO.File.ReadAllText(kontekst.FilesDir.AbsolutePath + "/" + GlowneZlecenieLocal.id + "_signature.png"));
                                     else
                                     {
-                                        string adres2 = "";
-                                        SignatureWPobrany = Android.Net.Uri.Parse(adres2);
+                                        SignatureWPobrany = Android.Net.Uri.Parse("");
                                     }
 
                                     //Pliki zapisywane w bazie w celach wydruku są kasowane z opuszczeniem zadania
@@ -1462,7 +1458,7 @@ namespace FW_Android.Activities
             }
             else
             {
-                ((Activity)this).RunOnUiThread(new System.Action(() =>
+                this.RunOnUiThread(new System.Action(() =>
                 {
                     Toast.MakeText(this, kontekst.Resources.GetString(Resource.String.synchroniczacjajuztrwa), ToastLength.Long).Show();
                 }));
@@ -1637,8 +1633,7 @@ namespace FW_Android.Activities
         private void productSelectListener(string column, int value)
         {
             this.kategoria = true;
-            View vv = null;
-            uslugaDialog(vv);
+            uslugaDialog(null);
         }
 
 
@@ -1768,7 +1763,7 @@ namespace FW_Android.Activities
         void dodajSystemNazwaFunction(KeyEvent e)
         {
             string nazwaWpisana = "";
-            if (((EditText)NazwaWyszukiwaneju).Text.Length > 0)
+            if (NazwaWyszukiwaneju.Text.Length > 0)
             {
                 // Text with ">" is not saved as a name. In that case the special_column item just
                 // gets Wartosc 1.
@@ -1776,7 +1771,7 @@ namespace FW_Android.Activities
                 {
                     NazwaWpisana zapisanaNazwa;
 
-                    nazwaWpisana = ((EditText)NazwaWyszukiwaneju).Text;
+                    nazwaWpisana = NazwaWyszukiwaneju.Text;
 
                     zapisanaNazwa = DbSynchro.db.Table<NazwaWpisana>().Where(i => i.nazwa == nazwaWpisana).FirstOrDefault();
 
@@ -1863,7 +1858,7 @@ namespace FW_Android.Activities
         public override void OnAttachedToWindow()
         {
             base.OnAttachedToWindow();
-            Window window = ((Activity)this).Window;
+            Window window = this.Window;
             WindowManagerLayoutParams attributes = window.Attributes;
             // The screen stays on for as long as this window is attached.
             attributes.Flags |= WindowManagerFlags.KeepScreenOn;
@@ -1882,15 +1877,13 @@ namespace FW_Android.Activities
 
             pickoDialog.SetSingleChoiceItems(DbSynchro.listaUzytkownikow.ToArray(), -1, (object o, DialogClickEventArgs args) =>
             {
-                string stringKlient;
+                string kontrahent;
 
                 if (true)
                 {
                     pChecked = args.Which;
 
-                    stringKlient = DbSynchro.listaUzytkownikow[args.Which];
-
-                    string kontrahent = stringKlient;
+                    kontrahent = DbSynchro.listaUzytkownikow[args.Which];
 
                     int kontrahentID = 0;
 
@@ -1900,11 +1893,11 @@ namespace FW_Android.Activities
                     // gives 42. Convert.ToInt32 throws when the rest is not a number.
                     if (kontrahent.Contains("(ID:"))
                     {
-                        kontrahentID = Convert.ToInt32(kontrahent.Remove(0, stringKlient.IndexOf(':') + 2).Replace(")", string.Empty));
+                        kontrahentID = Convert.ToInt32(kontrahent.Remove(0, kontrahent.IndexOf(':') + 2).Replace(")", string.Empty));
                     }
                     else
                     {
-                        kontrahentID = Convert.ToInt32(kontrahent.Remove(0, stringKlient.IndexOf('(') + 1).Replace(")", string.Empty));
+                        kontrahentID = Convert.ToInt32(kontrahent.Remove(0, kontrahent.IndexOf('(') + 1).Replace(")", string.Empty));
                     }
                         
 
