@@ -73,8 +73,8 @@ namespace FW_Android.Activities
             var toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
             SetSupportActionBar(toolbar);
 
-            ImageView PracaInfo = FindViewById<ImageView>(Resource.Id.LogoBar);
-            PracaInfo.SetImageResource(Constans.logoBar);
+            ImageView logo = FindViewById<ImageView>(Resource.Id.LogoBar);
+            logo.SetImageResource(Constans.logoBar);
             listaTowary = FindViewById<ListView>(Resource.Id.listaTowary);
             listaStaty = FindViewById<ListView>(Resource.Id.listaStaty);
 
@@ -582,13 +582,13 @@ namespace FW_Android.Activities
             LinearLayout ll = new LinearLayout(kontekst);
             ll.Orientation = Orientation.Vertical;
             SignaturePad.SignaturePadView signature = new SignaturePad.SignaturePadView(kontekst);
-            var iloscTXT = new EditText(kontekst);
+            var uwagiTXT = new EditText(kontekst);
             lock (Klasy.DbSynchro.SyncObject)
             {
-                iloscTXT.Text = Klasy.DbSynchro.db.Table<Klasy.Baza.Zlecenia>().Where(z => z.zlecenieID == zlecenieID).Select(z => z.uwagkiKlienta).FirstOrDefault();
+                uwagiTXT.Text = Klasy.DbSynchro.db.Table<Klasy.Baza.Zlecenia>().Where(z => z.zlecenieID == zlecenieID).Select(z => z.uwagkiKlienta).FirstOrDefault();
             }
             // Any key press in the remarks field clears the signature already drawn.
-            iloscTXT.KeyPress += (s, ea) =>
+            uwagiTXT.KeyPress += (s, ea) =>
             {
                 signature.Clear();
             };
@@ -599,7 +599,7 @@ namespace FW_Android.Activities
             signature.StrokeWidth = 2;
             signature.SignatureLineColor = Android.Graphics.Color.Black;
             signature.SignaturePrompt.Text = "\u270D";
-            ll.AddView(iloscTXT);
+            ll.AddView(uwagiTXT);
 
             ll.AddView(signature);
 
@@ -621,7 +621,7 @@ namespace FW_Android.Activities
                 }
                 if (z != null)
                 {
-                    z.uwagkiKlienta = iloscTXT.Text;
+                    z.uwagkiKlienta = uwagiTXT.Text;
                     lock (Klasy.DbSynchro.SyncObject)
                     {
                         Klasy.DbSynchro.db.Update(z);
@@ -723,7 +723,7 @@ namespace FW_Android.Activities
             }
         }
 
-        private ValueAnimator slideAnimator(int start, int end, ListView listaTowary)
+        private ValueAnimator slideAnimator(int start, int end, ListView lista)
         {
 
             ValueAnimator animator = ValueAnimator.OfInt(start, end);
@@ -733,9 +733,9 @@ namespace FW_Android.Activities
                 //Ustawia wysokość listview z wartości animatora
                 int value = (int)animator.AnimatedValue;
                 // The params are reassigned so the new height triggers a relayout on every frame.
-                ViewGroup.LayoutParams layoutParams = listaTowary.LayoutParameters;
+                ViewGroup.LayoutParams layoutParams = lista.LayoutParameters;
                 layoutParams.Height = value;
-                listaTowary.LayoutParameters = layoutParams;
+                lista.LayoutParameters = layoutParams;
             };
             return animator;
         }
@@ -831,17 +831,17 @@ namespace FW_Android.Activities
                         // timestamp. A status with no row gives default(DateTime), so the
                         // difference can come out huge or negative. Example: 4 at 08:15 and 5 at
                         // 10:45 give 150 minutes.
-                        TimeSpan test = Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 5).Select(z => z.data).FirstOrDefault() - Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 4).Select(z => z.data).FirstOrDefault();
-                        miejsce = test.TotalMinutes;
+                        TimeSpan czasPracy = Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 5).Select(z => z.data).FirstOrDefault() - Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 4).Select(z => z.data).FirstOrDefault();
+                        miejsce = czasPracy.TotalMinutes;
                         // Travel time is the status 3 timestamp minus the status 2 timestamp, the
                         // outward leg.
-                        TimeSpan testDojazdu = Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 3).Select(z => z.data).FirstOrDefault() - Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 2).Select(z => z.data).FirstOrDefault();
-                        dojazd = testDojazdu.TotalMinutes;
+                        TimeSpan czasDojazdu = Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 3).Select(z => z.data).FirstOrDefault() - Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 2).Select(z => z.data).FirstOrDefault();
+                        dojazd = czasDojazdu.TotalMinutes;
                         double dojazdIn = dojazd;
                         // The status 7 minus status 6 span is added to the outward leg. Example:
                         // 20 minutes out plus 25 back gives 45 minutes of travel for the visit.
-                        TimeSpan test2 = Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 7).Select(z => z.data).FirstOrDefault() - Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 6).Select(z => z.data).FirstOrDefault();
-                        dojazd = dojazdIn + test2.TotalMinutes;
+                        TimeSpan czasPowrotu = Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 7).Select(z => z.data).FirstOrDefault() - Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 6).Select(z => z.data).FirstOrDefault();
+                        dojazd = dojazdIn + czasPowrotu.TotalMinutes;
 
                         miejsceTotal += miejsce;
                         dojazdTotal += dojazd;
