@@ -113,15 +113,15 @@ namespace FW_Android.Activities
                 builder.SetTitle("");
                 LinearLayout lv = new LinearLayout(kontekst);
                 lv.Orientation = Android.Widget.Orientation.Vertical;
-                var ilosc = new TextView(kontekst);
-                ilosc.Text = kontekst.Resources.GetString(Resource.String.quantity);
-                ilosc.SetTypeface(font, TypefaceStyle.Normal);
-                var uwagi = new EditText(kontekst);
+                var iloscT = new TextView(kontekst);
+                iloscT.Text = kontekst.Resources.GetString(Resource.String.quantity);
+                iloscT.SetTypeface(font, TypefaceStyle.Normal);
+                var ilosc = new EditText(kontekst);
                 // Commas become dots so the text matches the key listener below, which accepts
                 // digits and a decimal point but no sign.
-                uwagi.Text = e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile).Text.Replace(',', '.');
-                uwagi.InputType = InputTypes.NumberFlagDecimal;
-                uwagi.KeyListener = DigitsKeyListener.GetInstance(false, true); ;
+                ilosc.Text = e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile).Text.Replace(',', '.');
+                ilosc.InputType = InputTypes.NumberFlagDecimal;
+                ilosc.KeyListener = DigitsKeyListener.GetInstance(false, true); ;
                 var nazwaT = new TextView(kontekst);
                 nazwaT.Text = kontekst.Resources.GetString(Resource.String.namePart);
                 nazwaT.SetTypeface(font, TypefaceStyle.Normal);
@@ -132,19 +132,19 @@ namespace FW_Android.Activities
                 var id = Int32.Parse(e.View.FindViewById<TextView>(Resource.Id.tv_Twoar_Id).Text);
                 lv.AddView(nazwaT);
                 lv.AddView(nazwa);
+                lv.AddView(iloscT);
                 lv.AddView(ilosc);
-                lv.AddView(uwagi);
                 builder.SetView(lv);
                 builder.SetPositiveButton(kontekst.Resources.GetString(Resource.String.save), (c, t) =>
                 {
                     // An empty or unreadable quantity changes nothing.
                     decimal qnty;
-                    if (!decimal.TryParse(uwagi.Text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out qnty))
+                    if (!decimal.TryParse(ilosc.Text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out qnty))
                         return;
-                    e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile).Text = uwagi.Text;
+                    e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile).Text = ilosc.Text;
                     e.View.FindViewById<TextView>(Resource.Id.tv_zamownienie_nazwa).Text = nazwa.Text;
                     var sprzet = _listView.GetItemAtPosition(e.Position).Cast<TowaryWidok>();
-                    sprzet.ile = uwagi.Text;
+                    sprzet.ile = ilosc.Text;
                     sprzet.nazwa = nazwa.Text;
                     // Database work runs under DbSynchro.SyncObject so it cannot interleave with
                     // other code that takes the same lock.
