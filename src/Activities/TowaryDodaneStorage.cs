@@ -90,17 +90,17 @@ namespace FW_Android.Activities
             LinearLayout linearLayout = new LinearLayout(kontekst);
             linearLayout.Orientation = Android.Widget.Orientation.Vertical;
 
-            TextView statusText = new TextView(kontekst);
-            statusText.Text = kontekst.Resources.GetString(Resource.String.pggi___ilosc);
-            statusText.SetTypeface(font, TypefaceStyle.Normal);
+            TextView labelIlosc = new TextView(kontekst);
+            labelIlosc.Text = kontekst.Resources.GetString(Resource.String.pggi___ilosc);
+            labelIlosc.SetTypeface(font, TypefaceStyle.Normal);
 
-            EditText uwagi = new EditText(kontekst);
-            uwagi.Text = "";
-            uwagi.InputType = InputTypes.ClassNumber | InputTypes.NumberFlagDecimal;
-            uwagi.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(false, true);
+            EditText iloscEdit = new EditText(kontekst);
+            iloscEdit.Text = "";
+            iloscEdit.InputType = InputTypes.ClassNumber | InputTypes.NumberFlagDecimal;
+            iloscEdit.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(false, true);
             // The quantity is shown with '.' as the separator because the DigitsKeyListener above
             // accepts only digits and '.'.
-            uwagi.Text = e.View.FindViewById<TextView>(Resource.Id.productAmount).Text.Replace(',', '.');
+            iloscEdit.Text = e.View.FindViewById<TextView>(Resource.Id.productAmount).Text.Replace(',', '.');
 
             TextView labelSpinner = new TextView(kontekst);
             labelSpinner.Text = kontekst.Resources.GetString(Resource.String.edytuj_towar_spinner);
@@ -124,8 +124,8 @@ namespace FW_Android.Activities
             spinner.Adapter = adapter;
             spinner.SetSelection(TypeOfProRele.FindIndex(z => z.TypeOfProReleID == spinnerSelection));
 
-            linearLayout.AddView(statusText);
-            linearLayout.AddView(uwagi);
+            linearLayout.AddView(labelIlosc);
+            linearLayout.AddView(iloscEdit);
             linearLayout.AddView(labelSpinner);
             linearLayout.AddView(spinner);
             alert.SetView(linearLayout);
@@ -152,48 +152,48 @@ namespace FW_Android.Activities
                 // "/" so that decimal.Parse under the current culture can read it.
                 decimal ilosc = decimal.Parse(e.View.FindViewById<TextView>(Resource.Id.productAmountMax).Text.Replace('.', ',').Replace("/", ""));
 
-                var temp = ObjectTypeHelper.Cast<StorageProductsAdapter>(_listView.GetItemAtPosition(e.Position)) as StorageProductsAdapter;
+                var produkt = ObjectTypeHelper.Cast<StorageProductsAdapter>(_listView.GetItemAtPosition(e.Position)) as StorageProductsAdapter;
                 // The old quantity is kept here because the stock adjustment below needs the
                 // difference between old and new.
-                decimal tempIlo = temp.ilosc;
+                decimal staraIlosc = produkt.ilosc;
 
                 // With no kind of release selected (none stored, or the company has none) the
                 // stored kind stays.
-                temp.TypeOfProReleID = spinner.SelectedItemPosition >= 0 && spinner.SelectedItemPosition < TypeOfProRele.Count ? TypeOfProRele[spinner.SelectedItemPosition].TypeOfProReleID : spinnerSelection;
+                produkt.TypeOfProReleID = spinner.SelectedItemPosition >= 0 && spinner.SelectedItemPosition < TypeOfProRele.Count ? TypeOfProRele[spinner.SelectedItemPosition].TypeOfProReleID : spinnerSelection;
 
                 // The typed value uses '.', so it is switched back to ',' before parsing, matching
                 // the parse of the stock text; an empty or non-numeric text keeps the dialog open.
                 decimal nowaIlosc;
-                if (!decimal.TryParse(uwagi.Text.Replace('.', ','), out nowaIlosc))
+                if (!decimal.TryParse(iloscEdit.Text.Replace('.', ','), out nowaIlosc))
                     return;
-                temp.ilosc = nowaIlosc;
+                produkt.ilosc = nowaIlosc;
 
-                if (((ilosc > temp.ilosc) && temp.ilosc > 0) || tempIlo >= temp.ilosc)
+                if (((ilosc > produkt.ilosc) && produkt.ilosc > 0) || staraIlosc >= produkt.ilosc)
                 {
-                    e.View.FindViewById<TextView>(Resource.Id.productAmount).Text = uwagi.Text;
+                    e.View.FindViewById<TextView>(Resource.Id.productAmount).Text = iloscEdit.Text;
                     e.View.FindViewById<TextView>(Resource.Id.productAmount).SetBackgroundColor(Color.LightGreen);
 
                     // A positive quantity updates the booking; zero or less deletes the line and
                     // returns its stock.
-                    if (temp.ilosc > 0)
+                    if (produkt.ilosc > 0)
                     {
                         lock (DbSynchro.SyncObject)
                         {
-                            var temp2 = DbSynchro.db.Table<MobileProductsJobs>().Where(p => p.zlecenieID == zlecenieid && p.productID == temp.productID).First();
+                            var rezerwacja = DbSynchro.db.Table<MobileProductsJobs>().Where(p => p.zlecenieID == zlecenieid && p.productID == produkt.productID).First();
 
-                            temp2.ilosc = temp.ilosc;
-                            temp2.TypeOfProReleID = temp.TypeOfProReleID;
+                            rezerwacja.ilosc = produkt.ilosc;
+                            rezerwacja.TypeOfProReleID = produkt.TypeOfProReleID;
                             // Stored as text in "yyyy-MM-dd HH:mm" form, so seconds are not kept.
-                            temp2.modified = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
-                            DbSynchro.db.Update(temp2);
+                            rezerwacja.modified = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
+                            DbSynchro.db.Update(rezerwacja);
 
-                            var temp3 = DbSynchro.db.Table<MobileStorageProducts>().Where(p=> p.productID == temp.productID).First();
+                            var stanMagazynu = DbSynchro.db.Table<MobileStorageProducts>().Where(p=> p.productID == produkt.productID).First();
 
                             // Stock gets back the old booked amount and loses the new one; e.g.
                             // stock 10, old 5, new 3 gives 12.
-                            temp3.ilosc = temp3.ilosc + tempIlo - temp2.ilosc;
+                            stanMagazynu.ilosc = stanMagazynu.ilosc + staraIlosc - rezerwacja.ilosc;
 
-                            DbSynchro.db.Update(temp3);
+                            DbSynchro.db.Update(stanMagazynu);
 
                         }
                     }
@@ -201,16 +201,16 @@ namespace FW_Android.Activities
                     {
                         lock (DbSynchro.SyncObject)
                         {
-                            MobileProductsJobs j = DbSynchro.db.Table<MobileProductsJobs>().Where(p=> p.zlecenieID == zlecenieid && p.productID == temp.productID).First();
+                            MobileProductsJobs rezerwacja = DbSynchro.db.Table<MobileProductsJobs>().Where(p=> p.zlecenieID == zlecenieid && p.productID == produkt.productID).First();
 
-                            DbSynchro.db.Delete(j);
+                            DbSynchro.db.Delete(rezerwacja);
 
-                            var temp3 = DbSynchro.db.Table<MobileStorageProducts>().Where(p => p.productID == temp.productID).First();
+                            var stanMagazynu = DbSynchro.db.Table<MobileStorageProducts>().Where(p => p.productID == produkt.productID).First();
                             // The whole old quantity goes back to stock, e.g. stock 10 with 5
                             // removed gives 15.
-                            temp3.ilosc = temp3.ilosc + tempIlo;
+                            stanMagazynu.ilosc = stanMagazynu.ilosc + staraIlosc;
 
-                            DbSynchro.db.Update(temp3);
+                            DbSynchro.db.Update(stanMagazynu);
 
 
                         }
@@ -222,17 +222,17 @@ namespace FW_Android.Activities
                     // Rebuilds the list so the shown stock matches the updated rows.
                     ladujTowary();
                 }
-                else if (ilosc == temp.ilosc)
+                else if (ilosc == produkt.ilosc)
                 {
                     // Nothing is saved, so the row keeps the booked quantity for the next edit.
-                    temp.ilosc = tempIlo;
+                    produkt.ilosc = staraIlosc;
                     dialog.Dismiss();
                     dialog.Dispose();
                     alert.Dispose();
                 }
                 else
                 {
-                    temp.ilosc = tempIlo;
+                    produkt.ilosc = staraIlosc;
                     ((Activity)kontekst).RunOnUiThread(() => { Toast.MakeText(kontekst, "Za mały stan magazynowy!", ToastLength.Long).Show(); });
                 }
             };
@@ -250,9 +250,9 @@ namespace FW_Android.Activities
             {
                 // Cleared inside the lock so a reload never mixes old and new items.
                 produkty.Clear();
-                var produkty1 = DbSynchro.db.Table<MobileProductsJobs>().Where(p => p.zlecenieID == zlecenieid).ToList();
+                var produktyZlecenia = DbSynchro.db.Table<MobileProductsJobs>().Where(p => p.zlecenieID == zlecenieid).ToList();
 
-                foreach (var item in produkty1)
+                foreach (var item in produktyZlecenia)
                 {
                     produkty.Add(new StorageProductsAdapter {
                         ilosc = item.ilosc,

@@ -241,12 +241,12 @@ namespace FW_Android.Activities
             TextView text1 = new TextView(kontekst);
             text1.Text = kontekst.Resources.GetString(Resource.String.iloscszt);
             text1.SetTypeface(font, Android.Graphics.TypefaceStyle.Normal);
-            EditText uwagi = new EditText(kontekst);
-            uwagi.Text = "";
-            uwagi.InputType = Android.Text.InputTypes.NumberFlagDecimal;
+            EditText iloscEdit = new EditText(kontekst);
+            iloscEdit.Text = "";
+            iloscEdit.InputType = Android.Text.InputTypes.NumberFlagDecimal;
             // Allows digits and a decimal separator only, no sign, so negative quantities cannot
             // be typed here.
-            uwagi.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(false, true);
+            iloscEdit.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(false, true);
 
 
 
@@ -266,7 +266,7 @@ namespace FW_Android.Activities
 
 
             linear.AddView(text1);
-            linear.AddView(uwagi);
+            linear.AddView(iloscEdit);
             linear.AddView(text);
             linear.AddView(spinner);
 
@@ -277,17 +277,17 @@ namespace FW_Android.Activities
             {
                 // An empty or non-numeric quantity is not taken, as saving could not read it.
                 decimal ile;
-                if (!decimal.TryParse(uwagi.Text.Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out ile))
+                if (!decimal.TryParse(iloscEdit.Text.Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out ile))
                     return;
                 // Copies the quantity into the tapped row's view so the list shows it before
                 // saving; recycled rows may later show it elsewhere.
-                EditText uwagii = e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile);
-                uwagii.Text = uwagi.Text;
+                EditText iloscWiersza = e.View.FindViewById<EditText>(Resource.Id.tv_Towr_ile);
+                iloscWiersza.Text = iloscEdit.Text;
                 TowaryWidok item1 = ObjectTypeHelper.Cast<TowaryWidok>(_listView.GetItemAtPosition(e.Position));
                 // If the company has no categories the spinner position is -1 and no category
                 // (0) is stored.
                 item1.TypeOfProReleID = spinner.SelectedItemPosition >= 0 && spinner.SelectedItemPosition < TypeOfProRele.Count ? TypeOfProRele[spinner.SelectedItemPosition].TypeOfProReleID : 0;
-                item1.ile = uwagi.Text;
+                item1.ile = iloscEdit.Text;
                 // Stores the same object the adapter holds, so later edits to it also change what
                 // the list displays.
                 TowaryDodane.Add(item1);
