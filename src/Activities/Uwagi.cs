@@ -266,17 +266,17 @@ namespace FW_Android.Activities
                     {
 
 
-                        Klasy.Baza.Uwagi uwagiText = new Klasy.Baza.Uwagi();
+                        Klasy.Baza.Uwagi nowaUwaga = new Klasy.Baza.Uwagi();
 
-                        uwagiText.data = DateTime.Now;
-                        uwagiText.share = share.Checked;
-                        uwagiText.serwisant = naziwskoImie;
-                        uwagiText.serwisantID = serwisantID;
-                        uwagiText.uwagiGuid = Guid.NewGuid().ToString();
-                        uwagiText.uwagiText = uwagi.Text;
-                        uwagiText.zlecenieID = zlecenieID;
-                        uwagiText.deleted = false;
-                        uwagiText.modified = DateTime.Now;
+                        nowaUwaga.data = DateTime.Now;
+                        nowaUwaga.share = share.Checked;
+                        nowaUwaga.serwisant = naziwskoImie;
+                        nowaUwaga.serwisantID = serwisantID;
+                        nowaUwaga.uwagiGuid = Guid.NewGuid().ToString();
+                        nowaUwaga.uwagiText = uwagi.Text;
+                        nowaUwaga.zlecenieID = zlecenieID;
+                        nowaUwaga.deleted = false;
+                        nowaUwaga.modified = DateTime.Now;
 
                         // A job that is not on the phone is not sent from it, so its note goes
                         // to the office at once, as for a sent job.
@@ -284,7 +284,7 @@ namespace FW_Android.Activities
                         {
                             lock (DbSynchro.SyncObject)
                             {
-                                DbSynchro.db.Insert(uwagiText);
+                                DbSynchro.db.Insert(nowaUwaga);
                             }
 
                             ladujUwagi();
@@ -298,7 +298,7 @@ namespace FW_Android.Activities
                         }
                         else
                         {
-                            bool odebranie = await DbSynchro.AddComment(kontekst, uwagiText);
+                            bool odebranie = await DbSynchro.AddComment(kontekst, nowaUwaga);
 
                             if (odebranie)
                             {
@@ -306,7 +306,7 @@ namespace FW_Android.Activities
 
                                 lock (DbSynchro.SyncObject)
                                 {
-                                    DbSynchro.db.Insert(uwagiText);
+                                    DbSynchro.db.Insert(nowaUwaga);
                                 }
 
                                 ladujUwagi();
