@@ -224,19 +224,16 @@ namespace FW_Android.Activities
         {
             lock (DbSynchro.SyncObject)
             {
-                Order order =new Order();
-                    order = DbSynchro.db.Table<Order>().Where(o => o.phoneOrderID == phoneOrderID).FirstOrDefault();
+                Order order = DbSynchro.db.Table<Order>().Where(o => o.phoneOrderID == phoneOrderID).FirstOrDefault();
 
                 if (DbSynchro.db.Table<Order>().Where(o => o.phoneOrderID == phoneOrderID).Any())
                 {
-                    int orderID = 0;
-                    orderID = order.phoneOrderID;
+                    int orderID = order.phoneOrderID;
                     // send comes from the stored order, so a sent order stays read-only after a
                     // reload.
                     send = order.send;
 
-                    List<OrderPartList> parts = new List<OrderPartList>();
-                        parts = DbSynchro.db.Table<OrderPartList>().Where(z => z.phoneOrderID == orderID).ToList();
+                    List<OrderPartList> parts = DbSynchro.db.Table<OrderPartList>().Where(z => z.phoneOrderID == orderID).ToList();
                     foreach (var o in DbSynchro.db.Table<OrderPartList>().ToList())
                     {
                         System.Console.WriteLine(o.name + " " + o.qnty.ToString());

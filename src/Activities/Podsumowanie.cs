@@ -837,11 +837,10 @@ namespace FW_Android.Activities
                         // outward leg.
                         TimeSpan czasDojazdu = Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 3).Select(z => z.data).FirstOrDefault() - Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 2).Select(z => z.data).FirstOrDefault();
                         dojazd = czasDojazdu.TotalMinutes;
-                        double dojazdIn = dojazd;
                         // The status 7 minus status 6 span is added to the outward leg. Example:
                         // 20 minutes out plus 25 back gives 45 minutes of travel for the visit.
                         TimeSpan czasPowrotu = Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 7).Select(z => z.data).FirstOrDefault() - Klasy.DbSynchro.db.Table<Klasy.Baza.zdarzenie>().Where(z => z.ZlecenieID == zlecenieID && z.sumaKontrolna == i && z.status == 6).Select(z => z.data).FirstOrDefault();
-                        dojazd = dojazdIn + czasPowrotu.TotalMinutes;
+                        dojazd += czasPowrotu.TotalMinutes;
 
                         miejsceTotal += miejsce;
                         dojazdTotal += dojazd;

@@ -152,7 +152,7 @@ namespace FW_Android.Activities
                 // "/" so that decimal.Parse under the current culture can read it.
                 decimal ilosc = decimal.Parse(e.View.FindViewById<TextView>(Resource.Id.productAmountMax).Text.Replace('.', ',').Replace("/", ""));
 
-                var produkt = ObjectTypeHelper.Cast<StorageProductsAdapter>(_listView.GetItemAtPosition(e.Position)) as StorageProductsAdapter;
+                var produkt = ObjectTypeHelper.Cast<StorageProductsAdapter>(_listView.GetItemAtPosition(e.Position));
                 // The old quantity is kept here because the stock adjustment below needs the
                 // difference between old and new.
                 decimal staraIlosc = produkt.ilosc;

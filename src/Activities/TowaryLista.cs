@@ -78,7 +78,7 @@ namespace FW_Android.Activities
                 }
                 // Built in the same order as TypeOfProRele, so a spinner position maps straight to
                 // the record at that index when the dialog is confirmed.
-                TypeOfProReleString = (from TypeOfProRele f in TypeOfProRele select f.releaseName).ToList();
+                TypeOfProReleString = (from f in TypeOfProRele select f.releaseName).ToList();
 
 
 
@@ -313,7 +313,7 @@ namespace FW_Android.Activities
                 List<TowaryWidok> twor = DbSynchro.LadujTowary(kontekst, zlecenieid, null);
                 if (twor != null)
                 {
-                    _listView.Adapter = new AdapterTowary.AdapterTowary(this, (from TowaryWidok z in twor orderby z.ile descending, z.nazwa select z).ToList());
+                    _listView.Adapter = new AdapterTowary.AdapterTowary(this, (from z in twor orderby z.ile descending, z.nazwa select z).ToList());
                 }
                 else
                 {

@@ -209,14 +209,14 @@ namespace FW_Android.Activities
 
                     string kod = "";
 
-                    new System.Threading.Thread((System.Threading.ThreadStart)(() =>
+                    new System.Threading.Thread(() =>
                     {
                         while (kod == "")
                         {
                             scanner.AutoFocus();
                             System.Threading.Thread.Sleep(2000);
                         }
-                    })).Start();
+                    }).Start();
 
                     ZXing.Result scanResult = null;
                     try
