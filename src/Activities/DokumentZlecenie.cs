@@ -196,7 +196,7 @@ namespace FW_Android.Activities
 
             switch (itemid)
             {
-                case 16908332:
+                case Android.Resource.Id.Home:
                     this.Finish();
                     return true;
                 default:
