@@ -61,18 +61,14 @@ namespace FW_Android.Activities
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                        HttpResponseMessage response = null;
-
-                        var responseUpdateTokenAsync = await client.GetAsync("api/mobileapi/gpscords?key=" + key);
-                        response = responseUpdateTokenAsync;
+                        HttpResponseMessage response = await client.GetAsync("api/mobileapi/gpscords?key=" + key);
 
                         // Any status other than 200 leaves the map empty without a message.
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
                             var apiResponse = await response.Content.ReadAsStringAsync();
-                            var output = apiResponse as string;
 
-                            List<GoogleMapAPI> googleMapAPIList = JsonConvert.DeserializeObject<List<GoogleMapAPI>>(output);
+                            List<GoogleMapAPI> googleMapAPIList = JsonConvert.DeserializeObject<List<GoogleMapAPI>>(apiResponse);
 
                             foreach (var googleMapAPI in googleMapAPIList)
                             {

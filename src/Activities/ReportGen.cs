@@ -331,8 +331,7 @@ namespace FW_Android.Activities
 
             var storageAccount = CloudStorageAccount.Parse(Constans.storageAddress);
 
-            var blobClient = storageAccount.CreateCloudBlobClient();
-            return blobClient;
+            return storageAccount.CreateCloudBlobClient();
 
 
         }
