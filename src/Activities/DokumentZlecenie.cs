@@ -297,9 +297,9 @@ namespace FW_Android.Activities
 
                     progres.Dismiss();
 
-                    var apkUri = Android.Net.Uri.Parse("file://" + localPath);
+                    var fileUri = Android.Net.Uri.Parse("file://" + localPath);
                     var intent = new Android.Content.Intent(Intent.ActionView);
-                    intent.SetDataAndType(apkUri, mimeType.Text);
+                    intent.SetDataAndType(fileUri, mimeType.Text);
                     intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.NewDocument);
                     StartActivity(intent);
                 }
