@@ -289,9 +289,9 @@ namespace FW_Android.Activities
                         {
                             if (await container.CreateIfNotExistsAsync())
                             {
-                                BlobContainerPermissions blobContainer = await container.GetPermissionsAsync();
-                                blobContainer.PublicAccess = BlobContainerPublicAccessType.Blob;
-                                await container.SetPermissionsAsync(blobContainer);
+                                BlobContainerPermissions permissions = await container.GetPermissionsAsync();
+                                permissions.PublicAccess = BlobContainerPublicAccessType.Blob;
+                                await container.SetPermissionsAsync(permissions);
                             }
                         }
 
