@@ -96,7 +96,7 @@ namespace FW_Android.Activities
 
 
                 var saveBtn = FindViewById<Button>(Resource.Id.button4);
-                saveBtn.Click += Button_Click;
+                saveBtn.Click += SaveBtn_Click;
 
                 img = context.Resources.GetDrawable(Resource.Mipmap.ic_save_white_24dp);
                 img.SetBounds(0, 0, (int)(img.IntrinsicWidth * 0.45), (int)(img.IntrinsicHeight * 0.45));
@@ -243,7 +243,7 @@ namespace FW_Android.Activities
         /// </summary>
         public async void PicSync()
         {
-            var progressDialog2 = Android.App.ProgressDialog.Show(context, context.Resources.GetString(Resource.String.loading), context.Resources.GetString(Resource.String.wait), true, false);
+            var progressDialog = Android.App.ProgressDialog.Show(context, context.Resources.GetString(Resource.String.loading), context.Resources.GetString(Resource.String.wait), true, false);
             try
             {
                 var storageAccount = CloudStorageAccount.Parse(Constans.storageAddress);
@@ -285,12 +285,12 @@ namespace FW_Android.Activities
 
                 }
 
-                progressDialog2.Hide();
+                progressDialog.Hide();
             }
             catch (Exception e)
             {
                 // Photos sent before the failure stay marked as synchronized; the rest are offered again.
-                progressDialog2.Hide();
+                progressDialog.Hide();
                 RunOnUiThread(() => { Toast.MakeText(context, e.Message, ToastLength.Long).Show(); });
             }
         }
@@ -319,7 +319,7 @@ namespace FW_Android.Activities
             return path;
         }
 
-        private void Button_Click(object sender, EventArgs e)
+        private void SaveBtn_Click(object sender, EventArgs e)
         {
             webView.LoadUrl("javascript:SaveReport()");
         }
