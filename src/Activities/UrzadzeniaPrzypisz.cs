@@ -44,8 +44,8 @@ namespace FW_Android.Activities
         public async void ladujUrzadzenia()
         {
 
-            List<Klasy.API.maszynyLista> oData = await DbSynchro.PobierzUrzadzenia(this, kontrahentID);
-            lista.Adapter = new AdapterMaszyny.AdapterMaszyny(this, oData ?? new List<Klasy.API.maszynyLista>());
+            List<Klasy.API.maszynyLista> urzadzenia = await DbSynchro.PobierzUrzadzenia(this, kontrahentID);
+            lista.Adapter = new AdapterMaszyny.AdapterMaszyny(this, urzadzenia ?? new List<Klasy.API.maszynyLista>());
         }
 
         /// <summary>
