@@ -126,7 +126,7 @@ namespace FW_Android.Activities
 
                     int line = frame.GetFileLineNumber();
 
-                    var zmienna = ex.Message + "\n numer lini:" + line;
+                    var errorMessage = ex.Message + "\n numer lini:" + line;
                     wlaczamAplikacje = false;
                     Toast.MakeText(kontekst, ex.Message, ToastLength.Long).Show();
                 }
@@ -206,29 +206,29 @@ namespace FW_Android.Activities
         /// <returns></returns>
         private string GetPathToImage(Android.Net.Uri uri)
         {
-            string document_id = "";
+            string doc_id = "";
 
             using (ICursor cursor = ContentResolver.Query(uri, null, null, null, null))
             {
 
                 cursor.MoveToFirst();
-                string document_id2 = cursor.GetString(0);
-                document_id = document_id2.Substring(document_id2.LastIndexOf(":") + 1);
+                string document_id = cursor.GetString(0);
+                doc_id = document_id.Substring(document_id.LastIndexOf(":") + 1);
 
             }
 
             string path = null;
             string selector = "_id =? ";
-            using (ICursor managedQuery = base.ManagedQuery(MediaStore.Images.Media.ExternalContentUri, null, selector, new string[] { document_id }, null))
+            using (ICursor managedQuery = base.ManagedQuery(MediaStore.Images.Media.ExternalContentUri, null, selector, new string[] { doc_id }, null))
             {
                 if (managedQuery == null)
                 {
                     return path;
                 }
 
-                int index1 = managedQuery.GetColumnIndexOrThrow("_data");
+                int columnIndex = managedQuery.GetColumnIndexOrThrow("_data");
                 managedQuery.MoveToFirst();
-                path = managedQuery.GetString(index1);
+                path = managedQuery.GetString(columnIndex);
 
             }
 
