@@ -58,33 +58,33 @@ namespace FW_Android.Activities
             Logo.SetImageResource(Constans.logoBar);
             DbSynchro.createDB(kontekst);
 
-            Drawable d1 = kontekst.Resources.GetDrawable(Resource.Drawable.start_work);
+            Drawable ikona = kontekst.Resources.GetDrawable(Resource.Drawable.start_work);
             // Icons are drawn at 45% of their natural size; SetCompoundDrawables uses these bounds
             // as given.
-            d1.SetBounds(0, 0, (int)(d1.IntrinsicWidth * 0.45), (int)(d1.IntrinsicHeight * 0.45));
+            ikona.SetBounds(0, 0, (int)(ikona.IntrinsicWidth * 0.45), (int)(ikona.IntrinsicHeight * 0.45));
             
             startWork = FindViewById<Button>(Resource.Id.startWork);
-            startWork.SetCompoundDrawables(d1, null, null, null);
+            startWork.SetCompoundDrawables(ikona, null, null, null);
             startWork.SetTypeface(typeface1, TypefaceStyle.Bold);
             startWork.Click += StartWork_Click;
 
             endWork = FindViewById<Button>(Resource.Id.endWork);
-            d1 = kontekst.Resources.GetDrawable(Resource.Drawable.koniec);
-            d1.SetBounds(0, 0, (int)(d1.IntrinsicWidth * 0.45), (int)(d1.IntrinsicHeight * 0.45));
-            endWork.SetCompoundDrawables(d1, null, null, null);
+            ikona = kontekst.Resources.GetDrawable(Resource.Drawable.koniec);
+            ikona.SetBounds(0, 0, (int)(ikona.IntrinsicWidth * 0.45), (int)(ikona.IntrinsicHeight * 0.45));
+            endWork.SetCompoundDrawables(ikona, null, null, null);
             endWork.SetTypeface(typeface1, TypefaceStyle.Bold);
             endWork.Click += EndWork_Click;
 
             startBreak = FindViewById<Button>(Resource.Id.startBreak);
-            d1 = kontekst.Resources.GetDrawable(Resource.Drawable.start_przerwa);
-            d1.SetBounds(0, 0, (int)(d1.IntrinsicWidth * 0.45), (int)(d1.IntrinsicHeight * 0.45));
-            startBreak.SetCompoundDrawables(d1, null, null, null);
+            ikona = kontekst.Resources.GetDrawable(Resource.Drawable.start_przerwa);
+            ikona.SetBounds(0, 0, (int)(ikona.IntrinsicWidth * 0.45), (int)(ikona.IntrinsicHeight * 0.45));
+            startBreak.SetCompoundDrawables(ikona, null, null, null);
             startBreak.SetTypeface(typeface1, TypefaceStyle.Bold);
             startBreak.Click += StartBreak_Click;
 
             endBreak = FindViewById<Button>(Resource.Id.endBreak);
-            // The end break button reuses the start break icon still held in d1.
-            endBreak.SetCompoundDrawables(d1, null, null, null);
+            // The end break button reuses the start break icon still held in ikona.
+            endBreak.SetCompoundDrawables(ikona, null, null, null);
             endBreak.SetTypeface(typeface1, TypefaceStyle.Bold);
             endBreak.Click += EndBreak_Click;
 
@@ -94,9 +94,9 @@ namespace FW_Android.Activities
 
             wolneBTN = FindViewById<Button>(Resource.Id.wolneBTN);
             wolneBTN.Click += WolneBTN_Click;
-            d1 = kontekst.Resources.GetDrawable(Resource.Drawable.wolneBTN);
-            d1.SetBounds(0, 0, (int)(d1.IntrinsicWidth * 0.45), (int)(d1.IntrinsicHeight * 0.45));
-            wolneBTN.SetCompoundDrawables(d1, null, null, null);
+            ikona = kontekst.Resources.GetDrawable(Resource.Drawable.wolneBTN);
+            ikona.SetBounds(0, 0, (int)(ikona.IntrinsicWidth * 0.45), (int)(ikona.IntrinsicHeight * 0.45));
+            wolneBTN.SetCompoundDrawables(ikona, null, null, null);
             // Runs before firmaID and serwisantID are read from preferences; it only uses the
             // local table and the service check, not those ids.
             sprawdzStatus();
@@ -146,8 +146,8 @@ namespace FW_Android.Activities
                 };
 
             dataOD.Text = DateTime.Now.ToShortDateString();
-            TextView dataTV1 = new TextView(kontekst);
-            dataTV1.Text = "Data do";
+            TextView dataDoTV = new TextView(kontekst);
+            dataDoTV.Text = "Data do";
             // The default range runs from today to tomorrow.
             dataDO.Text = DateTime.Now.AddDays(1).ToShortDateString();
 
@@ -165,8 +165,8 @@ namespace FW_Android.Activities
 
             
 
-            TextView modelText = new TextView(kontekst);
-            modelText.Text = kontekst.Resources.GetString(Resource.String.Powod);
+            TextView powodText = new TextView(kontekst);
+            powodText.Text = kontekst.Resources.GetString(Resource.String.Powod);
 
             Spinner mySpinner = new Spinner(kontekst);
             var adapter = new ArrayAdapter<string>(kontekst, Android.Resource.Layout.SimpleSpinnerItem, loar.Select(l=>l.reason).ToList());
@@ -175,9 +175,9 @@ namespace FW_Android.Activities
 
             linearLayout.AddView(dataTV);
             linearLayout.AddView(dataOD);
-            linearLayout.AddView(dataTV1);
+            linearLayout.AddView(dataDoTV);
             linearLayout.AddView(dataDO);
-            linearLayout.AddView(modelText);
+            linearLayout.AddView(powodText);
             linearLayout.AddView(mySpinner);
 
             alert.SetView(linearLayout);
