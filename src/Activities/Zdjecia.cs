@@ -101,8 +101,8 @@ namespace FW_Android.Activities
                     {
                         // This removes every row with a null path across all jobs, not just this
                         // one, plus every row sharing the tapped path.
-                        var cos = DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Where(z => z.sciezka == null || z.sciezka == sciezka).ToList();
-                        foreach (var item in cos)
+                        var doUsuniecia = DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Where(z => z.sciezka == null || z.sciezka == sciezka).ToList();
+                        foreach (var item in doUsuniecia)
                         {
                             DbSynchro.db.Delete(item);
                         }
@@ -113,9 +113,9 @@ namespace FW_Android.Activities
 
             // The check is made again after the purge; a null-path cell, or in a live job a cell
             // whose file is gone, only triggers a reload, which drops the rows just deleted.
-            Boolean jest = zdjecia[e].sciezka == null || (!history && !System.IO.File.Exists(zdjecia[e].sciezka));
+            Boolean brakZdjecia = zdjecia[e].sciezka == null || (!history && !System.IO.File.Exists(zdjecia[e].sciezka));
 
-            if (!history && !jest) {
+            if (!history && !brakZdjecia) {
                 if (!reportPictures)
                 {
                     AlertDialog.Builder alert = new AlertDialog.Builder(kontekst);
@@ -164,18 +164,18 @@ namespace FW_Android.Activities
                             // The item is read again when OK is pressed, so e must still point to
                             // the same photo. Deletion checks the id against this job's rows, and
                             // nothing happens if it isn't there.
-                            var cos = zdjecia[e];
+                            var zdjecie = zdjecia[e];
                             List<Klasy.Baza.Zdjecia> list = new List<Klasy.Baza.Zdjecia>();
 
                             lock (DbSynchro.SyncObject)
                             {
                                 list = DbSynchro.db.Table<Klasy.Baza.Zdjecia>().Where(z => z.zlecenieID == zlecenieID).ToList();
                             }
-                            if (list.Where(z => z.id == cos.id).Count() > 0)
+                            if (list.Where(z => z.id == zdjecie.id).Count() > 0)
                             {
                                 lock (DbSynchro.SyncObject)
                                 {
-                                    DbSynchro.db.Delete(list.Where(z => z.id == cos.id).FirstOrDefault());
+                                    DbSynchro.db.Delete(list.Where(z => z.id == zdjecie.id).FirstOrDefault());
                                 }
 
                                 // Removing from zdjecia is then superseded by ladujZdjecia, which
@@ -218,7 +218,7 @@ namespace FW_Android.Activities
 
                 }
             }
-            else if (history && !jest)
+            else if (history && !brakZdjecia)
             {
                 AlertDialog.Builder alert = new AlertDialog.Builder(kontekst);
                 ImageView pic = new ImageView(kontekst);
@@ -234,7 +234,7 @@ namespace FW_Android.Activities
                 alert.SetView(pic);
                 alert.Show();
             }
-            else if (jest)
+            else if (brakZdjecia)
             {
                 ladujZdjecia();
             }
@@ -432,10 +432,10 @@ namespace FW_Android.Activities
                             if (requestCode == 1)
                             {
                                 //Dodawanie metadaty zdjęcia
-                                var cos = new ExifInterface(_file.Path);
-                                cos.SetAttribute("Model", "");
-                                cos.SaveAttributes();
-                                cos.Dispose();
+                                var exif = new ExifInterface(_file.Path);
+                                exif.SetAttribute("Model", "");
+                                exif.SaveAttributes();
+                                exif.Dispose();
                             }
 
                             ladujZdjecia();
