@@ -262,25 +262,25 @@ namespace FW_Android.Activities
         /// </summary>
         private void StartWork_Click(object sender, EventArgs e)
         {
-            SaveData(0);
+            SaveData((int)StatusPraca.poczatekDnia);
             Finish();
         }
 
         private void EndWork_Click(object sender, EventArgs e)
         {
-            SaveData(3);
+            SaveData((int)StatusPraca.koniecDnia);
             Finish();
         }
 
         private void StartBreak_Click(object sender, EventArgs e)
         {
-            SaveData(1);
+            SaveData((int)StatusPraca.poczatekPrzerwy);
             Finish();
         }
 
         private void EndBreak_Click(object sender, EventArgs e)
         {
-            SaveData(2);
+            SaveData((int)StatusPraca.koniecPrzerwy);
             Finish();
         }
 
@@ -391,7 +391,7 @@ namespace FW_Android.Activities
                         }
                         // Status 0 (working) and status 2 (break ended) lead to the same choices:
                         // start a break or end the day.
-                        if (wt.status == 0)
+                        if (wt.status == (int)StatusPraca.poczatekDnia)
                         {
                             startWork.Visibility = ViewStates.Gone;
                             startBreak.Visibility = ViewStates.Visible;
@@ -399,7 +399,7 @@ namespace FW_Android.Activities
                             endWork.Visibility = ViewStates.Visible;
                             checksum = wt.CheckSum;
                         }
-                        if (wt.status == 1)
+                        if (wt.status == (int)StatusPraca.poczatekPrzerwy)
                         {
                             startWork.Visibility = ViewStates.Gone;
                             startBreak.Visibility = ViewStates.Gone;
@@ -407,7 +407,7 @@ namespace FW_Android.Activities
                             endWork.Visibility = ViewStates.Gone;
                             checksum = wt.CheckSum;
                         }
-                        if (wt.status == 2)
+                        if (wt.status == (int)StatusPraca.koniecPrzerwy)
                         {
                             startWork.Visibility = ViewStates.Gone;
                             startBreak.Visibility = ViewStates.Visible;
@@ -417,7 +417,7 @@ namespace FW_Android.Activities
                         }
                         // After end of work a fresh checksum is made, so all rows of the next
                         // working day share a new value and rows of one day stay linked by it.
-                        if (wt.status == 3)
+                        if (wt.status == (int)StatusPraca.koniecDnia)
                         {
                             startWork.Visibility = ViewStates.Visible;
                             startBreak.Visibility = ViewStates.Gone;
