@@ -58,33 +58,33 @@ namespace FW_Android.Activities
             Logo.SetImageResource(Constans.logoBar);
             DbSynchro.createDB(kontekst);
 
-            Drawable d1 = kontekst.Resources.GetDrawable(Resource.Drawable.start_work);
+            Drawable ikona = kontekst.Resources.GetDrawable(Resource.Drawable.start_work);
             // Icons are drawn at 45% of their natural size; SetCompoundDrawables uses these bounds
             // as given.
-            d1.SetBounds(0, 0, (int)(d1.IntrinsicWidth * 0.45), (int)(d1.IntrinsicHeight * 0.45));
+            ikona.SetBounds(0, 0, (int)(ikona.IntrinsicWidth * 0.45), (int)(ikona.IntrinsicHeight * 0.45));
             
             startWork = FindViewById<Button>(Resource.Id.startWork);
-            startWork.SetCompoundDrawables(d1, null, null, null);
+            startWork.SetCompoundDrawables(ikona, null, null, null);
             startWork.SetTypeface(typeface1, TypefaceStyle.Bold);
             startWork.Click += StartWork_Click;
 
             endWork = FindViewById<Button>(Resource.Id.endWork);
-            d1 = kontekst.Resources.GetDrawable(Resource.Drawable.koniec);
-            d1.SetBounds(0, 0, (int)(d1.IntrinsicWidth * 0.45), (int)(d1.IntrinsicHeight * 0.45));
-            endWork.SetCompoundDrawables(d1, null, null, null);
+            ikona = kontekst.Resources.GetDrawable(Resource.Drawable.koniec);
+            ikona.SetBounds(0, 0, (int)(ikona.IntrinsicWidth * 0.45), (int)(ikona.IntrinsicHeight * 0.45));
+            endWork.SetCompoundDrawables(ikona, null, null, null);
             endWork.SetTypeface(typeface1, TypefaceStyle.Bold);
             endWork.Click += EndWork_Click;
 
             startBreak = FindViewById<Button>(Resource.Id.startBreak);
-            d1 = kontekst.Resources.GetDrawable(Resource.Drawable.start_przerwa);
-            d1.SetBounds(0, 0, (int)(d1.IntrinsicWidth * 0.45), (int)(d1.IntrinsicHeight * 0.45));
-            startBreak.SetCompoundDrawables(d1, null, null, null);
+            ikona = kontekst.Resources.GetDrawable(Resource.Drawable.start_przerwa);
+            ikona.SetBounds(0, 0, (int)(ikona.IntrinsicWidth * 0.45), (int)(ikona.IntrinsicHeight * 0.45));
+            startBreak.SetCompoundDrawables(ikona, null, null, null);
             startBreak.SetTypeface(typeface1, TypefaceStyle.Bold);
             startBreak.Click += StartBreak_Click;
 
             endBreak = FindViewById<Button>(Resource.Id.endBreak);
-            // The end break button reuses the start break icon still held in d1.
-            endBreak.SetCompoundDrawables(d1, null, null, null);
+            // The end break button reuses the start break icon still held in ikona.
+            endBreak.SetCompoundDrawables(ikona, null, null, null);
             endBreak.SetTypeface(typeface1, TypefaceStyle.Bold);
             endBreak.Click += EndBreak_Click;
 
@@ -94,9 +94,9 @@ namespace FW_Android.Activities
 
             wolneBTN = FindViewById<Button>(Resource.Id.wolneBTN);
             wolneBTN.Click += WolneBTN_Click;
-            d1 = kontekst.Resources.GetDrawable(Resource.Drawable.wolneBTN);
-            d1.SetBounds(0, 0, (int)(d1.IntrinsicWidth * 0.45), (int)(d1.IntrinsicHeight * 0.45));
-            wolneBTN.SetCompoundDrawables(d1, null, null, null);
+            ikona = kontekst.Resources.GetDrawable(Resource.Drawable.wolneBTN);
+            ikona.SetBounds(0, 0, (int)(ikona.IntrinsicWidth * 0.45), (int)(ikona.IntrinsicHeight * 0.45));
+            wolneBTN.SetCompoundDrawables(ikona, null, null, null);
             // Runs before firmaID and serwisantID are read from preferences; it only uses the
             // local table and the service check, not those ids.
             sprawdzStatus();
@@ -146,8 +146,8 @@ namespace FW_Android.Activities
                 };
 
             dataOD.Text = DateTime.Now.ToShortDateString();
-            TextView dataTV1 = new TextView(kontekst);
-            dataTV1.Text = "Data do";
+            TextView dataDoTV = new TextView(kontekst);
+            dataDoTV.Text = "Data do";
             // The default range runs from today to tomorrow.
             dataDO.Text = DateTime.Now.AddDays(1).ToShortDateString();
 
@@ -165,8 +165,8 @@ namespace FW_Android.Activities
 
             
 
-            TextView modelText = new TextView(kontekst);
-            modelText.Text = kontekst.Resources.GetString(Resource.String.Powod);
+            TextView powodText = new TextView(kontekst);
+            powodText.Text = kontekst.Resources.GetString(Resource.String.Powod);
 
             Spinner mySpinner = new Spinner(kontekst);
             var adapter = new ArrayAdapter<string>(kontekst, Android.Resource.Layout.SimpleSpinnerItem, loar.Select(l=>l.reason).ToList());
@@ -175,9 +175,9 @@ namespace FW_Android.Activities
 
             linearLayout.AddView(dataTV);
             linearLayout.AddView(dataOD);
-            linearLayout.AddView(dataTV1);
+            linearLayout.AddView(dataDoTV);
             linearLayout.AddView(dataDO);
-            linearLayout.AddView(modelText);
+            linearLayout.AddView(powodText);
             linearLayout.AddView(mySpinner);
 
             alert.SetView(linearLayout);
@@ -262,25 +262,25 @@ namespace FW_Android.Activities
         /// </summary>
         private void StartWork_Click(object sender, EventArgs e)
         {
-            SaveData(0);
+            SaveData((int)StatusPraca.poczatekDnia);
             Finish();
         }
 
         private void EndWork_Click(object sender, EventArgs e)
         {
-            SaveData(3);
+            SaveData((int)StatusPraca.koniecDnia);
             Finish();
         }
 
         private void StartBreak_Click(object sender, EventArgs e)
         {
-            SaveData(1);
+            SaveData((int)StatusPraca.poczatekPrzerwy);
             Finish();
         }
 
         private void EndBreak_Click(object sender, EventArgs e)
         {
-            SaveData(2);
+            SaveData((int)StatusPraca.koniecPrzerwy);
             Finish();
         }
 
@@ -391,7 +391,7 @@ namespace FW_Android.Activities
                         }
                         // Status 0 (working) and status 2 (break ended) lead to the same choices:
                         // start a break or end the day.
-                        if (wt.status == 0)
+                        if (wt.status == (int)StatusPraca.poczatekDnia)
                         {
                             startWork.Visibility = ViewStates.Gone;
                             startBreak.Visibility = ViewStates.Visible;
@@ -399,7 +399,7 @@ namespace FW_Android.Activities
                             endWork.Visibility = ViewStates.Visible;
                             checksum = wt.CheckSum;
                         }
-                        if (wt.status == 1)
+                        if (wt.status == (int)StatusPraca.poczatekPrzerwy)
                         {
                             startWork.Visibility = ViewStates.Gone;
                             startBreak.Visibility = ViewStates.Gone;
@@ -407,7 +407,7 @@ namespace FW_Android.Activities
                             endWork.Visibility = ViewStates.Gone;
                             checksum = wt.CheckSum;
                         }
-                        if (wt.status == 2)
+                        if (wt.status == (int)StatusPraca.koniecPrzerwy)
                         {
                             startWork.Visibility = ViewStates.Gone;
                             startBreak.Visibility = ViewStates.Visible;
@@ -417,7 +417,7 @@ namespace FW_Android.Activities
                         }
                         // After end of work a fresh checksum is made, so all rows of the next
                         // working day share a new value and rows of one day stay linked by it.
-                        if (wt.status == 3)
+                        if (wt.status == (int)StatusPraca.koniecDnia)
                         {
                             startWork.Visibility = ViewStates.Visible;
                             startBreak.Visibility = ViewStates.Gone;
