@@ -162,7 +162,7 @@ namespace FW_Android
 
                 if (activeConnection == null || !activeConnection.IsConnected)
                 {
-                    if (mail == prefs.GetString("Login", "") && this.CalculateMD5Hash(pass, Convert.FromBase64String(prefs.GetString("HasloSol", ""))) == prefs.GetString("Haslo", ""))
+                    if (mail == prefs.GetString("Login", "") && this.CalculatePasswordHash(pass, Convert.FromBase64String(prefs.GetString("HasloSol", ""))) == prefs.GetString("Haslo", ""))
                     {
                         Android.Util.Log.Info("Przed start", "poszlo");
                         Intent intent = new Intent(this, typeof(Start));
@@ -228,7 +228,7 @@ namespace FW_Android
                             using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
                                 rng.GetBytes(sol);
                             prefEditor.PutString("HasloSol", Convert.ToBase64String(sol));
-                            prefEditor.PutString("Haslo", CalculateMD5Hash(pass, sol));
+                            prefEditor.PutString("Haslo", CalculatePasswordHash(pass, sol));
                             prefEditor.PutInt("firmaid", zwroconyStatus.firmaid);
                             prefEditor.PutInt("pierwsze", 0);
                             prefEditor.PutInt("serwisantid", zwroconyStatus.userID);
@@ -280,7 +280,7 @@ namespace FW_Android
             }
         }
 
-        public string CalculateMD5Hash(string input, byte[] salt)
+        public string CalculatePasswordHash(string input, byte[] salt)
         {
             // step 1: convert strin to bytes (UTF-8, so national letters stay distinct)
             byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(input);
