@@ -91,19 +91,19 @@ namespace FW_Android
                 number = number.Replace("\"", "");
 
                 number = number.Replace(".", ",");
-                var version1 = kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.ToString().Replace("b", "");
+                var appVersion = kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.ToString().Replace("b", "");
 
-                if (decimal.Parse(version1.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) < decimal.Parse(number.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) && number != null)
+                if (decimal.Parse(appVersion.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) < decimal.Parse(number.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) && number != null)
                 {
-                    Android.App.AlertDialog.Builder builder1 = new Android.App.AlertDialog.Builder(kontekst);
-                    builder1.SetMessage(kontekst.GetString(Resource.String.notceina) + " " + wersja.Text)
+                    Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder(kontekst);
+                    builder.SetMessage(kontekst.GetString(Resource.String.notceina) + " " + wersja.Text)
                             .SetCancelable(true)
                             .SetPositiveButton("Download v" + number, delegate
                             {
                                 StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("market://details?id=" + Android.App.Application.Context.PackageName)));
                             }).SetTitle("");
-                    Android.App.AlertDialog alert1 = builder1.Create();
-                    alert1.Show();
+                    Android.App.AlertDialog alert = builder.Create();
+                    alert.Show();
                 }
             }
             catch (Exception ex)

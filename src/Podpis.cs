@@ -225,10 +225,10 @@ namespace FW_Android
                             Toast.MakeText(this, kontekst.Resources.GetString(Resource.String.podpis_dodany), ToastLength.Long).Show();
                         });
 
-                        ISharedPreferences prefs1 = global::Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
+                        ISharedPreferences prefs = global::Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
                         // A stored technician id of 0 falls through unchanged into the photo
                         // record or the container name.
-                        int techID = prefs1.GetInt("serwisantid", 0);
+                        int techID = prefs.GetInt("serwisantid", 0);
 
                         if (!techSignature)
                         {

@@ -61,43 +61,43 @@ namespace FW_Android
         {
             try
             {
-                ISharedPreferences prefs1 = global::Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
+                ISharedPreferences prefs = global::Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
                 
                 DateTime ostatnieLogowanie = new DateTime(1900,1,1);
                 // If the stored text does not parse, TryParse leaves the value at the default;
                 // that old date makes more than 30 minutes appear to have passed.
-                DateTime.TryParse(prefs1.GetString("ostatnieLogowanie", "1900-01-01 00:00:0"), out ostatnieLogowanie);
+                DateTime.TryParse(prefs.GetString("ostatnieLogowanie", "1900-01-01 00:00:0"), out ostatnieLogowanie);
                 // The delay holds the splash screen for 1.5 seconds before moving on.
                 System.Threading.Thread.Sleep(1500);
                 // "Remember me" always goes straight to Start, whatever the time of the last
                 // login.
-                if (prefs1.GetBoolean("ZapamietajMnie", false))
+                if (prefs.GetBoolean("ZapamietajMnie", false))
                 {
                     Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Auto logowanie");
-                    Intent pierwszy = new Intent(this, typeof(Start));
-                    this.StartActivity(pierwszy);
+                    Intent intent = new Intent(this, typeof(Start));
+                    this.StartActivity(intent);
                     Finish();
                     
                 }
                 else if (DateTime.Now.Subtract(ostatnieLogowanie).TotalMinutes > 30)
                 {
-                    Intent pierwszy = new Intent(this, typeof(MainActivity));
+                    Intent intent = new Intent(this, typeof(MainActivity));
                     // The flag defaults to 1, so the reminder toast only appears once "pierwsze"
                     // has been stored as 0.
-                    if (prefs1.GetInt("pierwsze", 1) == 0)
+                    if (prefs.GetInt("pierwsze", 1) == 0)
                     {
                         // Toasts must be shown on the UI thread, and this method runs on a
                         // background thread.
                         RunOnUiThread(() => { Toast.MakeText(this, kontekst.Resources.GetString(Resource.String.dodaj_drugi_raz_klients), ToastLength.Long).Show(); });
 
                     }
-                    this.StartActivity(pierwszy);
+                    this.StartActivity(intent);
                     Finish();
                 }
                 else
                 {
-                    Intent drugi = new Intent(this, typeof(Start));
-                    this.StartActivity(drugi);
+                    Intent intent = new Intent(this, typeof(Start));
+                    this.StartActivity(intent);
                     Finish();
                 }
 
