@@ -136,7 +136,7 @@ namespace FW_Android
             catch (Exception e)
             {
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
-                string fileName = "\n numer lini:" + line.ToString();
+                string lineInfo = "\n numer lini:" + line.ToString();
                 var error = e.Message;
             }
         }
@@ -264,7 +264,7 @@ namespace FW_Android
                 catch (Exception e)
                 {
                     int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
-                    string fileName = "\n numer lini:" + line.ToString();
+                    string lineInfo = "\n numer lini:" + line.ToString();
                     RunOnUiThread(() => { Toast.MakeText(this, e.Message, ToastLength.Long).Show(); });
                     progressDialog.Dismiss();
                     return true;
@@ -303,7 +303,7 @@ namespace FW_Android
             catch (Exception e)
             {
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
-                string fileName = "\n numer lini:" + line.ToString();
+                string lineInfo = "\n numer lini:" + line.ToString();
                 pokazBlad();
                 this.Finish();
 
@@ -333,7 +333,7 @@ namespace FW_Android
             catch (Exception e)
             {
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
-                string fileName = "\n numer lini:" + line.ToString();
+                string lineInfo = "\n numer lini:" + line.ToString();
                 Log.Info("PODPIS ERROR!", e.Message);
             }
 

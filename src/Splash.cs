@@ -106,7 +106,7 @@ namespace FW_Android
             catch (Exception e)
             {
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
-                string fileName = "\n numer lini:" + line.ToString();
+                string lineInfo = "\n numer lini:" + line.ToString();
                 Android.Util.Log.Error("Splash", e.ToString());
             }
         }
