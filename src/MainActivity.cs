@@ -86,8 +86,7 @@ namespace FW_Android
 
             try
             {
-                var version = await FW_Android.Klasy.DbSynchro.VersionCheck(kontekst);
-                string number = version;
+                string number = await FW_Android.Klasy.DbSynchro.VersionCheck(kontekst);
                 number = number.Replace("\"", "");
 
                 number = number.Replace(".", ",");
@@ -213,8 +212,7 @@ namespace FW_Android
                         var cont = JsonConvert.SerializeObject(logowanie);
                         HttpContent content = new StringContent(cont, Encoding.UTF8, "application/json");
 
-                        HttpResponseMessage response = null;
-                        response = await client.PostAsync("api/mobileapi/logowanie?appName=" + Android.App.Application.Context.PackageName.ToLower(), content);
+                        HttpResponseMessage response = await client.PostAsync("api/mobileapi/logowanie?appName=" + Android.App.Application.Context.PackageName.ToLower(), content);
 
                         if (response.StatusCode == HttpStatusCode.OK)
                         {

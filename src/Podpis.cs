@@ -157,8 +157,7 @@ namespace FW_Android
         private static CloudBlobClient GetClient()
         {
             var account = CloudStorageAccount.Parse(Constans.storageAddress);
-            var client = account.CreateCloudBlobClient();
-            return client;
+            return account.CreateCloudBlobClient();
         }
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
@@ -213,12 +212,11 @@ namespace FW_Android
                     // A new GUID per file keeps repeated signatures on the same order from
                     // overwriting each other.
                     string filePath = System.IO.Path.Combine(fPath, "podpis_" + Guid.NewGuid().ToString() + ".jpg");
-                    var image = podpis;
                     using (var fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write))
                     {
                         // Quality 10 keeps the stored and uploaded file small, at the cost of
                         // visible compression.
-                        image.Compress(Bitmap.CompressFormat.Jpeg, 10, fs);
+                        podpis.Compress(Bitmap.CompressFormat.Jpeg, 10, fs);
 
                         RunOnUiThread(() =>
                         {
