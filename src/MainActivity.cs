@@ -61,21 +61,21 @@ namespace FW_Android
 
 
             TextView wersja = FindViewById<TextView>(Resource.Id.wersja);
-            wersja.Text = "v" + kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.ToString().Replace(',', '.');
+            wersja.Text = "v" + kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.Replace(',', '.');
             wersja.SetTypeface(robotoMedium, Android.Graphics.TypefaceStyle.Bold);
 
 
             //setting shared preferences
             var prefs = Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
             string start = prefs.GetString("Start", "1");
-            DateTime lastSync = DateTime.Parse(prefs.GetString("DataOstatne", "2014-01-01 10:00").ToString());
+            DateTime lastSync = DateTime.Parse(prefs.GetString("DataOstatne", "2014-01-01 10:00"));
             string loginname = prefs.GetString("Login", null);
             if (loginname != null)
                 login.EditText.Text = loginname;
 
 
             Drawable img = kontekst.Resources.GetDrawable(Resource.Drawable.polaczenie);
-            img.SetBounds(0, 0, (int)((double)img.IntrinsicWidth * 0.45), (int)((double)img.IntrinsicHeight * 0.45));
+            img.SetBounds(0, 0, (int)(img.IntrinsicWidth * 0.45), (int)(img.IntrinsicHeight * 0.45));
             buttonzaloguj.SetCompoundDrawables(img, null, null, null);
 
             var getCon = (ConnectivityManager)GetSystemService(ConnectivityService);
@@ -90,7 +90,7 @@ namespace FW_Android
                 number = number.Replace("\"", "");
 
                 number = number.Replace(".", ",");
-                var appVersion = kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.ToString().Replace("b", "");
+                var appVersion = kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.Replace("b", "");
 
                 if (decimal.Parse(appVersion.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) < decimal.Parse(number.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) && number != null)
                 {
