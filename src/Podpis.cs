@@ -173,9 +173,8 @@ namespace FW_Android
 
 
 
-            // 16908332 is the platform id for the toolbar's Home/Up button, which closes the
-            // screen here.
-            if (id == 16908332)
+            // The toolbar's Home/Up button closes the screen here.
+            if (id == Android.Resource.Id.Home)
             {
                 Finish();
                 return true;

@@ -85,7 +85,7 @@ namespace FW_Android
 
             DbSynchro.createDB(this);
             // The technician's position is tracked from login on, as the boot receiver does after a restart.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 StartForegroundService(new Intent(this, typeof(Activities.Services.PozycjaSerwisant)));
             else
                 StartService(new Intent(this, typeof(Activities.Services.PozycjaSerwisant)));
