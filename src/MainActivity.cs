@@ -61,21 +61,21 @@ namespace FW_Android
 
 
             TextView wersja = FindViewById<TextView>(Resource.Id.wersja);
-            wersja.Text = "v" + kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.ToString().Replace(',', '.');
+            wersja.Text = "v" + kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.Replace(',', '.');
             wersja.SetTypeface(robotoMedium, Android.Graphics.TypefaceStyle.Bold);
 
 
             //setting shared preferences
             var prefs = Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
             string start = prefs.GetString("Start", "1");
-            DateTime lastSync = DateTime.Parse(prefs.GetString("DataOstatne", "2014-01-01 10:00").ToString());
+            DateTime lastSync = DateTime.Parse(prefs.GetString("DataOstatne", "2014-01-01 10:00"));
             string loginname = prefs.GetString("Login", null);
             if (loginname != null)
                 login.EditText.Text = loginname;
 
 
             Drawable img = kontekst.Resources.GetDrawable(Resource.Drawable.polaczenie);
-            img.SetBounds(0, 0, (int)((double)img.IntrinsicWidth * 0.45), (int)((double)img.IntrinsicHeight * 0.45));
+            img.SetBounds(0, 0, (int)(img.IntrinsicWidth * 0.45), (int)(img.IntrinsicHeight * 0.45));
             buttonzaloguj.SetCompoundDrawables(img, null, null, null);
 
             var getCon = (ConnectivityManager)GetSystemService(ConnectivityService);
@@ -86,24 +86,23 @@ namespace FW_Android
 
             try
             {
-                var version = await FW_Android.Klasy.DbSynchro.VersionCheck(kontekst);
-                string number = version;
+                string number = await FW_Android.Klasy.DbSynchro.VersionCheck(kontekst);
                 number = number.Replace("\"", "");
 
                 number = number.Replace(".", ",");
-                var version1 = kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.ToString().Replace("b", "");
+                var appVersion = kontekst.PackageManager.GetPackageInfo(kontekst.PackageName, 0).VersionName.Replace("b", "");
 
-                if (decimal.Parse(version1.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) < decimal.Parse(number.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) && number != null)
+                if (decimal.Parse(appVersion.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) < decimal.Parse(number.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) && number != null)
                 {
-                    Android.App.AlertDialog.Builder builder1 = new Android.App.AlertDialog.Builder(kontekst);
-                    builder1.SetMessage(kontekst.GetString(Resource.String.notceina) + " " + wersja.Text)
+                    Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder(kontekst);
+                    builder.SetMessage(kontekst.GetString(Resource.String.notceina) + " " + wersja.Text)
                             .SetCancelable(true)
                             .SetPositiveButton("Download v" + number, delegate
                             {
                                 StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("market://details?id=" + Android.App.Application.Context.PackageName)));
                             }).SetTitle("");
-                    Android.App.AlertDialog alert1 = builder1.Create();
-                    alert1.Show();
+                    Android.App.AlertDialog alert = builder.Create();
+                    alert.Show();
                 }
             }
             catch (Exception ex)
@@ -162,7 +161,7 @@ namespace FW_Android
 
                 if (activeConnection == null || !activeConnection.IsConnected)
                 {
-                    if (mail == prefs.GetString("Login", "") && this.CalculateMD5Hash(pass, Convert.FromBase64String(prefs.GetString("HasloSol", ""))) == prefs.GetString("Haslo", ""))
+                    if (mail == prefs.GetString("Login", "") && this.CalculatePasswordHash(pass, Convert.FromBase64String(prefs.GetString("HasloSol", ""))) == prefs.GetString("Haslo", ""))
                     {
                         Android.Util.Log.Info("Przed start", "poszlo");
                         Intent intent = new Intent(this, typeof(Start));
@@ -213,8 +212,7 @@ namespace FW_Android
                         var cont = JsonConvert.SerializeObject(logowanie);
                         HttpContent content = new StringContent(cont, Encoding.UTF8, "application/json");
 
-                        HttpResponseMessage response = null;
-                        response = await client.PostAsync("api/mobileapi/logowanie?appName=" + Android.App.Application.Context.PackageName.ToLower(), content);
+                        HttpResponseMessage response = await client.PostAsync("api/mobileapi/logowanie?appName=" + Android.App.Application.Context.PackageName.ToLower(), content);
 
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
@@ -228,7 +226,7 @@ namespace FW_Android
                             using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
                                 rng.GetBytes(sol);
                             prefEditor.PutString("HasloSol", Convert.ToBase64String(sol));
-                            prefEditor.PutString("Haslo", CalculateMD5Hash(pass, sol));
+                            prefEditor.PutString("Haslo", CalculatePasswordHash(pass, sol));
                             prefEditor.PutInt("firmaid", zwroconyStatus.firmaid);
                             prefEditor.PutInt("pierwsze", 0);
                             prefEditor.PutInt("serwisantid", zwroconyStatus.userID);
@@ -280,7 +278,7 @@ namespace FW_Android
             }
         }
 
-        public string CalculateMD5Hash(string input, byte[] salt)
+        public string CalculatePasswordHash(string input, byte[] salt)
         {
             // step 1: convert strin to bytes (UTF-8, so national letters stay distinct)
             byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(input);

@@ -136,7 +136,7 @@ namespace FW_Android
             catch (Exception e)
             {
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
-                string fileName = "\n numer lini:" + line.ToString();
+                string lineInfo = "\n numer lini:" + line.ToString();
                 var error = e.Message;
             }
         }
@@ -157,8 +157,7 @@ namespace FW_Android
         private static CloudBlobClient GetClient()
         {
             var account = CloudStorageAccount.Parse(Constans.storageAddress);
-            var client = account.CreateCloudBlobClient();
-            return client;
+            return account.CreateCloudBlobClient();
         }
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
@@ -174,9 +173,8 @@ namespace FW_Android
 
 
 
-            // 16908332 is the platform id for the toolbar's Home/Up button, which closes the
-            // screen here.
-            if (id == 16908332)
+            // The toolbar's Home/Up button closes the screen here.
+            if (id == Android.Resource.Id.Home)
             {
                 Finish();
                 return true;
@@ -213,22 +211,21 @@ namespace FW_Android
                     // A new GUID per file keeps repeated signatures on the same order from
                     // overwriting each other.
                     string filePath = System.IO.Path.Combine(fPath, "podpis_" + Guid.NewGuid().ToString() + ".jpg");
-                    var image = podpis;
                     using (var fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write))
                     {
                         // Quality 10 keeps the stored and uploaded file small, at the cost of
                         // visible compression.
-                        image.Compress(Bitmap.CompressFormat.Jpeg, 10, fs);
+                        podpis.Compress(Bitmap.CompressFormat.Jpeg, 10, fs);
 
                         RunOnUiThread(() =>
                         {
                             Toast.MakeText(this, kontekst.Resources.GetString(Resource.String.podpis_dodany), ToastLength.Long).Show();
                         });
 
-                        ISharedPreferences prefs1 = global::Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
+                        ISharedPreferences prefs = global::Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
                         // A stored technician id of 0 falls through unchanged into the photo
                         // record or the container name.
-                        int techID = prefs1.GetInt("serwisantid", 0);
+                        int techID = prefs.GetInt("serwisantid", 0);
 
                         if (!techSignature)
                         {
@@ -264,7 +261,7 @@ namespace FW_Android
                 catch (Exception e)
                 {
                     int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
-                    string fileName = "\n numer lini:" + line.ToString();
+                    string lineInfo = "\n numer lini:" + line.ToString();
                     RunOnUiThread(() => { Toast.MakeText(this, e.Message, ToastLength.Long).Show(); });
                     progressDialog.Dismiss();
                     return true;
@@ -303,7 +300,7 @@ namespace FW_Android
             catch (Exception e)
             {
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
-                string fileName = "\n numer lini:" + line.ToString();
+                string lineInfo = "\n numer lini:" + line.ToString();
                 pokazBlad();
                 this.Finish();
 
@@ -333,7 +330,7 @@ namespace FW_Android
             catch (Exception e)
             {
                 int line = new StackTrace(e, true).GetFrame(0).GetFileLineNumber();
-                string fileName = "\n numer lini:" + line.ToString();
+                string lineInfo = "\n numer lini:" + line.ToString();
                 Log.Info("PODPIS ERROR!", e.Message);
             }
 
