@@ -13,10 +13,10 @@ namespace BootCompletedExample
         public override void OnReceive(Context context, Intent intent)
         {
 
-            var v = Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
-            var serwisantid = v.GetInt("serwisantid", 0);
-            var firmaid = v.GetInt("firmaid", 0);
-            var login = v.GetString("Login", null);
+            var prefs = Android.App.Application.Context.GetSharedPreferences("Fieldworker", FileCreationMode.Private);
+            var serwisantid = prefs.GetInt("serwisantid", 0);
+            var firmaid = prefs.GetInt("firmaid", 0);
+            var login = prefs.GetString("Login", null);
             int typApki = 0;
             if (intent.Action != null && intent.Action == Android.Content.Intent.ActionBootCompleted)
             {
